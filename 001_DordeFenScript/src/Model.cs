@@ -1,0 +1,9 @@
+namespace DordeFen.Script
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class Model
+    {
+    }
+}

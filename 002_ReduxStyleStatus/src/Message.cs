@@ -1,0 +1,28 @@
+/// <summary>
+/// Message codes used as dispatcher keys. Values must stay unique, because a duplicate code would
+/// make one registered handler replace the other.
+/// </summary>
+public class Message
+{
+	public const int MSG_CONNECTION_CLOSED = 0;
+	public const int MSG_HEARTBEAT = 1;
+
+	public const int MSG_RIDING_INFO_SYNC = 0x0101; // 手机 UDP
+
+	public const int MSG_RIDING_TURN_AROUND = 1003;
+
+	public const int MSG_MAP_BIKE_ICONS = 0x0104; //地图上的摩托车位置
+	public const int MSG_NEAR_BY_PLAYER = 0x0108; //附近玩家信息
+
+	public const int MSG_REQUEST_PROFILE = 0x0109; //对手资料									
+
+	public const int MSG_LOGIN = 0x1001;
+									                
+	public const int MSG_SYNC_TIME = 1001;
+	public const int MSG_CONNECT_ENET = 0x1007;
+
+	public const int MSG_MATCH_ACHIEVEMENT = 0x1203; // 玩家比赛成绩
+	public const int MSG_PUSH_POPUP = 0x1400; // 弹窗推送
+	public const int MSG_VOICE_PERMISSION = 1002; // 对讲机权限	
+
+}

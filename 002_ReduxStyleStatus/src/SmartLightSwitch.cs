@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class SmartLightSwitch : MonoBehaviour {
+	
+	public SmartLightSwitch()
+	{
+		
+	}
+}

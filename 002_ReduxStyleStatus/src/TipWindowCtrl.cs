@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TipWindowCtrl : MonoBehaviour
+{
+	public Button btn;
+	public Text text;
+	// Use this for initialization
+	void Awake ()
+	{
+		btn.onClick.AddListener (close);
+	}
+
+	/// <summary>
+	/// This turns off only the component, not its GameObject.
+	/// </summary>
+	void close ()
+	{
+		this.enabled = false;
+	}
+
+	public void setText (string msg)
+	{
+		text.text = msg;
+	}
+}
