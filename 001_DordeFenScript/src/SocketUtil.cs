@@ -34,6 +34,11 @@ namespace DordeFen.Script
         public static SocketUtil Instance => Lazy.Value;
 
         /// <summary>
+        /// 链接已建立（网络流已设置，之后发送的消息不会被丢弃）
+        /// </summary>
+        public bool IsConnected => _networkStream != null;
+
+        /// <summary>
         /// 设置退出逻辑
         /// </summary>
         /// <param name="action">action.</param>
@@ -119,9 +124,9 @@ namespace DordeFen.Script
                         SocketException socketException = ex.InnerException as SocketException;
                         if (socketException != null)
                         {
-                            // 10054 is connection reset by peer and 10053 is connection aborted
-                            // locally, so the game side is treated as gone.
-                            if (socketException.ErrorCode == 10054 || socketException.ErrorCode == 10053)
+                            // Connection reset by peer (10054) or aborted locally (10053), by the
+                            // portable code, so the game side is treated as gone.
+                            if (socketException.SocketErrorCode == SocketError.ConnectionReset || socketException.SocketErrorCode == SocketError.ConnectionAborted)
                             {
                                 quitDetectionAction?.Invoke();
                             }
@@ -163,7 +168,7 @@ namespace DordeFen.Script
                 {
                         // Only connection reset triggers quit here, unlike the receive path, which
                         // also handles 10053.
-                        if ( socketException.ErrorCode == 10054)
+                        if ( socketException.SocketErrorCode == SocketError.ConnectionReset)
                         {
                             quitDetectionAction?.Invoke();
                         }

@@ -64,7 +64,10 @@ namespace DordeFen.Script {
             while (readLength < 2) {
                 // Read may return fewer bytes than asked, so it loops until both header bytes
                 // arrive.
-                readLength += readStream.Read(buffer, offset + readLength, 2 - readLength);
+                int hasRead = readStream.Read(buffer, offset + readLength, 2 - readLength);
+                // Read gives 0 once the peer has closed the link: reported as a reset.
+                if (hasRead == 0) throw new System.IO.IOException("The link was closed", new SocketException((int) SocketError.ConnectionReset));
+                readLength += hasRead;
             }
         }
         
@@ -77,7 +80,10 @@ namespace DordeFen.Script {
             while (readLength < dataSize) {
                 // Loops over partial reads until dataSize bytes sit right after the header, at
                 // buffer[offset].
-                readLength += readStream.Read(buffer, offset + readLength, dataSize - readLength);
+                int hasRead = readStream.Read(buffer, offset + readLength, dataSize - readLength);
+                // Read gives 0 once the peer has closed the link: reported as a reset.
+                if (hasRead == 0) throw new System.IO.IOException("The link was closed", new SocketException((int) SocketError.ConnectionReset));
+                readLength += hasRead;
             }
         }
 
