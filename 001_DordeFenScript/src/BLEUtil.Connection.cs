@@ -40,7 +40,7 @@ namespace DordeFen.Script
         /// </summary>
         public void OnDeviceDisConnect(string deviceId)
         {
-            if (!UsedBle || deviceId == null || !BleDeviceDic.ContainsKey(deviceId))
+            if (!UsedBle || !BleDeviceDic.ContainsKey(deviceId))
                 return;
             try
             {
@@ -53,9 +53,6 @@ namespace DordeFen.Script
                 bleDevice.GattCharacteristics.Clear();
                 bleDevice.GattDeviceServices.ToList().ForEach(service => service.Dispose());
                 bleDevice.GattDeviceServices.Clear();
-                bleDevice.FECWriteCharacteristic = null;
-                bleDevice.WahooWriteCharacteristic = null;
-                bleDevice.FTMSWriteCharacteristic = null;
 
                 if (bleDevice.bluetoothLEDevice != null)
                 {
