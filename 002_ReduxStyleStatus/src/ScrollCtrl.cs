@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Scroll helper of a list: scrolls the ScrollRect on this object back to the top, or to show the
+/// child at an index.
+/// </summary>
+public class ScrollCtrl : MonoBehaviour
+{
+    public void ResetScrollView()
+    {
+        ScrollRect scroll = GetComponent<ScrollRect>();
+        if (scroll != null)
+            scroll.verticalNormalizedPosition = 1f;
+    }
+
+    public void SetIndexAndChildCount(int index)
+    {
+        ScrollRect scroll = GetComponent<ScrollRect>();
+        if (scroll == null || scroll.content == null)
+            return;
+        int count = scroll.content.childCount;
+        scroll.verticalNormalizedPosition = count <= 1 ? 1f : 1f - Mathf.Clamp01((float)index / (count - 1));
+    }
+}

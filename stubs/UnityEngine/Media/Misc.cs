@@ -1,0 +1,62 @@
+// Stand-in for Unity's asset bundles, cache, ping and Android bridge (AssetBundle, Caching, Ping,
+// AndroidJavaObject): plain. A bundle holds no assets (LoadAsset gives null), the cache is empty, a ping
+// to an address answers through System.Net.NetworkInformation.Ping, an Android object does nothing.
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        internal AssetBundle() { }
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            return System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path) } : null;
+        }
+
+        public Object LoadAsset(string name) { return null; }
+        public T LoadAsset<T>(string name) where T : Object { return null; }
+    }
+
+    public static class Caching
+    {
+        public static bool IsVersionCached(string url, Hash128 hash) { return false; }
+    }
+
+    public sealed class Ping
+    {
+        private volatile bool m_Done;
+        private int m_Time = -1;
+
+        public Ping(string address)
+        {
+            this.ip = address;
+            Task.Run(() =>
+            {
+                try
+                {
+                    using (System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping())
+                    {
+                        System.Net.NetworkInformation.PingReply r = p.Send(address, 2000);
+                        if (r.Status == System.Net.NetworkInformation.IPStatus.Success) m_Time = (int)r.RoundtripTime;
+                    }
+                }
+                catch (System.Exception) { }
+                m_Done = true;
+            });
+        }
+
+        public string ip { get; private set; }
+        public bool isDone { get { return m_Done; } }
+        public int time { get { return m_Time; } }
+    }
+
+    public class AndroidJavaObject : System.IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+
+        public void Call(string methodName, params object[] args) { }
+
+        public void Dispose() { }
+    }
+}
