@@ -110,6 +110,10 @@ public class WorkoutStep
     public int intensity; // Step 的类型（Warmup、Rest、Work 等）
     public float targetPower; // step 的功率目标
     public float targetCadence; // Step 的踏频目标
+    public float targetPowerLow; // step 的功率目标下限
+    public float targetPowerHigh; // step 的功率目标上限
+    public float targetCadenceLow; // Step 的踏频目标下限
+    public float targetCadenceHigh; // Step 的踏频目标上限
     public float targetMinHeart; // Step 的心率下限
     public float targetMaxHeart; // Step 的心率上限
     public int duration; // 本 step 的时长
