@@ -63,11 +63,11 @@ public class GameController : MonoBehaviour
             // nothing.
             if (_CurMatchType == MatchType.RoadChallenge &&
                 value != MatchType.RoadChallenge &&
-                BikeTrain.BikeManager.manager != null)
+                BikeManager.manager != null)
             {
                 // exerInfo may be null here, so the end record then carries an empty lid.
                 string lid = GameController.manager.exerInfo != null ? GameController.manager.exerInfo.lid : "";
-                BikeTrain.BikeManager.manager.stMan.encoder.WriteRoadChallengeEnd(
+                BikeManager.manager.stMan.encoder.WriteRoadChallengeEnd(
                     NetManager.GetTime(), lid, false
                 );
             }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
-using CatmullRom;
+using static CatmullRom;
 using Utils;
 
 public class MBike : MonoBehaviour {

@@ -286,7 +286,7 @@ namespace Lanvevia
       /// Decodes the packed equit field and applies each item through equipMan. Bit 0 chooses
       /// between a single dress index and separate per-slot indices.
       /// </summary>
-      public void ParseAndSetEquipInfo(proto.sync_messages.UserInfo userInfo)
+      public void ParseAndSetEquipInfo(global::sync_messages.UserInfo userInfo)
       {
         // dress
         if ((equit & 1) == 1)
@@ -327,7 +327,7 @@ namespace Lanvevia
       /// Packs the user's equipment into equit, the inverse of ParseAndSetEquipInfo. The field is
       /// reset first so that no bits from an earlier state remain.
       /// </summary>
-      public void SetEquipInfo(proto.sync_messages.UserInfo userInfo)
+      public void SetEquipInfo(global::sync_messages.UserInfo userInfo)
       {
         equit = 0;
 

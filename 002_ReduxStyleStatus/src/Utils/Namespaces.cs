@@ -42,3 +42,4 @@ namespace BaseData { }
 namespace DataDecrypt { }
 namespace Connection.Provide.Heart { }
 namespace WorkoutStepInfoData { }
+namespace BikeTrain { }
