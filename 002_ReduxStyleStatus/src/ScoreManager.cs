@@ -40,7 +40,6 @@ public class ScoreManager
         // Expected once per second: every call with power or heart rate above zero adds one second
         // to its counter.
         cadenceMan.CalScore(targetCadence, cadence);
-        cadenceScore = cadenceMan.GetTotalScore();
 
         if (power>0)
         {
@@ -62,6 +61,7 @@ public class ScoreManager
     /// </summary>
     public int GetTotalScore()
     {
+        cadenceScore = cadenceMan.GetTotalScore();
         Debug.Log("Score : " + (cadenceScore + powerScore + heartScore));
         return cadenceScore + powerScore + heartScore;
     }
