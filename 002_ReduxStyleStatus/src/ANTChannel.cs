@@ -35,7 +35,7 @@ public struct ANTChannel
         {
             // The cast throws if dummyChannel is not the subclass that matches this device type
             // ID.
-            return ((BicylePower)dummyChannel).power;
+            return (float)((BicylePower)dummyChannel).power;
         }
         else if (deviceTypeID == 0x11)
         {
@@ -52,7 +52,7 @@ public struct ANTChannel
         }
         if (deviceTypeID == 0x78)
         {
-            return ((HeartRate)dummyChannel).heartRate;
+            return (float)((HeartRate)dummyChannel).heartRate;
         }
         return 0;
     }
@@ -65,15 +65,15 @@ public struct ANTChannel
         }
         if (deviceTypeID == 0x0B)
         {
-            return ((BicylePower)dummyChannel).cadence;
+            return (float)((BicylePower)dummyChannel).cadence;
         }
         else if (deviceTypeID == 0x7A)
         {
-            return ((BicyleCadence)dummyChannel).candance;
+            return (float)((BicyleCadence)dummyChannel).candance;
         }
         else if (deviceTypeID == 0x79)
         {
-            return ((BicyleSpeedCadence)dummyChannel).candance;
+            return (float)((BicyleSpeedCadence)dummyChannel).candance;
         }
         return 0;
     }
@@ -86,11 +86,11 @@ public struct ANTChannel
         }
         if (deviceTypeID == 0x79)
         {
-            return ((BicyleSpeedCadence)dummyChannel).speed;
+            return (float)((BicyleSpeedCadence)dummyChannel).speed;
         }
         else if (deviceTypeID == 0x7B)
         {
-            return ((BicyleSpeed)dummyChannel).speed;
+            return (float)((BicyleSpeed)dummyChannel).speed;
         }
         return 0;
     }

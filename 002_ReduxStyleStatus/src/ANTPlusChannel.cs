@@ -46,6 +46,18 @@ public class ANTPlusChannel
     {
         get { return _deviceTypeID; }
     }
+    /// <summary>
+    /// ANT+ device type IDs, as the subclasses set them in _deviceTypeID.
+    /// </summary>
+    public enum DeviceType : byte
+    {
+        BicylePower = 0x0B,
+        FitnessEquipment = 0x11,
+        Heartrate = 0x78,
+        BicyleSpeedCadence = 0x79,
+        BicyleCadence = 0x7A,
+        BicyleSpeed = 0x7B,
+    }
     public int sigCount;//收到的set个数。
 
     public ushort manufacturerID;

@@ -100,7 +100,7 @@ public class ActivityCtrlMan
                 if (!GameController.manager.eventManager.selectedInfo.reConnect)
                 {
                     if (!GameController.manager.eventManager.IsVirtualCoach)
-                        primaryBike.GetComponent<FixRouteControl>().ResetPosition(connect:true, line:GameController.manager.predefined_lines[0]);
+                        primaryBike.GetComponent<FixRouteControl>().ResetPosition(true, GameController.manager.predefined_lines[0]);
                     BikeManager.manager.EmptyStatData();
                 }
                 primaryBike.LockSpeed();
@@ -180,7 +180,7 @@ public class ActivityCtrlMan
                 status = 1;
                 if (!GameController.manager.eventManager.selectedInfo.reConnect)
                 {
-                    primaryBike.GetComponent<FixRouteControl>().ResetPosition(connect: true, line: GameController.manager.predefined_lines[0]);
+                    primaryBike.GetComponent<FixRouteControl>().ResetPosition(true, GameController.manager.predefined_lines[0]);
                     BikeManager.manager.EmptyStatData();
                 }
                 primaryBike.LockSpeed();  

@@ -25,11 +25,14 @@ public enum ConnectMode {
     SpinningBike = 7,
     FreeMode = 8,
     FreeVideoMode = 9,
+    Bicycle = 10,
 }
 
 public enum DeviceFlywheelType {
     LiveFly = 1,
-    Other = 0
+    Other = 0,
+    DeadFly = 2,
+    Empty = -1
 }
 
 /// <summary>
@@ -1925,7 +1928,7 @@ public sealed class BLEBridge : MonoBehaviour {
     }
 
     public static void BLETBWriteCharaterictis(string uuid, byte[] bytes) {
-        ANT.BLEPlus.Instance.OnWriteCharaterictis(uuid, bytes);
+        ANT.BLEPlus.Instance.OnWriteCharaterictis(uuid, bytes, false);
     }
 
     public static void BLETBWriteCharaterictisWahoo(string uuid, byte[] bytes) {

@@ -1272,7 +1272,7 @@ public class BikeManager : MonoBehaviour
         // Updates with a server time at or before the last accepted one are dropped, so
         // out-of-order messages cannot move a peer backward. RespondTurnAround writes the same
         // field, so a turn-around also blocks older state messages.
-        if(status.serverTimeUsec <= player.stampfilter)
+        if((long)status.serverTimeUsec <= player.stampfilter)
         {
             return;
         }
@@ -1283,7 +1283,7 @@ public class BikeManager : MonoBehaviour
         player.UpdateAnimation();
         player.OnReceiveStatus(status);
         player.UpdateRidingInfo(status);
-        player.stampfilter = status.serverTimeUsec;
+        player.stampfilter = (long)status.serverTimeUsec;
     }
 
     MBike focusPlayer;
@@ -1462,7 +1462,7 @@ public class BikeManager : MonoBehaviour
         uint device_type = GetDeviceType();
         if (device_type > 0) state.device = device_type;
 
-        if(Utils.Util.GetCurrentSceneMapType() == Utils.Util.SceneMapType.DaBaiShu)
+        if(Utils.Util.GetCurrentSceneMapType() == Utils.Util.TargetSceneMapType.DaBaiShu)
         {
             // On this map type x and z are sent shifted down by 5000, and UpdateMapIcons adds 5000
             // back to incoming positions, so the two offsets must stay equal. A coordinate below
@@ -1719,7 +1719,7 @@ public class BikeManager : MonoBehaviour
         {
             if (p.id != primaryBike.bikeID && !peers.ContainsKey(p.id))
             {
-                if(Utils.Util.GetCurrentSceneMapType() == Utils.Util.SceneMapType.DaBaiShu)
+                if(Utils.Util.GetCurrentSceneMapType() == Utils.Util.TargetSceneMapType.DaBaiShu)
                 {
                     // This undoes the 5000 shift applied before sending in SendRidingMsgToServer.
                     // Change both places together or icons land 5000 units off.

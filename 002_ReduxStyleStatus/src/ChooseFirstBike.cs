@@ -59,7 +59,7 @@ public class ChooseFirstBike : MonoBehaviour {
 		var indexDressInfo = GameStatusManager.Inst().GetReducer<IndexReducer>().GetCurrentStatus().indexDressInfo;
 		if(indexDressInfo != null)
 		{
-			if(indexDressInfo.showType == IndexShowType.Goods)
+			if(indexDressInfo.showType == IndexDressShowType.Recommend)
 			{
 				PlayerControl.player.ChangeDress(indexDressInfo.eid, indexDressInfo.rid, true);
 			}

@@ -68,7 +68,7 @@ public class DeviceUICtrl : MonoBehaviour
     public ANTBLEStatueUI[] AntbleStatueUIs;
 
     public GameObject SearchButtonsParent;
-    public DeviceTypeItem DeviceTypeItem;
+    public Device.DeviceTypeItem DeviceTypeItem;
 
     public GameObject searchItemParent;
     public SearchItem itemPrefab;
@@ -586,7 +586,7 @@ public class DeviceUICtrl : MonoBehaviour
                     {
                         // Connected alone is not enough: the device must also have left the MPAS
                         // Connecting state before the search closes.
-                        if (currentDevice.MPASStatus != BikeConnectStatus.Connecting)
+                        if (currentDevice.MPASStatus != (int)BikeConnectStatus.Connecting)
                         {
                             connectingUUID = "";
                             SearchItem.ConnectingItem = null;

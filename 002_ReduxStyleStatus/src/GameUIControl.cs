@@ -163,12 +163,12 @@ public class GameUIControl : MonoBehaviour
         {
             return;
         }
-        // Team workouts prompt only in Professional connect mode; Match never prompts here.
+        // Team workouts prompt only in Bicycle connect mode; Match never prompts here.
         if (GameController.manager.CurMatchType == MatchType.FreeRiding
             || GameController.manager.CurMatchType == MatchType.RoadChallenge
             || GameController.manager.CurMatchType == MatchType.Competition
             || GameController.manager.CurMatchType == MatchType.Workout
-            || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == BLEBridge.DeviceConnectMode.Professional))
+            || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == ConnectMode.Bicycle))
         {
             // No prompt while the device panel itself is open.
             if (!deviceUI.gameObject.activeInHierarchy)

@@ -15,7 +15,7 @@ public class LanveviaSTEncoder {
 	/// These two messages are reused across calls, so fields set in an earlier call stay in place
 	/// unless overwritten, such as Balance on records written without dual power.
 	/// </summary>
-	Record _r = new Record();
+	com.dalmenex.app.proto.Record _r = new com.dalmenex.app.proto.Record();
 	LanveviaInstant _oi = new LanveviaInstant();
 	public LanveviaSTEncoder(FileStream fs, long startStamp) {
 		cache = new byte[1024 * 100]; //100KB
@@ -63,12 +63,12 @@ public class LanveviaSTEncoder {
 	}
 
 	//设置开始时间
-	public void WriteActStart(long timestamp, int acttype) {
+	public void WriteActStart(long timestamp, uint acttype) {
 		var h = new com.dalmenex.app.proto.ActStart();
 		// Offsets here are whole seconds after startStamp; a timestamp earlier than startStamp
 		// goes negative and wraps when cast to uint.
 		h.Timestampoffset = (uint)((timestamp - startStamp) / 1000);  //从开始时间偏移的时间, 单位秒
-		h.Acttype         = acttype;
+		h.Acttype         = (int)acttype;
 		SaveToCache(h, 2);
 	}
 	

@@ -175,7 +175,7 @@ public class MatchDetailUI : MonoBehaviour
 
     void EnterWorkout() {
         var workout = GameController.manager.trainingMan.selectedWorkout;
-        GameController.manager.joinEventManager.JoinWorkoutInfo(workout, force: true, endAct: () => {
+        GameController.manager.joinEventManager.JoinWorkoutInfo(workout, 0, false, () => {
             joinBtn.interactable = true;
             isRequesting = false;
         });

@@ -48,7 +48,7 @@ public class RouteNet : MonoBehaviour
         return tracker.route.GetPointToDistance(tracker,distance,offset,not_update_bike_status);
     }
 
-    public RouteConnection GetNextRoute(MBike bike, int rid, bool direction){
+    public RouteConnection GetNextRoute(MBike bike, int rid, bool direction = true){
         var p = bike.GetNextRoute(rid,direction);
         var nc = new RouteConnection(){
             toRoute = GetRouteById(p.Key),

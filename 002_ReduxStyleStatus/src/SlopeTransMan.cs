@@ -237,9 +237,9 @@ public class SlopeTransMan
                                 BLEBridge.manager.WahooSetSimMode(info.UUID);
                                 info.wahooSimModeSended = true;
                             }
-                            // TeamWorkout uses workout targets on BLE only in FecTrainer mode;
+                            // TeamWorkout uses workout targets on BLE only in Bicycle mode;
                             // otherwise it follows the route slope.
-                            if (GameController.manager.CurMatchType == MatchType.Workout || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == ConnectMode.FecTrainer))
+                            if (GameController.manager.CurMatchType == MatchType.Workout || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == ConnectMode.Bicycle))
                             {
                                 if (GameController.manager.ergOn && !Mathf.Approximately(GameController.manager.trainingMan.CurStep.targetPower, -1))
                                 {
@@ -257,7 +257,7 @@ public class SlopeTransMan
                         }
                         else
                         {
-                            if (GameController.manager.CurMatchType == MatchType.Workout || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == ConnectMode.FecTrainer))
+                            if (GameController.manager.CurMatchType == MatchType.Workout || (GameController.manager.CurMatchType == MatchType.TeamWorkout && BLEBridge.manager.ConnectMode == ConnectMode.Bicycle))
                             {
                                 if (GameController.manager.ergOn && !Mathf.Approximately(GameController.manager.trainingMan.CurStep.targetPower, -1))
                                 {

@@ -29,7 +29,7 @@ public class WorkoutCatUI : ReduxStyleStatus.UIComponent
         GameController.manager.loadingUI.ShowWithText("");
        
         // Riding mode maps to bicycle; any other mode is a spinning bike, split by flywheel type.
-        if (BLEBridge.manager.ConnectMode == BLEBridge.E_BLE_ConnectMode.E_BLE_ConnectMode_Riding)
+        if (BLEBridge.manager.ConnectMode == ConnectMode.Bicycle)
         {
             this.type = MusicStepDeviceType.bicycle;
         }

@@ -42,7 +42,7 @@ namespace ReduxStyleStatus
 			return status;
 		}
 
-		public void SetDetailPageStatus(bool show, long cid, bool isShowTag = true)
+		public void SetDetailPageStatus(bool show, long cid = -1, bool isShowTag = true)
 		{
 			status.showDetail = show;
 			status.selectClassId = cid;
@@ -56,7 +56,7 @@ namespace ReduxStyleStatus
 			status.IncreaseVersion();
 		}
 
-		public void SetCatId(int catId)
+		public void SetCatId(int catId = 0)
 		{
 			status.selectCatId = catId;
 			status.IncreaseVersion();
@@ -74,7 +74,7 @@ namespace ReduxStyleStatus
 			status.IncreaseVersion();
 		}
 
-		public void SetCatStatus(bool showCat)
+		public void SetCatStatus(bool showCat = true)
 		{
 			status.showWorkoutCat = showCat;
 			status.IncreaseVersion();
@@ -86,7 +86,7 @@ namespace ReduxStyleStatus
 			status.IncreaseVersion();
 		}
 
-		public void SetWorkoutStepStatus(bool show, long id)
+		public void SetWorkoutStepStatus(bool show, long id = -1)
 		{
 			status.showWorkoutStep = show;
 			status.workoutStepId = id;

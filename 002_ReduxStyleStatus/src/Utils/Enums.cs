@@ -404,11 +404,6 @@ public enum MsgType
     horn,
 }
 
-public enum IndexShowType
-{
-    Goods,
-}
-
 /// <summary>Compared as a number with RouteType: a multi-route leg is RouteType.RT_Complex.</summary>
 public enum RoadType
 {

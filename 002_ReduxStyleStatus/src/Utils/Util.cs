@@ -130,7 +130,7 @@ namespace Utils
         public static List<MobileAddress> mobileAddressList = new List<MobileAddress>();
         public static float[] winds_para = { 0.0011f, -0.0236f, 0.1717f, 0.5657f, 0.0026f, -0.0447f, 0.267f, 0.4327f, 0.0038f, -0.0634f, 0.357f, 0.2954f, 1f, 1.5f, 7f };//風的模擬參數
 
-        public static string GetUnit(string key, bool isEngLish = false)
+        public static string GetUnit(this string key, bool isEngLish = false)
         {
             string x = key;
             if (unitPairs.ContainsKey(key.ToLower()))
@@ -311,7 +311,7 @@ namespace Utils
             if (BLEBridge.manager.ConnectMode == ConnectMode.SpinningBike)
             {
                 if (BLEBridge.manager.GetDeviceInfoByType(DeviceType.SpinningBike) != null
-                    && BLEBridge.manager.GetDeviceInfoByType(DeviceType.SpinningBike).connectStatus == (int)DeviceStatus.StatSucc)
+                    && BLEBridge.manager.GetDeviceInfoByType(DeviceType.SpinningBike).connectStatus == (int)ConnectStatus.Connected)
                     return 1;
                 else return 0;
             }
@@ -324,7 +324,7 @@ namespace Utils
                 if (BLEBridge.manager.GetDeviceStatusByUUID(BLEBridge.manager.defaulPowerDeviceUUID) == null)
                     return 0;
                 if (BLEBridge.manager.GetDeviceStatusByUUID(BLEBridge.manager.defaulPowerDeviceUUID).connectStatus ==
-                    (int)DeviceStatus.StatSucc)
+                    (int)ConnectStatus.Connected)
                 {
 
                     if (BLEBridge.manager.defaultPowerDevice >= 2)
@@ -355,7 +355,23 @@ namespace Utils
             DefaultMap,
             JianDe,
             ShangHai,
-            None
+            None,
+            DaBaiShu
+        }
+
+        /// <summary>
+        /// Activity type of a ride record, written by LanveviaSTEncoder.WriteActStart into the
+        /// record file's act-start packet.
+        /// </summary>
+        public enum activity_type : uint
+        {
+            ACTIVITY_TYPE_FREERIDE = 1,
+            ACTIVITY_TYPE_SEG_EXERCISE = 2,
+            ACTIVITY_TYPE_COMPETITION = 3,
+            ACTIVITY_TYPE_BASIC_COMPETITION = 4,
+            ACTIVITY_TYPE_WORKOUT = 5,
+            ACTIVITY_TYPE_COORDINATE_WORKOUT = 6,
+            ACTIVITY_TYPE_ONLINE_MATCH = 7,
         }
 
         private static Dictionary<uint, int> sceneDict = new Dictionary<uint, int>
@@ -677,7 +693,7 @@ namespace Utils
         /// </summary>
         public static Color GetFTPColor(float r)
         {
-            if (BLEBridge.manager.ConnectMode == ConnectMode.WattBike)
+            if (BLEBridge.manager.ConnectMode == ConnectMode.Bicycle)
             {
                 if (r > 1.51f)
                 {
@@ -755,7 +771,7 @@ namespace Utils
         /// </summary>
         public static int GetFTPColorIdx(float r)
         {
-            if (BLEBridge.manager.ConnectMode == ConnectMode.WattBike)
+            if (BLEBridge.manager.ConnectMode == ConnectMode.Bicycle)
             {
                 if (r > 1.51f)
                 {
@@ -988,7 +1004,7 @@ namespace Utils
         public static Color[] GetColors()
         {
             string[] ftpStrs;
-            if (BLEBridge.manager.ConnectMode == ConnectMode.WattBike)
+            if (BLEBridge.manager.ConnectMode == ConnectMode.Bicycle)
             {
                 ftpStrs = ftpBikeColorStr;
             }
@@ -1059,7 +1075,7 @@ namespace Utils
         /// count and only the upper limit against the weighted count. Too short is reported before
         /// too long.
         /// </summary>
-        public static LengthState JudgeString(string s, int min, int max)
+        public static LengthState JudgeString(this string s, int min, int max)
         {
             int length = 0;
             for (int i = 0; i < s.Length; i++)
@@ -1081,7 +1097,7 @@ namespace Utils
         /// pair is missing, Substring throws and the catch falls back to opaque. Anything shorter
         /// than 7 characters, or non-hex text, throws to the caller.
         /// </summary>
-        public static Color ColorFromString(string s)
+        public static Color ColorFromString(this string s)
         {
             if (colorCache == null)
             {
@@ -1116,7 +1132,7 @@ namespace Utils
         /// truncated, so 0.55 and 0.59 share key 5, and the colour cached first in that bucket is
         /// returned. Any alpha digits in s are ignored.
         /// </summary>
-        public static Color ColorFromString(string s, float a)
+        public static Color ColorFromString(this string s, float a)
         {
             if (colorCacheWithAlphg == null)
             {
@@ -1153,7 +1169,7 @@ namespace Utils
         /// SetParent(null) removes each child from t at once, since Destroy only takes effect at
         /// the end of the frame. Code running later in the same frame then sees the new childCount.
         /// </summary>
-        public static void DeleteChildren(Transform t, int startIndex = 0)
+        public static void DeleteChildren(this Transform t, int startIndex = 0)
         {
             List<Transform> removeList = new List<Transform>();
             for (int i = startIndex; i < t.childCount; i++)
@@ -1170,11 +1186,16 @@ namespace Utils
         /// <summary>
         /// ts is in seconds since 1970-01-01, converted to local time.
         /// </summary>
-        public static string TimeStampToTimeStr(long ts, string format)
+        public static string TimeStampToTimeStr(this long ts, string format)
         {
             DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(
                 new DateTime(1970, 1, 1));
             return time.AddMilliseconds(ts * 1000).ToString(format);
+        }
+
+        public static string SecondToStirngWithFormat(this float sec, string format = "h:m:s:c")
+        {
+            return SecondToStirngWithFormat((double)sec, format);
         }
 
         /// <summary>
@@ -1183,7 +1204,7 @@ namespace Utils
         /// a time. The "m:" forms fold hours into minutes, so 3725 s gives "62:05". Days are never
         /// shown, so the "h:" forms restart after 24 h.
         /// </summary>
-        public static string SecondToStirngWithFormat(double sec, string format)
+        public static string SecondToStirngWithFormat(this double sec, string format = "h:m:s:c")
         {
             format = format.ToLower();
             List<string> formatList = new List<string>();

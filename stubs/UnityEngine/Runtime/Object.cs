@@ -87,6 +87,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object { return (T)Player.Clone(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Player.Clone(original, parent, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Player.Clone(original, parent, worldPositionStays, null, null); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Player.Clone(original, null, false, position, rotation); }
 
         // ---- find ----
         public static T FindObjectOfType<T>() where T : Object
