@@ -15,8 +15,8 @@ namespace Tests.Bridge
         [Fact]
         public void Header_IsBigEndian_AndALengthAbove65535Wraps()
         {
-            Assert.Equal(new byte[] { 0x01, 0x2C }, TCPBufferHelper.GetBytesHeader(new byte[300]));
-            Assert.Equal(new byte[] { 0x01, 0x2C }, TCPBufferHelper.GetBytesHeader(new byte[65536 + 300]));
+            Assert.Equal(new byte[] { 0x01, 0x2C }, DordeFen.Script.TCPBufferHelper.GetBytesHeader(new byte[300]));
+            Assert.Equal(new byte[] { 0x01, 0x2C }, DordeFen.Script.TCPBufferHelper.GetBytesHeader(new byte[65536 + 300]));
         }
 
         [Fact]
@@ -28,7 +28,7 @@ namespace Tests.Bridge
             {
                 var task = Task.Run(() =>
                 {
-                    var helper = new TCPBufferHelper();
+                    var helper = new DordeFen.Script.TCPBufferHelper();
                     var texts = new string[2];
                     for (var i = 0; i < 2; i++)
                     {
@@ -59,7 +59,7 @@ namespace Tests.Bridge
             using (reader)
             {
                 writer.Close();
-                var task = Task.Run(() => new TCPBufferHelper().ReadHeader(reader.GetStream()));
+                var task = Task.Run(() => new DordeFen.Script.TCPBufferHelper().ReadHeader(reader.GetStream()));
                 Assert.Same(task, await Task.WhenAny(task, Task.Delay(3000)));
                 var ex = await Assert.ThrowsAsync<IOException>(() => task);
                 var socketException = Assert.IsType<SocketException>(ex.InnerException);

@@ -85,7 +85,7 @@ namespace Tests.Bridge
 
         private void Receive()
         {
-            var helper = new TCPBufferHelper();
+            var helper = new DordeFen.Script.TCPBufferHelper();
             var stream = _client.GetStream();
             try
             {
@@ -113,7 +113,7 @@ namespace Tests.Bridge
         {
             var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message));
             var stream = _client.GetStream();
-            stream.Write(TCPBufferHelper.GetBytesHeader(bytes));
+            stream.Write(DordeFen.Script.TCPBufferHelper.GetBytesHeader(bytes));
             stream.Write(bytes);
         }
 
