@@ -313,7 +313,7 @@ public class ANTPlusChannel
                 DeviceManager.manuModeCache[devName] = manumod;
             }
 
-            manumod.manufacturerID = this.manufacturerID;
+            manumod.modelNumber = this.modelNumber;
         }
     }
 

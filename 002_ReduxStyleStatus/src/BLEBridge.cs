@@ -1083,6 +1083,7 @@ public sealed class BLEBridge : MonoBehaviour {
         var data = new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x00, 0x00 };
         data[10] = (byte)(targetPower & 0xFF);
         data[11] = (byte)(0xFF & (targetPower >> 8));
+        data[12] = computeChecksum(data, 0, 12);
 
         BLETBWriteCharaterictis(uuid, data);
     }

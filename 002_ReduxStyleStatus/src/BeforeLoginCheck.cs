@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using SmartHTTP;
+using SYVOVIO;
 using Utils;
 
 public class BeforeLoginCheck : MonoBehaviour

@@ -47,7 +47,7 @@ class ReportHelper
 		string[] allFiles = Directory.GetFiles(folderFullName);
 		// Every file of one folder shares this prefix, so its uploads group under one key stem
 		// built from the user id and the local time.
-		string treePrefix = "UNITY_CRASH_" + GameController.manager.userinfo.id.ToString() + System.DateTime.Now.ToString("yyyy-M-d_HH:mm:ss") + "_";
+		string treePrefix = "UNITY_CRASH_" + GameController.manager.userInfo.id.ToString() + System.DateTime.Now.ToString("yyyy-M-d_HH:mm:ss") + "_";
 
 		foreach(string filePath in allFiles)
 		{
@@ -94,7 +94,7 @@ class ReportHelper
 			var output_read = UnityThreadHelper.Dispatcher.Dispatch(() =>
 			{
 				var e = new ManualResetEvent(false);
-				GameController.manager.StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v2/stuffs/record/uptoken", GameController.manager.serverToken, body, (data2) => {
+				GameController.manager.StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/stuffs/record/uptoken", GameController.manager.serverToken, body, (data2) => {
 					try {
 						upToken = (string)data2; 
 					} finally {
@@ -175,7 +175,7 @@ class ReportHelper
 	/// </summary>
 	private IEnumerator APIUpload(byte[] body, ManualResetEvent e, ReportHelper h)
 	{
-		using (UnityWebRequest request = new UnityWebRequest(NetworkController.manager.http_req_url + "/api/v2/stuffs/error/log", "POST"))
+		using (UnityWebRequest request = new UnityWebRequest(NetworkController.manager.HttpReqUrl + "/api/v2/stuffs/error/log", "POST"))
 		{
 			try {
 				Debug.Log(System.Text.Encoding.UTF8.GetString(body));

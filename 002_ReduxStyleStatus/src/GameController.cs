@@ -139,6 +139,11 @@ public class GameController : MonoBehaviour
     public MusicManager musicMan = new MusicManager();
 
     public QuestionMan questionMan = new QuestionMan();
+    public CSMessageMan csMsgMan = new CSMessageMan();
+    public EnvironmentConfigData envData = new EnvironmentConfigData();
+    public ResourceDownloadCtrl __res_download_ui;
+    public bool inTutorialMode = false;
+    public Color ItemBgNormalColor, ItemBgSelectedColor;
 
     #endregion
 

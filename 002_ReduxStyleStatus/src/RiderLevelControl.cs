@@ -44,7 +44,7 @@ public class RiderLevelControl : MonoBehaviour
         int level = -1;
         // The ability string maps to a level index 0 to 4. An unknown value leaves -1, and then
         // every level is shown as not reached.
-        switch (GameController.manager.userinfo.ability)
+        switch (GameController.manager.userInfo.ability)
         {
             case "junior":
                 level = 0; break;

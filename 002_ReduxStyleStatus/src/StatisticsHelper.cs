@@ -47,7 +47,7 @@ public  class StatisticsHelper {
     /// <param name="uiKey">统计的模块key</param>
     /// <param name="eventKey">在该模块上，具体事件的key</param>
     /// <param name="attr">事件附带的额外参数</param>
-    public void  SendStats(string uiKey,string eventKey,Dictionary<string,string> attr) {
+    public void  SendStats(string uiKey,string eventKey,Dictionary<string,string> attr = null) {
         
         // Any exception while building is logged and the event is dropped. The caller never sees
         // it.

@@ -364,6 +364,7 @@ public class SystemSettingInfo: ISerializable
     }
     public static SystemSettingInfo ParseSystemInfo()
     {
+        if (!File.Exists(Path.Combine(Application.persistentDataPath, fileName))) return null; // no saved settings yet
         Stream stream = File.Open(Path.Combine(Application.persistentDataPath, fileName), FileMode.Open);
         BinaryFormatter bin = new BinaryFormatter();
         bin.Binder = new SettingTypeBinder();

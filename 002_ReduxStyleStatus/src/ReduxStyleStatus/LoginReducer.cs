@@ -600,6 +600,13 @@ namespace ReduxStyleStatus
 			status.IncreaseVersion();
 		}
 
+		public void ShowNextAnnounce() // 显示下一条未显示的公告，没有则关闭公告
+		{
+			status.displayAnno = GameController.manager.csMsgMan.annos.Find(a => !a.consumed);
+			status.popAnnocement = status.displayAnno != null;
+			status.IncreaseVersion();
+		}
+
 		// 消除错误信息
 		public void DismissError()
 		{

@@ -34,7 +34,7 @@ namespace SYVOVIO
         [Header("Common")] public Button settingBtn;
         public Button languageBtn;
 
-        public TabPageCtrl loginSetting; 
+        public GameObject loginSetting; 
 
         //@ ========================================================================
         //@ SELECT LNG
@@ -82,6 +82,7 @@ namespace SYVOVIO
         public Button mobileRegister_idCodeBtn;
         public Button mobileRegister_toggleShowBtn;
 
+        public Dropdown registerDropDown;
         public InputField mobileRegister_mobile;
         public InputField mobileRegister_code;
         public InputField moblieRegister_password;
@@ -137,6 +138,7 @@ namespace SYVOVIO
         public Button mobileFind1_loginBtn;
         public Button mobileFind1_idCodeBtn;
 
+        public Dropdown findDropDown;
         public InputField mobileFind1_mobile;
         public InputField mobileFind1_code;
         public InputField mobileFind1_password;
@@ -445,7 +447,7 @@ namespace SYVOVIO
                 w.Write(mobileRegister_code.text.Trim());
                 w.WriteObjectEnd();
                 byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/mobile/code/verify", string.Empty, bytes, d =>
+                StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/mobile/code/verify", string.Empty, bytes, d =>
                 {
                         loginReducer.ShowPhoneRegisterPage2();
                 }, code =>
@@ -493,7 +495,7 @@ namespace SYVOVIO
                     w.Write(NetworkController.manager.Md5Sum("HASH" + mobileRegister_mobile.text.Trim() + "<hash-salt>"));
                     w.WriteObjectEnd();
                     byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                    StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/mobile/code/register", string.Empty, bytes, d =>
+                    StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/mobile/code/register", string.Empty, bytes, d =>
                     {
                         Debug.Log("success");
                     }, code =>
@@ -532,7 +534,7 @@ namespace SYVOVIO
                     return;
                 }
 
-                if (GameController.manager.JudgeString(mobileRegister2_nickname.text.Trim(),2,14)!=LengthState.normal)
+                if (Util.JudgeString(mobileRegister2_nickname.text.Trim(),2,14)!=LengthState.normal)
                 {
                     loginReducer.IssueError(I18N.manager.GetText("nicknameInvalid"));
                     return;     
@@ -580,7 +582,7 @@ namespace SYVOVIO
                 }
 
                 // 检验昵称重复
-                StartCoroutine(SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/register/nickname?nickname=" + mobileRegister2_nickname.text.Trim(), string.Empty, d1 =>
+                StartCoroutine(SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/register/nickname?nickname=" + mobileRegister2_nickname.text.Trim(), string.Empty, d1 =>
                 {
                     StringBuilder header = new StringBuilder();
                     JsonWriter w = new JsonWriter(header);
@@ -605,7 +607,7 @@ namespace SYVOVIO
                     w.Write(mobileRegister2_yearInput.text.Trim() + "-" + mobileRegister2_monthInput.text.Trim() + "-1");
                     w.WriteObjectEnd();
                     byte[] bytes = Encoding.UTF8.GetBytes(header.ToString());
-                    StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/register", string.Empty, bytes, d2 =>
+                    StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/register", string.Empty, bytes, d2 =>
                     {
                         loginReducer.PhoneRegisterSuccess();
                         emailInputField.text = mobileRegister_mobile.text.Trim();
@@ -662,7 +664,7 @@ namespace SYVOVIO
                     loginReducer.IssueError(I18N.manager.GetText("CompleteInfo"));
                     return;
                 }
-                if (GameController.manager.JudgeString(nickname, 2, 14) != LengthState.normal)
+                if (Util.JudgeString(nickname, 2, 14) != LengthState.normal)
                 {
                     loginReducer.IssueError(I18N.manager.GetText("nicknameInvalid"));
                     return;
@@ -714,9 +716,9 @@ namespace SYVOVIO
                     return;
                 }
 
-                StartCoroutine(SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/register/mail?email=" + email, string.Empty, _d1 =>
+                StartCoroutine(SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/register/mail?email=" + email, string.Empty, _d1 =>
                 {
-                    StartCoroutine(SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/register/nickname?nickname=" + nickname, string.Empty, _d2 =>
+                    StartCoroutine(SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/register/nickname?nickname=" + nickname, string.Empty, _d2 =>
                     {
                                 StringBuilder header = new StringBuilder();
                                 JsonWriter w = new JsonWriter(header);
@@ -742,7 +744,7 @@ namespace SYVOVIO
                                 w.WriteObjectEnd();
 
                                 byte[] bytes = Encoding.UTF8.GetBytes(header.ToString());
-                                StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/register/mail", string.Empty, bytes, d =>
+                                StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/register/mail", string.Empty, bytes, d =>
                                 {
                                     loginReducer.EmailRegisterSuccess();
                                     emailInputField.text = mailReg_email.text.Trim();
@@ -820,7 +822,7 @@ namespace SYVOVIO
                 w.Write(NetworkController.manager.Md5Sum("HASH" + mailFind_mail.text.Trim() + "<hash-salt>"));
                 w.WriteObjectEnd();
                 byte[] bytes = Encoding.UTF8.GetBytes(query.ToString());
-                StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/reset/mail/passwd", string.Empty, bytes, data =>
+                StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/reset/mail/passwd", string.Empty, bytes, data =>
                 {
                     mailFindFin_mail.text = mailFind_mail.text;
                     loginReducer.showMailFindSuccess();
@@ -891,7 +893,7 @@ namespace SYVOVIO
                 w.Write(mobileFind1_code.text.Trim());
                 w.WriteObjectEnd();
                 byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                SmartHTTP http = SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/mobile/code/verify", string.Empty, bytes, d =>
+                SmartHTTP http = SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/mobile/code/verify", string.Empty, bytes, d =>
                 {
                     sb = new StringBuilder();
                     w = new JsonWriter(sb);
@@ -907,7 +909,7 @@ namespace SYVOVIO
                     w.WriteObjectEnd();
                     bytes = Encoding.UTF8.GetBytes(sb.ToString());
                     StartCoroutine(SmartHTTP.POST(
-                        NetworkController.manager.http_req_url + "/api/v1/reset/passwd", string.Empty, bytes,
+                        NetworkController.manager.HttpReqUrl + "/api/v1/reset/passwd", string.Empty, bytes,
                         data =>
                         {
                             loginReducer.PhoneResetPasswordSuccessful();
@@ -973,7 +975,7 @@ namespace SYVOVIO
                     w.Write(NetworkController.manager.Md5Sum("HASH" + mobile + "<hash-salt>"));
                     w.WriteObjectEnd();
                     byte[] bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                    SmartHTTP http = SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/mobile/code/reset", string.Empty, bytes, d =>
+                    SmartHTTP http = SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/mobile/code/reset", string.Empty, bytes, d =>
                     {
                     }, code =>
                     {
@@ -1044,15 +1046,6 @@ namespace SYVOVIO
             });
            
             StartCoroutine(ShowAnnounce());
-            StartCoroutine(GetServer());
-        }
-
-        private IEnumerator GetServer()
-        {
-            yield return new WaitForEndOfFrame();
-            yield return new WaitForEndOfFrame();
-            yield return new WaitForEndOfFrame();
-            sendServerRequest();
         }
 
         IEnumerator ShowAnnounce()
@@ -1065,17 +1058,21 @@ namespace SYVOVIO
         }
         //@ ========================================================================
         //@ FUNCTION
-        private void sendServerRequest()
+        // BeforeLoginCheck asks for the server list once the resources are ready (this may run before Start);
+        // onServerList runs when the list has come.
+        public void SendServerRequest(bool skipPing, Func<bool> onServerList)
         {
             // start to request
             //   - LoginWindow is well enough
+            loginReducer = GameStatusManager.Inst().GetReducer<LoginReducer>();
             loginReducer.SendServerListRequest();
 
 
-            StartCoroutine(SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/endpoints", string.Empty, data =>
+            StartCoroutine(SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/endpoints", string.Empty, data =>
             {
                 loginReducer.UpdateServerListRequest(data);
-                pingAllIp();
+                if (onServerList != null) onServerList();
+                if (!skipPing) pingAllIp();
             }, code =>
             {
 
@@ -1120,7 +1117,7 @@ namespace SYVOVIO
 
                     // start to log data
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
-                    GameController.manager.StartCoroutine(SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v1/endpoints/log",
+                    GameController.manager.StartCoroutine(SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v1/endpoints/log",
                         GameController.manager.serverToken, bytes, (d) =>
                     {
                     }, (code) =>
@@ -1222,7 +1219,7 @@ namespace SYVOVIO
             {
                 curLngIdx = selectItem.curLng;
                 I18N.manager.ChangeLang(I18N.supportedLangOpt[curLngIdx]);
-                GameController.manager.trainingMan.resetIntensity();
+                GameController.manager.trainingMan.ResetIntensity();
                 loginReducer.ChangeLngPanelStatus(false);
                 loginLngImg.sprite = selectItem.img.sprite;
                 loginLngText.text = selectItem.text.text;
@@ -1247,7 +1244,7 @@ namespace SYVOVIO
                 return;
             }
 
-            versionText.text = "v " + GameController.manager.version;
+            versionText.text = "v " + Application.version;
 
             if (status.fetchingServerListFail == true && poped_network_fail == false) {
                 // pop failed dialog and close the game
@@ -1273,8 +1270,7 @@ namespace SYVOVIO
             }
 
             if (status.isLogin) {
-                // switch to game page
-                SceneManager.LoadScene("_Scene/NG/GameIndex");
+                // LoginReducer.LoginSuccessful has loaded the home scene
                 return;
             }
             
@@ -1404,7 +1400,7 @@ namespace SYVOVIO
                     announcementImage.gameObject.SetActiveFast(false);
                     announcementImage.rectTransform.sizeDelta = new Vector2(announcementImage.rectTransform.sizeDelta.x, announcementImage.rectTransform.sizeDelta.x/ status.displayAnno.image_width*status.displayAnno.image_height);
                     announcementImage.GetComponent<ClickAnnoImage>().pic_link = status.displayAnno.pic_link;
-                    StartCoroutine(Util.downloadImage(status.displayAnno.image_url, announcementImage, delegate
+                    StartCoroutine(Util.DownloadImage(status.displayAnno.image_url, announcementImage, delegate
                     {
                         announcementImage.gameObject.SetActiveFast(true);
                         announcementTextSc.content = announcementImage.rectTransform;

@@ -27,7 +27,15 @@ namespace UnityEngine.Networking
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
 
-        private static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true })
+        // The proxy is asked for each request, so HTTP_PROXY, or HttpClient.DefaultProxy set later (tests), is followed.
+        private sealed class DefaultProxyNow : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return HttpClient.DefaultProxy.GetProxy(destination); }
+            public bool IsBypassed(Uri host) { return HttpClient.DefaultProxy.IsBypassed(host); }
+        }
+
+        private static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new DefaultProxyNow() })
         {
             Timeout = System.Threading.Timeout.InfiniteTimeSpan
         };

@@ -149,6 +149,7 @@ namespace UnityStandIn
             {
                 try { p.Entry.Build(); }
                 catch (Exception ex) { Debug.LogException(ex); }
+                SceneWiring.Wire(info.Handle);
                 Action<Scene> built = SceneBuilt;
                 if (built != null)
                 {

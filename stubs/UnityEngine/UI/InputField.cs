@@ -94,11 +94,17 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
 
-        // What the keyboard does: focus, each character in turn, then the end of the edit.
+        // What the keyboard does: focus (which selects all, so the typing replaces it), each character in turn,
+        // then the end of the edit.
         internal void TypeText(string typed)
         {
             ActivateInputField();
             if (!m_Focused) return;
+            if (m_Text.Length > 0)
+            {
+                m_Text = "";
+                m_OnValueChanged.Invoke(m_Text);
+            }
             foreach (char ch in typed ?? "")
             {
                 if (characterLimit > 0 && m_Text.Length >= characterLimit) break;

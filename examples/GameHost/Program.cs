@@ -1,0 +1,101 @@
+// The game's start: does the Unity player's part and no more. It holds the build settings' scene table (each scene
+// by the index and name the code loads it with, and the root objects the code shows live there; their Inspector
+// references are filled as a scene file would, see UnityStandIn.SceneWiring), opens scene 0, reads the input lines
+// (click NAME, type NAME TEXT, key KEYCODE, screen, quit) and runs frames until Application.Quit.
+using System;
+using SYVOVIO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+
+namespace GameHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            RegisterScenes();
+            // the player's log goes to standard error, the screen and the answers to input lines to standard output
+            Player.LogWriter = Console.Error;
+            ConsoleInput.Start(Console.In, Console.Out);
+            SceneManager.LoadScene(0);
+            Player.Run(60);
+            return 0;
+        }
+
+        public static void RegisterScenes()
+        {
+            // 0: boot and login; the persistent singletons live here
+            Player.RegisterScene(0, "Login", () =>
+            {
+                GameObject gc = Root("GameController", typeof(GameController));
+                // the shared alert canvas that persists with GameController; its dialogs start hidden
+                GameObject alerts = Child(gc, "AlertCanvas", typeof(Canvas));
+                foreach (Type t in new[] { typeof(InfoConfirmAlert), typeof(NoticeAlert), typeof(RiderLevelAlert), typeof(LoadingUI), typeof(WarningAlert),
+                    typeof(SubscribeUI), typeof(StampsUI), typeof(PositionAlert), typeof(ResourceDownloadCtrl) })
+                    Child(alerts, t.Name, t).SetActive(false);
+                Root("NetworkController", typeof(NetworkController));
+                Root("CommonDataManager", typeof(CommonDataManager));
+                Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
+                Root("ShortcutKeyCenter", typeof(ShortcutKeyCenter));
+                Root("RiderLevelControl", typeof(RectTransform), typeof(CanvasGroup), typeof(RiderLevelControl));
+                Root("PayManager", typeof(PayManager));
+                Root("BLEBridge", typeof(BLEBridge));
+                Root("CrashReport", typeof(CrashReport));
+                Root("EventSystem", typeof(EventSystem));
+                GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck), typeof(IntroUI), typeof(AnnounceDialog));
+                GameObject window = Child(canvas, "LoginWindow", typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
+                window.SetActive(false);
+                Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
+                BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
+                check.loginWindow = window;
+                check.loginWindowCg = window.GetComponent<CanvasGroup>();
+            });
+            // 1: the home ("Index")
+            Player.RegisterScene(1, "Index", () =>
+            {
+                Root("EventSystem", typeof(EventSystem));
+                GameObject index = Root("IndexCanvas", typeof(RectTransform), typeof(Canvas), typeof(IndexPageCtrl), typeof(RecordRetransmissionMan));
+                // the device page clones its device-type item, which is a button
+                GameObject device = Child(index, "deviceUI", typeof(DeviceUICtrl));
+                device.GetComponent<DeviceUICtrl>().DeviceTypeItem = Child(device, "DeviceTypeItem", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Device.DeviceTypeItem)).GetComponent<Device.DeviceTypeItem>();
+                device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                Root("Player", typeof(PlayerControl));
+            });
+            // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
+            Player.RegisterScene(2, "RidingScene", () =>
+            {
+                Root("EventSystem", typeof(EventSystem));
+                Root("BikeManager", typeof(BikeManager));
+                Root("RouteNet", typeof(RouteNet), typeof(CatmullRomSpline));
+                Root("Cameras", typeof(CameraGroupInit), typeof(CameraSwitch));
+                Root("LandMaster", typeof(LandMaster));
+                Root("LightSwitch", typeof(LightSwitch));
+            });
+            // 3: SceneADM.SceneExitGame, shown on leaving an online ride; the code shows nothing that lives there
+            Player.RegisterScene(3, "ExitGame", () => { });
+            // 4-8: the old version's map scenes (Util.DEFAULTMAP_IDX ... JIANDE_IDX); Shanghai has its decal switch
+            string[] maps = { "Greenway", "GreenwayLow", "QCTL", "SHRQS", "Jiande" };
+            for (int i = 0; i < maps.Length; i++)
+            {
+                int index = 4 + i;
+                Player.RegisterScene(index, maps[i], () =>
+                {
+                    Root("EventSystem", typeof(EventSystem));
+                    if (index == Utils.Util.SHANGHAI_IDX) Root("SceneUtil_SH", typeof(SceneUtil_SH));
+                });
+            }
+        }
+
+        static GameObject Root(string name, params Type[] components) { return new GameObject(name, components); }
+
+        static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the game's server (plain): `GameServer [PORT] [DATA_DIR]` answers on 127.0.0.1:PORT (8080 unless
+// given) from DATA_DIR (the data/ folder beside the program unless given) until it is stopped.
+using System;
+using System.IO;
+using System.Threading;
+
+namespace GameServer
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
+            string data = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
+            using (Server server = new Server(data, port, Console.Out))
+            {
+                server.Start();
+                Console.WriteLine("game server stand-in on 127.0.0.1:" + server.Port + " answering from " + data);
+                new ManualResetEvent(false).WaitOne();
+            }
+            return 0;
+        }
+    }
+}

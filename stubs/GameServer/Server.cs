@@ -1,0 +1,188 @@
+// Stand-in for the game's server (plain): an HTTP proxy endpoint on 127.0.0.1. The game keeps its own hosts
+// and reaches this through HTTP_PROXY, so requests arrive with absolute URIs ("GET http://dev-a.example/api/v1/endpoints
+// HTTP/1.1"). Each is answered by its path alone from the files under data/:
+//   data/<path>.json   a JSON reply, served as it is (the {"code":200,"data":...} envelope the client reads)
+//   data/<path>        any other file (the asset bundles), served as bytes
+//   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
+// Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace GameServer
+{
+    public sealed class Server : IDisposable
+    {
+        private readonly string m_DataDir;
+        private readonly TextWriter m_Log;
+        private readonly TcpListener m_Listener;
+        private readonly List<string> m_Requests = new List<string>();
+
+        public Server(string dataDir, int port, TextWriter log)
+        {
+            m_DataDir = Path.GetFullPath(dataDir);
+            m_Log = log ?? TextWriter.Null;
+            m_Listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
+
+        /// <summary>The request lines answered so far ("GET /api/v1/endpoints 200").</summary>
+        public string[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
+
+        public void Start()
+        {
+            m_Listener.Start();
+            Task.Run(AcceptLoop);
+        }
+
+        public void Dispose() { m_Listener.Stop(); }
+
+        private async Task AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await m_Listener.AcceptTcpClientAsync(); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            using (NetworkStream stream = client.GetStream())
+            {
+                try
+                {
+                    while (ServeOne(stream)) { }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+            }
+        }
+
+        // One request on a kept-alive connection; false when the connection ends.
+        private bool ServeOne(Stream stream)
+        {
+            string requestLine = ReadLine(stream);
+            if (string.IsNullOrEmpty(requestLine)) return false;
+            Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string line;
+            while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+            {
+                int colon = line.IndexOf(':');
+                if (colon > 0) headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+            }
+            string[] parts = requestLine.Split(' ');
+            string method = parts[0];
+            string target = parts.Length > 1 ? parts[1] : "/";
+            ReadBody(stream, headers);
+
+            string path = target;
+            Uri uri;
+            if (Uri.TryCreate(target, UriKind.Absolute, out uri)) path = uri.AbsolutePath;
+            int q = path.IndexOf('?');
+            if (q >= 0) path = path.Substring(0, q);
+            path = Uri.UnescapeDataString(path);
+
+            int status;
+            byte[] body;
+            string type;
+            if (method == "CONNECT")
+            {
+                status = 405;
+                body = Encoding.UTF8.GetBytes("{\"code\":405,\"msg\":\"no https here\"}");
+                type = "application/json";
+            }
+            else Answer(path, out status, out body, out type);
+
+            string logLine = method + " " + target + " " + status;
+            lock (m_Requests) m_Requests.Add(method + " " + path + " " + status);
+            m_Log.WriteLine(logLine);
+            m_Log.Flush();
+
+            StringBuilder head = new StringBuilder();
+            head.Append("HTTP/1.1 ").Append(status).Append(status == 200 ? " OK" : status == 404 ? " Not Found" : " Error").Append("\r\n");
+            head.Append("Content-Type: ").Append(type).Append("\r\n");
+            head.Append("Content-Length: ").Append(body.Length).Append("\r\n");
+            head.Append("Connection: keep-alive\r\n\r\n");
+            byte[] h = Encoding.ASCII.GetBytes(head.ToString());
+            stream.Write(h, 0, h.Length);
+            if (method != "HEAD") stream.Write(body, 0, body.Length);
+            stream.Flush();
+            return method != "CONNECT";
+        }
+
+        private void Answer(string path, out int status, out byte[] body, out string type)
+        {
+            string rel = path.Trim('/');
+            string file = rel.Length == 0 || rel.Contains("..") ? null : Path.Combine(m_DataDir, rel.Replace('/', Path.DirectorySeparatorChar));
+            if (file != null)
+            {
+                string dir = Path.GetDirectoryName(file);
+                foreach (string candidate in new[] { file + ".json", file, Path.Combine(dir, "_.json") })
+                {
+                    if (!File.Exists(candidate)) continue;
+                    status = 200;
+                    body = File.ReadAllBytes(candidate);
+                    type = candidate.EndsWith(".json") ? "application/json" : "application/octet-stream";
+                    return;
+                }
+            }
+            status = 404;
+            body = Encoding.UTF8.GetBytes("{\"code\":404,\"msg\":\"the server stand-in has no data for " + path.Replace("\"", "") + "\"}");
+            type = "application/json";
+        }
+
+        private static void ReadBody(Stream stream, Dictionary<string, string> headers)
+        {
+            string v;
+            if (headers.TryGetValue("Content-Length", out v))
+            {
+                long left = long.Parse(v);
+                byte[] buf = new byte[8192];
+                while (left > 0)
+                {
+                    int n = stream.Read(buf, 0, (int)Math.Min(buf.Length, left));
+                    if (n <= 0) throw new IOException("body cut short");
+                    left -= n;
+                }
+            }
+            else if (headers.TryGetValue("Transfer-Encoding", out v) && v.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                while (true)
+                {
+                    string size = ReadLine(stream);
+                    int semi = size.IndexOf(';');
+                    int n = Convert.ToInt32(semi >= 0 ? size.Substring(0, semi) : size, 16);
+                    if (n == 0)
+                    {
+                        while (!string.IsNullOrEmpty(ReadLine(stream))) { }
+                        return;
+                    }
+                    for (int i = 0; i < n; i++) if (stream.ReadByte() < 0) throw new IOException("body cut short");
+                    ReadLine(stream);
+                }
+            }
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            StringBuilder sb = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
+            {
+                if (b == '\n') return sb.ToString().TrimEnd('\r');
+                sb.Append((char)b);
+            }
+            return sb.Length > 0 ? sb.ToString() : null;
+        }
+    }
+}
