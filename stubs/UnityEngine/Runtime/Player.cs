@@ -1063,6 +1063,9 @@ namespace UnityStandIn
         /// (UNITY_PLAYER_DIR, UNITY_RESOURCES_DIR) again; the scene and prefab tables stay unless clearScenes.</summary>
         public static void Reset(bool clearScenes = false)
         {
+            // what is still alive is torn down first (OnDisable, OnDestroy), as when the player stops
+            foreach (GameObject go in s_Objects.ToArray())
+                if (!go.m_Destroyed && (object)go.m_Transform.m_Parent == null) DestroyNow(go);
             foreach (GameObject go in s_Objects.ToArray()) { go.m_Destroyed = true; foreach (Component c in go.m_Components) c.m_Destroyed = true; }
             foreach (ScriptableObject so in s_ScriptableObjects) so.m_Destroyed = true;
             s_Objects.Clear();
