@@ -1,5 +1,5 @@
 // Stand-in for DOTween (namespace DG.Tweening, with the DG.Tweening.Core and DG.Tweening.Plugins.Options
-// namespaces the game imports): DOTween.To (float, int, Vector2, Vector3, Color), DOTween.Sequence, Tween/Tweener/Sequence and the chained
+// namespaces the game imports): DOTween.To (float, Vector2, Vector3, Color), DOTween.Sequence, Tween/Tweener/Sequence and the chained
 // settings and controls the game calls, the Ease enum, TweenCallback, and RawImage.DOColor.
 // Plain stand-in: nothing is interpolated. A playing tween applies its end value on the next frame and
 // then runs its callbacks (a sequence does so for its parts in time order, then its own OnComplete);
@@ -205,11 +205,6 @@ namespace DG.Tweening
             return Make(getter, setter, endValue, duration);
         }
 
-        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-        {
-            return Make(getter, setter, endValue, duration);
-        }
-
         public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
         {
             return Make(getter, setter, endValue, duration);
@@ -276,12 +271,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Play<T>(this T t) where T : Tween
-        {
-            if (!t.killed) t.playing = true;
-            return t;
-        }
-
         public static void PlayForward(this Tween t)
         {
             if (t.killed) return;
@@ -304,18 +293,6 @@ namespace DG.Tweening
             t.atEnd = false;
             t.forward = true;
             t.playing = true;
-        }
-
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (t.killed) return;
-            if (complete && !t.atEnd)
-            {
-                t.GoToEnd();
-                t.atEnd = true;
-                if (t.onComplete != null) t.onComplete();
-            }
-            t.killed = true;
         }
     }
 

@@ -4,7 +4,7 @@
 // structs, as the callers use them (default(Host), then Initialize on the field).
 // Wire mapping: Connect's data travels as the LiteNetLib connection data (one uint); a LiteNetLib server
 // accepts it with request.Accept(). PacketFlags.Reliable -> ReliableOrdered, Unsequenced -> Unreliable,
-// None -> Sequenced. The channel id is the LiteNetLib channel number.
+// neither -> Sequenced. The channel id is the LiteNetLib channel number.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -40,7 +40,6 @@ namespace ENet
 
     public enum EventType
     {
-        None = 0,
         Connect = 1,
         Disconnect = 2,
         Receive = 3
@@ -49,7 +48,6 @@ namespace ENet
     [Flags]
     public enum PacketFlags
     {
-        None = 0,
         Reliable = 1,
         Unsequenced = 2
     }

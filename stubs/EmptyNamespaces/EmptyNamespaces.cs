@@ -3,6 +3,7 @@
 // the Karting microgame, PDF Renderer, GPM's JSON lib, ROSBridgeLib, Google.ProtocolBuffers, Decal,
 // Nostalgia, WordMountainGames, SharpZipLib and Unity's AOT attributes. A namespace of another assembly
 // exists for the compiler only through a type in it, so each holds one internal placeholder class.
+// Plain stand-in: nothing to run.
 namespace I2.Loc { internal static class NamespacePlaceholder { } }
 namespace DarkTonic.MasterAudio { internal static class NamespacePlaceholder { } }
 namespace Michsky.UI.ModernUIPack { internal static class NamespacePlaceholder { } }

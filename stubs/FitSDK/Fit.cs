@@ -55,11 +55,6 @@ namespace Dynastream.Fit
         {
             return timeStamp;
         }
-
-        public override string ToString()
-        {
-            return fitEpoch.AddSeconds(timeStamp).ToString("u", CultureInfo.InvariantCulture);
-        }
     }
 
     public class Mesg

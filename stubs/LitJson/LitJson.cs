@@ -2,7 +2,8 @@
 // JsonWriter, JsonType). Why: the game casts JsonData numbers with (float) and (double) whether
 // the JSON held 75 or 0.85, which that build allowed; the NuGet LitJson has no float conversion
 // and no cross-kind numeric conversions, and a conversion operator cannot be added from outside.
-// Written from the game's callers; parsing, writing and typed mapping are handed on to Newtonsoft.Json.
+// Working replacement, written from the game's callers; parsing, writing and typed mapping are handed on
+// to Newtonsoft.Json.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,20 +28,18 @@ namespace LitJson
         Dictionary<string, JsonData> fields;   // Object
         List<string> order;                    // Object keys in insertion order
 
-        public JsonData() { }
-        public JsonData(bool value) { type = JsonType.Boolean; flag = value; }
-        public JsonData(int value) { type = JsonType.Int; num = value; }
-        public JsonData(long value) { type = JsonType.Long; num = value; }
-        public JsonData(double value) { type = JsonType.Double; dbl = value; }
-        public JsonData(string value) { type = JsonType.String; str = value; }
+        JsonData() { }
+        JsonData(bool value) { type = JsonType.Boolean; flag = value; }
+        JsonData(int value) { type = JsonType.Int; num = value; }
+        JsonData(long value) { type = JsonType.Long; num = value; }
+        JsonData(double value) { type = JsonType.Double; dbl = value; }
+        JsonData(string value) { type = JsonType.String; str = value; }
 
         public bool IsObject { get { return type == JsonType.Object; } }
-        public bool IsArray { get { return type == JsonType.Array; } }
         public bool IsString { get { return type == JsonType.String; } }
         public bool IsInt { get { return type == JsonType.Int; } }
         public bool IsLong { get { return type == JsonType.Long; } }
         public bool IsDouble { get { return type == JsonType.Double; } }
-        public bool IsBoolean { get { return type == JsonType.Boolean; } }
         bool IsNumber { get { return type == JsonType.Int || type == JsonType.Long || type == JsonType.Double; } }
 
         public JsonType GetJsonType() { return type; }
@@ -111,33 +110,10 @@ namespace LitJson
             get { BecomeObject(); return order.ToArray(); }
         }
 
-        public bool ContainsKey(string key)
-        {
-            BecomeObject();
-            return fields.ContainsKey(key);
-        }
-
-        public int Add(object value)
-        {
-            BecomeArray();
-            items.Add(Wrap(value));
-            return items.Count - 1;
-        }
-
-        public void Clear()
+        void IDictionary.Clear()
         {
             if (type == JsonType.Array) items.Clear();
             else if (type == JsonType.Object) { fields.Clear(); order.Clear(); }
-        }
-
-        public bool Remove(object keyOrItem)
-        {
-            if (type == JsonType.Array) return items.Remove(Wrap(keyOrItem));
-            BecomeObject();
-            string key = (string)keyOrItem;
-            if (!fields.Remove(key)) return false;
-            order.Remove(key);
-            return true;
         }
 
         static JsonData Wrap(object value)
@@ -153,11 +129,6 @@ namespace LitJson
         }
 
         // ---- conversions ----
-        public static implicit operator JsonData(bool data) { return new JsonData(data); }
-        public static implicit operator JsonData(int data) { return new JsonData(data); }
-        public static implicit operator JsonData(long data) { return new JsonData(data); }
-        public static implicit operator JsonData(double data) { return new JsonData(data); }
-        public static implicit operator JsonData(string data) { return new JsonData(data); }
 
         static JsonData Number(JsonData data, string target)
         {
@@ -351,7 +322,11 @@ namespace LitJson
             if (fields.ContainsKey(k)) throw new ArgumentException("An item with the same key has already been added: " + k);
             this[k] = Wrap(value);
         }
-        void IDictionary.Remove(object key) { Remove(key); }
+        void IDictionary.Remove(object key)
+        {
+            BecomeObject();
+            if (fields.Remove((string)key)) order.Remove((string)key);
+        }
         bool IDictionary.IsFixedSize { get { return false; } }
         bool IDictionary.IsReadOnly { get { return false; } }
         bool ICollection.IsSynchronized { get { return false; } }
@@ -417,10 +392,8 @@ namespace LitJson
         public void Write(bool value) { w.WriteValue(value); w.Flush(); }
         public void Write(int value) { w.WriteValue(value); w.Flush(); }
         public void Write(long value) { w.WriteValue(value); w.Flush(); }
-        public void Write(ulong value) { w.WriteValue(value); w.Flush(); }
         public void Write(double value) { w.WriteValue(value); w.Flush(); }
         public void Write(float value) { w.WriteValue(value); w.Flush(); }
-        public void Write(decimal value) { w.WriteValue(value); w.Flush(); }
         public void Write(string value) { w.WriteValue(value); w.Flush(); }
     }
 }

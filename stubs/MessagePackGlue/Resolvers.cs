@@ -1,4 +1,4 @@
-// Glue for the MessagePack 1.7.3.4 package: the two resolvers the game registers in
+// Glue for the MessagePack 1.7.3.4 package (working replacement): the two resolvers the game registers in
 // GameController.Awake that the package itself lacks. UnityResolver (the Unity add-on of MessagePack)
 // serializes the Unity values the game's [MessagePackObject] types hold (RouteData: Vector3, Vector3[])
 // as the Unity add-on does, a Vector3 as an array of three floats [x, y, z]. GeneratedResolver (made by

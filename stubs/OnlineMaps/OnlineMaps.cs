@@ -8,9 +8,9 @@ using UnityEngine;
 
 public class OnlineMapsDrawingLine
 {
-    public IEnumerable points;
-    public Color color;
-    public float width;
+    private readonly IEnumerable points;
+    private readonly Color color;
+    private readonly float width;
 
     public OnlineMapsDrawingLine(IEnumerable points, Color color, float width)
     {

@@ -12,18 +12,9 @@ using UnityEngine;
 
 namespace UniRx
 {
-    [Serializable]
-    public struct Unit : IEquatable<Unit>
+    // What WhenAll emits: a value that carries nothing.
+    public struct Unit
     {
-        public static Unit Default { get { return default(Unit); } }
-
-        public bool Equals(Unit other) { return true; }
-
-        public override bool Equals(object obj) { return obj is Unit; }
-
-        public override int GetHashCode() { return 0; }
-
-        public override string ToString() { return "()"; }
     }
 
     // The main-thread side: work posted from any thread, timers and AddTo watches, run each frame.
@@ -186,7 +177,7 @@ namespace UniRx
             {
                 if (sources == null || sources.Length == 0)
                 {
-                    observer.OnNext(Unit.Default);
+                    observer.OnNext(default(Unit));
                     observer.OnCompleted();
                     return new Subscription(null);
                 }
@@ -202,7 +193,7 @@ namespace UniRx
                         {
                             if (Interlocked.Decrement(ref remaining) == 0 && Volatile.Read(ref failed) == 0)
                             {
-                                observer.OnNext(Unit.Default);
+                                observer.OnNext(default(Unit));
                                 observer.OnCompleted();
                             }
                         })));

@@ -3,8 +3,7 @@
 // is in UnityThreadHelper.cs.
 // Working replacement. A Dispatch made on the main thread (UnityStandIn.Player.IsMainThread) runs at
 // once, so Wait() there never deadlocks; one made on another thread is queued and runs on the main
-// thread at the start of the next frame (the player's FrameStarting hook calls ProcessTasks), or
-// whenever the main thread calls Dispatcher.ProcessTasks() itself.
+// thread at the start of the next frame (the player's FrameStarting hook calls ProcessTasks).
 // Aborting a thread cannot kill it on .NET: it sets ShouldStop and interrupts any sleep or wait.
 using System;
 using System.Collections.Concurrent;
@@ -23,7 +22,7 @@ namespace UnityThreading
             this.action = action;
         }
 
-        protected Task()
+        internal Task()
         {
         }
 
@@ -46,7 +45,7 @@ namespace UnityThreading
             }
         }
 
-        protected virtual void Execute()
+        internal virtual void Execute()
         {
             action();
         }
@@ -74,7 +73,7 @@ namespace UnityThreading
             this.func = func;
         }
 
-        protected override void Execute()
+        internal override void Execute()
         {
             result = func();
         }
@@ -135,7 +134,7 @@ namespace UnityThreading
         }
 
         // Runs every queued task on the calling thread (the main thread).
-        public void ProcessTasks()
+        private void ProcessTasks()
         {
             Task task;
             while (queue.TryDequeue(out task))
@@ -154,7 +153,7 @@ namespace UnityThreading
         private volatile bool shouldStop;
         private int started;
 
-        protected ThreadBase()
+        internal ThreadBase()
         {
             thread = new Thread(Body);
             thread.IsBackground = true;
@@ -222,7 +221,7 @@ namespace UnityThreading
             }
         }
 
-        protected abstract void Do();
+        internal abstract void Do();
     }
 
     public sealed class ActionThread : ThreadBase
@@ -235,7 +234,7 @@ namespace UnityThreading
             if (autoStartThread) Start();
         }
 
-        protected override void Do()
+        internal override void Do()
         {
             action(this);
         }

@@ -2,6 +2,7 @@
 // bridge (001) calls it: while started, each simulated peripheral of the device file (see StandInDevices.cs)
 // advertises every 500 ms, a connectable advertisement (flags, service UUIDs) followed by a scan response
 // (manufacturer data, service data).
+// Plain stand-in: a simulation driven by the BLE_STANDIN_DEVICES file (see StandInDevices.cs).
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -2,6 +2,7 @@
 // (GATT services and characteristics), as the BLE bridge (001) calls them: a simulated peripheral of the device file
 // (see StandInDevices.cs) connects when its GATT services are asked for; a characteristic notifies its payloads once
 // notifications are on; a write to a characteristic is printed.
+// Plain stand-in: a simulation driven by the BLE_STANDIN_DEVICES file (see StandInDevices.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 // Stands in for Windows.Storage.Streams.IBuffer, Windows.Security.Cryptography.CryptographicBuffer.CopyToByteArray and
 // System.Runtime.InteropServices.WindowsRuntime's byte[].AsBuffer(), as the BLE bridge (001) calls them.
+// Plain stand-in, part of the simulated adapter: a buffer is a copy of its bytes.
 using System;
 using Windows.Storage.Streams;
 

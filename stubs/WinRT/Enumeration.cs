@@ -1,5 +1,6 @@
 // Stands in for Windows.Devices.Enumeration (DeviceInformation, DeviceWatcher), as the BLE bridge (001) calls it:
 // a started watcher adds each simulated peripheral of the device file (see StandInDevices.cs) once.
+// Plain stand-in: a simulation driven by the BLE_STANDIN_DEVICES file (see StandInDevices.cs).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

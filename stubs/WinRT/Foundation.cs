@@ -1,5 +1,6 @@
 // Stands in for Windows.Foundation (IAsyncOperation, its completed handler and status, TypedEventHandler) and for
 // System.WindowsRuntimeSystemExtensions (await on an IAsyncOperation), as the BLE bridge (001) calls them.
+// Plain stand-in, part of the simulated adapter: an operation runs its work on the thread pool.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

@@ -1,5 +1,6 @@
 // Stands in for Windows.Devices.Radios (Radio, RadioKind, RadioState), as the BLE bridge (001) calls it:
 // the stand-in adapter has one Bluetooth radio, and it is on.
+// Plain stand-in, part of the simulated adapter (see StandInDevices.cs).
 using System.Collections.Generic;
 using Windows.Foundation;
 

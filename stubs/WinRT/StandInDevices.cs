@@ -10,6 +10,7 @@
 //                       "characteristics": [ { "uuid": "2a37", "notify": [ "0048", "0050" ] } ] } ] } ]
 // Once notifications are on, a characteristic notifies its "notify" hex payloads in turn, one every 300 ms, round
 // again while connected. A write to any characteristic is printed.
+// Plain stand-in: a simulation for the Windows Bluetooth LE stand-in, no radio is used.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Glue for the ZXing.Net 0.16.11 package: the Unity build of ZXing has a non-generic BarcodeWriter whose
+// Glue for the ZXing.Net 0.16.11 package (working replacement): the Unity build of ZXing has a non-generic BarcodeWriter whose
 // Write(string) returns Color32[] pixels for Texture2D.SetPixels32; the net10 package lacks it. This one
 // hands the encoding on to the package's BarcodeWriter<T> and renders the bit matrix to Color32 pixels,
 // black for a set module and white otherwise, bottom row first as Unity textures are laid out.

@@ -28,44 +28,21 @@ namespace UnityEngine.EventSystems
     {
         private readonly EventSystem m_EventSystem;
 
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        internal BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int pointerId { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool dragging { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
     }
 
     public struct RaycastResult
     {
-        public GameObject gameObject;
-        public float distance;
-        public int index;
-        public Vector2 screenPosition;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -95,10 +72,10 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
 
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, null); }
+        internal void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, null); }
 
         // Tells the old selection it is deselected and the new one it is selected, as Unity does.
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             if (m_Selected == selected) return;
             GameObject old = m_Selected;

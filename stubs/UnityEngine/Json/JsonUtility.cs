@@ -58,24 +58,15 @@ namespace UnityEngine
             FloatParseHandling = FloatParseHandling.Double
         };
 
-        private static readonly JsonSerializerSettings s_Pretty = new JsonSerializerSettings
-        {
-            ContractResolver = s_Settings.ContractResolver,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-            Formatting = Formatting.Indented
-        };
-
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? s_Pretty : s_Settings);
+            return JsonConvert.SerializeObject(obj, s_Settings);
         }
 
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
 
-        public static object FromJson(string json, Type type)
+        internal static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             return JsonConvert.DeserializeObject(json, type, s_Settings);

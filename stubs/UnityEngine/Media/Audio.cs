@@ -5,13 +5,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+    public enum AudioType { MPEG = 13, OGGVORBIS = 14 }
 
     public sealed class AudioClip : Object
     {
         internal AudioClip() { }
 
-        public float length { get; internal set; }
+        internal float length { get; set; }
         public int frequency { get; internal set; } = 44100;
     }
 
@@ -25,7 +25,7 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
+        internal bool loop { get; set; }
 
         public bool isPlaying
         {
@@ -70,15 +70,7 @@ namespace UnityEngine
             m_PausedAt = Time.realtimeSinceStartup;
         }
 
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_Paused = false;
-            m_StartedAt += Time.realtimeSinceStartup - m_PausedAt;
-        }
-
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 }
 
@@ -89,7 +81,5 @@ namespace UnityEngine.Audio
         private readonly Dictionary<string, float> m_Params = new Dictionary<string, float>();
 
         public bool SetFloat(string name, float value) { m_Params[name] = value; return true; }
-
-        public bool GetFloat(string name, out float value) { return m_Params.TryGetValue(name, out value); }
     }
 }

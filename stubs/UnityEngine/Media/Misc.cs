@@ -14,7 +14,6 @@ namespace UnityEngine
             return System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path) } : null;
         }
 
-        public Object LoadAsset(string name) { return null; }
         public T LoadAsset<T>(string name) where T : Object { return null; }
     }
 
@@ -30,7 +29,6 @@ namespace UnityEngine
 
         public Ping(string address)
         {
-            this.ip = address;
             Task.Run(() =>
             {
                 try
@@ -46,17 +44,14 @@ namespace UnityEngine
             });
         }
 
-        public string ip { get; private set; }
         public bool isDone { get { return m_Done; } }
         public int time { get { return m_Time; } }
     }
 
-    public class AndroidJavaObject : System.IDisposable
+    public class AndroidJavaObject
     {
         public AndroidJavaObject(string className, params object[] args) { }
 
         public void Call(string methodName, params object[] args) { }
-
-        public void Dispose() { }
     }
 }

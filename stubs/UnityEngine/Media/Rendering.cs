@@ -6,10 +6,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
+    public enum RenderingPath { UsePlayerSettings = -1, Forward = 1, DeferredShading = 3 }
 
     [Flags]
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+    public enum DepthTextureMode { None = 0, Depth = 1 }
 
     public class Camera : Behaviour
     {
@@ -17,7 +17,7 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; }
+        internal bool orthographic { get; set; }
         [Obsolete("Property hdr has been deprecated. Use allowHDR instead.")]
         public bool hdr { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
@@ -69,8 +69,6 @@ namespace UnityEngine
         private Material m_Material;
         private bool m_Instanced;
 
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; m_Instanced = false; } }
 
         // As in Unity, reading material gives this renderer its own copy of the shared material.
@@ -90,7 +88,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Color color { get; set; } = Color.white;
-        public Sprite sprite { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -123,7 +120,7 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
+        internal static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Material : Object
@@ -142,18 +139,16 @@ namespace UnityEngine
             if (source != null) { shader = source.shader; name = source.name; }
         }
 
-        public Shader shader { get; set; }
-
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        internal Shader shader { get; set; }
 
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         public void SetFloat(string name, float value) { m_Values[name] = value; }
         public float GetFloat(string name) { object v; return m_Values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
         public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
+        internal Color GetColor(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
         public void SetTexture(string name, Texture value) { m_Values[name] = value; }
-        public Texture GetTexture(string name) { object v; return m_Values.TryGetValue(name, out v) ? v as Texture : null; }
+        internal Texture GetTexture(string name) { object v; return m_Values.TryGetValue(name, out v) ? v as Texture : null; }
         public void SetTextureOffset(string name, Vector2 value) { m_Values[name + "_ST_Offset"] = value; }
         public void SetVector(string name, Vector4 value) { m_Values[name] = value; }
         public Vector4 GetVector(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Vector4 ? (Vector4)v : new Vector4(0f, 0f, 0f, 0f); }
@@ -226,7 +221,6 @@ namespace UnityEngine
 
         public static int GetQualityLevel() { return s_Level; }
         public static void SetQualityLevel(int index) { s_Level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
     }
 
     public struct LayerMask

@@ -8,11 +8,11 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureWrapMode { Clamp = 1 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
     public class Texture : Object
     {
@@ -36,7 +36,7 @@ namespace UnityEngine
             Resize(width, height);
         }
 
-        public TextureFormat format { get; private set; }
+        internal TextureFormat format { get; private set; }
 
         public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D.width is read-only"); } }
         public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D.height is read-only"); } }
@@ -54,13 +54,6 @@ namespace UnityEngine
             m_Pixels[y * m_Width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, m_Width - 1);
-            y = Mathf.Clamp(y, 0, m_Height - 1);
-            return m_Pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : (Color)m_Pixels[y * m_Width + x];
-        }
-
         public void SetPixels32(Color32[] colors)
         {
             if (colors == null || colors.Length != m_Pixels.Length)
@@ -68,10 +61,7 @@ namespace UnityEngine
             Array.Copy(colors, m_Pixels, colors.Length);
         }
 
-        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         // Sizes from the image header; the pixel data is not decoded.
         public bool LoadImage(byte[] data)

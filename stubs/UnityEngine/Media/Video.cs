@@ -9,7 +9,7 @@ namespace UnityEngine.Video
     {
         internal VideoClip() { }
 
-        public double length { get; internal set; }
+        internal double length { get; set; }
     }
 
     public sealed class VideoPlayer : Behaviour

@@ -5,7 +5,6 @@
 // bundle ones keep the bytes and give a plain object (nothing is decoded).
 using System;
 using System.IO;
-using System.Text;
 using UnityEngine;
 
 namespace UnityEngine.Networking
@@ -14,17 +13,10 @@ namespace UnityEngine.Networking
     {
         private volatile bool m_IsDone;
 
-        public bool isDone { get { return m_IsDone; } }
+        internal bool isDone { get { return m_IsDone; } }
         public byte[] data { get { return GetData(); } }
-        public string text { get { return GetText(); } }
 
         protected virtual byte[] GetData() { return null; }
-
-        protected virtual string GetText()
-        {
-            byte[] bytes = GetData();
-            return bytes != null ? Encoding.UTF8.GetString(bytes) : "";
-        }
 
         protected virtual bool ReceiveData(byte[] data, int dataLength) { return true; }
         protected virtual void ReceiveContentLength(int contentLength) { }
@@ -71,8 +63,6 @@ namespace UnityEngine.Networking
 
         public DownloadHandlerFile(string path) { m_Path = path; }
 
-        public bool removeFileOnAbort { get; set; }
-
         protected override bool ReceiveData(byte[] data, int dataLength)
         {
             if (m_Disposed) return false;
@@ -91,7 +81,6 @@ namespace UnityEngine.Networking
         internal override void OnAbort()
         {
             Close();
-            if (removeFileOnAbort && File.Exists(m_Path)) File.Delete(m_Path);
         }
 
         public override void Dispose() { m_Disposed = true; Close(); }
@@ -117,12 +106,12 @@ namespace UnityEngine.Networking
         private readonly string m_Url;
         private AudioClip m_Clip;
 
-        public DownloadHandlerAudioClip(string url, AudioType audioType) { m_Url = url; }
+        internal DownloadHandlerAudioClip(string url, AudioType audioType) { m_Url = url; }
 
         public bool compressed { get; set; }
         public bool streamAudio { get; set; }
 
-        public AudioClip audioClip
+        internal AudioClip audioClip
         {
             get
             {
@@ -147,10 +136,9 @@ namespace UnityEngine.Networking
         private readonly string m_Url;
         private AssetBundle m_Bundle;
 
-        public DownloadHandlerAssetBundle(string url, uint crc) { m_Url = url; }
-        public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { m_Url = url; }
+        internal DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { m_Url = url; }
 
-        public AssetBundle assetBundle
+        internal AssetBundle assetBundle
         {
             get
             {

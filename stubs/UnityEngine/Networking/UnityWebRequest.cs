@@ -17,15 +17,12 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
+        internal const string kHttpVerbGET = "GET";
+        internal const string kHttpVerbHEAD = "HEAD";
 
         // The proxy is asked for each request, so HTTP_PROXY, or HttpClient.DefaultProxy set later (tests), is followed.
         private sealed class DefaultProxyNow : System.Net.IWebProxy
@@ -51,13 +48,9 @@ namespace UnityEngine.Networking
         private long m_DownloadedBytes;
         private long m_ContentLength = -1;
 
-        public UnityWebRequest() { method = kHttpVerbGET; }
-
-        public UnityWebRequest(string url) : this() { this.url = url; }
-
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
+        internal UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url;
             this.method = method;
@@ -129,7 +122,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its field values cannot be altered");
-            m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            m_Operation = new UnityWebRequestAsyncOperation();
             m_Cancel = new CancellationTokenSource();
             if (timeout > 0) m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             UnityWebRequestAsyncOperation op = m_Operation;

@@ -1,11 +1,10 @@
 // Stand-in for Unity's old UnityEngine.WWW download class: working, a GET through UnityWebRequest
 // (so HttpClient); a coroutine yields on it until it is done.
-using System;
 using UnityEngine.Networking;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private readonly UnityWebRequest m_Request;
 
@@ -17,23 +16,15 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !m_Request.isDone; } }
 
-        public bool isDone { get { return m_Request.isDone; } }
-
-        public string url { get { return m_Request.url; } }
-
         public string error { get { return m_Request.error; } }
 
         public byte[] bytes { get { return m_Request.isDone ? m_Request.downloadHandler.data : new byte[0]; } }
-
-        public string text { get { return m_Request.isDone ? m_Request.downloadHandler.text : ""; } }
 
         public void LoadImageIntoTexture(Texture2D texture)
         {
             if (!m_Request.isDone) return;
             texture.LoadImage(bytes);
         }
-
-        public void Dispose() { m_Request.Dispose(); }
 
         public static string EscapeURL(string s) { return s == null ? null : System.Net.WebUtility.UrlEncode(s); }
     }

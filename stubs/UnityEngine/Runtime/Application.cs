@@ -59,7 +59,7 @@ namespace UnityEngine
         public static string streamingAssetsPath { get { return Folder("PlayerData", "Data", "StreamingAssets"); } }
         public static string persistentDataPath { get { return Folder("PlayerData", "Persistent"); } }
 
-        public static string version { get; internal set; } = "1.0";
+        public static string version { get; } = "1.0";
 
         public static NetworkReachability internetReachability
         {

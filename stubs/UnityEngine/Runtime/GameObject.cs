@@ -12,7 +12,6 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal int m_Scene;
-        internal bool m_IsAsset;
         string m_Tag = "Untagged";
 
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
@@ -31,9 +30,8 @@ namespace UnityEngine
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
-        public Scene scene { get { return new Scene(m_Scene); } }
 
-        public string tag
+        internal string tag
         {
             get { return m_Tag; }
             set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
@@ -46,13 +44,9 @@ namespace UnityEngine
             get
             {
                 if (m_Destroyed) return false;
-                Transform t = m_Transform;
-                for (; ; t = t.m_Parent)
-                {
+                for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
                     if (!t.m_GameObject.m_ActiveSelf) return false;
-                    if ((object)t.m_Parent == null) break;
-                }
-                return !t.m_GameObject.m_IsAsset;
+                return true;
             }
         }
 
@@ -77,20 +71,20 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (Component c in m_Components)
                 if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
 
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             List<T> list = new List<T>();
             Collect(this, typeof(T), list);
             return list.ToArray();
         }
-        public Component[] GetComponents(Type type)
+        internal Component[] GetComponents(Type type)
         {
             List<Component> list = new List<Component>();
             Collect(this, type, list);
@@ -98,9 +92,8 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
+        internal T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        internal Component GetComponentInChildren(Type type, bool includeInactive)
         {
             List<Component> list = new List<Component>();
             CollectChildren(this, type, includeInactive, list, true);
@@ -114,18 +107,16 @@ namespace UnityEngine
             CollectChildren(this, typeof(T), includeInactive, list, false);
             return list.ToArray();
         }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        internal Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> list = new List<Component>();
             CollectChildren(this, type, includeInactive, list, false);
             return list.ToArray();
         }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-        public Component GetComponentInParent(Type type, bool includeInactive)
+        internal T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
+        internal Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
+        internal Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
             {
@@ -158,23 +149,6 @@ namespace UnityEngine
         }
 
         // ---- find ----
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            string path = name.TrimStart('/');
-            bool rooted = name.StartsWith("/");
-            int slash = path.IndexOf('/');
-            string first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (GameObject go in Player.AllGameObjects())
-            {
-                if (!go.activeInHierarchy || go.m_Name != first) continue;
-                if (rooted && (object)go.m_Transform.m_Parent != null) continue;
-                if (slash < 0) return go;
-                Transform t = go.m_Transform.Find(path.Substring(slash + 1));
-                if ((object)t != null && t.m_GameObject.activeInHierarchy) return t.m_GameObject;
-            }
-            return null;
-        }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)
         {

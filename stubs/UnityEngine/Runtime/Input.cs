@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input, KeyCode and Touch (Unity engine runtime): key, mouse and scroll state fed by
-// the host through UnityStandIn.Player (PressKey, HoldKey, ReleaseKey, SetMousePosition, Scroll).
+// Stand-in for UnityEngine.Input, KeyCode and Touch (Unity engine runtime): key state fed by the console's key
+// lines through UnityStandIn.Player.PressKey; the mouse never moves or scrolls.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,22 +33,17 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal const int Press = 0, Down = 1, Up = 2;
-
         static readonly object s_Lock = new object();
-        static readonly List<KeyValuePair<KeyCode, int>> s_Pending = new List<KeyValuePair<KeyCode, int>>();
+        static readonly List<KeyCode> s_Pending = new List<KeyCode>();
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_DownNow = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_UpNow = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_ReleaseNext = new HashSet<KeyCode>();
-        internal static Vector3? s_PendingMouse;
-        internal static Vector2 s_PendingScroll;
-        static Vector3 s_MousePosition, s_MouseDelta;
-        static Vector2 s_Scroll;
 
-        internal static void Queue(KeyCode key, int what)
+        // Pressed in the next frame, released in the one after.
+        internal static void Queue(KeyCode key)
         {
-            lock (s_Lock) s_Pending.Add(new KeyValuePair<KeyCode, int>(key, what));
+            lock (s_Lock) s_Pending.Add(key);
         }
 
         internal static void BeginFrame()
@@ -60,23 +55,12 @@ namespace UnityEngine
             s_ReleaseNext.Clear();
             lock (s_Lock)
             {
-                foreach (KeyValuePair<KeyCode, int> e in s_Pending)
+                foreach (KeyCode k in s_Pending)
                 {
-                    if (e.Value == Up)
-                    {
-                        if (s_Held.Remove(e.Key)) s_UpNow.Add(e.Key);
-                        continue;
-                    }
-                    if (s_Held.Add(e.Key)) s_DownNow.Add(e.Key);
-                    if (e.Value == Press) s_ReleaseNext.Add(e.Key);
+                    if (s_Held.Add(k)) s_DownNow.Add(k);
+                    s_ReleaseNext.Add(k);
                 }
                 s_Pending.Clear();
-                Vector3 old = s_MousePosition;
-                if (s_PendingMouse.HasValue) s_MousePosition = s_PendingMouse.Value;
-                s_PendingMouse = null;
-                s_MouseDelta = s_MousePosition - old;
-                s_Scroll = s_PendingScroll;
-                s_PendingScroll = Vector2.zero;
             }
         }
 
@@ -87,11 +71,6 @@ namespace UnityEngine
             s_DownNow.Clear();
             s_UpNow.Clear();
             s_ReleaseNext.Clear();
-            s_PendingMouse = null;
-            s_PendingScroll = Vector2.zero;
-            s_MousePosition = Vector3.zero;
-            s_MouseDelta = Vector3.zero;
-            s_Scroll = Vector2.zero;
         }
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
@@ -99,11 +78,10 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return s_UpNow.Contains(key); }
         public static bool GetKey(string name) { return GetKey(KeyByName(name)); }
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyByName(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(KeyByName(name)); }
 
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 
         public static int touchCount { get { return 0; } }
         public static Touch GetTouch(int index) { throw new System.ArgumentException("Index out of bounds."); }
@@ -114,9 +92,7 @@ namespace UnityEngine
             {
                 case "Horizontal": return Dir(KeyCode.RightArrow, KeyCode.D) - Dir(KeyCode.LeftArrow, KeyCode.A);
                 case "Vertical": return Dir(KeyCode.UpArrow, KeyCode.W) - Dir(KeyCode.DownArrow, KeyCode.S);
-                case "Mouse X": return s_MouseDelta.x * 0.1f;
-                case "Mouse Y": return s_MouseDelta.y * 0.1f;
-                case "Mouse ScrollWheel": return s_Scroll.y * 0.1f;
+                case "Mouse X": case "Mouse Y": case "Mouse ScrollWheel": return 0f;
                 default: throw new System.ArgumentException("Input Axis " + axisName + " is not setup.");
             }
         }

@@ -68,8 +68,7 @@ namespace UnityEngine
             if (!IsAlive(obj)) return;
             Player.QueueDestroy(obj, 0f);
         }
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (!IsAlive(obj)) return;
             Player.DestroyNow(obj);

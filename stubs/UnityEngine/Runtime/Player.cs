@@ -47,12 +47,8 @@ namespace UnityStandIn
         static int s_ActiveScene;
         internal const int DontDestroyScene = 1;
 
-        /// <summary>Called after a scene's build action (and before any Awake of its objects) with the new scene.</summary>
-        public static event Action<Scene> SceneBuilt;
         /// <summary>Called at the start of each frame, after time and input advanced, before scene loads and scripts.</summary>
         public static event Action FrameStarting;
-        /// <summary>Called at the end of each frame, after WaitForEndOfFrame coroutines, before the destroy queue.</summary>
-        public static event Action FrameEnded;
 
         /// <summary>The host's scene table: buildIndex and name as the code loads them; build creates the root objects.</summary>
         public static void RegisterScene(int buildIndex, string name, Action build)
@@ -89,7 +85,7 @@ namespace UnityStandIn
         }
 
         /// <summary>Queues a scene load by build index; it happens at the start of the next frame.</summary>
-        public static AsyncOperation LoadScene(int buildIndex, LoadSceneMode mode)
+        internal static AsyncOperation LoadScene(int buildIndex, LoadSceneMode mode)
         {
             SceneEntry e = FindEntry(buildIndex);
             if (e == null)
@@ -150,12 +146,6 @@ namespace UnityStandIn
                 try { p.Entry.Build(); }
                 catch (Exception ex) { Debug.LogException(ex); }
                 SceneWiring.Wire(info.Handle);
-                Action<Scene> built = SceneBuilt;
-                if (built != null)
-                {
-                    try { built(new Scene(info.Handle)); }
-                    catch (Exception ex) { Debug.LogException(ex); }
-                }
             }
             finally
             {
@@ -199,9 +189,6 @@ namespace UnityStandIn
             throw new ArgumentException("Invalid scene index " + index);
         }
 
-        /// <summary>The root objects of a loaded scene, in creation order.</summary>
-        public static GameObject[] SceneRoots(Scene scene) { return RootsOf(scene.handle).ToArray(); }
-
         internal static List<GameObject> RootsOf(int handle)
         {
             List<GameObject> list = new List<GameObject>();
@@ -229,10 +216,9 @@ namespace UnityStandIn
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static int s_NewObjectScene;
         static int s_DeferDepth;
-        static int s_AssetDepth;
 
         /// <summary>Every live GameObject of the loaded scenes (active or not), in creation order.</summary>
-        public static IEnumerable<GameObject> AllGameObjects()
+        internal static IEnumerable<GameObject> AllGameObjects()
         {
             foreach (GameObject go in s_Objects.ToArray())
                 if (!go.m_Destroyed) yield return go;
@@ -265,10 +251,9 @@ namespace UnityStandIn
             t.m_GameObject = go;
             go.m_Transform = t;
             go.m_Components.Add(t);
-            go.m_IsAsset = s_AssetDepth > 0;
             if (s_NewObjectScene == 0) s_NewObjectScene = s_ActiveScene = NewScene(-1, "Untitled").Handle;
             go.m_Scene = s_NewObjectScene;
-            if (!go.m_IsAsset) s_Objects.Add(go);
+            s_Objects.Add(go);
             t.m_Awoken = true;
         }
 
@@ -310,14 +295,13 @@ namespace UnityStandIn
                 return null;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (need != null && (object)go.GetComponent(need) == null) go.AddComponent(need);
+                if (rc.m_Type0 != null && (object)go.GetComponent(rc.m_Type0) == null) go.AddComponent(rc.m_Type0);
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); return null; }
             c.m_GameObject = go;
             go.m_Components.Add(c);
-            if (s_DeferDepth == 0 && !go.m_IsAsset && go.activeInHierarchy) Awaken(c);
+            if (s_DeferDepth == 0 && go.activeInHierarchy) Awaken(c);
             return c;
         }
 
@@ -504,8 +488,6 @@ namespace UnityStandIn
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             Vector3 srcPos = srcGo.m_Transform.position;
             Quaternion srcRot = srcGo.m_Transform.rotation;
-            int savedAsset = s_AssetDepth;
-            s_AssetDepth = 0;
             s_DeferDepth++;
             GameObject root;
             try
@@ -537,7 +519,6 @@ namespace UnityStandIn
             finally
             {
                 s_DeferDepth--;
-                s_AssetDepth = savedAsset;
             }
             if (s_DeferDepth == 0) ActivateHierarchy(root);
             object result;
@@ -665,36 +646,6 @@ namespace UnityStandIn
             for (Type b = t; b != null && !b.IsValueType; b = b.BaseType)
                 if (b.Namespace == "UnityEngine.Events") return true;
             return false;
-        }
-
-        // ---- prefabs ----
-        static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
-        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
-
-        /// <summary>Registers a prefab that Resources.Load&lt;GameObject&gt;(path) returns; build makes it once, as an asset outside the scenes.</summary>
-        public static void RegisterPrefab(string resourcePath, Func<GameObject> build)
-        {
-            s_PrefabBuilders[resourcePath] = build;
-            s_Prefabs.Remove(resourcePath);
-        }
-
-        /// <summary>Builds a GameObject tree that is an asset (a prefab): not in a scene, never awake, only to be instantiated.</summary>
-        public static GameObject BuildAsset(Func<GameObject> build)
-        {
-            s_AssetDepth++;
-            try { return build(); }
-            finally { s_AssetDepth--; }
-        }
-
-        internal static GameObject LoadPrefab(string path)
-        {
-            GameObject go;
-            if (s_Prefabs.TryGetValue(path, out go) && !go.m_Destroyed) return go;
-            Func<GameObject> build;
-            if (!s_PrefabBuilders.TryGetValue(path, out build)) return null;
-            go = BuildAsset(build);
-            if ((object)go != null) s_Prefabs[path] = go;
-            return go;
         }
 
         // ================= messages =================
@@ -900,18 +851,8 @@ namespace UnityStandIn
             set { Debug.s_Writer = value; }
         }
 
-        /// <summary>What Application.version reports (the player's build settings; "1.0" unless set).</summary>
-        public static string ApplicationVersion
-        {
-            get { return Application.version; }
-            set { Application.version = value; }
-        }
-
-        /// <summary>True once Application.Quit has been carried out; Run returns then.</summary>
-        public static bool HasQuit { get { return s_HasQuit; } }
-
         /// <summary>Runs an action on the main thread at the start of the next frame (safe from any thread).</summary>
-        public static void Post(Action action) { s_Posted.Enqueue(action); }
+        internal static void Post(Action action) { s_Posted.Enqueue(action); }
 
         public static bool IsMainThread { get { return Thread.CurrentThread == s_MainThread; } }
 
@@ -998,12 +939,6 @@ namespace UnityStandIn
                 RunStarts();
                 RunMessage(m => m.LateUpdate);
                 StepCoroutines(WaitEndOfFrame);
-                Action ended = FrameEnded;
-                if (ended != null)
-                {
-                    try { ended(); }
-                    catch (Exception ex) { Debug.LogException(ex); }
-                }
                 ProcessDestroyQueue();
                 s_Behaviours.RemoveAll(mb => mb.m_Destroyed);
             }
@@ -1051,16 +986,11 @@ namespace UnityStandIn
 
         // ================= input =================
         /// <summary>Presses and releases a key: GetKeyDown and GetKey are true in the next frame, GetKeyUp in the one after.</summary>
-        public static void PressKey(KeyCode key) { Input.Queue(key, Input.Press); }
-        /// <summary>Holds a key down from the next frame on (GetKeyDown in that frame) until ReleaseKey.</summary>
-        public static void HoldKey(KeyCode key) { Input.Queue(key, Input.Down); }
-        public static void ReleaseKey(KeyCode key) { Input.Queue(key, Input.Up); }
-        public static void SetMousePosition(Vector3 position) { Input.s_PendingMouse = position; }
-        public static void Scroll(Vector2 delta) { Input.s_PendingScroll = new Vector2(Input.s_PendingScroll.x + delta.x, Input.s_PendingScroll.y + delta.y); }
+        internal static void PressKey(KeyCode key) { Input.Queue(key); }
 
         // ================= reset =================
         /// <summary>Clears every object, scene, queue and clock (for tests), saves PlayerPrefs and reads the folders
-        /// (UNITY_PLAYER_DIR, UNITY_RESOURCES_DIR) again; the scene and prefab tables stay unless clearScenes.</summary>
+        /// (UNITY_PLAYER_DIR, UNITY_RESOURCES_DIR) again; the scene table stays unless clearScenes.</summary>
         public static void Reset(bool clearScenes = false)
         {
             // what is still alive is torn down first (OnDisable, OnDestroy), as when the player stops
@@ -1077,12 +1007,10 @@ namespace UnityStandIn
             s_PendingLoads.Clear();
             s_SceneInfos.Clear();
             s_LoadedScenes.Clear();
-            s_Prefabs.Clear();
             Action a;
             while (s_Posted.TryDequeue(out a)) { }
-            if (clearScenes) { s_SceneTable.Clear(); s_PrefabBuilders.Clear(); }
+            if (clearScenes) s_SceneTable.Clear();
             s_DeferDepth = 0;
-            s_AssetDepth = 0;
             s_NextSceneHandle = 1;
             s_SceneInfos[DontDestroyScene] = new SceneInfo { Handle = DontDestroyScene, BuildIndex = -1, Name = "DontDestroyOnLoad", IsLoaded = true };
             s_LoadedScenes.Add(DontDestroyScene);

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads 002_ReduxStyleStatus/Resources/
 // (found from UNITY_RESOURCES_DIR, or by searching up from the working folder and the program's folder).
-// Text files load as TextAsset, prefabs come from UnityStandIn.Player.RegisterPrefab, other types from
-// loaders the other engine stand-ins register; anything else is null.
+// Text files load as TextAsset, other types from loaders the other engine stand-ins register; anything else
+// is null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -110,20 +110,11 @@ namespace UnityEngine
             Object cached;
             if (s_Cache.TryGetValue(key, out cached) && cached) return cached;
             Object result = null;
-            if (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type))
+            string file = FindFile(path);
+            if (file != null)
             {
-                GameObject prefab = Player.LoadPrefab(path);
-                if ((object)prefab != null)
-                    result = typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : prefab;
-            }
-            if ((object)result == null)
-            {
-                string file = FindFile(path);
-                if (file != null)
-                {
-                    try { result = LoadFile(file, type); }
-                    catch (Exception ex) { Debug.LogException(ex); }
-                }
+                try { result = LoadFile(file, type); }
+                catch (Exception ex) { Debug.LogException(ex); }
             }
             if ((object)result != null) s_Cache[key] = result;
             return result;

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         internal static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_FixedTime;
         internal static float s_FixedDeltaTime = 0.02f;
-        internal static float s_TimeScale = 1f;
         internal static float s_MaximumDeltaTime = 1f / 3f;
         internal static int s_FrameCount;
         internal static bool s_InFixedStep;
@@ -19,11 +18,6 @@ namespace UnityEngine
         public static float time { get { return s_InFixedStep ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; } }
         public static float fixedTime { get { return s_FixedTime; } }
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set { s_TimeScale = value < 0f ? 0f : value; }
-        }
         public static int frameCount { get { return s_FrameCount; } }
 
         // Real time: the frame clock (real, or the deltas given to Player.RunFrame) plus the time spent in this frame.
@@ -47,7 +41,7 @@ namespace UnityEngine
             float step = dt > s_MaximumDeltaTime ? s_MaximumDeltaTime : dt;
             s_UnscaledDeltaTime = dt;
             s_UnscaledTime += dt;
-            s_DeltaTime = step * s_TimeScale;
+            s_DeltaTime = step;
             s_Time += s_DeltaTime;
         }
 
@@ -55,7 +49,6 @@ namespace UnityEngine
         {
             s_Time = s_DeltaTime = s_UnscaledTime = s_UnscaledDeltaTime = s_FixedTime = 0f;
             s_FixedDeltaTime = 0.02f;
-            s_TimeScale = 1f;
             s_FrameCount = 0;
             s_InFixedStep = false;
             s_RealBase = 0;

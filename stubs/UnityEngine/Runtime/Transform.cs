@@ -42,7 +42,6 @@ namespace UnityEngine
             {
                 // a new root stays in the scene it was in
                 m_GameObject.m_Scene = oldRoot.m_Scene;
-                m_GameObject.m_IsAsset = oldRoot.m_IsAsset;
             }
             if (worldPositionStays)
             {
@@ -56,7 +55,7 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-        public Transform root
+        internal Transform root
         {
             get
             {

@@ -86,7 +86,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple }
 
         private Sprite m_Sprite;
         private float m_FillAmount = 1f;
@@ -104,8 +104,5 @@ namespace UnityEngine.UI
 
     public class RawImage : MaskableGraphic
     {
-        private Texture m_Texture;
-
-        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
     }
 }

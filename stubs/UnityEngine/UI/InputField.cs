@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI.InputField and Dropdown: working as controls, no drawing.
 // Setting text / value fires onValueChanged when it changes; typing (from the console driver) runs each
-// character through onValidateInput and the content type, and ending the edit fires onEndEdit.
+// character through onValidateInput, and ending the edit fires onEndEdit.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 {
     public class InputField : Selectable, IPointerClickHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard = 0, Password = 7 }
 
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -26,7 +26,7 @@ namespace UnityEngine.UI
         private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         private OnValidateInput m_OnValidateInput;
 
-        // As in Unity, a set text goes through onValidateInput, or else the content type's rule, a character at a time.
+        // As in Unity, a set text goes through onValidateInput a character at a time.
         public string text
         {
             get { return m_Text; }
@@ -34,22 +34,19 @@ namespace UnityEngine.UI
             {
                 if (m_Text == value) return;
                 string v = (value ?? "").Replace("\0", string.Empty);
-                int count = characterLimit > 0 ? Math.Min(characterLimit, v.Length) : v.Length;
-                if (m_OnValidateInput != null || HasValidation())
+                if (m_OnValidateInput != null)
                 {
                     m_Text = "";
-                    for (int i = 0; i < count; i++)
+                    for (int i = 0; i < v.Length; i++)
                     {
-                        char c = m_OnValidateInput != null ? m_OnValidateInput(m_Text, m_Text.Length, v[i]) : Validate(v[i]);
+                        char c = m_OnValidateInput(m_Text, m_Text.Length, v[i]);
                         if (c != '\0') m_Text += c;
                     }
                 }
-                else m_Text = v.Substring(0, count);
+                else m_Text = v;
                 m_OnValueChanged.Invoke(m_Text);
             }
         }
-
-        public int characterLimit { get; set; }
 
         public ContentType contentType { get; set; } = ContentType.Standard;
 
@@ -107,44 +104,12 @@ namespace UnityEngine.UI
             }
             foreach (char ch in typed ?? "")
             {
-                if (characterLimit > 0 && m_Text.Length >= characterLimit) break;
-                char c = m_OnValidateInput != null ? m_OnValidateInput(m_Text, m_Text.Length, ch) : HasValidation() ? Validate(ch) : ch;
+                char c = m_OnValidateInput != null ? m_OnValidateInput(m_Text, m_Text.Length, ch) : ch;
                 if (c == '\0') continue;
                 m_Text += c;
                 m_OnValueChanged.Invoke(m_Text);
             }
             DeactivateInputField();
-        }
-
-        private bool HasValidation()
-        {
-            switch (contentType)
-            {
-                case ContentType.IntegerNumber:
-                case ContentType.DecimalNumber:
-                case ContentType.Alphanumeric:
-                case ContentType.Pin:
-                    return true;
-                default:
-                    return false;
-            }
-        }
-
-        private char Validate(char ch)
-        {
-            switch (contentType)
-            {
-                case ContentType.IntegerNumber:
-                case ContentType.Pin:
-                    return char.IsDigit(ch) || (ch == '-' && m_Text.Length == 0 && contentType == ContentType.IntegerNumber) ? ch : '\0';
-                case ContentType.DecimalNumber:
-                    if (char.IsDigit(ch) || (ch == '-' && m_Text.Length == 0)) return ch;
-                    return ch == '.' && m_Text.IndexOf('.') < 0 ? ch : '\0';
-                case ContentType.Alphanumeric:
-                    return char.IsLetterOrDigit(ch) ? ch : '\0';
-                default:
-                    return ch;
-            }
         }
     }
 
@@ -152,13 +117,9 @@ namespace UnityEngine.UI
     {
         public class OptionData
         {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
+            internal OptionData(string text) { this.text = text; }
 
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         [Serializable]
@@ -193,7 +154,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void RefreshShownValue()
+        internal void RefreshShownValue()
         {
             if (m_CaptionText == null) return;
             m_CaptionText.text = m_Value < m_Options.Count && m_Options[m_Value].text != null ? m_Options[m_Value].text : "";
@@ -204,12 +165,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             foreach (string s in options) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite s in options) m_Options.Add(new OptionData(s));
             RefreshShownValue();
         }
 

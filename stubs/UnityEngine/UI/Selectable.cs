@@ -42,7 +42,7 @@ namespace UnityEngine.UI
             set { m_TargetGraphic = value; }
         }
 
-        protected SelectionState currentSelectionState
+        private SelectionState currentSelectionState
         {
             get
             {
@@ -165,7 +165,7 @@ namespace UnityEngine.UI
             // the group allows all off.
             if (m_Group != null && m_Group.IsActive() && IsActive())
             {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                if (m_IsOn || !m_Group.AnyTogglesOn())
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this, sendCallback);
@@ -186,24 +186,22 @@ namespace UnityEngine.UI
     {
         private readonly List<Toggle> m_Toggles = new List<Toggle>();
 
-        public bool allowSwitchOff { get; set; }
-
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
         }
 
-        public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
+        internal void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
 
-        public void NotifyToggleOn(Toggle toggle) { NotifyToggleOn(toggle, true); }
+        internal void NotifyToggleOn(Toggle toggle) { NotifyToggleOn(toggle, true); }
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback)
         {
             foreach (Toggle t in m_Toggles.ToArray())
                 if (t != toggle) t.Set(false, sendCallback);
         }
 
-        public bool AnyTogglesOn()
+        internal bool AnyTogglesOn()
         {
             foreach (Toggle t in m_Toggles)
                 if (t.isOn) return true;

@@ -20,8 +20,6 @@ namespace UnityEngine.UI
 
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
 
-        public bool wholeNumbers { get; set; }
-
         public float value
         {
             get { return m_Value; }
@@ -33,7 +31,6 @@ namespace UnityEngine.UI
         private void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (wholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             if (sendCallback) m_OnValueChanged.Invoke(v);
@@ -52,8 +49,6 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Content;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-
-        public Vector2 velocity { get; set; }
 
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 

@@ -2,7 +2,7 @@
 // RectOffset): plain values.
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, MiddleLeft = 3, MiddleCenter = 4, LowerLeft = 6 }
 
     public enum HorizontalWrapMode { Wrap, Overflow }
 
@@ -10,12 +10,8 @@ namespace UnityEngine
 
     public class RectOffset
     {
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+        internal RectOffset() { }
 
-        public int left { get; set; }
-        public int right { get; set; }
         public int top { get; set; }
-        public int bottom { get; set; }
     }
 }
