@@ -662,10 +662,9 @@ public class DeviceUICtrl : MonoBehaviour
                     var scanDeviceAntBean = keyValuePair.Value.DeviceAntBean;
                     var uuid = keyValuePair.Value.UUID;
 
-                    // This return leaves the whole batch, not just this entry, when the UUID is
-                    // already managed.
+                    // An entry whose UUID is already managed is skipped.
                     if (BLEBridge.manager.ContainsDevice(uuid))
-                        return;
+                        continue;
 
                     var nameTemp = scanDeviceAntBean.Name;
                     // Throws FormatException if SupportDeviceForANT is not an integer string.
