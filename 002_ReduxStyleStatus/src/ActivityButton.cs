@@ -29,7 +29,7 @@ public class ActivityButton : MonoBehaviour
                 // The loading overlay is hidden in both the success and failure callbacks, so
                 // neither path leaves it on screen.
                 GameController.manager.loadingCanvas.SetActive(true);
-                StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/line", GameController.manager.serverToken, (data) =>
+                StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/line", GameController.manager.serverToken, (data) =>
                 {
                     Debug.Log(LitJson.JsonMapper.ToJson(data));
                     GameController.manager.realMapStore.ParseLines(data);

@@ -60,7 +60,7 @@ public class ActivityPageComponent : UIComponent
 
         rewardRecordBtn.onClick.AddListener(() =>
         {
-            StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/topic/2018/april/record", GameController.manager.serverToken, (data) =>
+            StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/topic/2018/april/record", GameController.manager.serverToken, (data) =>
             {
                 GameController.manager.activityMan.ParseRewardRecord(data);
                 this.reducer.ShowAlert(1);
@@ -79,7 +79,7 @@ public class ActivityPageComponent : UIComponent
             }
             else
             {
-                StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/topic/2018/april/aword", GameController.manager.serverToken, (data) =>
+                StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/topic/2018/april/aword", GameController.manager.serverToken, (data) =>
                 {
                     // The key count is lowered locally on success, without reloading event data,
                     // so the key label matches the spent key.
@@ -125,8 +125,8 @@ public class ActivityPageComponent : UIComponent
 
     private void OnEnable()
     {
-        Debug.Log(NetworkController.manager.http_req_url + "/topic/2018/april");
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/topic/2018/april", GameController.manager.serverToken, (data) =>
+        Debug.Log(NetworkController.manager.HttpReqUrl + "/topic/2018/april");
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/topic/2018/april", GameController.manager.serverToken, (data) =>
         {
             GameController.manager.activityMan.ParseActivityInfo(data);
 

@@ -85,7 +85,7 @@ public class ChaseRealTimeInfo : MonoBehaviour {
         while (true)
         {
             // The local rider comes from GetPlayer, and the other rider is looked up in peers.
-            if (leftInfo.id == GameController.manager.userinfo.id)
+            if (leftInfo.id == GameController.manager.userInfo.id)
             {
                 leftBike = BikeManager.manager.GetPlayer();
                 BikeManager.manager.peers.TryGetValue(rightInfo.id, out rightBike);
@@ -100,7 +100,7 @@ public class ChaseRealTimeInfo : MonoBehaviour {
                 // The gap is always taken from the local rider's side, with the other rider's
                 // distance moved to the same moment by the riding-time difference times speed. Its
                 // sign may be either way, so Abs is used below.
-                if (leftInfo.id == GameController.manager.userinfo.id) deltaDis = leftBike.recentDisplayInfo.totalDistance - (rightBike.recentDisplayInfo.totalDistance + (leftBike.recentDisplayInfo.ridingtime - rightBike.recentDisplayInfo.ridingtime) * rightBike.Speed);
+                if (leftInfo.id == GameController.manager.userInfo.id) deltaDis = leftBike.recentDisplayInfo.totalDistance - (rightBike.recentDisplayInfo.totalDistance + (leftBike.recentDisplayInfo.ridingtime - rightBike.recentDisplayInfo.ridingtime) * rightBike.Speed);
                 else deltaDis = rightBike.recentDisplayInfo.totalDistance - (leftBike.recentDisplayInfo.totalDistance + (rightBike.recentDisplayInfo.ridingtime - leftBike.recentDisplayInfo.ridingtime) * leftBike.Speed);
                 // The rider with more total distance gets the blue label and background.
                 if (leftBike.recentDisplayInfo.totalDistance > rightBike.recentDisplayInfo.totalDistance)

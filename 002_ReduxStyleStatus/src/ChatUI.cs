@@ -102,7 +102,7 @@ public class ChatUI : ReduxStyleStatus.UIComponent
 			}
 
 			if (curType == MsgType.chat) {
-				NetworkController.manager.SendNormalPlayerMsg(s, GameController.manager.userinfo.nickname);
+				NetworkController.manager.SendNormalPlayerMsg(s, GameController.manager.userInfo.nickname);
 
 				input.text = string.Empty;
 
@@ -132,7 +132,7 @@ public class ChatUI : ReduxStyleStatus.UIComponent
 						return;
 					}
 
-					NetworkController.manager.SendNormalPlayerMsg(ss, GameController.manager.userinfo.nickname);
+					NetworkController.manager.SendNormalPlayerMsg(ss, GameController.manager.userInfo.nickname);
 
 					input.text = string.Empty;
 					StartCoroutine(stopInput());
@@ -272,7 +272,7 @@ public class ChatUI : ReduxStyleStatus.UIComponent
 	public void AddOneMessage(int id, string name, string content) 
 	{
 		// Own messages echo back through here, which is where the quota is spent.
-		if (id == GameController.manager.userinfo.id ) 
+		if (id == GameController.manager.userInfo.id ) 
 		{
 			sendNumber--;
 		}

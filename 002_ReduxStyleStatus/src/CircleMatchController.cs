@@ -161,7 +161,7 @@ public class CircleMatchController : MonoBehaviour {
             else if(GameController.manager.combatMan.circleMatchResultList.Count >= 2) {
                 CircleMatchResult first = GameController.manager.combatMan.circleMatchResultList[0];
                 CircleMatchResult second = GameController.manager.combatMan.circleMatchResultList[1];
-                if (first.id == GameController.manager.userinfo.id) {
+                if (first.id == GameController.manager.userInfo.id) {
                     StartCoroutine(ShowResult(I18N.manager.GetText("CombatModeFirstGrade"), eliminateUI.ShowResultPage));
                 }
                 else {
@@ -187,7 +187,7 @@ public class CircleMatchController : MonoBehaviour {
             else if (GameController.manager.combatMan.circleMatchResultList.Count >= 2) {
                 CircleMatchResult first = GameController.manager.combatMan.circleMatchResultList[0];
                 CircleMatchResult second = GameController.manager.combatMan.circleMatchResultList[1];
-                if (first.id == GameController.manager.userinfo.id) {
+                if (first.id == GameController.manager.userInfo.id) {
                     StartCoroutine(ShowResult(I18N.manager.GetText("CombatModeFirstGrade"), chaseUI.ShowResultPage));
                 }
                 else {
@@ -374,7 +374,7 @@ public class CircleMatchController : MonoBehaviour {
     public void showFinishInfo(uint id, uint rank) {
         CombatMemberInfo info = null;
         if(GameController.manager.combatMan.members.TryGetValue(id, out info)) {
-            if(id == GameController.manager.userinfo.id) {
+            if(id == GameController.manager.userInfo.id) {
                 Debug.Log("show middle text : " + I18N.manager.GetText("CombatMiddleMsg1") + rank + I18N.manager.GetText("CombatMiddleMsg2"));
                 middleMsgPanel.GetComponent<MessageCartoon>().Show(I18N.manager.GetText("CombatMiddleMsg1") + rank + I18N.manager.GetText("CombatMiddleMsg2"), false);
             }

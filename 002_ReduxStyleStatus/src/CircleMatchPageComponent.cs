@@ -34,7 +34,7 @@ public class CircleMatchPageComponent : UIComponent, IShortcutHandler {
 		quickBtn.SetInteractable(false);
 		rankBtn.SetInteractable(false);
 		createBtn.SetInteractable(false);
-		StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/track", GameController.manager.serverToken, delegate (LitJson.JsonData data) {
+		StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/track", GameController.manager.serverToken, delegate (LitJson.JsonData data) {
 			GameController.manager.combatMan.summaryInfo.seasonName = (string)data["season"];
 			GameController.manager.combatMan.summaryInfo.seasonScore = (int)data["statistics"]["eloScore"];
 			GameController.manager.combatMan.summaryInfo.win = (int)data["statistics"]["win"];

@@ -76,7 +76,7 @@ public class CircleMatchResultControl : MonoBehaviour {
                 rightText.text = string.Empty;
                 titleText.text = I18N.manager.GetText("MatchEnd");
                 foreach (var result in GameController.manager.combatMan.circleMatchResultList) {
-                    if (result.id == GameController.manager.userinfo.id) {
+                    if (result.id == GameController.manager.userInfo.id) {
                         // The title stays "MatchEnd" when the local rider has no result, as for a
                         // commentator.
                         titleText.text = I18N.manager.GetText("CombatModeResult4") + result.rank + I18N.manager.GetText("CombatModeResult5");
@@ -89,7 +89,7 @@ public class CircleMatchResultControl : MonoBehaviour {
                 rightText.text = string.Empty;
                 titleText.text = I18N.manager.GetText("MatchEnd");
                 foreach (var result in GameController.manager.combatMan.circleMatchResultList) {
-                    if (result.id == GameController.manager.userinfo.id) {
+                    if (result.id == GameController.manager.userInfo.id) {
                         if(result.rank == 1) {
                             titleText.text = I18N.manager.GetText("MatchWin");
                         } else {

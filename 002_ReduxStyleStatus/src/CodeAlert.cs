@@ -59,7 +59,7 @@ public class CodeAlert : UIComponent
                 w.Write(inputCode);
                 w.WriteObjectEnd();
                 byte[] bs = Encoding.UTF8.GetBytes(sb.ToString());
-                StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v2/acode/use", GameController.manager.serverToken, bs, data =>
+                StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/acode/use", GameController.manager.serverToken, bs, data =>
                     {
                         Debug.Log("data : " + data);
                         codeContentText.text = (string)data["msg"];

@@ -315,7 +315,7 @@ public class CombatMan
 						teamInfos[combatMemberInfo2.teamId].players.Add(combatMemberInfo2.id);
 						// The team's country becomes that of its last member read.
 						teamInfos[combatMemberInfo2.teamId].country = (string)jsonData3[k]["country"];
-						if (combatMemberInfo2.id == GameController.manager.userinfo.id)
+						if (combatMemberInfo2.id == GameController.manager.userInfo.id)
 						{
 							selfTeamId = combatMemberInfo2.teamId;
 						}

@@ -105,7 +105,7 @@ public class CombatSummary : MonoBehaviour
 	private void SetContent()
 	{
 		BikeManager manager = BikeManager.manager;
-		CircleMatchResult circleMatchResultById = GameController.manager.combatMan.GetCircleMatchResultById(GameController.manager.userinfo.id);
+		CircleMatchResult circleMatchResultById = GameController.manager.combatMan.GetCircleMatchResultById(GameController.manager.userInfo.id);
 		// Without a result for this user the title stays unchanged.
 		if (circleMatchResultById != null)
 		{

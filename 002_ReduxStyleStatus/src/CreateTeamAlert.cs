@@ -65,7 +65,7 @@ public class CreateTeamAlert : MonoBehaviour {
 
     void CreateTeam(string name, string password)
     {
-        string url = NetworkController.manager.http_req_url + "/api/v1/team";
+        string url = NetworkController.manager.HttpReqUrl + "/api/v1/team";
         StringBuilder stringBuilder = new StringBuilder();
         JsonWriter writer = new JsonWriter(stringBuilder);
         writer.WriteObjectStart();
@@ -100,8 +100,8 @@ public class CreateTeamAlert : MonoBehaviour {
                 }
                 // The creator fields come from the local user, not the reply, and the new team
                 // starts with one member, already joined.
-                t.creater = GameController.manager.userinfo.nickname;
-                t.createrID = GameController.manager.userinfo.id;
+                t.creater = GameController.manager.userInfo.nickname;
+                t.createrID = GameController.manager.userInfo.id;
                 t.number = 1;
                 // LitJson stores integers as long, so the value is cast to long first and then
                 // narrowed to uint.

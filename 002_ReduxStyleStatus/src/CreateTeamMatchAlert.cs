@@ -92,7 +92,7 @@ public class CreateTeamMatchAlert : MonoBehaviour
                     t,
                     s,
                     GameController.manager.teamMan.currentTeam.teamID,
-                    GameController.manager.userinfo.id,
+                    GameController.manager.userInfo.id,
                     r,
                     m,
                     () =>

@@ -76,7 +76,7 @@ public class CustomSevice : UIComponent,IShortcutHandler
 		homePageReducer.isReceiveMessage = true;
 		// Each time the page is enabled, the message list is fetched again and the reducer
 		// refreshed.
-		StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/customer/service?timestamp=",
+		StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/customer/service?timestamp=",
 											   GameController.manager.serverToken,
 		                                       (data) => {
 		                                       	Debug.Log(data.ToJson());
@@ -164,7 +164,7 @@ public class CustomSevice : UIComponent,IShortcutHandler
 				byte[] body = Encoding.UTF8.GetBytes(sb.ToString());
 
 
-				StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v2/customer/service",
+				StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/customer/service",
 												GameController.manager.serverToken, body,
 												(data) => {
 										       		status.isSendBtnClick = true;
@@ -383,7 +383,7 @@ public class CustomSevice : UIComponent,IShortcutHandler
 		// Adds the message locally with the server timestamp, without a second fetch.
 		CustomServiceInfo newinfo = new CustomServiceInfo();
 		newinfo.content = leaveMessagePage_messageInput.text;
-		newinfo.nickname = GameController.manager.userinfo.nickname;
+		newinfo.nickname = GameController.manager.userInfo.nickname;
 		newinfo.time = timestamp;
 		status.customMessageList.Add(newinfo);
 	}

@@ -70,7 +70,7 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 				// request is never retried.
 				if (!upgradeMatrix.ContainsKey(key)) {
 					upgradeMatrix[key] = false;
-					string reqUrl = NetworkController.manager.http_req_url + "/api/v1/fireware?mdl=" + devInfo.modelNumber + "&hd=" + devInfo.hdVersion + "&sw=" + System.Uri.EscapeUriString(devInfo.softVersion);
+					string reqUrl = NetworkController.manager.HttpReqUrl + "/api/v1/fireware?mdl=" + devInfo.modelNumber + "&hd=" + devInfo.hdVersion + "&sw=" + System.Uri.EscapeUriString(devInfo.softVersion);
 					StartCoroutine (SmartHTTP.SmartHTTP.GET (reqUrl, string.Empty, (JsonData data) => {
 						// Any reply that reaches this callback counts as an available upgrade. The
 						// JSON payload is not read.
@@ -87,7 +87,7 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 				string key = devInfo.hdVersion + "-" + devInfo.modelNumber + "-" + devInfo.softVersion;
 				if (!upgradeMatrix.ContainsKey(key)) {
 					upgradeMatrix[key] = false;
-					string reqUrl = NetworkController.manager.http_req_url + "/api/v1/fireware?mdl=" + devInfo.modelNumber + "&hd=" + devInfo.hdVersion + "&sw=" + System.Uri.EscapeUriString(devInfo.softVersion);
+					string reqUrl = NetworkController.manager.HttpReqUrl + "/api/v1/fireware?mdl=" + devInfo.modelNumber + "&hd=" + devInfo.hdVersion + "&sw=" + System.Uri.EscapeUriString(devInfo.softVersion);
 					StartCoroutine (SmartHTTP.SmartHTTP.GET (reqUrl, string.Empty, (JsonData data) => {
 						upgradeMatrix[key] = true;
 						shouldPopUI = true;

@@ -98,7 +98,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
     void FetchEquipmentList()
     {
 		GameController.manager.loadingCanvas.gameObject.SetActive(true);
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/equipment", GameController.manager.serverToken,
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/equipment", GameController.manager.serverToken,
             (JsonData data) =>
             {
                 Debug.Log("Equip Data : " + data.ToJson());
@@ -230,7 +230,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
 
             byte[] dataBytes = UTF8Encoding.UTF8.GetBytes(stringBuilder.ToString());
 
-		    StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v2/equipment/buy", GameController.manager.serverToken, dataBytes,
+		    StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/equipment/buy", GameController.manager.serverToken, dataBytes,
 				(JsonData data) =>
 				{
                     Debug.Log(data.ToJson());
@@ -357,12 +357,12 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
         {
             AccessoryChanger gearController = Bike.style.GetAccessory(typeString);
             // Finds the item from what the rider is wearing in the preview, not from selectedItem.
-            item = GameController.manager.equipMan.GetItem(gearController.gearID, typeString, GameController.manager.userinfo.sex == 0);
+            item = GameController.manager.equipMan.GetItem(gearController.gearID, typeString, GameController.manager.userInfo.sex == 0);
         }
         else
         {
             ClothMaterialChanger clothChanger = Bike.style.currentClothM;
-            item = GameController.manager.equipMan.GetItem(clothChanger.clothId, typeString, GameController.manager.userinfo.sex == 0);
+            item = GameController.manager.equipMan.GetItem(clothChanger.clothId, typeString, GameController.manager.userInfo.sex == 0);
         }
         
 

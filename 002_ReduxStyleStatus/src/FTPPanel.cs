@@ -41,7 +41,7 @@ public class FTPPanel : MonoBehaviour {
 		foreach (Image dot in dots) {
 			// The dots appear only while the user info FTP is below 0.01, so they key off userinfo
 			// rather than the training manager value being shown.
-			if (GameController.manager.userinfo.FTP < 0.01f) {
+			if (GameController.manager.userInfo.FTP < 0.01f) {
 				dot.gameObject.SetActiveFast(true);
 			} else {
 				dot.gameObject.SetActiveFast(false);
@@ -79,7 +79,7 @@ public class FTPPanel : MonoBehaviour {
 				btnText.text = "FTP  " + GameController.manager.trainingMan.FTP.ToString ("0");
 			}
 			foreach (Image dot in dots) {
-				if (GameController.manager.userinfo.FTP < 0.01f) {
+				if (GameController.manager.userInfo.FTP < 0.01f) {
 					dot.gameObject.SetActiveFast(true);
 				} else {
 					dot.gameObject.SetActiveFast(false);

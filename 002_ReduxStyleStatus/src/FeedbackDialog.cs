@@ -81,7 +81,7 @@ public class FeedbackDialog : MonoBehaviour
 
         string cont = content.text;
 
-        UInt32 id = GameController.manager.userinfo.id;
+        UInt32 id = GameController.manager.userInfo.id;
 
         // The server time is taken in milliseconds here and turned into whole seconds.
         int timestamp = (int)(NetworkController.manager.GetServerTime(Time.fixedTime) / 1000);
@@ -134,7 +134,7 @@ public class FeedbackDialog : MonoBehaviour
     /// </summary>
     private IEnumerator SendReq()
     {
-        string url = NetworkController.manager.http_req_url + "/api/v1/feedback";
+        string url = NetworkController.manager.HttpReqUrl + "/api/v1/feedback";
 
 
         sendBtn.interactable = false;

@@ -47,7 +47,7 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
             // solo riding enters the room and loads the scene itself.
             if (GameController.manager.teamMan.currentTeam != null)
             {
-                NetworkController.manager.SendTeamStartFreeRiding(GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userinfo.id, nowRoom.id, nowMap.id, delegate {
+                NetworkController.manager.SendTeamStartFreeRiding(GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userInfo.id, nowRoom.id, nowMap.id, delegate {
                     GameController.manager.infoShowAlert.ShowWithText("Team Start Failed, Retry");
                 });
             }

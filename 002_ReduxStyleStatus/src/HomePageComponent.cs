@@ -94,8 +94,8 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 		homePageReducer = GameStatusManager.Inst ().GetReducer<HomePageReducer> ();
 		WatchForStatus (homePageReducer.GetCurrentStatus ());
         
-		homePageReducer.SetNickName (GameController.manager.userinfo.nickname);
-		homePageReducer.SetTitle (GameController.manager.userinfo.achievementInfo.name);
+		homePageReducer.SetNickName (GameController.manager.userInfo.nickname);
+		homePageReducer.SetTitle (GameController.manager.userInfo.achievementInfo.name);
 
 		//riderLevel
 		riderLevelBtn.onClick.AddListener (() => {
@@ -181,7 +181,7 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 
 	    // Runs on GameController rather than this component so the request outlives this object
 	    // being disabled; ShowActivity is chained so it starts only after the data arrives.
-	    GameController.manager.StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/home", GameController.manager.serverToken, data =>
+	    GameController.manager.StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/home", GameController.manager.serverToken, data =>
 	        {
 	            Debug.Log(data.ToJson());
 	            homePageReducer.ParseHomeConfigData(data);
@@ -268,7 +268,7 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 		// Modes unlock only after all info is loaded and the clock is synced; a team member who is
 		// not the creator gets the disabled look.
 		if (currentStatus.hasAllInfoInit && NetworkController.manager.status >= ConnectionStatus.TimeSynced) {
-			if (GameController.manager.teamMan.currentTeam == null || (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userinfo.id)) {
+			if (GameController.manager.teamMan.currentTeam == null || (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userInfo.id)) {
 				freeRidingBtn.SetInteractable (true);
 				trainingBtn.SetInteractable (true);
 				roadChallengeBtn.SetInteractable (true);
@@ -314,7 +314,7 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 		//设置头像
 		try
 		{
-			EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userinfo.avatar);
+			EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
 			GameController.manager.equipMan.MakeSureResouceExist(resource);
 			avatarImage.sprite = resource.theIcon;
 		}

@@ -49,7 +49,7 @@ public class HomePageControlComponent : UIComponent
 
 		// The tutorial runs for a first login or when tutorialPos is not 50, and only on the first
 		// entry of the session.
-		if (GameController.manager.userinfo.isFirstLogin || (!GameController.manager.userinfo.isFirstLogin && GameController.manager.tutorialPos != 50)) {
+		if (GameController.manager.userInfo.isFirstLogin || (!GameController.manager.userInfo.isFirstLogin && GameController.manager.tutorialPos != 50)) {
 
 			if (GameController.manager.firstIn) {
 				StartCoroutine(ShowTutorial());
@@ -184,7 +184,7 @@ public class HomePageControlComponent : UIComponent
 
 	void SendGetConfigRequest() {
 		homePageReducer.SetLoadedConfigStatus (false, false);
-        StartCoroutine (SmartHTTP.SmartHTTP.GET (NetworkController.manager.http_req_url + "/api/v2/boot/config", GameController.manager.serverToken, (data) => {
+        StartCoroutine (SmartHTTP.SmartHTTP.GET (NetworkController.manager.HttpReqUrl + "/api/v2/boot/config", GameController.manager.serverToken, (data) => {
 			Debug.Log (data.ToJson ());
 			try {
 				// The server list is copied into power_limit_stand; more entries than that array

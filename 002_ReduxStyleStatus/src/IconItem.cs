@@ -102,6 +102,6 @@ public class IconItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         }
 
         // The check mark follows the equipped avatar (rid), not the current selection.
-        check.gameObject.SetActiveFast(rid == GameController.manager.userinfo.avatar);
+        check.gameObject.SetActiveFast(rid == GameController.manager.userInfo.avatar);
     }
 }

@@ -22,7 +22,7 @@ public class IconPageControl : MonoBehaviour
 
             SmartHTTP.SmartHTTP.GET
             (
-                NetworkController.manager.http_req_url + @"/api/v2/user/avatar",
+                NetworkController.manager.HttpReqUrl + @"/api/v2/user/avatar",
                 GameController.manager.serverToken,
                 (data) =>
                 {

@@ -64,7 +64,7 @@ public class IndexTeamItem : MonoBehaviour, IPointerClickHandler {
 
         // Being the creator takes priority over only being joined; "CanJoin" shows only for teams
         // still preparing.
-        if (t.isJoined && t.createrID == GameController.manager.userinfo.id)
+        if (t.isJoined && t.createrID == GameController.manager.userInfo.id)
         {
             authStatusText.text = I18N.manager.GetText("MyTeam");
         }

@@ -79,7 +79,7 @@ public class InfoPanelControl : MonoBehaviour
 
             SmartHTTP.SmartHTTP.GET
             (
-                NetworkController.manager.http_req_url + @"/api/v2/user/profile",
+                NetworkController.manager.HttpReqUrl + @"/api/v2/user/profile",
                 GameController.manager.serverToken,
                 (data) =>
                 {

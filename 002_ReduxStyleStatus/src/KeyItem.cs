@@ -29,8 +29,8 @@ public class KeyItem : MonoBehaviour
 		// duplicate claims, and it is re-enabled on both success and failure.
 		getBtn.onClick.AddListener (() => {
 			getBtn.interactable = false;
-			Debug.Log(NetworkController.manager.http_req_url + "/topic/2018/april/keys?level=" + index);
-			StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/topic/2018/april/keys?level=" + index, GameController.manager.serverToken, delegate (JsonData data) {
+			Debug.Log(NetworkController.manager.HttpReqUrl + "/topic/2018/april/keys?level=" + index);
+			StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/topic/2018/april/keys?level=" + index, GameController.manager.serverToken, delegate (JsonData data) {
 				GameController.manager.activityMan.ChangeLevelsInfo(data);
 				// The key effect starts at the button's x and z but takes its y from the object
 				// tagged "Key", so that tag must exist when a claim succeeds.

@@ -69,7 +69,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	public IEnumerator recordST(){
 		Debug.Log (Path.Combine (Application.persistentDataPath, "ST"));
 		this.lanveviaStMan = new LanveviaSTManager (Path.Combine (Application.persistentDataPath, "ST"));
-		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userinfo.id);
+		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userInfo.id);
 	
 		while (lanveviaStMan.duringRecording) {
 
@@ -79,8 +79,8 @@ public class LanveviaRecorder : MonoBehaviour {
 				Record newstRecord = new Record ();
 				List<string> writed = new List<string> ();
 				// The offset is the current time minus the session start, in the units
-				// NetManager.getTime returns, truncated to int.
-				newstRecord.Timestampoffset = (int)(NetManager.getTime () - lanveviaStMan.startStamp);
+				// NetManager.GetTime returns, truncated to int.
+				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
 				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
 					if (w == null) {
 						continue;
@@ -168,7 +168,7 @@ public class LanveviaRecorder : MonoBehaviour {
 				lanveviaStEncoder.WriteData (newstRecord.Timestampoffset, newstRecord);
 			} else if (!isDeviceAllIdle ()) {
 				Record newstRecord = new Record ();
-				newstRecord.Timestampoffset = (int)(NetManager.getTime () - lanveviaStMan.startStamp);
+				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
 				List<string> writed = new List<string> ();
 
 				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
@@ -244,7 +244,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	/// Writes the ride-end marker before the encoder is handed back to be finished.
 	/// </summary>
 	void OnDestroy(){
-		var now = NetManager.getTime ();
+		var now = NetManager.GetTime ();
 		int offset = (int)(now - lanveviaStMan.startStamp);
 		lanveviaStEncoder.WriteRidingEnd (offset);
 		lanveviaStMan.EndEncoding (this.lanveviaStEncoder);

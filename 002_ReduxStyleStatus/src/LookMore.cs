@@ -29,7 +29,7 @@ public class LookMore : UIComponent
             return;
         // Asks for messages older than the time of list entry 0, so that entry must be the oldest
         // one loaded.
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/customer/service?timestamp=" + hp.customMessageList[0].time.ToString(), GameController.manager.serverToken, (data) =>
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/customer/service?timestamp=" + hp.customMessageList[0].time.ToString(), GameController.manager.serverToken, (data) =>
         {
             Debug.Log(data.ToJson());
             if (data.Count == 0)

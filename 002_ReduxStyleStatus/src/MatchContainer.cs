@@ -66,7 +66,7 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 
 		private IEnumerator SendRoomListReq(string url_, MatchContainer.DataUpFunc fin)
 		{
-			string url = NetworkController.manager.http_req_url + url_;
+			string url = NetworkController.manager.HttpReqUrl + url_;
 			yield return base.StartCoroutine((IEnumerator)SmartHTTP.SmartHTTP.GET(url, GameController.manager.serverToken, delegate(JsonData data)
 			{
 				fin(data);

@@ -165,7 +165,7 @@ public class MatchDes : MonoBehaviour
     {
         // A rider in a team that someone else created can neither enter nor sign up; that check is
         // made before any start-time check.
-        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID != GameController.manager.userinfo.id)
+        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID != GameController.manager.userInfo.id)
         {
             enterButton.gameObject.SetActiveFast(false);
             commonButton.interactable = false;
@@ -188,7 +188,7 @@ public class MatchDes : MonoBehaviour
     /// </summary>
     IEnumerator SendSignUpReq()
     {
-        string url = NetworkController.manager.http_req_url+"/api/v1/room/activity/join";
+        string url = NetworkController.manager.HttpReqUrl+"/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
         w.WriteObjectStart();
@@ -220,7 +220,7 @@ public class MatchDes : MonoBehaviour
     /// </summary>
     IEnumerator SendUnSignUpReq()
     {
-        string url = NetworkController.manager.http_req_url + "/api/v1/room/activity/join";
+        string url = NetworkController.manager.HttpReqUrl + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
         w.WriteObjectStart();

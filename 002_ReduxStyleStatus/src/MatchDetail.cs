@@ -135,7 +135,7 @@ public class MatchDetail : MonoBehaviour {
     IEnumerator SendSignUpReq()
     {
         commonButton.interactable = true;
-        string url = NetworkController.manager.http_req_url  + "/api/v1/room/activity/join";
+        string url = NetworkController.manager.HttpReqUrl  + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
         w.WriteObjectStart();
@@ -167,7 +167,7 @@ public class MatchDetail : MonoBehaviour {
     {
         commonButton.interactable = true;
         // Uses the same endpoint as sign-up; "join": false withdraws instead.
-        string url = NetworkController.manager.http_req_url + "/api/v1/room/activity/join";
+        string url = NetworkController.manager.HttpReqUrl + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
         w.WriteObjectStart();

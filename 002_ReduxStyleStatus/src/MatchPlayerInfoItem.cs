@@ -45,7 +45,7 @@ public class MatchPlayerInfoItem : MonoBehaviour {
         // In commentate mode text colors are left as they are, since no row is the local player.
         if (!GameController.manager.combatMan.isCommentate)
         {
-            if (cmi.id == GameController.manager.userinfo.id)
+            if (cmi.id == GameController.manager.userInfo.id)
             {
                 nameText.color = selfColor;
                 weightText.color = selfColor;

@@ -60,12 +60,12 @@ public class MatchRankListItem : MonoBehaviour
         mText.gameObject.SetActive(true);
         scoreText.gameObject.SetActive(false);
         // The local player's own row hides the distance gap.
-        if (GameController.manager.userinfo.id == cmr.id)
+        if (GameController.manager.userInfo.id == cmr.id)
         {
             distanceText.gameObject.SetActive(false);
             mText.gameObject.SetActive(false);
         }
-        if (cmr.id == GameController.manager.userinfo.id)
+        if (cmr.id == GameController.manager.userInfo.id)
         {
             background.color = selfColor;
             distanceText.text = "0";
@@ -134,7 +134,7 @@ public class MatchRankListItem : MonoBehaviour
         {
             return;
         }
-        if (selfBike.bikeID == GameController.manager.userinfo.id)
+        if (selfBike.bikeID == GameController.manager.userInfo.id)
         {
             distanceText.text = "0";
         }

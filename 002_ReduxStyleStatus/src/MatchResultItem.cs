@@ -82,7 +82,7 @@ public class MatchResultItem : MonoBehaviour
         if (!GameController.manager.combatMan.isCommentate)
         {
             // Only the local row recolors the rank; for others it keeps the team color set above.
-            if (cmr.id == GameController.manager.userinfo.id)
+            if (cmr.id == GameController.manager.userInfo.id)
             {
                 rankText.color = selfColor;
                 nameText.color = selfColor;

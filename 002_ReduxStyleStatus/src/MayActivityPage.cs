@@ -38,8 +38,8 @@ public class MayActivityPage : UIComponent, IShortcutHandler{
 				titleImage.sprite = titles[1];
 				break;
 		}
-		Debug.Log (NetworkController.manager.http_req_url + "/topic/2018/NewUserThirty");
-		StartCoroutine (SmartHTTP.SmartHTTP.GET (NetworkController.manager.http_req_url + "/topic/2018/NewUserThirty", GameController.manager.serverToken, delegate (LitJson.JsonData data) {
+		Debug.Log (NetworkController.manager.HttpReqUrl + "/topic/2018/NewUserThirty");
+		StartCoroutine (SmartHTTP.SmartHTTP.GET (NetworkController.manager.HttpReqUrl + "/topic/2018/NewUserThirty", GameController.manager.serverToken, delegate (LitJson.JsonData data) {
 			Debug.Log(data.ToJson());
 			GameController.manager.activityMan.ParseMayActivityInfo(data);
 			ReduxStyleStatus.GameStatusManager.Inst().GetReducer<ActivityReducer>().Refresh();

@@ -65,8 +65,8 @@ public class MayAwardItem : MonoBehaviour {
 		// fails.
 		getBtn.onClick.AddListener (() => {
 			getBtn.interactable = false;
-			Debug.Log(NetworkController.manager.http_req_url + "/topic/2018/NewUserThirty/award?level=" + idx);
-			StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/topic/2018/NewUserThirty/award?level=" + idx, GameController.manager.serverToken, delegate (JsonData data) {
+			Debug.Log(NetworkController.manager.HttpReqUrl + "/topic/2018/NewUserThirty/award?level=" + idx);
+			StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/topic/2018/NewUserThirty/award?level=" + idx, GameController.manager.serverToken, delegate (JsonData data) {
 				GameController.manager.activityMan.ChangeMayLevelInfo(data);
 				ReduxStyleStatus.GameStatusManager.Inst().GetReducer<ActivityReducer>().Refresh();
 				getBtn.interactable = true;

@@ -67,7 +67,7 @@ public class ModeChooseAlert : MonoBehaviour
     {
         long time = NetworkController.manager.GetServerTime(Time.fixedTime);
         if (GameController.manager.teamMan.currentTeam != null)
-            NetworkController.manager.SendTeamStartRacing(room.distance, room.duration, room.rstart, GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userinfo.id, room.rid, room.mapId, delegate ()
+            NetworkController.manager.SendTeamStartRacing(room.distance, room.duration, room.rstart, GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userInfo.id, room.rid, room.mapId, delegate ()
             {
                 Debug.Log("Enter fail, retry");
             });

@@ -124,7 +124,7 @@ public class NameAlert : MonoBehaviour
 
                 SmartHTTP.SmartHTTP.POST
                 (
-                    NetworkController.manager.http_req_url + @"/api/v2/user/nick/change",
+                    NetworkController.manager.HttpReqUrl + @"/api/v2/user/nick/change",
                     GameController.manager.serverToken,
                     reqContent,
                     (data) =>
@@ -140,7 +140,7 @@ public class NameAlert : MonoBehaviour
                         confirmSucBtn.gameObject.SetActive(true);
                         confirmMsgBtn.gameObject.SetActive(false);
 
-                        GameController.manager.userinfo.nickname = nameInput.text.Trim();
+                        GameController.manager.userInfo.nickname = nameInput.text.Trim();
 
                         GameStatusManager.Inst().GetReducer<HomePageReducer>().SetNickName(nameInput.text.Trim());
                         GameStatusManager.Inst().GetReducer<PersonalInfoReducer>().Refresh();

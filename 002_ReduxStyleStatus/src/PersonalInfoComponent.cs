@@ -91,14 +91,14 @@ public class PersonalInfoComponent : UIComponent, IShortcutHandler
 
             SmartHTTP.SmartHTTP.POST
             (
-                NetworkController.manager.http_req_url + @"/api/v2/user/avatar/change",
+                NetworkController.manager.HttpReqUrl + @"/api/v2/user/avatar/change",
                 GameController.manager.serverToken,
                 reqContent,
                 (data) =>
                 {
                     // The equipped avatar is taken from the selection at response time, so a
                     // selection changed during the request is what gets stored.
-                    GameController.manager.userinfo.avatar = reducer.GetCurrentStatus().selectedIcon.rid;
+                    GameController.manager.userInfo.avatar = reducer.GetCurrentStatus().selectedIcon.rid;
 
                     reducer.Refresh();
                     homePageReducer.Refresh();
@@ -205,7 +205,7 @@ public class PersonalInfoComponent : UIComponent, IShortcutHandler
 
         try
         {
-            var res = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userinfo.avatar);
+            var res = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
             GameController.manager.equipMan.MakeSureResouceExist(res);
 
             headIcon.sprite = res.theIcon;

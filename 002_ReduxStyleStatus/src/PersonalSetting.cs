@@ -131,27 +131,27 @@ public class PersonalSetting : MonoBehaviour
 	// Use this for initialization
     void InitConfig()
     {
-        heightBox.text = GameController.manager.userinfo.height.ToString();
+        heightBox.text = GameController.manager.userInfo.height.ToString();
         // The shown weight is clamped to 30.0..200.5, while currentWeight keeps the raw stored
         // value.
-        if (GameController.manager.userinfo.weight <30)
+        if (GameController.manager.userInfo.weight <30)
         {
             weightBox.text = "30.0";
         }
-        else if (GameController.manager.userinfo.weight > 200.5f)
+        else if (GameController.manager.userInfo.weight > 200.5f)
         {
             weightBox.text = "200.5";
         }
         else
         {
-            weightBox.text = GameController.manager.userinfo.weight.ToString("0.0");
+            weightBox.text = GameController.manager.userInfo.weight.ToString("0.0");
         }
-        DiameterBox.text = GameController.manager.userinfo.property.BWD.ToString();
-        Debug.Log(GameController.manager.userinfo.property.BWD.ToString());
-        currentWeight = GameController.manager.userinfo.weight;
-        yearBox.text = GameController.manager.userinfo.birthday.year.ToString();
-        monthBox.text = GameController.manager.userinfo.birthday.month.ToString();
-        dayBox.text = GameController.manager.userinfo.birthday.day.ToString();
+        DiameterBox.text = GameController.manager.userInfo.property.BWD.ToString();
+        Debug.Log(GameController.manager.userInfo.property.BWD.ToString());
+        currentWeight = GameController.manager.userInfo.weight;
+        yearBox.text = GameController.manager.userInfo.birthday.year.ToString();
+        monthBox.text = GameController.manager.userInfo.birthday.month.ToString();
+        dayBox.text = GameController.manager.userInfo.birthday.day.ToString();
 
         // Clearing listeners first stops a second InitConfig call from stacking duplicate
         // handlers.
@@ -223,7 +223,7 @@ public class PersonalSetting : MonoBehaviour
             }
             catch
             {
-                year = GameController.manager.userinfo.birthday.year;
+                year = GameController.manager.userInfo.birthday.year;
             }
             // Year is kept in 1950..current year; a bad entry falls back to the stored birthday
             // year.
@@ -253,7 +253,7 @@ public class PersonalSetting : MonoBehaviour
             }
             catch
             {
-                month= GameController.manager.userinfo.birthday.month;
+                month= GameController.manager.userInfo.birthday.month;
             }
             // The year field is parsed without a try; it relies on the year handler having left a
             // number there.
@@ -286,7 +286,7 @@ public class PersonalSetting : MonoBehaviour
             }
             catch
             {
-                day = GameController.manager.userinfo.birthday.day;
+                day = GameController.manager.userInfo.birthday.day;
             }
             int year = int.Parse(yearBox.text.Trim());
             int month = int.Parse(monthBox.text.Trim());
@@ -329,24 +329,24 @@ public class PersonalSetting : MonoBehaviour
         bool changed = false;
         try
         {
-            if (int.Parse(heightBox.text.Trim()) != GameController.manager.userinfo.height)
+            if (int.Parse(heightBox.text.Trim()) != GameController.manager.userInfo.height)
             {
                 changed = true;
             }
             // Approximately keeps float rounding, e.g. 65.0 parsed against a stored 65, from
             // counting as a change.
-            if (!Mathf.Approximately(float.Parse(weightBox.text.Trim()), GameController.manager.userinfo.weight))
+            if (!Mathf.Approximately(float.Parse(weightBox.text.Trim()), GameController.manager.userInfo.weight))
             {
                 changed = true;
             }
-            if (int.Parse(DiameterBox.text.Trim()) != GameController.manager.userinfo.property.BWD)
+            if (int.Parse(DiameterBox.text.Trim()) != GameController.manager.userInfo.property.BWD)
             {
                 changed = true;
             }
             int year = int.Parse(yearBox.text.Trim());
             int month = int.Parse(monthBox.text.Trim());
             int day = int.Parse(dayBox.text.Trim());
-            if (GameController.manager.userinfo.birthday.year != year || GameController.manager.userinfo.birthday.month != month|| GameController.manager.userinfo.birthday.day != day)
+            if (GameController.manager.userInfo.birthday.year != year || GameController.manager.userInfo.birthday.month != month|| GameController.manager.userInfo.birthday.day != day)
             {
                 changed = true;
             }
@@ -368,19 +368,19 @@ public class PersonalSetting : MonoBehaviour
         if (float.Parse(weightBox.text.Trim()) > 200.5f)
         {
             GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ModifyWeightLowerHight") + "200.5kg" + I18N.manager.GetText("CheckAndModefy"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);
-            weightBox.text = GameController.manager.userinfo.weight.ToString("0.0");
+            weightBox.text = GameController.manager.userInfo.weight.ToString("0.0");
             return;
         }
 
         bool isMax;
-        float minWeight = Util.CheckWeightAvailable(float.Parse(weightBox.text.Trim()),  GameController.manager.userinfo.sex, GameController.manager.userinfo.age, GameController.manager.userinfo.weight,  int.Parse(heightBox.text.Trim()), out isMax);
+        float minWeight = Util.CheckWeightAvailable(float.Parse(weightBox.text.Trim()),  GameController.manager.userInfo.sex, GameController.manager.userInfo.age, GameController.manager.userInfo.weight,  int.Parse(heightBox.text.Trim()), out isMax);
         if (float.Parse(weightBox.text.Trim()) < minWeight && minWeight >0)
         {
             if (isMax)
             {
                 // The message shows the allowed drop as a percent of the stored weight, e.g.
                 // stored 80 and minimum 72 gives (80-72)/80*100 = "10%".
-                GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ModifyRangeOver") + ((GameController.manager.userinfo.weight - minWeight) / GameController.manager.userinfo.weight * 100).ToString("0") + "%" + I18N.manager.GetText("CheckAndModefy"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);
+                GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ModifyRangeOver") + ((GameController.manager.userInfo.weight - minWeight) / GameController.manager.userInfo.weight * 100).ToString("0") + "%" + I18N.manager.GetText("CheckAndModefy"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);
             }
             else
             {
@@ -397,7 +397,7 @@ public class PersonalSetting : MonoBehaviour
             }
 
             // On a refused save the field goes back to the stored weight.
-            weightBox.text = GameController.manager.userinfo.weight.ToString("0.0");
+            weightBox.text = GameController.manager.userInfo.weight.ToString("0.0");
             return;
 
         }
@@ -427,15 +427,15 @@ public class PersonalSetting : MonoBehaviour
         {
             bool isChanged = false;
             int height = int.Parse( heightBox.text.Trim());
-            if (GameController.manager.userinfo.height != height)
+            if (GameController.manager.userInfo.height != height)
             {
-                GameController.manager.userinfo.height = height;
+                GameController.manager.userInfo.height = height;
                 isChanged = true;
             }            
             float weight = float.Parse(weightBox.text.Trim());
-            if (!Mathf.Approximately(GameController.manager.userinfo.weight, weight))
+            if (!Mathf.Approximately(GameController.manager.userInfo.weight, weight))
             {
-                GameController.manager.userinfo.weight = weight;
+                GameController.manager.userInfo.weight = weight;
                 if(BikeManager.manager != null)
                 {
                     // The active bike player's mass is updated too, so a race in progress uses the
@@ -448,31 +448,31 @@ public class PersonalSetting : MonoBehaviour
                 // the counter reaches weightChangeLimitTimes, a change is no longer counted.
                 DateTime time = DateTime.Now;
                 string currentDate = time.Year + "." + time.Month;
-                int times = PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userinfo.id.ToString(),0);
+                int times = PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userInfo.id.ToString(),0);
                 Debug.Log("times : " + times);
                 if (times < GameController.manager.weightChangeLimitTimes)
                 {
-                    PlayerPrefs.SetInt("weightChangeTimes" + GameController.manager.userinfo.id.ToString(),  times + 1);
-                    PlayerPrefs.SetString("weightChangeChangeDate" + GameController.manager.userinfo.id.ToString(),  currentDate);
-                    PlayerPrefs.SetString("weightChangeChangeDateDetail" + GameController.manager.userinfo.id.ToString(), time.Year +"." +time.Month +"."+time.Day);
+                    PlayerPrefs.SetInt("weightChangeTimes" + GameController.manager.userInfo.id.ToString(),  times + 1);
+                    PlayerPrefs.SetString("weightChangeChangeDate" + GameController.manager.userInfo.id.ToString(),  currentDate);
+                    PlayerPrefs.SetString("weightChangeChangeDateDetail" + GameController.manager.userInfo.id.ToString(), time.Year +"." +time.Month +"."+time.Day);
                 }
 
             }
 
             int BWD = int.Parse(DiameterBox.text.Trim());
-            if (GameController.manager.userinfo.property.BWD != BWD)
+            if (GameController.manager.userInfo.property.BWD != BWD)
             {
-                GameController.manager.userinfo.property.BWD = BWD;
+                GameController.manager.userInfo.property.BWD = BWD;
                 isChanged = true;
             }
             int year = int.Parse(yearBox.text.Trim());
             int month = int.Parse(monthBox.text.Trim());
             int day = int.Parse(dayBox.text.Trim());
-            if (GameController.manager.userinfo.birthday.year != year || GameController.manager.userinfo.birthday.month != month || GameController.manager.userinfo.birthday.day != day)
+            if (GameController.manager.userInfo.birthday.year != year || GameController.manager.userInfo.birthday.month != month || GameController.manager.userInfo.birthday.day != day)
             {
-                GameController.manager.userinfo.birthday.year = year;
-                GameController.manager.userinfo.birthday.month = month;
-                GameController.manager.userinfo.birthday.day = day;
+                GameController.manager.userInfo.birthday.year = year;
+                GameController.manager.userInfo.birthday.month = month;
+                GameController.manager.userInfo.birthday.day = day;
 
                 isChanged = true;
             }
@@ -487,13 +487,13 @@ public class PersonalSetting : MonoBehaviour
                 }
                 else
                 {
-                    msg.id = GameController.manager.userinfo.id;
+                    msg.id = GameController.manager.userInfo.id;
                 }
-                msg.weight = GameController.manager.userinfo.weight;
-                msg.height = GameController.manager.userinfo.height;
-                msg.BWD = GameController.manager.userinfo.property.BWD;
-                msg.FTP = (int)GameController.manager.userinfo.FTP;
-                msg.birthday = GameController.manager.userinfo.birthday.year.ToString() + "-" + GameController.manager.userinfo.birthday.month.ToString() + "-" + GameController.manager.userinfo.birthday.day.ToString();
+                msg.weight = GameController.manager.userInfo.weight;
+                msg.height = GameController.manager.userInfo.height;
+                msg.BWD = GameController.manager.userInfo.property.BWD;
+                msg.FTP = (int)GameController.manager.userInfo.FTP;
+                msg.birthday = GameController.manager.userInfo.birthday.year.ToString() + "-" + GameController.manager.userInfo.birthday.month.ToString() + "-" + GameController.manager.userInfo.birthday.day.ToString();
                 // Only the outgoing message falls back to 2050 when the wheel size is outside
                 // 900..2600; the profile keeps its value.
                 if (msg.BWD < 900 || msg.BWD > 2600)
@@ -524,7 +524,7 @@ public class PersonalSetting : MonoBehaviour
 
     private void changeWeightStatus()
     {
-        int con = PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userinfo.id.ToString(),0);
+        int con = PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userInfo.id.ToString(),0);
         // Once the limit is reached, the weight field is disabled; nothing in this class turns it
         // back on.
         if (con  >= GameController.manager.weightChangeLimitTimes)
@@ -541,7 +541,7 @@ public class PersonalSetting : MonoBehaviour
             // used shows 2.
             warningText.text = I18N.manager.GetText("WeightChangeTimes00") + GameController.manager.weightChangeLimitTimes + I18N.manager.GetText("WeightChangeTimes01")
 + (GameController.manager.weightChangeLimitTimes 
-- PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userinfo.id.ToString(),0))
+- PlayerPrefs.GetInt("weightChangeTimes" + GameController.manager.userInfo.id.ToString(),0))
 + I18N.manager.GetText("WeightChangeTimes02");
 
             warningImage.gameObject.SetActive(true);

@@ -86,7 +86,7 @@ public class RacingRankUI : MonoBehaviour
                     }
                     item.gameObject.SetActive(true);
                     item.SetContent(count + 1, temp.name, temp.secs, temp.device);
-                    if (temp.id == GameController.manager.userinfo.id)
+                    if (temp.id == GameController.manager.userInfo.id)
                     {
                         item.SetPriColor();
                     }
@@ -139,7 +139,7 @@ public class RacingRankUI : MonoBehaviour
                     NetworkController.manager.RequestUserInfo (rangItem.id);
                 }
                 item.SetDistanceContent(count + 1, nickname, rangItem.distance);
-                if (rangItem.id == GameController.manager.userinfo.id)
+                if (rangItem.id == GameController.manager.userInfo.id)
                 {
                     item.SetPriColor();
                 }

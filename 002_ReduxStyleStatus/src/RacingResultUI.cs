@@ -139,7 +139,7 @@ public class RacingResultUI : MonoBehaviour
 
         // The name is stamped to the second, so two saves within the same second reach the
         // existing-file branch below.
-        string filename = "MatchRecord_" + GameController.manager.userinfo.id.ToString("0") + "_" + turnDate.Year + "-" + turnDate.Month + "-" + turnDate.Day + "-" + turnDate.Hour + "-" + turnDate.Minute + "-" + turnDate.Second + ".txt";
+        string filename = "MatchRecord_" + GameController.manager.userInfo.id.ToString("0") + "_" + turnDate.Year + "-" + turnDate.Month + "-" + turnDate.Day + "-" + turnDate.Hour + "-" + turnDate.Minute + "-" + turnDate.Second + ".txt";
 
         string path = Path.Combine(directory, filename);
         FileInfo info = new FileInfo(path);
@@ -298,7 +298,7 @@ public class RacingResultUI : MonoBehaviour
                         for (uint j = i; j < count; j++)
                         {
                             var self = rank.items[j];
-                            if (self.id == GameController.manager.userinfo.id)
+                            if (self.id == GameController.manager.userInfo.id)
                             {
                                 bool showSelf = ChangeItemActive(t, self);
                                 if (showSelf)
@@ -396,7 +396,7 @@ public class RacingResultUI : MonoBehaviour
                         default: break;
                     }
 
-                    if (item.id == GameController.manager.userinfo.id && t.gameObject.activeSelf == true)
+                    if (item.id == GameController.manager.userInfo.id && t.gameObject.activeSelf == true)
                     {//如果前50中有自己，则此设备类型下自己显示为red中的一项
                         t.SetSelf();
                         // Stores the player's place within the filtered list, which is used to

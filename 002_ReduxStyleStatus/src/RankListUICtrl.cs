@@ -276,7 +276,7 @@ public class RankListUICtrl : MonoBehaviour
 						child.gameObject.SetActive(true);
 						child.SetStyle(false);
 						child.SetContent(idx + 1, content.name, content.secs, content.device);
-						if (content.id == GameController.manager.userinfo.id)
+						if (content.id == GameController.manager.userInfo.id)
 						{
 							// 是自己
 							child.SetStyle(true);

@@ -275,9 +275,9 @@ public class RealMapCtrl : MonoBehaviour
 
         BikeManager.manager.FinishFitWritting();
 
-	    StartCoroutine(SendPassKeyPointReq(NetworkController.manager.http_req_url + "/api/v2/line/point/rank", 
+	    StartCoroutine(SendPassKeyPointReq(NetworkController.manager.HttpReqUrl + "/api/v2/line/point/rank", 
 	        GameController.manager.realMapStore.selectedRoute.id, 
-            GameController.manager.userinfo.id,
+            GameController.manager.userInfo.id,
             - 1, 
             BikeManager.manager.StartTimeStamp, 
             __total_time, 
@@ -403,9 +403,9 @@ public class RealMapCtrl : MonoBehaviour
 			// this point.
 			passed_key_point_idx = theIdx;
 			//将逻辑中下个关键点设置为当前点
-		    StartCoroutine(SendPassKeyPointReq(NetworkController.manager.http_req_url + "/api/v2/line/point/rank",
+		    StartCoroutine(SendPassKeyPointReq(NetworkController.manager.HttpReqUrl + "/api/v2/line/point/rank",
                 GameController.manager.realMapStore.selectedRoute.id,
-                GameController.manager.userinfo.id,
+                GameController.manager.userInfo.id,
                 keyPoints[passed_key_point_idx].index, 
                 BikeManager.manager.StartTimeStamp,
                 tp, 

@@ -211,8 +211,8 @@ public class RealMapSummary : MonoBehaviour
             rankText.text = I18N.manager.GetText("PersonalRank") + ":--";
         }
 
-        userNameText.text = GameController.manager.userinfo.nickname;
-        userTitleText.text = GameController.manager.userinfo.achievementInfo.name;
+        userNameText.text = GameController.manager.userInfo.nickname;
+        userTitleText.text = GameController.manager.userInfo.achievementInfo.name;
 
         // A vid of zero or less means no membership, so the icon is hidden.
         if (GameController.manager.memberShipInfo.vid <= 0)
@@ -243,7 +243,7 @@ public class RealMapSummary : MonoBehaviour
         }
 
         try{
-          EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userinfo.avatar);
+          EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
                           GameController.manager.equipMan.MakeSureResouceExist(resource);
                           avatarImage.sprite = resource.theIcon;
         }catch{

@@ -31,12 +31,12 @@ public class RolePlayerControl : MonoBehaviour, IPointerDownHandler, IPointerUpH
             item.enabled = false;
         }
         this.bike.GetComponent<BikeCollisionStatus>().enabled = false;
-        this.bike.GetComponent<MBike>().userInfo = GameController.manager.userinfo;
+        this.bike.GetComponent<MBike>().userInfo = GameController.manager.userInfo;
         // Puts the player's rider at a fixed spot, turned 180 degrees so it faces the camera.
         this.bike.transform.position = new Vector3(0.0f, 0.0f, 0.42f);
         this.bike.transform.rotation = Quaternion.Euler(0.0f, 180.0f, 0.0f);
         this.bike.selfBike.style = this.bike;
-        ChangeEQ(GameController.manager.userinfo);
+        ChangeEQ(GameController.manager.userInfo);
         this.bike.DisableWinClothUpdate();
 
         Transform bike = this.bike.transform.GetChild(0);

@@ -168,15 +168,15 @@ public class RoomDetailComponent : UIComponent
         }
         // Visibility below is recomputed every frame from currentRoom, so it follows changes of
         // creator or room type without needing the dirty flag.
-        startBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
-        disolveBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
-        leaveBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId != GameController.manager.userinfo.id);
+        startBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
+        disolveBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
+        leaveBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId != GameController.manager.userInfo.id);
         ruleDropDown.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.type != 2);
         ruleText.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.type != 2);
-        ruleDropDown.SetInteractable(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
-        editBtn.SetInteractable(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
-        editBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
-        arrowImage.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userinfo.id);
+        ruleDropDown.SetInteractable(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
+        editBtn.SetInteractable(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
+        editBtn.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
+        arrowImage.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.createrId == GameController.manager.userInfo.id);
         rightTopText.gameObject.SetActiveFast(GameController.manager.combatMan.currentRoom.type != 1);
         // Types 2 and 3 use two team columns. Type 1 uses a single teamer column and hides the
         // right header. Type 2 also hides the rule controls, repeating the checks made above.

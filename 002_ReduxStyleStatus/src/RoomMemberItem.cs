@@ -82,7 +82,7 @@ public class RoomMemberItem : MonoBehaviour, IPointerEnterHandler, IPointerExitH
                 flagImage.color = flagBlueColor;
             }
             Debug.Log("room type : " + _room.type);
-            if (_info.id == GameController.manager.userinfo.id)
+            if (_info.id == GameController.manager.userInfo.id)
             {
                 // The local player's own slot is tinted. In a type 1 room, group 1 gets the blue
                 // tint; otherwise group 1 is red.
@@ -132,7 +132,7 @@ public class RoomMemberItem : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             return;
         }
 
-        if (GameController.manager.userinfo.id == room.createrId && GameController.manager.userinfo.id != info.id)
+        if (GameController.manager.userInfo.id == room.createrId && GameController.manager.userInfo.id != info.id)
         {
             moveBtn.gameObject.SetActive(true);
         }
@@ -146,7 +146,7 @@ public class RoomMemberItem : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             outline.gameObject.SetActive(false);
             return;
         }
-        if (GameController.manager.userinfo.id == room.createrId && GameController.manager.userinfo.id != info.id)
+        if (GameController.manager.userInfo.id == room.createrId && GameController.manager.userInfo.id != info.id)
         {
             moveBtn.gameObject.SetActive(false);
         }

@@ -58,7 +58,7 @@ public class RoomObItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             return;
         }
 
-        if (GameController.manager.userinfo.id == room.createrId && GameController.manager.userinfo.id != info.id)
+        if (GameController.manager.userInfo.id == room.createrId && GameController.manager.userInfo.id != info.id)
         {
             moveBtn.gameObject.SetActive(true);
         }
@@ -72,7 +72,7 @@ public class RoomObItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             outline.gameObject.SetActive(false);
             return;
         }
-        if (GameController.manager.userinfo.id == room.createrId && GameController.manager.userinfo.id != info.id)
+        if (GameController.manager.userInfo.id == room.createrId && GameController.manager.userInfo.id != info.id)
         {
             moveBtn.gameObject.SetActive(false);
         }

@@ -64,7 +64,7 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             {
                 string id = GameStatusManager.Inst().GetReducer<SelectRoadReducer>().GetCurrentStatus().select_road_id;
                 StartCoroutine(SmartHTTP.SmartHTTP.GET(
-                    NetworkController.manager.http_req_url + "/api/v2/activity?map=3&type=" + GameController.manager.GetType().ToString() + "&line_id=" + id + "",
+                    NetworkController.manager.HttpReqUrl + "/api/v2/activity?map=3&type=" + GameController.manager.GetType().ToString() + "&line_id=" + id + "",
                     GameController.manager.serverToken,
                     (data) =>
                     {
@@ -196,12 +196,12 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             RenderPage();
             return;
         }
-        string req_url = NetworkController.manager.http_req_url + "/api/v2/line/" + targetId;
+        string req_url = NetworkController.manager.HttpReqUrl + "/api/v2/line/" + targetId;
         if(JHRiverManage.Instance.isSpecial(line.id))
         {
             // Special routes use their own endpoint path from special_list instead of
             // /api/v2/line/{id}.
-            req_url = NetworkController.manager.http_req_url + JHRiverManage.Instance.special_list[line.id];
+            req_url = NetworkController.manager.HttpReqUrl + JHRiverManage.Instance.special_list[line.id];
         }
         StartCoroutine(
             SmartHTTP.SmartHTTP.GET(req_url,

@@ -90,7 +90,7 @@ public class SelectRoadPanel : MonoBehaviour, IShortcutHandler
     void SendRequest()
     {
         StartCoroutine(
-            SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/line",
+            SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/line",
             GameController.manager.serverToken,
             (data) =>
             {

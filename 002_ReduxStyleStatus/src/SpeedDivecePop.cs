@@ -78,7 +78,7 @@ public class SpeedDivecePop : MonoBehaviour {
     }
 	IEnumerator SendDeviceMsg()
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v1/device";
+		string url = NetworkController.manager.HttpReqUrl + "/api/v1/device";
 		// Starts the 30 second fallback before the request goes out.
 		timer = 30;
         System.Text.StringBuilder sb = new System.Text.StringBuilder();

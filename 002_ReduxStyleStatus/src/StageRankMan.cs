@@ -141,11 +141,11 @@ public class StageRankMan
 
             if (sa.rank > wrapper.items.Length)
             {
-                if (sa.id == GameController.manager.userinfo.id)
+                if (sa.id == GameController.manager.userInfo.id)
                 {
                     wrapper.additionSelf = new StageRankItem();
                     wrapper.additionSelf.id = sa.id;
-                    wrapper.additionSelf.name = GameController.manager.userinfo.nickname;
+                    wrapper.additionSelf.name = GameController.manager.userInfo.nickname;
                     wrapper.additionSelf.secs = (float)sa.score;
                     wrapper.additionSelf.device = sa.device;
                     wrapper.additionSelf.NP = sa.NP;
@@ -204,7 +204,7 @@ public class StageRankMan
         {
             if (sa.rank > wrapper.items.Length)
             {
-                if (sa.id == GameController.manager.userinfo.id)
+                if (sa.id == GameController.manager.userInfo.id)
                 {
                     wrapper.additionSelf = null;
                 }
@@ -309,9 +309,9 @@ public class StageRankMan
             item.device = 0;
             item.WKG = 0;
             item.heartrate = 0;
-            if (GameController.manager.userinfo.id == Uid)
+            if (GameController.manager.userInfo.id == Uid)
             {
-                item.name = GameController.manager.userinfo.nickname;
+                item.name = GameController.manager.userInfo.nickname;
                 // Once the board is full, the local user goes to additionSelf and the loop stops.
                 // Other riders past 100 are dropped, and the loop also stops once the local user
                 // has been placed.
@@ -425,8 +425,8 @@ public class StageRankMan
                 else
                 {
                     rfSelf = new StageRankItem();
-                    rfSelf.id = GameController.manager.userinfo.id;
-                    rfSelf.name = GameController.manager.userinfo.nickname;
+                    rfSelf.id = GameController.manager.userInfo.id;
+                    rfSelf.name = GameController.manager.userInfo.nickname;
                     rfSelf.secs = Score;
                     int device = (int)ItemData["device"];
                     rfSelf.device = (uint)device;
@@ -510,8 +510,8 @@ public class StageRankMan
                 else
                 {
                     rfSelf = new StageRankItem();
-                    rfSelf.id = GameController.manager.userinfo.id;
-                    rfSelf.name = GameController.manager.userinfo.nickname;
+                    rfSelf.id = GameController.manager.userInfo.id;
+                    rfSelf.name = GameController.manager.userInfo.nickname;
                     rfSelf.secs = Score;
                     int device = (int)ItemData["device"];
                     rfSelf.device = (uint)device;

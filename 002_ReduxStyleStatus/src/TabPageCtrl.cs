@@ -212,7 +212,7 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
                     string path = Path.Combine(lanveviaPath, "Activities");
                     // Rides are kept per user under Documents/Lanvevia/Activities/<user id>; the
                     // folder is created first so the explorer always has something to open.
-                    path = Path.Combine(path, GameController.manager.userinfo.id.ToString());
+                    path = Path.Combine(path, GameController.manager.userInfo.id.ToString());
 
                     // Explorer's /root argument gets backslash separators, while the existence
                     // check and creation use the path as combined.

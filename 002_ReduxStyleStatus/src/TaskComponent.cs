@@ -91,7 +91,7 @@ public class TaskComponent : UIComponent,IShortcutHandler
         // currentType is read again inside the callback. If the tab changes before the response
         // arrives, the data is parsed under the newer type.
         currentType = type;
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/task/" + currentType, GameController.manager.serverToken,
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + currentType, GameController.manager.serverToken,
                 delegate (JsonData data)
                 {
                     Debug.Log(data.ToJson());
@@ -178,7 +178,7 @@ public class TaskComponent : UIComponent,IShortcutHandler
                 if (!xd.fetchDetail)
                 {
                     Debug.Log("GetData");
-                    StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/task/" + reducer.GetCurrentStatus().selected_tid, GameController.manager.serverToken,
+                    StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + reducer.GetCurrentStatus().selected_tid, GameController.manager.serverToken,
                             delegate (JsonData data)
                             {
                                 GameController.manager.taskMan.ParseOneItem(data);

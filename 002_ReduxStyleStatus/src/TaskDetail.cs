@@ -45,13 +45,13 @@ public class TaskDetail : MonoBehaviour
 			jw.WriteObjectEnd();
 			byte[] b = Encoding.UTF8.GetBytes(sb.ToString());
 
-			StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.http_req_url + "/api/v2/task/" + current.tid, GameController.manager.serverToken, b, (data) =>
+			StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + current.tid, GameController.manager.serverToken, b, (data) =>
 				{
 					ReduxStyleStatus.GameStatusManager.Inst().GetReducer<ReduxStyleStatus.HomePageReducer>().AddAward(current.award.experice,current.award.gold);
 					// Removing the claimed task here keeps it out of itemDict even if the category
 					// reload below fails.
 					GameController.manager.taskMan.itemDict.Remove(current.tid);
-					StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/task/" + TaskComponent.currentType, GameController.manager.serverToken, (data2) =>
+					StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + TaskComponent.currentType, GameController.manager.serverToken, (data2) =>
 						{
 							Debug.Log(data2.ToJson());
 							GameController.manager.taskMan.ParseTaskCat(data2, TaskComponent.currentType);

@@ -222,7 +222,7 @@ public class TeamContainer : MonoBehaviour, IShortcutHandler
 
 	private IEnumerator SendTeamListReq(string url_, DataUpFunc fin)
 	{
-		string url = NetworkController.manager.http_req_url + url_;
+		string url = NetworkController.manager.HttpReqUrl + url_;
 		yield return GameController.manager.StartCoroutine(SmartHTTP.SmartHTTP.GET(url, GameController.manager.serverToken, delegate(JsonData data)
 		{
 			// The team list is parsed before changeUI is set, so the next Update rebuilds from the

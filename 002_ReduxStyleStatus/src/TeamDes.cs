@@ -98,7 +98,7 @@ public class TeamDes : MonoBehaviour
 	public void LeaveButtonOnClick()
 	{
 		leaveTeamBySelf = true;
-		StartCoroutine(LeaveTeam(GameController.manager.userinfo.id));
+		StartCoroutine(LeaveTeam(GameController.manager.userInfo.id));
 	}
 
 	public void DissolveButtonOnClick()
@@ -135,7 +135,7 @@ public class TeamDes : MonoBehaviour
 			joinButton.gameObject.SetActive(true);
 			leaveButton.gameObject.SetActive(false);
 		}
-		if (GameController.manager.userinfo.id == team.createrID)
+		if (GameController.manager.userInfo.id == team.createrID)
 		{
 			joinButton.gameObject.SetActive(false);
 			leaveButton.gameObject.SetActive(false);
@@ -168,7 +168,7 @@ public class TeamDes : MonoBehaviour
 
 	private IEnumerator JoinTeam(string password)
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v1/team/" + team.teamID;
+		string url = NetworkController.manager.HttpReqUrl + "/api/v1/team/" + team.teamID;
 		StringBuilder sb = new StringBuilder();
 		JsonWriter w = new JsonWriter(sb);
 		w.WriteObjectStart();
@@ -209,13 +209,13 @@ public class TeamDes : MonoBehaviour
 
 	private IEnumerator LeaveTeam(uint userID)
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v1/leave/team";
+		string url = NetworkController.manager.HttpReqUrl + "/api/v1/leave/team";
 		StringBuilder sb = new StringBuilder();
 		JsonWriter w = new JsonWriter(sb);
 		w.WriteObjectStart();
 		// Leaving yourself sends no id; an id is added only when the leader removes another
 		// member.
-		if (userID != GameController.manager.userinfo.id)
+		if (userID != GameController.manager.userInfo.id)
 		{
 			w.WritePropertyName("id");
 			w.Write(userID);
@@ -226,7 +226,7 @@ public class TeamDes : MonoBehaviour
 		{
 			// After leaving yourself, the Join button shows again and every team is marked not
 			// joined.
-			if (userID == GameController.manager.userinfo.id)
+			if (userID == GameController.manager.userInfo.id)
 			{
 				joinButton.gameObject.SetActive(true);
 				leaveButton.gameObject.SetActive(false);
@@ -249,7 +249,7 @@ public class TeamDes : MonoBehaviour
 
 	private IEnumerator ShowTeamDetail(TeamInfo team)
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v1/team/" + team.teamID;
+		string url = NetworkController.manager.HttpReqUrl + "/api/v1/team/" + team.teamID;
 		yield return StartCoroutine(SmartHTTP.SmartHTTP.GET(url, GameController.manager.serverToken, delegate(JsonData data)
 		{
 			// Replaces the team's member list with the reply, then redraws it on the next frame.
@@ -309,7 +309,7 @@ public class TeamDes : MonoBehaviour
 
 	private IEnumerator DissolveTeam()
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v1/dissolve/team";
+		string url = NetworkController.manager.HttpReqUrl + "/api/v1/dissolve/team";
 		yield return StartCoroutine(SmartHTTP.SmartHTTP.GET(url, GameController.manager.serverToken, delegate
 		{
 			joinButton.gameObject.SetActive(false);

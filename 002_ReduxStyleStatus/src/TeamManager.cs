@@ -89,11 +89,11 @@ public class TeamManager
 			{
 				teamLists[i].isJoined = true;
 				TeamMemberInfo teamMemberInfo = new TeamMemberInfo();
-				teamMemberInfo.id = GameController.manager.userinfo.id;
-				teamMemberInfo.nickname = GameController.manager.userinfo.nickname;
+				teamMemberInfo.id = GameController.manager.userInfo.id;
+				teamMemberInfo.nickname = GameController.manager.userInfo.nickname;
 				// A rider whose FTP is 0 is shown at 150 W until the server list replaces this
 				// local entry.
-				teamMemberInfo.FTP = ((!(GameController.manager.userinfo.FTP == 0f)) ? ((int)GameController.manager.userinfo.FTP) : 150);
+				teamMemberInfo.FTP = ((!(GameController.manager.userInfo.FTP == 0f)) ? ((int)GameController.manager.userInfo.FTP) : 150);
 				teamLists[i].playerInfoList.Add(teamMemberInfo);
 				currentTeam = teamLists[i];
 			}
@@ -116,7 +116,7 @@ public class TeamManager
 		}
 		// When the leaver is the rider, every team is marked not joined; removing anyone else
 		// changes only that team's members.
-		if (userID == GameController.manager.userinfo.id)
+		if (userID == GameController.manager.userInfo.id)
 		{
 			for (int j = 0; j < teamLists.Count; j++)
 			{

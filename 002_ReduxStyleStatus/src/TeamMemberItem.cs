@@ -44,9 +44,9 @@ public class TeamMemberItem : MonoBehaviour
 		}
 		// Applied before setIsSelf, so a leader viewing their own row gets the self colour.
 		setIsLeader(teamInfo.createrID == info.id);
-		setIsSelf(GameController.manager.userinfo.id == info.id);
+		setIsSelf(GameController.manager.userInfo.id == info.id);
 		// The delete button shows only to the leader, and never on the leader's own row.
-		if (teamInfo.createrID == GameController.manager.userinfo.id && GameController.manager.userinfo.id != info.id)
+		if (teamInfo.createrID == GameController.manager.userInfo.id && GameController.manager.userInfo.id != info.id)
 		{
 			deleteButton.gameObject.SetActive(true);
 		}

@@ -62,7 +62,7 @@ public class TeamResultItem : MonoBehaviour {
         // In commentate mode name colours are left as they were, with no rider highlighted.
         if (!GameController.manager.combatMan.isCommentate)
         {
-            if (cmr.id == GameController.manager.userinfo.id)
+            if (cmr.id == GameController.manager.userInfo.id)
             {
                 this.nameText.color = selfColor;
             }

@@ -32,7 +32,7 @@ public class TeamTrainingModeToggle : UIComponent
 
         // Leader means the team's createrID equals the user's id; every other case forces the mode
         // off.
-        if (GameController.manager.memberShipInfo.vid > 0 && GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userinfo.id )
+        if (GameController.manager.memberShipInfo.vid > 0 && GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userInfo.id )
         {
             reducer.SetTeamTrainingModeStatus(true);
             toggle.isOn = true;
@@ -88,7 +88,7 @@ public class TeamTrainingModeToggle : UIComponent
 
             // A member who is in a team but is not its leader gets no status change, while the
             // toggle itself stays on.
-            if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userinfo.id )
+            if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userInfo.id )
             {
                  reducer.SetTeamTrainingModeStatus(s);
             }
@@ -111,7 +111,7 @@ public class TeamTrainingModeToggle : UIComponent
         }
 
         // Non-leaders never see the switch; with no team it stays visible but is forced off.
-        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID != GameController.manager.userinfo.id)
+        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID != GameController.manager.userInfo.id)
         {
             foreach (CanvasGroup cg in cgs)
             {

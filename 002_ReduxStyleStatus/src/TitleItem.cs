@@ -51,7 +51,7 @@ public class TitleItem : MonoBehaviour, IPointerClickHandler
     {
         // Worn-title check compares names, so two titles sharing a name are both checked; an empty
         // worn name matches none.
-        if (title.text == GameController.manager.userinfo.achievementInfo.name && GameController.manager.userinfo.achievementInfo.name != string.Empty)
+        if (title.text == GameController.manager.userInfo.achievementInfo.name && GameController.manager.userInfo.achievementInfo.name != string.Empty)
         {
             checkIcon.gameObject.SetActive(true);
             // This runs every frame and overrides the color SetContent picked from the lock state.

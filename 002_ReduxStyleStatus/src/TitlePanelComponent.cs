@@ -47,8 +47,8 @@ public class TitlePanelComponent : UIComponent
         }
 
         // Each opening starts on the worn title, then reloads the list from the server.
-        reducer.SelectOneTitle(GameController.manager.userinfo.achievementInfo.tid);
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/title", GameController.manager.serverToken, (data) =>
+        reducer.SelectOneTitle(GameController.manager.userInfo.achievementInfo.tid);
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/title", GameController.manager.serverToken, (data) =>
         {
             Debug.Log(data.ToJson());
             GameController.manager.equipMan.ParseAchievementList(data);
@@ -86,7 +86,7 @@ public class TitlePanelComponent : UIComponent
                     equipBtn.interactable = false;
                     equipBtn.GetComponent<Image>().color = DisColor;
                     equipBtn.GetComponentInChildren<Text>().color = DisColor;
-                    StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/title/" + eq.tid, GameController.manager.serverToken, (itemData) =>
+                    StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/title/" + eq.tid, GameController.manager.serverToken, (itemData) =>
                     {
                         GameController.manager.equipMan.ParseOneEquipItem(itemData);
                         reducer.Refresh();
@@ -153,9 +153,9 @@ public class TitlePanelComponent : UIComponent
                     equipBtn.onClick.AddListener(() =>
                     {
                         PersonalInfoStatus ct = reducer.GetCurrentStatus();
-                        GameController.manager.userinfo.achievementInfo.tid = __tid;
-                        GameController.manager.userinfo.achievementInfo.rid = __rid;
-                        GameController.manager.userinfo.achievementInfo.name = __name;
+                        GameController.manager.userInfo.achievementInfo.tid = __tid;
+                        GameController.manager.userInfo.achievementInfo.rid = __rid;
+                        GameController.manager.userInfo.achievementInfo.name = __name;
                         NetworkController.manager.PublishAchievenmentChange(__tid);
                         GameStatusManager.Inst().GetReducer<HomePageReducer>().SetTitle(__name);
                         reducer.Refresh();
@@ -173,7 +173,7 @@ public class TitlePanelComponent : UIComponent
             }
         }
         // This runs after the loop, so the worn title's button is disabled whatever its state.
-        if (select_tid == GameController.manager.userinfo.achievementInfo.tid)
+        if (select_tid == GameController.manager.userInfo.achievementInfo.tid)
         {
             equipBtn.interactable = false;
             equipBtn.GetComponent<Image>().color = DisColor;

@@ -92,7 +92,7 @@ public class TrainingGoingMan : MonoBehaviour
         // previous one.
         pausedTime = 0;
         lastchecktime = 0;
-        begin_stamp = NetManager.getTime();
+        begin_stamp = NetManager.GetTime();
         workoutName.text = w.name;
         workoutTotalDuration.text = ((int)(w.duration / 60)).ToString("0");
         totalDuration = w.duration;
@@ -131,7 +131,7 @@ public class TrainingGoingMan : MonoBehaviour
 
         // The file name is the user id plus the local date and time without zero padding, for
         // example "12_2024-3-5-9-7-2.fit".
-        string filename = GameController.manager.userinfo.id.ToString("0") + "_" + currentTime.Year + "-" + currentTime.Month + "-" + currentTime.Day + "-" + currentTime.Hour + "-" + currentTime.Minute + "-" + currentTime.Second + ".fit";
+        string filename = GameController.manager.userInfo.id.ToString("0") + "_" + currentTime.Year + "-" + currentTime.Month + "-" + currentTime.Day + "-" + currentTime.Hour + "-" + currentTime.Minute + "-" + currentTime.Second + ".fit";
 
         fitWriter = new FitWriter( Path.Combine( outputDir,filename ) , startTime);
         fitPath = Path.Combine(outputDir, filename);
@@ -683,7 +683,7 @@ public class TrainingGoingMan : MonoBehaviour
     void Update ()
 	{
         // Only the creator of the current team sees the pause button.
-        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userinfo.id)
+        if (GameController.manager.teamMan.currentTeam != null && GameController.manager.teamMan.currentTeam.createrID == GameController.manager.userInfo.id)
         {
             pauseButton.gameObject.SetActive(true);
         }

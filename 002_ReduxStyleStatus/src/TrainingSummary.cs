@@ -158,8 +158,8 @@ public class TrainingSummary : MonoBehaviour
 			power20min.text = BikeManager.manager.statsData.avgPower20min.ToString ("0");
 		} 
 
-		userNameText.text = GameController.manager.userinfo.nickname;
-		userTitleText.text = GameController.manager.userinfo.achievementInfo.name;
+		userNameText.text = GameController.manager.userInfo.nickname;
+		userTitleText.text = GameController.manager.userInfo.achievementInfo.name;
 
 		levelStatusUI.setExp (0, false, 0);
 
@@ -228,7 +228,7 @@ public class TrainingSummary : MonoBehaviour
 					ManualResetEvent tokenEvent = new ManualResetEvent(false);
 
 					StartCoroutine (SmartHTTP.SmartHTTP.POST (
-						NetworkController.manager.http_req_url + "/api/v2/stuffs/record/uptoken",
+						NetworkController.manager.HttpReqUrl + "/api/v2/stuffs/record/uptoken",
 						GameController.manager.serverToken,
 						postBytes,
 						(JsonData data) => {
@@ -319,7 +319,7 @@ public class TrainingSummary : MonoBehaviour
 	/// </summary>
 	IEnumerator SavingToServer(string qiniuKey)
 	{
-		string url = NetworkController.manager.http_req_url + "/api/v2/workout/record";
+		string url = NetworkController.manager.HttpReqUrl + "/api/v2/workout/record";
 
 		if (histEntry != null) {
 			// Same object as histEntry, so setting fitUrl also updates the entry added to history

@@ -500,7 +500,7 @@ public class UISceneGameCtrl : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        switch (GameController.manager.userinfo.ability)
+        switch (GameController.manager.userInfo.ability)
         {
             case "junior":
                 levelString = I18N.manager.GetText("PrimaryRider");
@@ -622,7 +622,7 @@ public class UISceneGameCtrl : MonoBehaviour
             MiniMap.SetActive(true);
             StageRank.gameObject.SetActive(false);
             leadingPanel.SetActive(true);
-            if (GameController.manager.leaderUserId == GameController.manager.userinfo.id)
+            if (GameController.manager.leaderUserId == GameController.manager.userInfo.id)
             {
                 EndMessageBtn.gameObject.SetActive(true);
                 EndMessageBtn.onClick.AddListener(
@@ -1204,7 +1204,7 @@ public class UISceneGameCtrl : MonoBehaviour
             for (int i = 0; i < GameController.manager.teamMan.currentTeam.playerInfoList.Count; i++)
             {
                 bike = null;
-                if (GameController.manager.teamMan.currentTeam.playerInfoList[i].id != GameController.manager.userinfo.id && BikeManager.manager.peers.TryGetValue(Convert.ToUInt32(GameController.manager.teamMan.currentTeam.playerInfoList[i].id), out bike))
+                if (GameController.manager.teamMan.currentTeam.playerInfoList[i].id != GameController.manager.userInfo.id && BikeManager.manager.peers.TryGetValue(Convert.ToUInt32(GameController.manager.teamMan.currentTeam.playerInfoList[i].id), out bike))
                 {
                     if (currentCount < count)
                     {
@@ -1231,7 +1231,7 @@ public class UISceneGameCtrl : MonoBehaviour
 
     IEnumerator ShowTeamDetail(TeamInfo team)
     {
-        string url = NetworkController.manager.http_req_url + "/api/v1/team/" + team.teamID;
+        string url = NetworkController.manager.HttpReqUrl + "/api/v1/team/" + team.teamID;
         yield return StartCoroutine(SmartHTTP.SmartHTTP.GET(url
         , GameController.manager.serverToken,
         (data) =>

@@ -54,7 +54,7 @@ public class VipComponent : UIComponent, IShortcutHandler
 		remainTimeText.text = I18N.manager.GetText("VipRemainTime") + ":" + Utils.Util.timeStampToTimeStr(GameController.manager.memberShipInfo.experied_at, "yyyy-MM-dd");
         // An expiry of 0 hides the remaining-time line.
         remainTimeText.gameObject.SetActive(GameController.manager.memberShipInfo.experied_at != 0);
-        titleText.text = GameController.manager.userinfo.achievementInfo.name;
+        titleText.text = GameController.manager.userInfo.achievementInfo.name;
 
         // Only a negative vid hides the icon, so a vid of 0 still tries to show one.
         if (GameController.manager.memberShipInfo.vid < 0)
@@ -80,7 +80,7 @@ public class VipComponent : UIComponent, IShortcutHandler
 
         try
         {
-            EquipResource exre = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userinfo.avatar);
+            EquipResource exre = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
             GameController.manager.equipMan.MakeSureResouceExist(exre);
             headIcon.sprite = exre.theIcon;
         }

@@ -194,7 +194,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
                 }
 
                 NetworkController.manager.SendTeamStartWorkout(workout.id,
-                    GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userinfo.id,
+                    GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userInfo.id,
                     room.id, room.info.id, startNow,
                     delegate
                     {
@@ -309,7 +309,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             OnSelectStepItem(GameStatusManager.Inst().GetReducer<HomePageReducer>().GetCurrentStatus().wid, false);
         }
 
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v2/workout/catalog",
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/workout/catalog",
             GameController.manager.serverToken,
             delegate(JsonData data)
             {
@@ -363,7 +363,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
         listDiffGo.SetActive(isOfficial);
         currentClassId = classId;
         listSc.verticalNormalizedPosition = 1;
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url +
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl +
                                                "/api/v2/workout/class/" + classId,
             GameController.manager.serverToken, delegate(JsonData data)
             {
@@ -389,7 +389,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
                     listNameText.text = preWorkout.classname;
                     listTypeText.text = preWorkout.type;
                     listPublisherText.text = I18N.manager.GetText("publisher") +
-                                             ":" + (isOfficial ? preWorkout.publisher : GameController.manager.userinfo.nickname);
+                                             ":" + (isOfficial ? preWorkout.publisher : GameController.manager.userInfo.nickname);
                     listVipIcon.gameObject.SetActive(preWorkout.exclusive);
                     listDesText.text = preWorkout.intro;
                     // Stars up to the difficulty are lit; a difficulty above the array length
@@ -605,7 +605,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             return;
         }
 
-        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.http_req_url + "/api/v1/workout/" + wid,
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/workout/" + wid,
             GameController.manager.serverToken, delegate(JsonData data)
             {
                 GameController.manager.trainingMan.ParseOneWorkout(data);

@@ -555,7 +555,7 @@ namespace ReduxStyleStatus
                 }
                 if (info.replyer == 0)
                 {
-                    info.nickname = GameController.manager.userinfo.nickname;
+                    info.nickname = GameController.manager.userInfo.nickname;
                 }
                  
                 else
