@@ -33,10 +33,10 @@ public class ExchangeUI : MonoBehaviour {
     }
 
     void SendExchangeCode (string exchangeCode) {
-        // A prefixed code like "@lanvevia+ABCDEFGH12" is cut to its last ten characters; the prefix
-        // is eight characters long.
+        // A prefixed code like "@lanvevia+ABCDEFGH12" is cut to its last ten characters, after the
+        // ten-character prefix.
         if(Regex.IsMatch(exchangeCode, @"^@lanvevia\+[A-Z0-9]{10}$")) {
-            exchangeCode = exchangeCode.Substring(8);
+            exchangeCode = exchangeCode.Substring(10);
         }else if (!Regex.IsMatch(exchangeCode, @"^[A-Z0-9]{10}$")) {
             SendJoinMatchCode(exchangeCode);
             return;
