@@ -45,8 +45,19 @@ namespace GameHost
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
                 GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck), typeof(IntroUI), typeof(AnnounceDialog));
-                GameObject window = Child(canvas, "LoginWindow", typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
+                GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
+                // what the scene file holds besides references (art is blank): the server-state icons, the language
+                // item prefab with its flags, the account list's content and the announcement panel's shortcut handler
+                LoginWindowComponent login = window.GetComponent<LoginWindowComponent>();
+                login.stateSpArr = new Sprite[4];
+                GameObject prefabs = Child(canvas, "Prefabs");
+                prefabs.SetActive(false);
+                login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
+                login.lngPrefab.spArr = new Sprite[3];
+                login.accountPanel = Child(window, "accountPanel").transform;
+                Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
+                login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
@@ -60,6 +71,12 @@ namespace GameHost
                 // the device page clones its device-type item, which is a button
                 GameObject device = Child(index, "deviceUI", typeof(DeviceUICtrl));
                 device.GetComponent<DeviceUICtrl>().DeviceTypeItem = Child(device, "DeviceTypeItem", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(Device.DeviceTypeItem)).GetComponent<Device.DeviceTypeItem>();
+                // the scene's sprite lists (blank art): the device item's backgrounds, the home's reward and subscription icons
+                device.GetComponent<DeviceUICtrl>().DeviceTypeItem.searchBgSps = new Sprite[2];
+                IndexUI indexUI = Child(index, "indexUI", typeof(IndexUI)).GetComponent<IndexUI>();
+                index.GetComponent<IndexPageCtrl>().indexUI = indexUI;
+                indexUI.rewardBtnSps = new Sprite[2];
+                indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 Root("Player", typeof(PlayerControl));
             });

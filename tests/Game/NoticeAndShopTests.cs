@@ -49,16 +49,7 @@ namespace Tests.Game.Menus2
                     SceneManager.LoadScene(0);
                     Player.RunFrame(1f / 60f);
                     LoginWindowComponent window = UnityEngine.Object.FindObjectOfType<BeforeLoginCheck>().loginWindow.GetComponent<LoginWindowComponent>();
-                    // What the scene file has and the host's scene lacks: the language items' flags, the server-state
-                    // icons and the account list's content (the window's Start and Update use them).
-                    window.lngPrefab.spArr = new Sprite[2];
-                    window.stateSpArr = new Sprite[3];
-                    GameObject list = new GameObject("Viewport");
-                    list.transform.SetParent(window.accountPanel, false);
-                    new GameObject("Content").transform.SetParent(list.transform, false);
                     RunUntil(() => window.gameObject.activeInHierarchy && window.GetComponent<CanvasGroup>().interactable, "the login window", log);
-                    // The scene's announcement panel carries its shortcut handler.
-                    window.announcementPanel.gameObject.AddComponent<AnnouncementShortcut>().parent = window;
 
                     // The notices arrive (/api/v1/notice/announcement's data): the window shows the first.
                     GameController.manager.csMsgMan.ParseAnnouncement(JsonMapper.ToObject(Announcements));
