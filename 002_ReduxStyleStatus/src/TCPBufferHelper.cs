@@ -50,6 +50,8 @@ public class TCPBufferHelper
         for(int i = 0;i < 2; i += hasRead)
         {
             hasRead = readStream.Read(buffer, offset + i, 2 - i);
+            // Read gives 0 once the peer has closed the link: reported as a reset.
+            if (hasRead == 0) throw new System.IO.IOException("The link was closed", new SocketException((int) SocketError.ConnectionReset));
         }
     }
 
@@ -59,6 +61,8 @@ public class TCPBufferHelper
         for(int i = 0;i < dataSize;i += hasRead)
         {
             hasRead = readStream.Read(buffer, (offset) + i, dataSize - i);
+            // Read gives 0 once the peer has closed the link: reported as a reset.
+            if (hasRead == 0) throw new System.IO.IOException("The link was closed", new SocketException((int) SocketError.ConnectionReset));
         }
     }
 

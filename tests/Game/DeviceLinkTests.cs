@@ -20,6 +20,7 @@ namespace Tests.Game.Device
     public sealed class BridgeEnd : IDisposable
     {
         private TcpClient _client;
+        private bool _quit;
         private readonly List<JObject> _received = new List<JObject>();
 
         public BridgeEnd()
@@ -28,17 +29,28 @@ namespace Tests.Game.Device
             Connect();
         }
 
-        /// <summary>Connects again when the game has closed the link (GameController.OnDestroy closes it when the
-        /// player tears the scene down), after the game listens again as its relaunch path does (InitBLEProcess)
-        /// with a fresh receive loop.</summary>
+        /// <summary>Connects again when the link is down, after the game listens again as its relaunch path does
+        /// (InitBLEProcess). When the game closed it (GameController.OnDestroy, as the player tears the scene down) its
+        /// receive loop has ended and a fresh one starts; when the bridge quit, the game's loop is still running.</summary>
         public void Open()
         {
             if (ANT.SocketManager.Instance.IsConnected()) return;
             _client.Close();
-            Thread.Sleep(300);   // the closed loop's thread sees its stream fail and quits
-            ANT.SocketManager.Instance.Init();
+            if (!_quit)
+            {
+                Thread.Sleep(300);   // the closed loop's thread sees its stream fail and quits
+                ANT.SocketManager.Instance.Init();
+            }
+            _quit = false;
             ANT.BLEPlus.Instance.InitBLEProcess();
             Connect();
+        }
+
+        /// <summary>The bridge quits (DordeFen.exe exits): its end of the link closes.</summary>
+        public void Quit()
+        {
+            _quit = true;
+            _client.Close();
         }
 
         private void Connect()
@@ -381,6 +393,20 @@ namespace Tests.Game.Device
                     "42FA00 True",
                     "466686 True",
                 }, sent);
+            }
+            finally { End(b); }
+        }
+
+        [Fact]
+        public void BridgeQuits_TheGameClosesItsSideAndUnlinksTheDevices()
+        {
+            BLEBridge b = Game();
+            try
+            {
+                Slot(b, DeviceType.Heart, HeartId);
+                _bridge.Quit();
+                // The receive loop sees the link end and cleans up; its close action unlinks on the main thread.
+                RunUntil(() => !ANT.SocketManager.Instance.IsConnected() && b.bleDevs[(int)DeviceType.Heart] == null);
             }
             finally { End(b); }
         }

@@ -187,10 +187,10 @@ namespace ANT
                         Debug.Log("BUFFER IS RESETED");
                         if (e.InnerException is SocketException socketException)
                         {
-                            // 10053 and 10054 are Winsock's connection-aborted and
-                            // connection-reset codes. Only these close the socket; other errors
-                            // just loop again.
-                            if (socketException.ErrorCode == 10053 || socketException.ErrorCode == 10054)
+                            // Connection aborted (Winsock's 10053) and connection reset (10054), by
+                            // the portable code. Only these close the socket; other errors just
+                            // loop again.
+                            if (socketException.SocketErrorCode == SocketError.ConnectionAborted || socketException.SocketErrorCode == SocketError.ConnectionReset)
                             {
                                 CleanResource();
                             }
@@ -220,7 +220,7 @@ namespace ANT
             {
                 if (e.InnerException is SocketException socketException)
                 {
-                    if (socketException.ErrorCode == 10053 || socketException.ErrorCode == 10054)
+                    if (socketException.SocketErrorCode == SocketError.ConnectionAborted || socketException.SocketErrorCode == SocketError.ConnectionReset)
                     {
                         CleanResource();
                     }
