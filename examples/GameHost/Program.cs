@@ -44,7 +44,10 @@ namespace GameHost
                 Root("BLEBridge", typeof(BLEBridge));
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
-                GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck), typeof(IntroUI), typeof(AnnounceDialog));
+                GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck));
+                // the intro and the announcement dialog hide their own objects when done
+                Child(canvas, "IntroUI", typeof(IntroUI));
+                Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
                 // what the scene file holds besides references (art is blank): the server-state icons, the language
