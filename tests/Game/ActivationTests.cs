@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using LitJson;
+using Tests.Game.Menus2;
 using Tests.Game.Ride;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,11 +15,14 @@ namespace Tests.Game.Subscription
     [Collection("Unity")]
     public class ActivationTests : IDisposable
     {
-        readonly LocalServer m_Server = new LocalServer("/api/v2/match/device/log");
+        const string DeviceLog = "/api/v2/match/device/log";
+        readonly LocalServer m_Server = new LocalServer();
+
+        List<string> Logged() { return m_Server.Seen.FindAll(s => s.StartsWith("POST " + DeviceLog)); }
 
         public ActivationTests()
         {
-            m_Server.Reply = "{\"code\":200,\"data\":{\"type\":\"activate\",\"content\":\"Activate the bundled subscription?\"}}";
+            m_Server.Reply(DeviceLog, 200, "{\"code\":200,\"data\":{\"type\":\"activate\",\"content\":\"Activate the bundled subscription?\"}}");
         }
 
         public void Dispose() { m_Server.Dispose(); }
@@ -44,7 +49,7 @@ namespace Tests.Game.Subscription
         {
             bool answered = false, failed = false;
             gc.StartCoroutine(gc.subscribeMan.CheckActive(trainer, DeviceType.Fec, () => answered = true, () => failed = true));
-            return RideSetup.RunUntil(() => answered || failed) && answered;
+            return MenuScreen.RunUntil(() => answered || failed) && answered;
         }
 
         [Fact]
@@ -54,7 +59,7 @@ namespace Tests.Game.Subscription
             Assert.False(gc.subscribeMan.ShouldActive);
             Assert.True(Check(gc, Trainer(1, "1234")));
 
-            string posted = Assert.Single(m_Server.Seen);
+            string posted = Assert.Single(Logged());
             JsonData sent = JsonMapper.ToObject(posted.Substring(posted.IndexOf('{')));
             Assert.Equal(0, (int)sent["type"]);
             Assert.Equal("1", (string)sent["protocol"]);
@@ -69,13 +74,13 @@ namespace Tests.Game.Subscription
         public void OnlyBundledTrainersAreChecked()
         {
             GameController gc = Subscribed();
-            m_Server.Reply = "{\"code\":200,\"data\":{\"type\":\"none\"}}";
+            m_Server.Reply(DeviceLog, 200, "{\"code\":200,\"data\":{\"type\":\"none\"}}");
             // MPASStatus other than 1: the check ends at once, nothing is shown or sent
             Assert.False(gc.subscribeMan.CheckActive(Trainer(0, "1234"), DeviceType.Fec, null).MoveNext());
 
             // no serial: no SN; an answer of another type offers no activation
             Assert.True(Check(gc, Trainer(1, " ")));
-            Assert.DoesNotContain("\"SN\"", Assert.Single(m_Server.Seen));
+            Assert.DoesNotContain("\"SN\"", Assert.Single(Logged()));
             Assert.False(gc.subscribeMan.ShouldActive);
         }
 
@@ -91,7 +96,7 @@ namespace Tests.Game.Subscription
             Assert.True(Check(gc, trainer));
             Assert.Null(BLEBridge.manager.bleDevs[(int)DeviceType.Fec]);
             // the identity is still logged, so activation can be offered
-            Assert.Single(m_Server.Seen);
+            Assert.Single(Logged());
             Assert.True(gc.subscribeMan.ShouldActive);
         }
     }

@@ -1,5 +1,6 @@
 using System.Text;
 using LitJson;
+using Tests.Game.Menus2;
 using Xunit;
 
 namespace Tests.Game.Ride
@@ -12,17 +13,17 @@ namespace Tests.Game.Ride
         [Fact]
         public void UnreadableReplyIsReportedWithTheRequest()
         {
-            using (LocalServer server = new LocalServer("/api/v2/stuffs/error/log"))
+            using (LocalServer server = new LocalServer())
             {
                 GameController gc = RideSetup.Game();
-                server.Reply = "<html>gateway error</html>";
+                server.Reply("/api/v2/match/gpoint", 200, "<html>gateway error</html>");
                 string sentBody = "{\"gid\":\"" + new string('g', 1100) + "\"}";
                 long failed = 0;
                 gc.StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/match/gpoint", "token-1",
                     Encoding.UTF8.GetBytes(sentBody), data => failed = 1, code => failed = code, null));
 
-                System.Predicate<string> ours = s => s.Contains("/api/v2/match/gpoint");
-                Assert.True(RideSetup.RunUntil(() => failed != 0 && server.Seen.Exists(ours)));
+                System.Predicate<string> ours = s => s.StartsWith("POST /api/v2/stuffs/error/log") && s.Contains("/api/v2/match/gpoint");
+                Assert.True(MenuScreen.RunUntil(() => failed != 0 && server.Seen.Exists(ours)));
                 Assert.Equal(-1, failed);
                 string posted = Assert.Single(server.Seen.FindAll(ours));
                 JsonData report = JsonMapper.ToObject(posted.Substring(posted.IndexOf('{')));

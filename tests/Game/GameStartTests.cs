@@ -83,7 +83,7 @@ namespace Tests.Game
             return null;
         }
 
-        static void RunUntil(Func<bool> done, string what, StringWriter log)
+        internal static void RunUntil(Func<bool> done, string what, StringWriter log)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (!done())

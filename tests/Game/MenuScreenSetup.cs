@@ -86,16 +86,16 @@ namespace Tests.Game.Menus2
     }
 
     /// <summary>The game's server for one test, on 127.0.0.1 through the HTTP proxy setting (the game's hosts are fixed
-    /// names). Records "METHOD path?query body" of every request (the error log excepted) and answers each path with
+    /// names). Records "METHOD path?query body" of every request and answers each path with
     /// its reply ("status body"; default 200 and an empty envelope).</summary>
-    internal sealed class MenuServer : IDisposable
+    internal sealed class LocalServer : IDisposable
     {
         readonly HttpListener m_Listener = new HttpListener();
         readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
         readonly List<string> m_Seen = new List<string>();
         readonly Dictionary<string, KeyValuePair<int, string>> m_Replies = new Dictionary<string, KeyValuePair<int, string>>();
 
-        public MenuServer()
+        public LocalServer()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -123,8 +123,7 @@ namespace Tests.Game.Menus2
             m_Listener.BeginGetContext(Serve, null);
             string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
             string path = ctx.Request.Url.AbsolutePath;
-            if (path != "/api/v2/stuffs/error/log")
-                lock (m_Seen) m_Seen.Add((ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + body).Trim());
+            lock (m_Seen) m_Seen.Add((ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + body).Trim());
             KeyValuePair<int, string> reply;
             lock (m_Replies)
                 if (!m_Replies.TryGetValue(path, out reply)) reply = new KeyValuePair<int, string>(200, "{\"code\":200,\"data\":{}}");

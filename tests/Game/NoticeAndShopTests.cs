@@ -49,23 +49,23 @@ namespace Tests.Game.Menus2
                     SceneManager.LoadScene(0);
                     Player.RunFrame(1f / 60f);
                     LoginWindowComponent window = UnityEngine.Object.FindObjectOfType<BeforeLoginCheck>().loginWindow.GetComponent<LoginWindowComponent>();
-                    RunUntil(() => window.gameObject.activeInHierarchy && window.GetComponent<CanvasGroup>().interactable, "the login window", log);
+                    GameStartTests.RunUntil(() => window.gameObject.activeInHierarchy && window.GetComponent<CanvasGroup>().interactable, "the login window", log);
 
                     // The notices arrive (/api/v1/notice/announcement's data): the window shows the first.
                     GameController.manager.csMsgMan.ParseAnnouncement(JsonMapper.ToObject(Announcements));
-                    RunUntil(() => window.announcementPanel.gameObject.activeSelf && window.announcementTitleText.text == "Maintenance", "the first notice", log);
+                    GameStartTests.RunUntil(() => window.announcementPanel.gameObject.activeSelf && window.announcementTitleText.text == "Maintenance", "the first notice", log);
                     Assert.Equal("Servers down at 2am", window.announcementContentText.text);
                     Assert.True(window.announcementTextSc.gameObject.activeSelf);
                     Assert.IsType<AnnouncementShortcut>(ShortcutKeyCenter.center.currentInterface);
 
                     // Enter confirms it (ShortcutKeyCenter → the panel's handler → the confirm button): the next one.
                     Assert.Equal("", ConsoleInput.Execute("key Return"));
-                    RunUntil(() => window.announcementTitleText.text == "New route", "the second notice", log);
+                    GameStartTests.RunUntil(() => window.announcementTitleText.text == "New route", "the second notice", log);
                     Assert.True(window.announcementPanel.gameObject.activeSelf);
 
                     // The close button with none left unseen: the panel closes and the keys go back to the window.
                     Assert.Equal("", ConsoleInput.Execute("click announcementCloesBtn"));
-                    RunUntil(() => !window.announcementPanel.gameObject.activeSelf, "the panel to close", log);
+                    GameStartTests.RunUntil(() => !window.announcementPanel.gameObject.activeSelf, "the panel to close", log);
                     Assert.Same(window, ShortcutKeyCenter.center.currentInterface);
                     Assert.All(GameController.manager.csMsgMan.annos, a => Assert.True(a.consumed));
                 }
@@ -117,7 +117,7 @@ namespace Tests.Game.Menus2
         [Fact]
         public void RedeemCode_PrefixedCodeIsCut_OtherTextJoinsAnOfflineEvent_FailuresWarn()
         {
-            using (MenuServer server = new MenuServer())
+            using (LocalServer server = new LocalServer())
             {
                 server.Reply("/api/v2/match/exchange", 200, "{\"code\":200,\"data\":{\"message\":\"Redeemed 30 days\"}}");
                 MenuScreen.Load<ExchangeUI>();
@@ -149,7 +149,7 @@ namespace Tests.Game.Menus2
         [Fact]
         public void ShopAccount_HomeOffersShopMode_ChoiceIsKeptPerUser_AndEventsComeForTheShop()
         {
-            using (MenuServer server = new MenuServer())
+            using (LocalServer server = new LocalServer())
             {
                 long future = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
                 server.Reply("/api/v2/match/home", 200, "{\"code\":200,\"data\":{\"subscribe\":{\"expired_at\":" + future + "},"
@@ -190,17 +190,6 @@ namespace Tests.Game.Menus2
                 Assert.Equal(0, PlayerPrefs.GetInt("ShopMode4242", 1));
                 Assert.True(index.exchanegBtn.gameObject.activeSelf);
                 PlayerPrefs.DeleteKey("ShopMode4242");
-            }
-        }
-
-        static void RunUntil(Func<bool> done, string what, StringWriter log)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (sw.Elapsed > TimeSpan.FromSeconds(30)) throw new TimeoutException("waited for " + what + "\n" + log);
-                Player.RunFrame(1f / 60f);
-                System.Threading.Thread.Sleep(5);
             }
         }
     }

@@ -23,7 +23,7 @@ namespace Tests.Game.Menus2
         [Fact]
         public void DailyReward_ClaimNeedsMoreThan5Km_RefreshesAtTheServersTime_AndAClaimAddsGold()
         {
-            using (MenuServer server = new MenuServer())
+            using (LocalServer server = new LocalServer())
             {
                 long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 // Exactly 5 km, refreshing in two seconds.
@@ -59,7 +59,7 @@ namespace Tests.Game.Menus2
         [Fact]
         public void Nickname_CheckedForBannedCharsAndLength_ThenPosted_AndATakenNameIsSaid()
         {
-            using (MenuServer server = new MenuServer())
+            using (LocalServer server = new LocalServer())
             {
                 MenuScreen.Load<ChangeNamePanel>((p, gc) => gc.nameLimitList = new List<char> { '#' });
                 GameController gc2 = GameController.manager;
