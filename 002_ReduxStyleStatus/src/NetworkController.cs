@@ -526,6 +526,17 @@ public class NetworkController : MonoBehaviour
 		}));
 	}
 
+	// the old ride protocol's requests: a JSON object body on the ride link, as SendTeamworkoutVoicePermission sends it
+	private void SendJsonMessage(int msgno, Action<JsonWriter> writeFields)
+	{
+		StringBuilder stringBuilder = new StringBuilder ();
+		JsonWriter writer = new JsonWriter (stringBuilder);
+		writer.WriteObjectStart ();
+		writeFields (writer);
+		writer.WriteObjectEnd ();
+		enetClient.SendEnetMessage (msgno, new MemoryStream (Encoding.UTF8.GetBytes (stringBuilder.ToString ())), true);
+	}
+
 	public void SendTeamworkoutVoicePermission(uint uid)
 	{
 		try

@@ -11,7 +11,7 @@ using UnityStandIn;
 
 namespace GameHost
 {
-    public static class Program
+    public static partial class Program
     {
         public static int Main(string[] args)
         {
