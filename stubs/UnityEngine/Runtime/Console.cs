@@ -1,9 +1,14 @@
 // The screen, mouse and keyboard of the Unity player (not Unity API): lines on standard input act on the active
 // objects by their names, on the main thread at the start of the next frame.
 //   click NAME       clicks the object: its Button (onClick, if interactable), Toggle (flips) or pointer-click handler
+//   click NAME N     clicks the N-th (from 1) active object of that name
 //   type NAME TEXT   types TEXT into its InputField (focus selects all, so TEXT replaces what was there)
+//   type NAME N TEXT types TEXT into the N-th active object of that name; a number after NAME is an index only
+//                    when more text follows it (type code 1234 types "1234"; type code 1 12 34 types "12 34")
 //   key KEYCODE      presses and releases a key (UnityEngine.KeyCode name) for one frame
-//   screen           prints the active texts and controls in hierarchy order, as the display shows them
+//   screen           prints the active texts and controls ([click]: another pointer-click handler) in hierarchy
+//                    order, as the display shows them; a name that several active objects share is followed by
+//                    the object's index (ConnectBtn 2)
 //   quit             Application.Quit
 using System;
 using System.Collections.Generic;
@@ -49,11 +54,20 @@ namespace UnityStandIn
             switch (cmd.ToLowerInvariant())
             {
                 case "": break;
-                case "click": Click(rest, w); break;
+                case "click":
+                    {
+                        int s2 = rest.LastIndexOf(' ');
+                        int n = s2 < 0 ? 0 : Index(rest.Substring(s2 + 1));
+                        Click(n > 0 ? rest.Substring(0, s2).Trim() : rest, n, w);
+                        break;
+                    }
                 case "type":
                     {
                         int s2 = rest.IndexOf(' ');
-                        Type(s2 < 0 ? rest : rest.Substring(0, s2), s2 < 0 ? "" : rest.Substring(s2 + 1), w);
+                        string text = s2 < 0 ? "" : rest.Substring(s2 + 1);
+                        int s3 = text.IndexOf(' ');
+                        int n = s3 < 0 ? 0 : Index(text.Substring(0, s3));
+                        Type(s2 < 0 ? rest : rest.Substring(0, s2), n, n > 0 ? text.Substring(s3 + 1) : text, w);
                         break;
                     }
                 case "key":
@@ -65,25 +79,35 @@ namespace UnityStandIn
                     }
                 case "screen": w.Write(Screen()); break;
                 case "quit": Application.Quit(); break;
-                default: w.WriteLine("unknown: " + line + " (click NAME, type NAME TEXT, key KEYCODE, screen, quit)"); break;
+                default: w.WriteLine("unknown: " + line + " (click NAME [N], type NAME [N] TEXT, key KEYCODE, screen, quit)"); break;
             }
             string said = w.ToString();
             if (said.Length > 0) { s_Out.Write(said); s_Out.Flush(); }
             return said;
         }
 
-        // The active objects of that name in hierarchy order; the first with something to act on is used.
-        static List<GameObject> Named(string name)
+        // The active objects of that name in hierarchy order; the first with something to act on is used, or with an
+        // index (from 1) only the N-th of them.
+        static List<GameObject> Named(string name, int index)
         {
             List<GameObject> list = new List<GameObject>();
             foreach (GameObject go in InOrder()) if (go.name == name) list.Add(go);
+            if (index > 0) return index <= list.Count ? list.GetRange(index - 1, 1) : new List<GameObject>();
             return list;
         }
 
-        static void Click(string name, TextWriter w)
+        // A positive index, or 0.
+        static int Index(string s)
         {
-            List<GameObject> found = Named(name);
-            if (found.Count == 0) { w.WriteLine("no active object named " + name); return; }
+            int n;
+            return int.TryParse(s, System.Globalization.NumberStyles.None, null, out n) && n > 0 ? n : 0;
+        }
+
+        static void Click(string name, int index, TextWriter w)
+        {
+            List<GameObject> found = Named(name, index);
+            if (found.Count == 0) { w.WriteLine("no active object named " + name + (index > 0 ? " " + index : "")); return; }
+            if (index > 0) name += " " + index;
             foreach (GameObject go in found)
             {
                 Button b = go.GetComponent<Button>();
@@ -111,9 +135,9 @@ namespace UnityStandIn
             w.WriteLine(name + " has nothing to click");
         }
 
-        static void Type(string name, string text, TextWriter w)
+        static void Type(string name, int index, string text, TextWriter w)
         {
-            foreach (GameObject go in Named(name))
+            foreach (GameObject go in Named(name, index))
             {
                 InputField f = go.GetComponent<InputField>();
                 if (f == null) continue;
@@ -121,31 +145,46 @@ namespace UnityStandIn
                 f.TypeText(text);
                 return;
             }
-            w.WriteLine("no active input field named " + name);
+            w.WriteLine("no active input field named " + name + (index > 0 ? " " + index : ""));
         }
 
         /// <summary>The active texts and controls in hierarchy order, one a line.</summary>
         public static string Screen()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (GameObject go in InOrder())
+            List<GameObject> all = new List<GameObject>(InOrder());
+            Dictionary<string, int> count = new Dictionary<string, int>(), seen = new Dictionary<string, int>();
+            foreach (GameObject go in all) { int c; count.TryGetValue(go.name, out c); count[go.name] = c + 1; }
+            foreach (GameObject go in all)
             {
+                // the index that click and type take, beside a name that several active objects share
+                string name = go.name;
+                if (count[name] > 1) { int c; seen.TryGetValue(name, out c); seen[name] = ++c; name += " " + c; }
                 InputField f = go.GetComponent<InputField>();
-                if (f != null) { sb.Append("[input] ").Append(go.name).Append(": \"").Append(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text).Append("\"\n"); continue; }
+                if (f != null) { sb.Append("[input] ").Append(name).Append(": \"").Append(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text).Append("\"\n"); continue; }
                 Button b = go.GetComponent<Button>();
                 if (b != null && b.enabled)
                 {
                     Text label = go.GetComponentInChildren<Text>();
-                    sb.Append("[button] ").Append(go.name);
+                    sb.Append("[button] ").Append(name);
                     if (label != null && label.text.Length > 0) sb.Append(": ").Append(OneLine(label.text));
                     if (!b.IsInteractable()) sb.Append(" (disabled)");
                     sb.Append('\n');
                     continue;
                 }
                 Toggle t = go.GetComponent<Toggle>();
-                if (t != null && t.enabled) { sb.Append("[toggle] ").Append(go.name).Append(t.isOn ? ": on" : ": off").Append('\n'); continue; }
+                if (t != null && t.enabled) { sb.Append("[toggle] ").Append(name).Append(t.isOn ? ": on" : ": off").Append('\n'); continue; }
+                if (Clickable(go))
+                {
+                    // another pointer-click handler (a list item), with its label
+                    Text label = go.GetComponentInChildren<Text>();
+                    sb.Append("[click] ").Append(name);
+                    if (label != null && label.text.Length > 0) sb.Append(": ").Append(OneLine(label.text));
+                    sb.Append('\n');
+                    continue;
+                }
                 Text x = go.GetComponent<Text>();
-                if (x != null && x.enabled && x.text.Length > 0 && !UnderControl(go)) sb.Append("[text] ").Append(go.name).Append(": ").Append(OneLine(x.text)).Append('\n');
+                if (x != null && x.enabled && x.text.Length > 0 && !UnderControl(go)) sb.Append("[text] ").Append(name).Append(": ").Append(OneLine(x.text)).Append('\n');
             }
             return sb.ToString();
         }
@@ -156,7 +195,15 @@ namespace UnityStandIn
             Transform p = go.transform.parent;
             if (p == null) return false;
             Button b = p.GetComponent<Button>();
-            return b != null && b.enabled && b.GetComponentInChildren<Text>() == go.GetComponent<Text>() || p.GetComponent<InputField>() != null;
+            return b != null && b.enabled && b.GetComponentInChildren<Text>() == go.GetComponent<Text>() || p.GetComponent<InputField>() != null
+                || b == null && p.GetComponent<Toggle>() == null && Clickable(p.gameObject) && p.GetComponentInChildren<Text>() == go.GetComponent<Text>();
+        }
+
+        // A pointer-click handler that is not a Button or Toggle.
+        static bool Clickable(GameObject go)
+        {
+            foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) if (!(h is Selectable)) return true;
+            return false;
         }
 
         static string OneLine(string s) { return s.Replace("\r", "").Replace("\n", " / "); }
