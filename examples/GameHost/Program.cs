@@ -45,8 +45,7 @@ namespace GameHost
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
                 GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck));
-                // the intro and the announcement dialog hide their own objects when done
-                Child(canvas, "IntroUI", typeof(IntroUI));
+                // the announcement dialog hides its own object when done
                 Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
@@ -81,6 +80,11 @@ namespace GameHost
                 indexUI.rewardBtnSps = new Sprite[2];
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                // the intro reads the logged-in user's equipment and hides its own object when done; its video (blank
+                // clips, one per language group) fades out on its RawImage
+                IntroUI intro = Child(index, "IntroUI", typeof(IntroUI)).GetComponent<IntroUI>();
+                intro.clips = new UnityEngine.Video.VideoClip[2];
+                intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
