@@ -6,7 +6,7 @@ using LitJson;
 /// Translations. I18N.manager holds the table of the current language, read from the resource
 /// "I18N/&lt;lang&gt;" (a JSON object of key to text). GetText gives the key back when the table
 /// has no text for it (or no table was found). loadSuccess turns true once InitTranslation has
-/// read the table.
+/// read the table. The language is the one the settings keep (SystemSettingInfo.language).
 /// </summary>
 public class I18N
 {
@@ -27,12 +27,20 @@ public class I18N
 
     private Dictionary<string, string> table = new Dictionary<string, string>();
 
+    /// <summary>GameController's start: the language of the settings (saved, or picked by InitSettingInfo), which
+    /// the login window's language list shows as its index.</summary>
     public void InitTranslation()
     {
+        if (GameController.manager != null && !string.IsNullOrEmpty(GameController.manager.settingInfo.language))
+        {
+            currentLang = GameController.manager.settingInfo.language;
+            GameController.manager.envData.langIdx = System.Array.IndexOf(supportedLangOpt, currentLang);
+        }
         LoadTable(currentLang);
         loadSuccess = true;
     }
 
+    /// <summary>A language picked on the login window or in the settings; the settings keep it.</summary>
     public void ChangeLang(string lang)
     {
         if (string.IsNullOrEmpty(lang))
@@ -40,6 +48,11 @@ public class I18N
         currentLang = lang;
         LoadTable(lang);
         loadSuccess = true;
+        if (GameController.manager != null && GameController.manager.settingInfo.language != lang)
+        {
+            GameController.manager.settingInfo.language = lang;
+            SystemSettingInfo.SaveSystemInfo(GameController.manager.settingInfo);
+        }
     }
 
     /// <summary>The name of a language, written in that language.</summary>
