@@ -477,7 +477,8 @@ public class NetworkController : MonoBehaviour
 		writer.WritePropertyName("password");
 		if (!isAutoLogin)
         {
-			writer.Write(Md5Sum(reducer.GetCurrentStatus().password));
+			// a remembered account shows stars for its password and keeps only the password's hash
+			writer.Write(loginStatus.selectedAccount != null ? loginStatus.selectedAccount.md5Password : Md5Sum(reducer.GetCurrentStatus().password));
 		}
 		else
         {

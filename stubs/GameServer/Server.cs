@@ -4,7 +4,8 @@
 //   data/<path>.json   a JSON reply, served as it is (the {"code":200,"data":...} envelope the client reads)
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
-// Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
+// Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged,
+// with its body when that is JSON.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -83,7 +84,7 @@ namespace GameServer
             string[] parts = requestLine.Split(' ');
             string method = parts[0];
             string target = parts.Length > 1 ? parts[1] : "/";
-            ReadBody(stream, headers);
+            byte[] sent = ReadBody(stream, headers);
 
             string path = target;
             Uri uri;
@@ -104,6 +105,9 @@ namespace GameServer
             else Answer(path, out status, out body, out type);
 
             string logLine = method + " " + target + " " + status;
+            // a JSON body is logged after the request line, as the game sent it
+            string v;
+            if (sent.Length > 0 && headers.TryGetValue("Content-Type", out v) && v.Contains("json")) logLine += " " + Encoding.UTF8.GetString(sent);
             lock (m_Requests) m_Requests.Add(method + " " + path + " " + status);
             m_Log.WriteLine(logLine);
             m_Log.Flush();
@@ -141,9 +145,10 @@ namespace GameServer
             type = "application/json";
         }
 
-        private static void ReadBody(Stream stream, Dictionary<string, string> headers)
+        private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
         {
             string v;
+            MemoryStream body = new MemoryStream();
             if (headers.TryGetValue("Content-Length", out v))
             {
                 long left = long.Parse(v);
@@ -152,6 +157,7 @@ namespace GameServer
                 {
                     int n = stream.Read(buf, 0, (int)Math.Min(buf.Length, left));
                     if (n <= 0) throw new IOException("body cut short");
+                    body.Write(buf, 0, n);
                     left -= n;
                 }
             }
@@ -165,12 +171,18 @@ namespace GameServer
                     if (n == 0)
                     {
                         while (!string.IsNullOrEmpty(ReadLine(stream))) { }
-                        return;
+                        return body.ToArray();
                     }
-                    for (int i = 0; i < n; i++) if (stream.ReadByte() < 0) throw new IOException("body cut short");
+                    for (int i = 0; i < n; i++)
+                    {
+                        int b = stream.ReadByte();
+                        if (b < 0) throw new IOException("body cut short");
+                        body.WriteByte((byte)b);
+                    }
                     ReadLine(stream);
                 }
             }
+            return body.ToArray();
         }
 
         private static string ReadLine(Stream stream)
