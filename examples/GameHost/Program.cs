@@ -49,6 +49,7 @@ namespace GameHost
                 Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
+                PlaceLoginPages(window);
                 // what the scene file holds besides references (art is blank): the server-state icons, the language
                 // item prefab with its flags, the account list's content and the announcement panel's shortcut handler
                 LoginWindowComponent login = window.GetComponent<LoginWindowComponent>();

@@ -1,0 +1,51 @@
+// The game's start, from the boot to the home (issue 12): scene data the login window and the home index into.
+using System;
+using System.Reflection;
+using SYVOVIO;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameHost
+{
+    public static partial class Program
+    {
+        // The login window's pages (pages/pageName; LoginStatus.displayPage shows one): each holds the window's controls
+        // named with its prefix, as the scene file groups them.
+        static void PlaceLoginPages(GameObject window)
+        {
+            LoginWindowComponent login = window.GetComponent<LoginWindowComponent>();
+            string[][] pages =
+            {
+                new[] { "Login", "loginBtn", "registerBtn", "forgetPwdBtn", "selectServerBtn", "emailInputField", "passwordInputField", "rememberPassword", "showAccountBtn", "login_" },
+                new[] { "RegisterMode", "registerMode_" },
+                new[] { "MobileReg1", "mobileRegister_", "moblieRegister_" },
+                new[] { "MobileReg2", "mobileRegister2_" },
+                new[] { "MobileRegFin", "mobileRegFin_" },
+                new[] { "MailReg", "mailReg_" },
+                new[] { "MailRegFin", "mailRegFin_" },
+                new[] { "FindMode", "findMode_" },
+                new[] { "MailFindPage", "mailFind_" },
+                new[] { "MailFindFin", "mailFindFin_" },
+                new[] { "MobileFind1", "mobileFind1_" },
+                new[] { "MobileFindFin", "mobileFindFin_" },
+                new[] { "Server", "server_" },
+            };
+            login.pages = new GameObject[pages.Length];
+            login.pageName = new string[pages.Length];
+            for (int i = 0; i < pages.Length; i++)
+            {
+                login.pageName[i] = pages[i][0];
+                login.pages[i] = Child(window, pages[i][0]);
+                foreach (FieldInfo f in typeof(LoginWindowComponent).GetFields(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(login) != null
+                        || Array.FindIndex(pages[i], 1, p => f.Name == p || p.EndsWith("_") && f.Name.StartsWith(p)) < 0) continue;
+                    GameObject control = Child(login.pages[i], f.Name);
+                    f.SetValue(login, control.AddComponent(f.FieldType));
+                    // a button as Unity makes it: an image and a label
+                    if (f.FieldType == typeof(Button)) { control.AddComponent<Image>(); Child(control, "Text", typeof(Text)); }
+                }
+            }
+        }
+    }
+}
