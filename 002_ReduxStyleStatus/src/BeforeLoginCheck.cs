@@ -223,6 +223,12 @@ public class BeforeLoginCheck : MonoBehaviour
                         loginWindowCg.GetComponent<LoginWindowComponent>().findDropDown.AddOptions(stringList);
                     }
                 }, (code) => { Debug.Log("code : " + code); }));
+            // the announcements the login window shows, and the rolling notices
+            CSMessageMan csMsgMan = GameController.manager.csMsgMan;
+            StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + csMsgMan.post_url,
+                GameController.manager.serverToken, (data) => { csMsgMan.ParseAnnouncement(data); }, (code) => { Debug.Log("code : " + code); }));
+            StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + csMsgMan.roll_url,
+                GameController.manager.serverToken, (data) => { csMsgMan.ParseRollingMsg(data); }, (code) => { Debug.Log("code : " + code); }));
 
             loginWindowCg.interactable = true;
             loginWindowCg.alpha = 1;

@@ -49,7 +49,6 @@ namespace GameHost
                 Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
-                PlaceLoginPages(window);
                 // what the scene file holds besides references (art is blank): the server-state icons, the language
                 // item prefab with its flags, the account list's content and the announcement panel's shortcut handler
                 LoginWindowComponent login = window.GetComponent<LoginWindowComponent>();
@@ -61,6 +60,7 @@ namespace GameHost
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
+                PlaceLoginPages(window);
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;

@@ -36,15 +36,25 @@ namespace GameHost
             {
                 login.pageName[i] = pages[i][0];
                 login.pages[i] = Child(window, pages[i][0]);
-                foreach (FieldInfo f in typeof(LoginWindowComponent).GetFields(BindingFlags.Public | BindingFlags.Instance))
-                {
-                    if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(login) != null
-                        || Array.FindIndex(pages[i], 1, p => f.Name == p || p.EndsWith("_") && f.Name.StartsWith(p)) < 0) continue;
-                    GameObject control = Child(login.pages[i], f.Name);
-                    f.SetValue(login, control.AddComponent(f.FieldType));
-                    // a button as Unity makes it: an image and a label
-                    if (f.FieldType == typeof(Button)) { control.AddComponent<Image>(); Child(control, "Text", typeof(Text)); }
-                }
+                PlaceControls(login, login.pages[i], pages[i]);
+            }
+            // the language list and the announcement's texts and buttons sit in the panels the window shows and hides
+            login.selectLngPanel = Child(window, "selectLngPanel");
+            login.selectLngTransform = Child(login.selectLngPanel, "selectLngTransform").transform;
+            PlaceControls(login, login.announcementPanel.gameObject, "", "announcement");
+        }
+
+        // The window's unset controls named (names[1..]; a name ending in "_" or "announcement" is a prefix), under parent.
+        static void PlaceControls(LoginWindowComponent login, GameObject parent, params string[] names)
+        {
+            foreach (FieldInfo f in typeof(LoginWindowComponent).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(login) != null
+                    || Array.FindIndex(names, 1, p => f.Name == p || (p.EndsWith("_") || p == "announcement") && f.Name.StartsWith(p)) < 0) continue;
+                GameObject control = Child(parent, f.Name);
+                f.SetValue(login, control.AddComponent(f.FieldType));
+                // a button as Unity makes it: an image and a label
+                if (f.FieldType == typeof(Button)) { control.AddComponent<Image>(); Child(control, "Text", typeof(Text)); }
             }
         }
     }

@@ -52,7 +52,6 @@ namespace Tests.Game.Menus2
                     GameStartTests.RunUntil(() => window.gameObject.activeInHierarchy && window.GetComponent<CanvasGroup>().interactable, "the login window", log);
 
                     // The notices arrive (/api/v1/notice/announcement's data): the window shows the first.
-                    GameController.manager.csMsgMan.ParseAnnouncement(JsonMapper.ToObject(Announcements));
                     GameStartTests.RunUntil(() => window.announcementPanel.gameObject.activeSelf && window.announcementTitleText.text == "Maintenance", "the first notice", log);
                     Assert.Equal("Servers down at 2am", window.announcementContentText.text);
                     Assert.True(window.announcementTextSc.gameObject.activeSelf);
