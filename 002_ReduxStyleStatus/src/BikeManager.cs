@@ -1251,6 +1251,14 @@ public class BikeManager : MonoBehaviour
         primaryBike.Muser = c.weight;
     }
 
+    // the difficulty chosen in the settings menu (EnvironmentConfigData.currentLevel) for this ride
+    public int diffcultyLevel;
+
+    public void UpdateDiffculty(int level)
+    {
+        diffcultyLevel = level;
+    }
+
     public void AdjustPeerPlayer(Lanvevia.proto.MsgRidingState status)
     {
         MBike player = null;

@@ -9,6 +9,15 @@ public class CameraSwitch : MonoBehaviour {
 	
 	public int curCamera;
 
+	// the camera of the current mode: cameras[0] and [1] for modes 3 and 4, else the inertia camera
+	public GameObject currentCamera
+	{
+		get { return curCamera == 3 ? cameras[0] : curCamera == 4 ? cameras[1] : inertiaCam.gameObject; }
+	}
+
+	// a camera key (1 to 5) pressed by an on-screen button, acted on in the next Update
+	public int simInput;
+
 
 
 	/// <summary>
@@ -75,6 +84,11 @@ public class CameraSwitch : MonoBehaviour {
 
     void Update()
     {
+        if (simInput > 0)
+        {
+            GameController.manager.inputMan.InvokeInput(convertDict[simInput - 1]);
+            simInput = 0;
+        }
         if (GameController.manager.disableInput)
             return;
 		if (Input.GetKeyDown("1")) {

@@ -66,9 +66,9 @@ public class DeviceButton : Button
     void Update()
     {
         DeviceManager manager = null;
-        if (GameController.manager != null && GameController.manager.deviceMan != null)
+        if (GameController.manager != null && BLEBridge.deviceMan != null)
         {
-            manager = GameController.manager.deviceMan;
+            manager = BLEBridge.deviceMan;
         }
         else
         {
@@ -119,7 +119,7 @@ public class DeviceButton : Button
             }
         }
 
-        if (!GameController.manager.deviceMan.DeviceAvailable)
+        if (!BLEBridge.deviceMan.DeviceAvailable)
         {
             status = -1;
             SetStatusDisable();

@@ -41,7 +41,7 @@ public class DevicePrompt : MonoBehaviour
     {
         // No device at all takes priority over every other prompt and uses the animated icon,
         // sps[1].
-        if (!GameController.manager.deviceMan.DeviceAvailable) {
+        if (!BLEBridge.deviceMan.DeviceAvailable) {
             // Only rewrites the UI when the prompt changes, so the animator is not restarted every
             // frame.
             if (currentPrompt != 5) {
@@ -87,8 +87,8 @@ public class DevicePrompt : MonoBehaviour
                 icon.gameObject.SetActiveFast (true);
             }
         } else {
-            DeviceWrapper fecChannel = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
-            DeviceWrapper powerChannel = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvidePower);
+            DeviceWrapper fecChannel = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
+            DeviceWrapper powerChannel = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvidePower);
 
             // Prompt 6 shows when one device provides both FEC and power; unlike the other
             // branches it is reassigned every frame.

@@ -64,7 +64,7 @@ public class DeviceStatusComponent : UIComponent, IPointerEnterHandler, IPointer
     {
         if (isHover)
         {
-            if (GameController.manager.deviceMan.DeviceAvailable)
+            if (BLEBridge.deviceMan.DeviceAvailable)
             {
                 actImg.sprite = hoverSps[0];
             }
@@ -80,7 +80,7 @@ public class DeviceStatusComponent : UIComponent, IPointerEnterHandler, IPointer
         }
         else
         {
-            if (GameController.manager.deviceMan.DeviceAvailable)
+            if (BLEBridge.deviceMan.DeviceAvailable)
             {
                 anim.enabled = false;
                 actImg.color = color;

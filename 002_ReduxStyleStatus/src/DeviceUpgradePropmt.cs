@@ -24,8 +24,8 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 		while (true) {
 			if (shouldPopUI == true) {
 				List<DeviceWrapper> needRecords = new List<DeviceWrapper> ();
-				DeviceWrapper checkFEC = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
-				DeviceWrapper checkPower = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvidePower);
+				DeviceWrapper checkFEC = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
+				DeviceWrapper checkPower = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvidePower);
 				if (checkFEC != null && checkFEC.GetChannel().manufacturerID == 107) {
 					ANTPlusChannel devInfo = checkFEC.GetChannel();
 					string key = devInfo.hdVersion + "-" + devInfo.modelNumber + "-" + devInfo.softVersion;
@@ -62,7 +62,7 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 				inner.SetActiveFast (true);
 				shouldPopUI = false;
 			}
-			DeviceWrapper checkFEC2 = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
+			DeviceWrapper checkFEC2 = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvideFEC);
 			if (checkFEC2 != null && checkFEC2.GetChannel().manufacturerID == 107) {
 				ANTPlusChannel devInfo = checkFEC2.GetChannel();
 				string key = devInfo.hdVersion + "-" + devInfo.modelNumber + "-" + devInfo.softVersion;
@@ -81,7 +81,7 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 				}
 			}
 
-			DeviceWrapper checkPower2 = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvidePower);
+			DeviceWrapper checkPower2 = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvidePower);
 			if (checkPower2 != null && checkPower2.GetChannel().manufacturerID == 107) {
 				ANTPlusChannel devInfo = checkPower2.GetChannel();
 				string key = devInfo.hdVersion + "-" + devInfo.modelNumber + "-" + devInfo.softVersion;

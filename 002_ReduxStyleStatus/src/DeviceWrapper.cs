@@ -861,6 +861,21 @@ public class DeviceManager
         return null;
     }
 
+    /// <summary>
+    /// The held device that provides s (the first one found), or null when none does.
+    /// </summary>
+    public DeviceWrapper GetChannel(ProvideStatus s)
+    {
+        foreach (DeviceWrapper d in devices.Values)
+        {
+            if (d != null && d.GetProvideStatus(s))
+            {
+                return d;
+            }
+        }
+        return null;
+    }
+
     public void ReleaseAll()
     {
 

@@ -90,7 +90,7 @@ public class FTPPanel : MonoBehaviour {
 		ftpTestButton.onClick.AddListener (delegate () {
 			// A test ride needs a power channel with a good signal; otherwise only an alert is
 			// shown.
-			DeviceWrapper powerDevice = GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower);
+			DeviceWrapper powerDevice = BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower);
 			if(powerDevice == null || !powerDevice.sigOk)
 			{
 				GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ConnectYourPowerDeviceFirst"));

@@ -422,6 +422,129 @@ public class GameController : MonoBehaviour
     }
     #endregion
 
+    #region The old settings menu, device tab and tutorial
+    public BikeStationMan bikeStationMan = new BikeStationMan();
+    // the form for a speed sensor that no station lists, on the alert canvas
+    public SpeedDivecePop speedDevicePop;
+    // set from the server's home data: JHRiver rides take devices of the allowed makes only
+    public bool limitDevice;
+    // the tutorials seen (free ride, workout, route choice, circle race), packed into tutorialValue
+    public int[] tutorialList = new int[4];
+    public int tutorialValue;
+    // the tutorial step last published (10 ... 50, see TutorialControl); -1 before the first
+    public int tutorialPos = -1;
+
+    public void UpdateTutorialValue()
+    {
+        tutorialValue = 0;
+        for (int i = 0; i < tutorialList.Length; i++)
+        {
+            if (tutorialList[i] != 0)
+            {
+                tutorialValue |= 1 << i;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The maker's name of an ANT device, or empty when the maker is not known.
+    /// </summary>
+    public string GetDeviceManuInfo(ushort deviceNum, byte deviceType, ushort manufacturerID, ushort modelNumber)
+    {
+        string name;
+        return DeviceManager.deviceManuNameDict.TryGetValue(manufacturerID, out name) ? name : string.Empty;
+    }
+
+    public string GetTypeName(SearchType type)
+    {
+        switch (type)
+        {
+            case SearchType.FECEquipment:
+                return I18N.manager.GetText("FECEquipment");
+            case SearchType.Power:
+                return I18N.manager.GetText("PowerDevice");
+            case SearchType.HeartRate:
+                return I18N.manager.GetText("HeartRateDevice");
+            case SearchType.Cadence:
+                return I18N.manager.GetText("CadenceDevice");
+            default:
+                return I18N.manager.GetText("SpeedSensor");
+        }
+    }
+
+    /// <summary>
+    /// Hands the device picked in the old device tab to the ANT device manager, keyed as the ANT
+    /// search keys it; ConnectAll then opens its channel. The device-op mutex is re-entrant, so the
+    /// search thread that holds it may call this.
+    /// </summary>
+    public void ConnectDevice(ushort deviceNum, byte transmitType, SearchType type, ProvideStatus target)
+    {
+        BLEBridge.deviceMan.AcquireDeviceOpMutex();
+        try
+        {
+            BLEBridge.deviceMan.ConnectOne(deviceNum, transmitType, deviceNum + "-" + transmitType + "-" + (byte)type, (byte)type);
+        }
+        finally
+        {
+            BLEBridge.deviceMan.ReleaseDeviceOpMutex();
+        }
+    }
+
+    /// <summary>
+    /// Lets go of the held device that provides s (the one DeviceManager.GetChannel returns).
+    /// </summary>
+    public void FreeDevice(ProvideStatus s)
+    {
+        BLEBridge.deviceMan.AcquireDeviceOpMutex();
+        try
+        {
+            foreach (KeyValuePair<string, DeviceWrapper> kv in BLEBridge.deviceMan.devices)
+            {
+                if (kv.Value != null && kv.Value.GetProvideStatus(s))
+                {
+                    BLEBridge.deviceMan.FreeOne(kv.Key);
+                    break;
+                }
+            }
+        }
+        finally
+        {
+            BLEBridge.deviceMan.ReleaseDeviceOpMutex();
+        }
+    }
+
+    public void ShowSpeedDevicePop()
+    {
+        speedDevicePop.gameObject.SetActive(true);
+    }
+
+    public void HideSpeedDevicePop()
+    {
+        speedDevicePop.gameObject.SetActive(false);
+    }
+
+    // after the speed sensor's make and model are sent, as the feedback form confirms its submit
+    public void ShowSuccessPop()
+    {
+        infoConfirmAlert.ShowWithText(I18N.manager.GetText("SubmitSuccDesc"), null, null, string.Empty, string.Empty, -1, false, string.Empty);
+    }
+
+    /// <summary>
+    /// The rider confirmed quitting: the ride link is closed first, so a ride's quit guard, which
+    /// holds the quit while connected, lets it go.
+    /// </summary>
+    public void ConfirmQuit()
+    {
+        NetworkController.manager.DisConnect();
+    }
+
+    // the old raw recorder (LanveviaRecorder) is left out of the build; the built recorder,
+    // BikeManager.stMan, ends with the ride, so nothing is attached here to remove
+    public void RemoveLanveviaRecorder()
+    {
+    }
+    #endregion
+
     void OnDestroy()
     {
         // A destroyed duplicate must not shut down the shared socket or coroutines.

@@ -57,7 +57,7 @@ public class JHIdentify : MonoBehaviour {
 			{
 				// An allowed make shows a pass alert and closes the panel. Any other make shows
 				// the limit text and hides both the countdown and the retry button.
-				if(UIGroup.instance.uiCrtl.manufacturerIDavailable(GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID))
+				if(UIGroup.instance.uiCrtl.manufacturerIDavailable(BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID))
 				{
 					GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("DevicePass"));
 					this.gameObject.SetActive(false);
@@ -96,8 +96,8 @@ public class JHIdentify : MonoBehaviour {
 
 
 	private bool deviceAvailable(ProvideStatus status){
-		if (GameController.manager.deviceMan.GetChannel (status) != null &&
-			GameController.manager.deviceMan.GetChannel (status).GetChannel ().manufacturerID != 0) {
+		if (BLEBridge.deviceMan.GetChannel (status) != null &&
+			BLEBridge.deviceMan.GetChannel (status).GetChannel ().manufacturerID != 0) {
 			return true;
 		}else{
 			return false;
@@ -106,8 +106,8 @@ public class JHIdentify : MonoBehaviour {
 
 
 	private bool deviceSearching(ProvideStatus status){
-		if (GameController.manager.deviceMan.GetChannel (status) != null &&
-			GameController.manager.deviceMan.GetChannel(status).GetChannel().manufacturerID == 0) {
+		if (BLEBridge.deviceMan.GetChannel (status) != null &&
+			BLEBridge.deviceMan.GetChannel(status).GetChannel().manufacturerID == 0) {
 			return true;
 		} else {
 			return false;

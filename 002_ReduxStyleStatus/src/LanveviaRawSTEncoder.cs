@@ -49,7 +49,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	/// </summary>
 	public bool isDeviceAllIdle(){
 		bool rt = true;
-		foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
+		foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
 			if (w == null){
 				continue;
 			}
@@ -81,7 +81,7 @@ public class LanveviaRecorder : MonoBehaviour {
 				// The offset is the current time minus the session start, in the units
 				// NetManager.GetTime returns, truncated to int.
 				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
-				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
+				foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
 					if (w == null) {
 						continue;
 					}
@@ -138,10 +138,10 @@ public class LanveviaRecorder : MonoBehaviour {
 
 				MBike player = BikeManager.manager.GetPlayer();
 
-				newstRecord.Power = (int)GameController.manager.GetPower();
-				newstRecord.Speed = (int)GameController.manager.GetSpeed();
-				newstRecord.Cadence = (int)GameController.manager.GetCandence();
-				newstRecord.Heart = (int)GameController.manager.GetHeartRate();
+				newstRecord.Power = (int)BLEBridge.manager.GetPower();
+				newstRecord.Speed = (int)BLEBridge.manager.GetSpeed();
+				newstRecord.Cadence = (int)BLEBridge.manager.GetCadence();
+				newstRecord.Heart = (int)BLEBridge.manager.GetHeartRate();
 				newstRecord.Accumudistance = (int)(player.AccumulateDistance);
 				// Slope is stored ×100, so 0.035 becomes 3. Position distance is stored ×10 and
 				// truncated.
@@ -171,7 +171,7 @@ public class LanveviaRecorder : MonoBehaviour {
 				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
 				List<string> writed = new List<string> ();
 
-				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
+				foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
 					if (w == null) {
 						continue;
 					}

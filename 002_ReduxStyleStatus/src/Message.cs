@@ -24,6 +24,7 @@ public class Message
 	public const int MSG_MATCH_ACHIEVEMENT = 0x1203; // 玩家比赛成绩
 	public const int MSG_PUSH_POPUP = 0x1400; // 弹窗推送
 	public const int MSG_VOICE_PERMISSION = 1002; // 对讲机权限	
+	public const int MSG_PUBLISH_TUTORIAL_STATUS = 0x2020; // the old ride protocol: tutorial step
 
 	/// <summary>
 	/// The names the ride-server code of NetworkController uses for the codes above. Authentication

@@ -783,6 +783,16 @@ public class NetworkController : MonoBehaviour
 		}));
 	}
 
+	// the tutorial step the rider reached (TutorialControl: 10 asked ... 50 done or skipped), kept as tutorialPos
+	public void PublishTutorialStatus(int step)
+	{
+		GameController.manager.tutorialPos = step;
+		SendJsonMessage (Message.MSG_PUBLISH_TUTORIAL_STATUS, w => {
+			w.WritePropertyName ("status");
+			w.Write (step);
+		});
+	}
+
 	public void PublishStatus(MsgRidingState msgSend)
 	{
 		if (!isConnected || status != ConnectionStatus.PositionInit)

@@ -146,8 +146,8 @@ public class PersonalSetting : MonoBehaviour
         {
             weightBox.text = GameController.manager.userInfo.weight.ToString("0.0");
         }
-        DiameterBox.text = GameController.manager.userInfo.property.BWD.ToString();
-        Debug.Log(GameController.manager.userInfo.property.BWD.ToString());
+        DiameterBox.text = GameController.manager.userInfo.BWD.ToString();
+        Debug.Log(GameController.manager.userInfo.BWD.ToString());
         currentWeight = GameController.manager.userInfo.weight;
         yearBox.text = GameController.manager.userInfo.birthday.year.ToString();
         monthBox.text = GameController.manager.userInfo.birthday.month.ToString();
@@ -339,7 +339,7 @@ public class PersonalSetting : MonoBehaviour
             {
                 changed = true;
             }
-            if (int.Parse(DiameterBox.text.Trim()) != GameController.manager.userInfo.property.BWD)
+            if (int.Parse(DiameterBox.text.Trim()) != GameController.manager.userInfo.BWD)
             {
                 changed = true;
             }
@@ -460,9 +460,9 @@ public class PersonalSetting : MonoBehaviour
             }
 
             int BWD = int.Parse(DiameterBox.text.Trim());
-            if (GameController.manager.userInfo.property.BWD != BWD)
+            if (GameController.manager.userInfo.BWD != BWD)
             {
-                GameController.manager.userInfo.property.BWD = BWD;
+                GameController.manager.userInfo.BWD = (uint)BWD;
                 isChanged = true;
             }
             int year = int.Parse(yearBox.text.Trim());
@@ -491,16 +491,16 @@ public class PersonalSetting : MonoBehaviour
                 }
                 msg.weight = GameController.manager.userInfo.weight;
                 msg.height = GameController.manager.userInfo.height;
-                msg.BWD = GameController.manager.userInfo.property.BWD;
+                msg.BWD = GameController.manager.userInfo.BWD;
                 msg.FTP = (int)GameController.manager.userInfo.FTP;
-                msg.birthday = GameController.manager.userInfo.birthday.year.ToString() + "-" + GameController.manager.userInfo.birthday.month.ToString() + "-" + GameController.manager.userInfo.birthday.day.ToString();
+                msg.birth = GameController.manager.userInfo.birthday.year.ToString() + "-" + GameController.manager.userInfo.birthday.month.ToString() + "-" + GameController.manager.userInfo.birthday.day.ToString();
                 // Only the outgoing message falls back to 2050 when the wheel size is outside
                 // 900..2600; the profile keeps its value.
                 if (msg.BWD < 900 || msg.BWD > 2600)
                 {
                     msg.BWD = 2050;
                 }
-                NetworkController.manager.PublishAttrUpdate(msg);
+                NetworkController.manager.SendAttrInfo(msg);
                 changeWeightStatus();
                 
 

@@ -460,7 +460,7 @@ public class RealMapCtrl : MonoBehaviour
 		    }
 		    else
 		    {
-		        var powerMeter = GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower);
+		        var powerMeter = BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower);
 		        if (powerMeter != null)
 		        {
 		            w.Write(0);

@@ -31,11 +31,11 @@ public class SearchableSelect : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        GameController.manager.disableKeyboardInput = true;    
+        GameController.manager.disableInput = true;    
     }
     void OnDisable()
     {
-        GameController.manager.disableKeyboardInput = false;
+        GameController.manager.disableInput = false;
     }
     /// <summary>
     /// Selects the first option unless default_key matches one. c must not be empty.

@@ -130,7 +130,7 @@ public class SelectDeviceAlert : MonoBehaviour
             {
                 // Holds the device mutex for the whole scan; the finally block is where it is
                 // always released.
-                GameController.manager.deviceMan.AcquireDeviceOpMutex();
+                BLEBridge.deviceMan.AcquireDeviceOpMutex();
                 if (ThreadBase.CurrentThread.ShouldStop)
                 {
                     ReleaseDevice();
@@ -140,10 +140,10 @@ public class SelectDeviceAlert : MonoBehaviour
                 // released. Wait makes sure the pause is in place before ReleaseAll runs.
                 Task dispatcherTask = UnityThreadHelper.Dispatcher.Dispatch(() => //将设备更新过程挂起？
                 {
-                    GameController.manager.pauseUpdadeDevice = true;
+                    BLEBridge.pauseUpdadeDevice = true;
                 });
                 dispatcherTask.Wait();
-                GameController.manager.ReleaseAll();
+                BLEBridge.deviceMan.ReleaseAll();
                 // The scan runs until the thread is told to stop. Every exit path calls
                 // ReleaseDevice, which reconnects either the chosen device or everything.
                 while (true)
@@ -194,7 +194,7 @@ public class SelectDeviceAlert : MonoBehaviour
             }
             finally
             {
-                GameController.manager.deviceMan.ReleaseDeviceOpMutex();
+                BLEBridge.deviceMan.ReleaseDeviceOpMutex();
                 // Sent to the main thread because UI and game state are changed here; the thread
                 // check stops an older scan thread from clearing a newer one.
                 UnityThreadHelper.Dispatcher.Dispatch(() =>
@@ -203,18 +203,18 @@ public class SelectDeviceAlert : MonoBehaviour
                     {
                         searchThread = null;
                     }
-                    GameController.manager.pauseUpdadeDevice = false;
+                    BLEBridge.pauseUpdadeDevice = false;
 
                     // A speed sensor, or a combined speed and cadence sensor chosen for cadence,
                     // with no power device connected, opens the speed level chooser. Otherwise a
                     // confirmed connection closes the device panel.
-                    if (targetProvide == ProvideStatus.ProvideSpeed && hasCandidate && GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null)
+                    if (targetProvide == ProvideStatus.ProvideSpeed && hasCandidate && BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null)
                     {
                         
                         stationChooser.status = targetProvide;
                         stationChooser.gameObject.SetActive(true);
                     }
-                    else if(targetProvide == ProvideStatus.ProvideCadence && hasCandidate && GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null && candiSearchConfirm == SearchType.SpeedCadence)
+                    else if(targetProvide == ProvideStatus.ProvideCadence && hasCandidate && BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null && candiSearchConfirm == SearchType.SpeedCadence)
                     {
                         stationChooser.status = targetProvide;
                         stationChooser.gameObject.SetActive(true);
@@ -227,7 +227,7 @@ public class SelectDeviceAlert : MonoBehaviour
 
                     if (hasCandidate)
                     {
-                        GameController.manager.loadingCanvas.SetActive(false);
+                        GameController.manager.loadingUI.Hide();
                         isConnecting = false;
                         cg.alpha = 0;
                         cg.blocksRaycasts = false;
@@ -420,7 +420,7 @@ public class SelectDeviceAlert : MonoBehaviour
         }
         if (hasCandidate)
             GameController.manager.ConnectDevice(deviceNumConfirm, transmitTypeConfirm, candiSearchConfirm, targetPoviderConfirm);
-        GameController.manager.ConnectAll();
+        BLEBridge.deviceMan.ConnectAll();
     }
 
     /// <summary>
@@ -440,7 +440,7 @@ public class SelectDeviceAlert : MonoBehaviour
             candiSearchConfirm = candiSearch;
             targetPoviderConfirm = targetProvide;
 
-            GameController.manager.loadingCanvas.SetActive(true);
+            GameController.manager.loadingUI.ShowWithText("");
         }
         else
         {

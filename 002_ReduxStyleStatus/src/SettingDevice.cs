@@ -98,7 +98,7 @@ public class SettingDevice : MonoBehaviour {
 	}
 
 	void Update () {
-		DeviceManager dm = GameController.manager.deviceMan;
+		DeviceManager dm = BLEBridge.deviceMan;
 	}
 
 	public void showDeviceSelect () {

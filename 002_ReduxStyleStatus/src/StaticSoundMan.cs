@@ -40,6 +40,21 @@ public class StaticSoundMan : MonoBehaviour {
         click.volume = volume;
     }
 
+    float uiDecibel;
+
+    /// <summary>
+    /// The UI sounds' level alone, on the same scale as SetGameSound; GetUiSound returns it in dB
+    /// (-80 to +8).
+    /// </summary>
+    public void SetUiSound(float volume) {
+        uiDecibel = Mathf.Approximately(volume, 0) ? -80 : 10 * Mathf.Log10(volume) + maxDb;
+        mixer.SetFloat("UIVolumn", uiDecibel);
+    }
+
+    public float GetUiSound() {
+        return uiDecibel;
+    }
+
 
     /// <summary>
     /// Keeps the first instance across scenes and destroys later duplicates.

@@ -49,7 +49,7 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
         // Keyboard input to the game is suspended while the menu is open and handed back in
         // HideMenu.
         gameObject.SetActiveFast(true);
-        GameController.manager.disableKeyboardInput = true;
+        GameController.manager.disableInput = true;
         UIGroup.instance.nameTags.gameObject.SetActiveFast(false);
 
         // Every menu open starts on the first tab with all others cleared, whatever tab was last
@@ -82,7 +82,7 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
             return;
         }
         gameObject.SetActive(false);
-        GameController.manager.disableKeyboardInput = false;
+        GameController.manager.disableInput = false;
         UIGroup.instance.nameTags.gameObject.SetActive(true);
 
         foreach (var go in tabContent)
@@ -397,8 +397,8 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
         }
 
         //如果退出设置，则把确认问题也关闭，防止下次进来之后有弹窗出现。
-        if (GameController.manager.infoConfirmASAlert.gameObject.activeInHierarchy)
-            GameController.manager.infoConfirmASAlert.gameObject.SetActive(false);
+        if (GameController.manager.infoConfirmAlert.gameObject.activeInHierarchy)
+            GameController.manager.infoConfirmAlert.gameObject.SetActive(false);
 
     }
 

@@ -4,4 +4,7 @@
 public class TraditionalStation
 {
     public string nameKey;
+    // the category (make) the station is listed under, and the advised speed level (0: none)
+    public string _catName;
+    public int level;
 }

@@ -441,9 +441,9 @@ public class TrainingSummary : MonoBehaviour
 
 			// Reports the power source, falling back to the speed source; with neither, deviceInfo
 			// is an empty object.
-			DeviceWrapper dw = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvidePower);
+			DeviceWrapper dw = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvidePower);
 			if (dw == null) {
-				dw = GameController.manager.deviceMan.GetChannel (ProvideStatus.ProvideSpeed);	
+				dw = BLEBridge.deviceMan.GetChannel (ProvideStatus.ProvideSpeed);	
 			}
 
 			writer.WritePropertyName ("deviceInfo");

@@ -219,7 +219,7 @@ public class TutorialControl : MonoBehaviour {
                     // on whether a receiver is available right now.
                     deviceBtn.ClickSelf();
                     guideLeftButton.gameObject.SetActive(false);
-                    if (GameController.manager.deviceMan.DeviceAvailable)
+                    if (BLEBridge.deviceMan.DeviceAvailable)
                     {
                         ShowTutorialStep(TutorialID.ANTWork);
                     }
@@ -463,7 +463,7 @@ public class TutorialControl : MonoBehaviour {
                 // appears or they choose the no-receiver path.
                 SetButtonState(leftBtn, true, I18N.manager.GetText("RefreshANT"), () =>
                 {
-                    if (GameController.manager.deviceMan.DeviceAvailable)
+                    if (BLEBridge.deviceMan.DeviceAvailable)
                     {
                         ShowTutorialStep(TutorialID.ANTWork);
                     }

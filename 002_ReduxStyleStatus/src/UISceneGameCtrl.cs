@@ -415,7 +415,7 @@ public class UISceneGameCtrl : MonoBehaviour
         if (BikeManager.manager.GetPlayer().AccumulateDistance < 500f)
         {
             // 行驶距离不足500米，提示是否退出
-            GameController.manager.infoConfirmASAlert.ShowWithText(I18N.manager.GetText("RidingTooShort"), () =>
+            GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("RidingTooShort"), () =>
             {
                 upLoading.SetActive(false);
                 ContinueGameAndShowButton();
@@ -801,7 +801,7 @@ public class UISceneGameCtrl : MonoBehaviour
             yield return new WaitForSeconds(3);
             if (BikeManager.manager.realMapMan.ctrl.isFinished)
                 continue;
-            if (GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower) != null && GameController.manager.GetPower() > 0)
+            if (BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower) != null && BLEBridge.manager.GetPower() > 0)
             {
 
                 if (!deviceAvailable())
@@ -813,7 +813,7 @@ public class UISceneGameCtrl : MonoBehaviour
                     BikeManager.manager.GetPlayer().UnlockSpeed();
                 }
             }
-            else if (GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvideSpeed) != null && GameController.manager.GetSpeed() > 0)
+            else if (BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvideSpeed) != null && BLEBridge.manager.GetSpeed() > 0)
             {
                 jhIdentify.gameObject.SetActive(true);
                 BikeManager.manager.GetPlayer().LockSpeed();
@@ -823,7 +823,7 @@ public class UISceneGameCtrl : MonoBehaviour
 
     bool deviceAvailable()
     {
-        ushort manId = GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID;
+        ushort manId = BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID;
         // A manufacturer ID of 0 is treated as unknown and rejected, whatever the list holds.
         if (manId == 0 || !manufacturerIDavailable(manId))
         {
@@ -1021,9 +1021,9 @@ public class UISceneGameCtrl : MonoBehaviour
             // stats are not yet accumulating.
             if (bike == BikeManager.manager.GetPlayer() && GameController.manager.inTrainingMode && !BikeManager.manager.trainingStart && GameController.manager.teamMan.currentTeam != null)
             {
-                Power_text.text = GameController.manager.GetPower().ToString("0");
-                Cadence_text.text = GameController.manager.GetCandence().ToString("0");
-                Heart_text.text = GameController.manager.GetHeartRate().ToString("0");
+                Power_text.text = BLEBridge.manager.GetPower().ToString("0");
+                Cadence_text.text = BLEBridge.manager.GetCadence().ToString("0");
+                Heart_text.text = BLEBridge.manager.GetHeartRate().ToString("0");
             }
         }
         if (GameController.manager.inRealMapTrainingMode)
@@ -1034,13 +1034,13 @@ public class UISceneGameCtrl : MonoBehaviour
                 // from a manufacturer on the allowed list.
                 if (JHRiverManage.Instance.isSpecial(GameController.manager.realMapStore.selectedRoute.id) && GameController.manager.limitDevice)
                 {
-                    if (GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null)
+                    if (BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower) == null)
                     {
                         Power_text.text = "0";
                     }
                     else
                     {
-                        ushort manId = GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID;
+                        ushort manId = BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID;
 
                         if (UIGroup.instance != null && !UIGroup.instance.uiCrtl.manufacturerIDavailable(manId))
                         {
@@ -1094,7 +1094,7 @@ public class UISceneGameCtrl : MonoBehaviour
 
         if (!GameController.manager.hasShownWearDeiveUI)
         {
-            if (GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvideHeart) == null)
+            if (BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvideHeart) == null)
             {
                 wearDeviceUI.ShowWithTime(60);
                 GameController.manager.hasShownWearDeiveUI = true;

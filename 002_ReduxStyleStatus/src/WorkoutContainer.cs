@@ -164,7 +164,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
         });
         detailPanelStartButton.onClick.AddListener(delegate
         {
-            var fft = GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower);
+            var fft = BLEBridge.deviceMan.GetChannel(ProvideStatus.ProvidePower);
 
             // A workout can only start once a channel provides power and reports a good signal.
             if (fft == null || !fft.sigOk)

@@ -98,7 +98,7 @@ namespace ReduxStyleStatus
         {
             get
             {
-                return GameController.manager.deviceMan.DeviceAvailable;
+                return BLEBridge.deviceMan.DeviceAvailable;
             }
         }
 
@@ -117,7 +117,7 @@ namespace ReduxStyleStatus
 
                 __time = Time.realtimeSinceStartup;
                 __device__list.Clear();
-                foreach(var item in GameController.manager.deviceMan.channels)
+                foreach(var item in BLEBridge.deviceMan.devices.Values)
                 {
                     if (item == null) continue;
                     ANTPlusChannel c = item.GetChannel();

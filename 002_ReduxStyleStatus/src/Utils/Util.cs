@@ -47,6 +47,9 @@ namespace Utils
         public static int minHeight = 50;
         public static int defaultManHeight = 175;//默认身高
 
+        // the narrowest screen the settings menu offers (GameController lists sizes from 800x600)
+        public static int minWidth = 800;
+
         public static int maxFTP = 800;
         public static int minFTP = 30;
         public static int defaultFTP = 160;//默认ftp

@@ -332,6 +332,9 @@ namespace sync_messages
         public uint MHR;
         public uint LTHR;
         public uint mhrMode;
+        // the rider (the ride's bike id, else the user id) and the wheel size, as the settings menu fills them
+        public uint id;
+        public uint BWD;
         /// <summary>
         /// Requires userInfo.birthday to be non-null.
         /// </summary>
