@@ -35,6 +35,7 @@ namespace GameHost
                 foreach (Type t in new[] { typeof(InfoConfirmAlert), typeof(NoticeAlert), typeof(RiderLevelAlert), typeof(LoadingUI), typeof(WarningAlert),
                     typeof(SubscribeUI), typeof(StampsUI), typeof(PositionAlert), typeof(ResourceDownloadCtrl) })
                     Child(alerts, t.Name, t).SetActive(false);
+                PlaceSpeedDevicePop(alerts, gc.GetComponent<GameController>());
                 Root("NetworkController", typeof(NetworkController));
                 Root("CommonDataManager", typeof(CommonDataManager));
                 Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
