@@ -20,5 +20,10 @@ namespace GameHost
             Child(go, "closeButton", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(pop.HideButtonOnClick);
             gc.speedDevicePop = pop;
         }
+
+        // the settings menu and the tutorial overlay: written in LoginSettingsMenu.cs, which comes into the build with
+        // TabPageCtrl and TutorialControl (see GameHost.csproj); until then these calls do nothing
+        static partial void PlaceLoginSettingsMenu(GameObject window, GameObject prefabs);
+        static partial void PlaceTutorial();
     }
 }

@@ -41,6 +41,7 @@ namespace GameHost
                 Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
                 Root("ShortcutKeyCenter", typeof(ShortcutKeyCenter));
                 Root("RiderLevelControl", typeof(RectTransform), typeof(CanvasGroup), typeof(RiderLevelControl));
+                PlaceTutorial();
                 Root("PayManager", typeof(PayManager));
                 Root("BLEBridge", typeof(BLEBridge));
                 Root("CrashReport", typeof(CrashReport));
@@ -59,6 +60,7 @@ namespace GameHost
                 prefabs.SetActive(false);
                 login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
                 login.lngPrefab.spArr = new Sprite[3];
+                PlaceLoginSettingsMenu(window, prefabs);
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
