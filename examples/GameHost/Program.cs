@@ -82,6 +82,7 @@ namespace GameHost
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 Root("Player", typeof(PlayerControl));
+                PlaceHome(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
