@@ -30,7 +30,7 @@ namespace GameHost
             tabs.personalSetting = PlacePersonalSetting(menu);
             tabs.tabContent = new[] { tabs.enConfig.gameObject, setting, tabs.personalSetting.gameObject };
             foreach (GameObject page in tabs.tabContent) page.SetActive(false);
-            PlaceDevicePanel(menu, tabs);
+            PlaceDevicePanel(menu, tabs, prefabs);
         }
 
         static EnvironmentConfig PlaceEnvironmentConfig(GameObject menu, GameObject prefabs)
@@ -53,6 +53,8 @@ namespace GameHost
             // the quality levels (0-2) are applied to the ride camera's CameraQualityCtl
             env.cameraQuality = Child(go, "cameraQuality", typeof(Camera), typeof(CameraQualityCtl)).GetComponent<CameraQualityCtl>();
             env.cameraQuality.clipDistance = new float[3];
+            // the ride HUD whose power display the page switches: there is none at login, so it is held off
+            env.uiCtrl = Child(prefabs, "uiCtrl", typeof(UISceneGameCtrl)).GetComponent<UISceneGameCtrl>();
             env.winBox = go.transform.Find("winBox").GetComponent<SelectBox>();
             env.qualityBox = go.transform.Find("qualityBox").GetComponent<SelectBox>();
             env.powerSwitchBox = go.transform.Find("powerSwitchBox").GetComponent<SelectBox>();
@@ -109,7 +111,7 @@ namespace GameHost
         }
 
         // the old device tab: a sensor button per kind, the ANT search dialog and the speed level chooser
-        static void PlaceDevicePanel(GameObject menu, TabPageCtrl tabs)
+        static void PlaceDevicePanel(GameObject menu, TabPageCtrl tabs, GameObject prefabs)
         {
             GameObject panel = Child(menu, "deviceControl", typeof(SYVOVIO.DeviceController));
             panel.SetActive(false);
@@ -133,6 +135,7 @@ namespace GameHost
             control.deviceAlert.cg = alert.GetComponent<CanvasGroup>();
             control.deviceAlert.cg.alpha = 0;
             control.deviceAlert.deviceImageArr = Children<Image>(alert, "deviceImage", 5);
+            control.deviceAlert.itemPrefab = Child(prefabs, "DeviceItem", typeof(DeviceItem)).GetComponent<DeviceItem>();
             GameObject chooser = Child(panel, "stationChooser", typeof(SelectSpeedLevelAlert));
             chooser.SetActive(false);
             control.speedAlert = control.deviceAlert.stationChooser = chooser.GetComponent<SelectSpeedLevelAlert>();
