@@ -35,11 +35,13 @@ namespace GameHost
                 foreach (Type t in new[] { typeof(InfoConfirmAlert), typeof(NoticeAlert), typeof(RiderLevelAlert), typeof(LoadingUI), typeof(WarningAlert),
                     typeof(SubscribeUI), typeof(StampsUI), typeof(PositionAlert), typeof(ResourceDownloadCtrl) })
                     Child(alerts, t.Name, t).SetActive(false);
+                PlaceSpeedDevicePop(alerts, gc.GetComponent<GameController>());
                 Root("NetworkController", typeof(NetworkController));
                 Root("CommonDataManager", typeof(CommonDataManager));
                 Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
                 Root("ShortcutKeyCenter", typeof(ShortcutKeyCenter));
                 Root("RiderLevelControl", typeof(RectTransform), typeof(CanvasGroup), typeof(RiderLevelControl));
+                PlaceTutorial();
                 Root("PayManager", typeof(PayManager));
                 Root("BLEBridge", typeof(BLEBridge));
                 Root("CrashReport", typeof(CrashReport));
@@ -57,6 +59,7 @@ namespace GameHost
                 prefabs.SetActive(false);
                 login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
                 login.lngPrefab.spArr = new Sprite[3];
+                PlaceLoginSettingsMenu(window, prefabs);
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
@@ -87,6 +90,7 @@ namespace GameHost
                 intro.clips = new UnityEngine.Video.VideoClip[2];
                 intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
+                PlaceHome(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
