@@ -91,6 +91,7 @@ namespace GameHost
                 intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceSystemSetting(indexUI);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

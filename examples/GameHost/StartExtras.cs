@@ -1,5 +1,6 @@
-// The game's start, from the boot to the home (issue 12): scene data the login window and the home index into.
+// The game's start, from the boot to the home (issue 12): scene data the login window and the home's settings read.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using SYVOVIO;
 using UnityEngine;
@@ -42,6 +43,37 @@ namespace GameHost
             login.selectLngPanel = Child(window, "selectLngPanel");
             login.selectLngTransform = Child(login.selectLngPanel, "selectLngTransform").transform;
             PlaceControls(login, login.announcementPanel.gameObject, "", "announcement");
+        }
+
+        // The general settings (language, graphics, sound) in the home's settings panel, which IndexUI's settings button
+        // opens; the scene data they read: the language list's three entries (SystemSettingUI names them), the
+        // resolution list's caption, the choices of display mode, graphics quality (0-3) and power display.
+        static void PlaceSystemSetting(IndexUI indexUI)
+        {
+            // the panel starts hidden (its scripts start when it first opens)
+            if (indexUI.settingUI == null) indexUI.settingUI = Child(indexUI.gameObject, "settingUI", typeof(SettingUI)).GetComponent<SettingUI>();
+            indexUI.settingUI.gameObject.SetActive(false);
+            GameObject go = Child(indexUI.settingUI.gameObject, "systemSettingUI", typeof(SystemSettingUI));
+            SystemSettingUI system = indexUI.settingUI.systemSettingUI = go.GetComponent<SystemSettingUI>();
+            // its buttons "Show in game" are not shown at home
+            system.closeBtn = Child(go, "closeBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+            system.saveBtn = Child(go, "saveBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+            system.closeBtn.gameObject.SetActive(false);
+            system.saveBtn.gameObject.SetActive(false);
+            system.languageDropDown = Child(go, "languageDropDown", typeof(Dropdown)).GetComponent<Dropdown>();
+            system.languageDropDown.AddOptions(new List<string> { "", "", "" });
+            system.resolvingDropDown = Child(go, "resolvingDropDown", typeof(Dropdown)).GetComponent<Dropdown>();
+            system.resolvingDropDown.captionText = Child(system.resolvingDropDown.gameObject, "Label", typeof(Text)).GetComponent<Text>();
+            system.showModeGroup = Choices(go, "showModeGroup", "FullScreen", "Windowed");
+            system.frameQualityGroup = Choices(go, "frameQualityGroup", "QualityLow", "QualityMedium", "QualityHigh", "QualityUltra");
+            system.powerShowTypeGroup = Choices(go, "powerShowTypeGroup", "PowerDetails", "PowerOnly");
+        }
+
+        static ChoiceGroup Choices(GameObject parent, string name, params string[] keys)
+        {
+            ChoiceGroup group = Child(parent, name, typeof(ChoiceGroup)).GetComponent<ChoiceGroup>();
+            group.choiceNames = keys;
+            return group;
         }
 
         // The window's unset controls named (names[1..]; a name ending in "_" or "announcement" is a prefix), under parent.

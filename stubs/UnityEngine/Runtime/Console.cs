@@ -2,7 +2,8 @@
 // objects by their names, on the main thread at the start of the next frame.
 //   click NAME       clicks the object: its Button (onClick, if interactable), Toggle (flips) or pointer-click handler
 //   click NAME N     clicks the N-th (from 1) active object of that name
-//   type NAME TEXT   types TEXT into its InputField (focus selects all, so TEXT replaces what was there)
+//   type NAME TEXT   types TEXT into its InputField (focus selects all, so TEXT replaces what was there), or picks
+//                    the option TEXT of its Dropdown
 //   type NAME N TEXT types TEXT into the N-th active object of that name; a number after NAME is an index only
 //                    when more text follows it (type code 1234 types "1234"; type code 1 12 34 types "12 34")
 //   key KEYCODE      presses and releases a key (UnityEngine.KeyCode name) for one frame
@@ -140,12 +141,16 @@ namespace UnityStandIn
             foreach (GameObject go in Named(name, index))
             {
                 InputField f = go.GetComponent<InputField>();
-                if (f == null) continue;
-                if (!f.IsInteractable()) { w.WriteLine(name + " is not interactable"); return; }
-                f.TypeText(text);
+                Dropdown d = go.GetComponent<Dropdown>();
+                if (f == null && d == null) continue;
+                if (!(f != null ? f.IsInteractable() : d.IsInteractable())) { w.WriteLine(name + " is not interactable"); return; }
+                if (f != null) { f.TypeText(text); return; }
+                int i = d.options.FindIndex(o => o.text == text);
+                if (i < 0) w.WriteLine(name + " has no option " + text);
+                else d.value = i;
                 return;
             }
-            w.WriteLine("no active input field named " + name + (index > 0 ? " " + index : ""));
+            w.WriteLine("no active input field or dropdown named " + name + (index > 0 ? " " + index : ""));
         }
 
         /// <summary>The active texts and controls in hierarchy order, one a line.</summary>
@@ -172,6 +177,14 @@ namespace UnityStandIn
                     sb.Append('\n');
                     continue;
                 }
+                Dropdown d = go.GetComponent<Dropdown>();
+                if (d != null && d.enabled)
+                {
+                    // the chosen option, then all of them
+                    sb.Append("[dropdown] ").Append(name).Append(": ").Append(d.value < d.options.Count ? d.options[d.value].text : "").Append(" (");
+                    sb.Append(string.Join(" | ", d.options.ConvertAll(o => o.text))).Append(d.IsInteractable() ? ")\n" : ") (disabled)\n");
+                    continue;
+                }
                 Toggle t = go.GetComponent<Toggle>();
                 if (t != null && t.enabled) { sb.Append("[toggle] ").Append(name).Append(t.isOn ? ": on" : ": off").Append('\n'); continue; }
                 if (Clickable(go))
@@ -195,7 +208,7 @@ namespace UnityStandIn
             Transform p = go.transform.parent;
             if (p == null) return false;
             Button b = p.GetComponent<Button>();
-            return b != null && b.enabled && b.GetComponentInChildren<Text>() == go.GetComponent<Text>() || p.GetComponent<InputField>() != null
+            return b != null && b.enabled && b.GetComponentInChildren<Text>() == go.GetComponent<Text>() || p.GetComponent<InputField>() != null || p.GetComponent<Dropdown>() != null
                 || b == null && p.GetComponent<Toggle>() == null && Clickable(p.gameObject) && p.GetComponentInChildren<Text>() == go.GetComponent<Text>();
         }
 
