@@ -28,7 +28,7 @@ public class ActivityButton : MonoBehaviour
             {
                 // The loading overlay is hidden in both the success and failure callbacks, so
                 // neither path leaves it on screen.
-                GameController.manager.loadingCanvas.SetActive(true);
+                GameController.manager.loadingUI.ShowWithText("");
                 StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/line", GameController.manager.serverToken, (data) =>
                 {
                     Debug.Log(LitJson.JsonMapper.ToJson(data));
@@ -43,11 +43,11 @@ public class ActivityButton : MonoBehaviour
                         GameStatusManager.Inst().GetReducer<SelectRoadReducer>().SetSelectRoad(line);
                         GameStatusManager.Inst().GetReducer<HomePageReducer>().ShowSelectRoadSpecial();
                     }
-                    GameController.manager.loadingCanvas.SetActive(false);
+                    GameController.manager.loadingUI.Hide();
                 }, (code) =>
                 {
                     Debug.LogError("Query Roads failed with code; " + code);
-                    GameController.manager.loadingCanvas.SetActive(false);
+                    GameController.manager.loadingUI.Hide();
                 }, null));
 
             }

@@ -26,7 +26,7 @@ public class AdManager : MonoBehaviour
                 {
                     // A Competition shows the logo of its leg's symbol; if the lookup throws or
                     // yields no texture, the bundled default logo is used instead.
-                    Texture2D logo =    GameController.manager.compMan.GetResource(GameController.manager.compLegInfo.symbol).logoTexture;
+                    Texture2D logo =    GameController.manager.compMan.GetResource(GameController.manager.compLegInfo.symbol).logoTexture as Texture2D;
                     if(logo != null)
                     {
                         logoMaterial.SetTexture("_diffuse",logo);

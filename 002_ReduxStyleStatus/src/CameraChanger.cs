@@ -33,7 +33,7 @@ public class CameraChanger : MonoBehaviour {
     public void StartChangeCamera() 
     {
         // Game UI is disabled during the intro and re-enabled at the end.
-        GameController.manager.setCanvasGroupState(UIGroup.instance.uiCrtl.GetComponent<CanvasGroup>(), false);
+        Utils.Util.SetCanvasGroupState(false, UIGroup.instance.uiCrtl.GetComponent<CanvasGroup>());
         
         
         shadeCanvas = UIGroup.instance.shadeCanvas;
@@ -103,8 +103,8 @@ public class CameraChanger : MonoBehaviour {
                     
                     startShow = false;
 
-                    GameController.manager.setCanvasGroupState(UIGroup.instance.uiCrtl.GetComponent<CanvasGroup>(), true);
-                    GameController.manager.setCanvasGroupState(shadeCanvas, false);
+                    Utils.Util.SetCanvasGroupState(true, UIGroup.instance.uiCrtl.GetComponent<CanvasGroup>());
+                    Utils.Util.SetCanvasGroupState(false, shadeCanvas);
 
                     
 

@@ -24,14 +24,14 @@ public class CircleRoomItem : MonoBehaviour, IPointerClickHandler {
 	/// </summary>
 	public void SetContent(CircleRoomInfo _info) {
 		info = _info;
-		GameController.manager.setCanvasGroupState(cg, info != null);
+		Util.SetCanvasGroupState(info != null, cg);
 		if (info != null) {
 			nameText.text = info.name;
 			typeText.text = GameController.manager.combatMan.getMatchName(info.type);
 			statusText.text = (info.state == 0) ? I18N.manager.GetText("Waiting") : I18N.manager.GetText("Progressing");
 			createrText.text = info.creater;
 			// A CircleTwo room holds 2 players; every other type holds 12.
-			numberText.text = info.number + "/" + ((info.type == CircleRoomType.CircleTwo) ? "2" : "12");
+			numberText.text = info.number + "/" + ((info.type == (int)CircleRoomType.CircleTwo) ? "2" : "12");
 		} else {
 			isSelect = false;
 			backgroundImage.color = normalBgColor;

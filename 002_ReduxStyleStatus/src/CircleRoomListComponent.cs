@@ -100,7 +100,7 @@ public class CircleRoomListComponent : UIComponent, IShortcutHandler
             {
                 if (nameInput.text.Trim() == string.Empty)
                 {
-                    GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("InputRoomName"));
+                    GameController.manager.ShowWarningAlert(I18N.manager.GetText("InputRoomName"));
                     return;
                 }
 
@@ -121,7 +121,7 @@ public class CircleRoomListComponent : UIComponent, IShortcutHandler
             {
                 if (NetworkController.manager.Md5Sum(enterPasswordInput.text.Trim()) != (ReduxStyleStatus.GameStatusManager.Inst().GetReducer<CircleReducer>().GetCurrentStatus().selItem.info.password))
                 {
-                    GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("PwdError"));
+                    GameController.manager.ShowWarningAlert(I18N.manager.GetText("PwdError"));
                     return;
                 }
 

@@ -108,7 +108,7 @@ public class CodeAlert : UIComponent
         HomePageStatus status = homePageReducer.GetCurrentStatus();
         homePageReducer.ShowCodeMsg(I18N.manager.GetText("InputCode"), false);
         ShowMessage(status.codeErrorMsg);
-        GameController.manager.setCanvasGroupState(cg, status.showCodeAlert);
+        Util.SetCanvasGroupState(status.showCodeAlert, cg);
     }
 
     #endregion

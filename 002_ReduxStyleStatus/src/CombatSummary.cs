@@ -138,7 +138,7 @@ public class CombatSummary : MonoBehaviour
 			power20min.text = BikeManager.manager.statsData.avgPower20min.ToString("0");
 		}
 		// Shows zero experience until the save returns the real gain.
-		levelStatusUI.setExp(0);
+		levelStatusUI.setExp(0, false);
 		lastPageBtn.onClick.AddListener(delegate
 		{
 			BikeManager.manager.uiCtrl.circleCanvas.BackFromSummaryPanel();
@@ -160,7 +160,7 @@ public class CombatSummary : MonoBehaviour
 		BikeManager.manager.FinishFitWritting();
 		BikeManager.manager.SaveRidingInfoToServer(delegate
 		{
-			levelStatusUI.setExp(BikeManager.manager.deltaExp, isAnimate: true);
+			levelStatusUI.setExp(BikeManager.manager.deltaExp, isShow: true);
 		}, delegate
 		{
 			GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ShouldResetRecord"), delegate

@@ -85,7 +85,7 @@ public class CommentaryRankItem : MonoBehaviour
 			EquipResource resourceByIdDirect = GameController.manager.equipMan.GetResourceByIdDirect(avatarId);
 			try
 			{
-				GameController.manager.equipMan.MakeSureResouceExist(resourceByIdDirect);
+				EquipMan.MakeSureResourceExist(resourceByIdDirect);
 				countryImage.sprite = resourceByIdDirect.theIcon;
 			}
 			catch

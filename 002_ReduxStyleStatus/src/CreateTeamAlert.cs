@@ -110,13 +110,13 @@ public class CreateTeamAlert : MonoBehaviour {
                 t.status = (uint)(long)d["status"];
 
                 this.gameObject.SetActive(false);
-                GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("CreateSuccessful"));
+                GameController.manager.ShowWarningAlert(I18N.manager.GetText("CreateSuccessful"));
                 GameController.manager.teamMan.currentTeam = t;
                 GameController.manager.teamMan.AddTeam(t);
                 teamContainer.changeUI = true;
             }, delegate
             {
-                GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("CreateFailed"));
+                GameController.manager.ShowWarningAlert(I18N.manager.GetText("CreateFailed"));
             }));
         return;
     }

@@ -26,7 +26,7 @@ public class CustomMessageItem : MonoBehaviour
     public void SetContent(CustomServiceInfo info)
     {
         messageItem_Content.text = info.content;
-        messageItem_Time.text = Util.getDateTimeStr(info.time, "yyyy.MM.dd. HH:mm:ss");
+        messageItem_Time.text = Util.TimeStampToTimeStr(info.time, "yyyy.MM.dd. HH:mm:ss");
         messageItem_NickName.text = info.nickname;
         // A positive replyer marks a support reply: yellow theme. Otherwise the player's own
         // message uses blue. Alpha values are 1 for name, 0.3 for time, 0.7 for content.

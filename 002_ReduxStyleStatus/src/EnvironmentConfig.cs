@@ -526,7 +526,7 @@ public class EnvironmentConfig : MonoBehaviour
             // The language may have been previewed through Update, so the saved language is
             // applied again.
             I18N.manager.ChangeLang(I18N.supportedLangOpt[temp_lang_idx]);
-            GameController.manager.trainingMan.resetIntensity();
+            GameController.manager.trainingMan.ResetIntensity();
 
             // 动力显示
             powerSwitchBox.SetSelected(envConf.powerIdx);
@@ -563,7 +563,7 @@ public class EnvironmentConfig : MonoBehaviour
                 temp_lang_idx = 0;
             }
             I18N.manager.ChangeLang(I18N.supportedLangOpt[temp_lang_idx]);
-            GameController.manager.trainingMan.resetIntensity();
+            GameController.manager.trainingMan.ResetIntensity();
         }
     }
 }

@@ -44,6 +44,15 @@ public class EquipItem : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHa
 		_click = click;
 	}
 
+	// The old gear screen's item: shown through the same marks, its owned state (1) unlocks it.
+	public EquipmentItem theItem;
+
+	public void SetContent(EquipmentItem item, string equipType)
+	{
+		theItem = item;
+		SetContent(new EquipInfo { type = equipType, eid = item.eid, rid = item.rid, name = item.name, intro = item.intro, state = item.state, level = item.level, goldOriginal = item.gold }, equipType, null);
+	}
+
 	void Update()
 	{
 		lockObj.SetActiveFast(equipInfo.state == 0);

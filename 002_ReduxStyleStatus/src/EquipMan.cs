@@ -211,6 +211,101 @@ public class EquipMan
     }
 
     /// <summary>
+    /// The old gear screen's items and the titles ("title"), by type.
+    /// </summary>
+    public Dictionary<string, List<EquipmentItem>> equipCat = new Dictionary<string, List<EquipmentItem>>();
+
+    /// <summary>
+    /// The rider's equipment, [{type, items:[item]}] as the catalog is; each type's list is
+    /// replaced.
+    /// </summary>
+    public void ParseEquipmentList(JsonData data)
+    {
+        for (int i = 0; i < data.Count; i++)
+        {
+            List<EquipmentItem> list = new List<EquipmentItem>();
+            JsonData items = data[i]["items"];
+            for (int j = 0; j < items.Count; j++)
+            {
+                list.Add(ReadEquipmentItem(items[j]));
+            }
+            equipCat[(string)data[i]["type"]] = list;
+        }
+    }
+
+    /// <summary>
+    /// The titles, a list of items, kept under "title".
+    /// </summary>
+    public void ParseAchievementList(JsonData data)
+    {
+        List<EquipmentItem> list = new List<EquipmentItem>();
+        for (int i = 0; i < data.Count; i++)
+        {
+            list.Add(ReadEquipmentItem(data[i]));
+        }
+        equipCat["title"] = list;
+    }
+
+    /// <summary>
+    /// One item with its detail (intro, rules) takes the place of the listed item with its tid
+    /// (titles) or its eid.
+    /// </summary>
+    public void ParseOneEquipItem(JsonData data)
+    {
+        EquipmentItem item = ReadEquipmentItem(data);
+        foreach (List<EquipmentItem> list in equipCat.Values)
+        {
+            int idx = list.FindIndex(e => item.tid != string.Empty ? e.tid == item.tid : e.eid == item.eid);
+            if (idx >= 0)
+            {
+                list[idx] = item;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The listed item of the type whose eid or rid is id (a gear's eid, a jersey's resource), or
+    /// null.
+    /// </summary>
+    public EquipmentItem GetItem(string id, string type, bool isWoman)
+    {
+        List<EquipmentItem> list;
+        if (!equipCat.TryGetValue(type, out list))
+        {
+            return null;
+        }
+        return list.Find(e => e.eid == id || e.rid == id);
+    }
+
+    /// <summary>
+    /// An item's keys are EquipmentItem's fields; a missing key keeps the field's default.
+    /// </summary>
+    EquipmentItem ReadEquipmentItem(JsonData d)
+    {
+        EquipmentItem item = new EquipmentItem();
+        ICollection<string> keys = d.Keys;
+        if (keys.Contains("eid")) item.eid = (string)d["eid"];
+        if (keys.Contains("rid")) item.rid = (string)d["rid"];
+        if (keys.Contains("tid")) item.tid = (string)d["tid"];
+        if (keys.Contains("name")) item.name = (string)d["name"];
+        if (keys.Contains("exclusive")) item.exclusive = (bool)d["exclusive"];
+        if (keys.Contains("level")) item.level = (int)d["level"];
+        if (keys.Contains("state")) item.state = (int)d["state"];
+        if (keys.Contains("expire")) item.expire = (float)d["expire"];
+        if (keys.Contains("gold")) item.gold = (int)d["gold"];
+        if (keys.Contains("intro")) item.intro = (string)d["intro"];
+        if (keys.Contains("rules"))
+        {
+            JsonData rules = d["rules"];
+            for (int i = 0; i < rules.Count; i++)
+            {
+                item.rules.Add(JsonUtility.FromJson<EquipmentRule>(rules[i].ToJson()));
+            }
+        }
+        return item;
+    }
+
+    /// <summary>
     /// Appends to the type's list without clearing it, so parsing the same data twice duplicates
     /// the entries.
     /// </summary>

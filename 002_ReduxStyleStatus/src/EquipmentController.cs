@@ -97,12 +97,12 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
 
     void FetchEquipmentList()
     {
-		GameController.manager.loadingCanvas.gameObject.SetActive(true);
+		GameController.manager.loadingUI.ShowWithText("");
         StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/equipment", GameController.manager.serverToken,
             (JsonData data) =>
             {
                 Debug.Log("Equip Data : " + data.ToJson());
-				GameController.manager.loadingCanvas.gameObject.SetActive(false);
+				GameController.manager.loadingUI.Hide();
                 try
                 {
                     GameController.manager.equipMan.ParseEquipmentList(data);
@@ -122,7 +122,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
             },
             (long code) =>
             {
-				GameController.manager.loadingCanvas.gameObject.SetActive(false);
+				GameController.manager.loadingUI.Hide();
                 GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("FetchDataFailedRetry"), ()=>
 				{
 					FetchEquipmentList();
@@ -374,7 +374,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
         Bike.userInfo.equipmentDict[typeString].rid = item.rid;
         Bike.userInfo.equipmentDict[typeString].eid = item.eid;
 
-        GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("GearChangeSuccessed"));
+        GameController.manager.ShowWarningAlert(I18N.manager.GetText("GearChangeSuccessed"));
     }
 
     // Update is called once per frame
@@ -394,7 +394,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
             }
         }
 
-        goldText.text = GameController.manager.memberShipInfo.gold.ToString();
+        goldText.text = GameController.manager.userInfo.gold.ToString();
 
         if (selectedItem != null)
         {

@@ -49,7 +49,7 @@ public class EventADController : MonoBehaviour
                 requestID = GameController.manager.exerInfo.lid;
                 break;
         }
-        string url = NetworkController.manager.HttpReqUrl + "/api/v2/match/poster?type=" + Util.GetPlayType() + "&rid=" + GameController.manager.roomMan.roomId + "&sid=" + requestID;
+        string url = NetworkController.manager.HttpReqUrl + "/api/v2/match/poster?type=" + Util.GetPlayType(BLEBridge.manager.ConnectMode == ConnectMode.SpinningBike) + "&rid=" + GameController.manager.roomMan.roomId + "&sid=" + requestID;
         Debug.Log(url);
         StartCoroutine(SmartHTTP.SmartHTTP.GET(url, GameController.manager.serverToken,
            (JsonData data) =>

@@ -95,7 +95,7 @@ public class FTPDialog : MonoBehaviour
             return;
         }
         var ftpFloat = (float)ftp;
-        GameController.manager.trainingMan.FTP = ftpFloat;
+        GameController.manager.userInfo.FTP = ftpFloat;
         ftpS.Refresh();
         this.gameObject.SetActive(false);
 

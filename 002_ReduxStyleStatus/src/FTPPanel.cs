@@ -33,10 +33,10 @@ public class FTPPanel : MonoBehaviour {
 		foreach (Text btnText in ftpButtonTexts) {
 			// Button labels show the training manager's FTP rounded to a whole number, e.g. 212.6
 			// shows as "FTP  213".
-			btnText.text = "FTP  " + GameController.manager.trainingMan.FTP.ToString("0");
+			btnText.text = "FTP  " + GameController.manager.userInfo.FTP.ToString("0");
 		}
 		foreach (Button ftpButton in ftpButtons) {
-			ftpButton.onClick.AddListener(delegate() {GameController.manager.setCanvasGroupState(cg, true);});
+			ftpButton.onClick.AddListener(delegate() {Util.SetCanvasGroupState(true, cg);});
 		}
 		foreach (Image dot in dots) {
 			// The dots appear only while the user info FTP is below 0.01, so they key off userinfo
@@ -49,7 +49,7 @@ public class FTPPanel : MonoBehaviour {
 		}
 		ftpCloseButton.onClick.AddListener(delegate() {
 			ftpInput.text = string.Empty;
-			GameController.manager.setCanvasGroupState(cg, false);
+			Util.SetCanvasGroupState(false, cg);
 			ftpConfirmButton.interactable = false;
 		});
 		ftpConfirmButton.onClick.AddListener (delegate {
@@ -72,11 +72,11 @@ public class FTPPanel : MonoBehaviour {
 				return;
 			}
 			float ftp = (float)ftpFromInput;
-			GameController.manager.trainingMan.FTP = ftp;
-			GameController.manager.setCanvasGroupState(cg, false);
+			GameController.manager.userInfo.FTP = ftp;
+			Util.SetCanvasGroupState(false, cg);
 			ftpConfirmButton.interactable = false;
 			foreach (Text btnText in ftpButtonTexts) {
-				btnText.text = "FTP  " + GameController.manager.trainingMan.FTP.ToString ("0");
+				btnText.text = "FTP  " + GameController.manager.userInfo.FTP.ToString ("0");
 			}
 			foreach (Image dot in dots) {
 				if (GameController.manager.userInfo.FTP < 0.01f) {
@@ -97,7 +97,7 @@ public class FTPPanel : MonoBehaviour {
 				return;
 			}
 
-			GameController.manager.setCanvasGroupState(cg, false);
+			Util.SetCanvasGroupState(false, cg);
 			ftpConfirmButton.interactable = false;
 			// The FTP test always enters the first room in the room list.
 			MapRoom nowRoom = GameController.manager.roomMan.rooms[0];
@@ -107,13 +107,13 @@ public class FTPPanel : MonoBehaviour {
                 // 训练
                 GameController.manager.MakeSureWorkoutExist(GameController.manager.FTPWid, delegate (Workout w)
                 {
-                    GameController.manager.thisWorkout = w;
+                    GameController.manager.trainingMan.selectedWorkout = w;
                     GameController.manager.inTrainingMode = true;
                     GameController.manager.inFTPTestMode = true;
                     GameController.manager.trainingClsId = 0;
                     // The riding scene is loaded only after the room is entered and the FTP
                     // workout is available.
-                    SceneManager.LoadScene((int)GameController.SceneType.RidingScene);
+                    SceneManager.LoadScene((int)Utils.Scenes.ROAD);
                 });
 			},
 			delegate (string msg) {

@@ -19,9 +19,9 @@ public class FTPShower : MonoBehaviour
     public void Refresh()
     {
         bool shouldClick = false;
-        if (GameController.manager.trainingMan.ftp > 0.1f)
+        if (GameController.manager.userInfo.FTP > 0.1f)
         {
-            Unit.text = "FTP : " + GameController.manager.trainingMan.FTP.ToString("0");
+            Unit.text = "FTP : " + GameController.manager.userInfo.FTP.ToString("0");
 
             shouldClick = false;
         }

@@ -48,7 +48,7 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
             if (GameController.manager.teamMan.currentTeam != null)
             {
                 NetworkController.manager.SendTeamStartFreeRiding(GameController.manager.teamMan.currentTeam.teamID, GameController.manager.userInfo.id, nowRoom.id, nowMap.id, delegate {
-                    GameController.manager.infoShowAlert.ShowWithText("Team Start Failed, Retry");
+                    GameController.manager.ShowWarningAlert("Team Start Failed, Retry");
                 });
             }
             else {
@@ -56,13 +56,13 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
                 // Clears workout and test flags so a previous FTP test or training session does
                 // not carry over into free ride.
                 GameController.manager.roomMan.SetSelectedRoom(nowMap.id, nowRoom.id, nowRoom.type, nowRoom.rstart, nowRoom.distance, 0, false, 0/*默认骑行课程类型*/, false);
-                    GameController.manager.thisWorkout = null;
+                    GameController.manager.trainingMan.selectedWorkout = null;
                     GameController.manager.inTrainingMode = false;
                     GameController.manager.inFTPTestMode = false;
                     GameController.manager.trainingClsId = 0;
-                    SceneManager.LoadScene((int)GameController.SceneType.RidingScene);
+                    SceneManager.LoadScene((int)Utils.Scenes.ROAD);
                 }, delegate (string msg) {
-                    GameController.manager.infoShowAlert.ShowWithText(msg);
+                    GameController.manager.ShowWarningAlert(msg);
                 });
             }
         });

@@ -97,6 +97,37 @@ public class GameController : MonoBehaviour
 
     public int weightChangeLimitTimes;
 
+    // Old-version screens' data: the words a nickname may not contain, the circle races' daily
+    // window ("19:00", "23:00") and the league's top three (both from the boot config), the road
+    // last picked, the class of the workout being ridden, the FTP test's workout, and the podium's
+    // handler of equipment changes.
+    public List<string> shieldWordsList = new List<string>();
+    public string[] circleTimeLimit = new string[2];
+    public uint[] leagueWinners = new uint[3];
+    public string selectRoadKey = string.Empty;
+    public int trainingClsId;
+    public long FTPWid;
+    public Action<UserEquipmentChange> onReceiveEquipmentChange;
+
+    /// <summary>
+    /// Hands the workout with its steps to done, fetching its detail first when the steps are not
+    /// loaded yet.
+    /// </summary>
+    public void MakeSureWorkoutExist(long wid, Action<Workout> done)
+    {
+        Workout workout;
+        if (trainingMan.workoutDict.TryGetValue(wid, out workout) && workout.stepList.Count > 0)
+        {
+            done(workout);
+            return;
+        }
+        StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + RequestUrl.getRidingWorkoutStepUrl + wid, serverToken, (JsonData data) =>
+        {
+            trainingMan.ParseOneRidingWorkout(data);
+            done(trainingMan.workoutDict[wid]);
+        }, (long code) => Debug.Log(code)));
+    }
+
     //music
 
     public bool ergOn = true;
@@ -114,6 +145,10 @@ public class GameController : MonoBehaviour
     #region Data Driven ECS
     public EquipMan equipMan = new EquipMan();
     public RoomMan roomMan = new RoomMan();
+    public TeamManager teamMan = new TeamManager();
+    public ActivityMan activityMan = new ActivityMan();
+    public RealMapStore realMapStore = new RealMapStore();
+    public TaskMan taskMan = new TaskMan();
     public OnlineMatchMan onlineMatchMan = new OnlineMatchMan();
     public FitReader fitReader = new FitReader();
     public GoodManager goodMan = new GoodManager();

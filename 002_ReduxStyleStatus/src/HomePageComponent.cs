@@ -315,7 +315,7 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 		try
 		{
 			EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
-			GameController.manager.equipMan.MakeSureResouceExist(resource);
+			EquipMan.MakeSureResourceExist(resource);
 			avatarImage.sprite = resource.theIcon;
 		}
 		catch (System.Exception e)
@@ -342,7 +342,7 @@ public class HomePageComponent : UIComponent, IShortcutHandler
 			{
 				vipIcon.gameObject.SetActiveFast (true);
 				EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect (GameController.manager.memberShipInfo.icon);
-				GameController.manager.equipMan.MakeSureResouceExist (resource);
+				EquipMan.MakeSureResourceExist(resource);
 				vipIcon.sprite = resource.theIcon;
 			}
 			catch (System.Exception e)

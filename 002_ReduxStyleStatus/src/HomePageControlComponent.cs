@@ -51,7 +51,7 @@ public class HomePageControlComponent : UIComponent
 		// entry of the session.
 		if (GameController.manager.userInfo.isFirstLogin || (!GameController.manager.userInfo.isFirstLogin && GameController.manager.tutorialPos != 50)) {
 
-			if (GameController.manager.firstIn) {
+			if (GameController.manager.firstComeIn) {
 				StartCoroutine(ShowTutorial());
 			} else {
 				StartCoroutine(HideTutorial());
@@ -60,7 +60,7 @@ public class HomePageControlComponent : UIComponent
             StartCoroutine(HideTutorial());
 		}
 
-		GameController.manager.firstIn = false;
+		GameController.manager.firstComeIn = false;
 
        
 		
@@ -191,7 +191,7 @@ public class HomePageControlComponent : UIComponent
 				// holds throw and mark the load failed.
 				int count = (int)data ["speedWkgLimit"].Count;
 				for (int i = 0; i < count; i++) {
-					GameController.manager.power_limit_stand [i] = (float)(double)data ["speedWkgLimit"] [i];
+					Util.power_limit_stand [i] = (float)(double)data ["speedWkgLimit"] [i];
 				}
 
 				JsonData winData = data ["breakWind"];
@@ -199,10 +199,10 @@ public class HomePageControlComponent : UIComponent
 				// Exactly 15 wind values are read whatever the server's count; fewer throw and
 				// mark the load failed.
 				for (int i = 0; i < 15; i++) {
-					GameController.manager.winds_para [i] = (float)(double)winData [i];
+					Util.winds_para [i] = (float)(double)winData [i];
 				}
 				GameController.manager.SetWeightChangeLimit ((int)data ["limit"] ["weight"]);
-				GameController.manager.SetWKGLimit (data ["wkgLimit"]);
+				LimitChecker.setWKGLimit (data ["wkgLimit"]);
 
 				JsonData vipLevels = data ["level"];
 				count = (int)vipLevels.Count;

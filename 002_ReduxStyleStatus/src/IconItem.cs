@@ -71,7 +71,7 @@ public class IconItem : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
             aid = _aid;
 
             var res = GameController.manager.equipMan.GetResourceByIdDirect(_rid);
-            GameController.manager.equipMan.MakeSureResouceExist(res);
+            EquipMan.MakeSureResourceExist(res);
 
             iconImage.sprite = res.theIcon;
         }

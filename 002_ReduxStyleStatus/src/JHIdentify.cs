@@ -59,7 +59,7 @@ public class JHIdentify : MonoBehaviour {
 				// the limit text and hides both the countdown and the retry button.
 				if(UIGroup.instance.uiCrtl.manufacturerIDavailable(GameController.manager.deviceMan.GetChannel(ProvideStatus.ProvidePower).GetChannel().manufacturerID))
 				{
-					GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("DevicePass"));
+					GameController.manager.ShowWarningAlert(I18N.manager.GetText("DevicePass"));
 					this.gameObject.SetActive(false);
 				}
 				else

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Utils;
+using ReduxStyleStatus;
 using NCmd;
 
 [ExecuteInEditMode]

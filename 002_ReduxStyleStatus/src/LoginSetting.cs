@@ -111,11 +111,11 @@ public class LoginSetting:MonoBehaviour
 			if (i == t) {
 				(btnBgs[i]).color = selectBgColor;
 				btnTexts [i].color = selectTextColor;
-				GameController.manager.setCanvasGroupState (panels [i], true);
+				Util.SetCanvasGroupState(true, panels [i]);
 			} else {
 				(btnBgs[i]).color = normalBgColor;
 				btnTexts [i].color = normalTextColor;
-				GameController.manager.setCanvasGroupState (panels [i], false);
+				Util.SetCanvasGroupState(false, panels [i]);
 			}
 		}
 	}

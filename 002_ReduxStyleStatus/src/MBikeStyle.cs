@@ -18,6 +18,44 @@ public class MBikeStyle : MonoBehaviour
 
     public GameObject virtualPlayer;
 
+    // The jersey's changer, and whether the jersey's wind cloth follows the ride (display copies
+    // and the gear preview hold it still).
+    public ClothMaterialChanger currentClothM;
+    public bool winClothUpdate = true;
+
+    public void DisableWinClothUpdate()
+    {
+        winClothUpdate = false;
+    }
+
+    public void EnableWinClothUpdate()
+    {
+        winClothUpdate = true;
+    }
+
+    /// <summary>
+    /// The old seven-slot outfit: each slot with a changer on the bike gets its gear, and the jersey
+    /// goes through currentClothM. model is the rider's (0 woman, 1 man), which the prefab already is.
+    /// </summary>
+    public void ChangeBikeModel(int model,
+        string frame, string wheelGroup, string helmet, string glasses, string glove, string shoes, string jerseys,
+        string frameRid, string wheelGroupRid, string helmetRid, string glassesRid, string gloveRid, string shoesRid, string jerseysRid)
+    {
+        string[] types = { "frame", "wheelGroup", "helmet", "glasses", "glove", "shoes" };
+        string[] eids = { frame, wheelGroup, helmet, glasses, glove, shoes };
+        string[] rids = { frameRid, wheelGroupRid, helmetRid, glassesRid, gloveRid, shoesRid };
+        normalBikeModel.SetActive(true);
+        foreach (AccessoryChanger changer in currentBike.GetComponents<AccessoryChanger>())
+        {
+            int i = System.Array.IndexOf(types, changer.type);
+            if (i >= 0)
+            {
+                changer.SetGear(eids[i], rids[i]);
+            }
+        }
+        currentClothM.SetCloth(jerseysRid);
+    }
+
     public void ChangeDress(UserInfo userinfo,bool forceVisible = false)
     {
         // No dress info means nothing to show, so the dress is hidden.

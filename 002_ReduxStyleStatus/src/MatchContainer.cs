@@ -40,7 +40,7 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 
 		private IEnumerator showMatchList()
 		{
-			GameController.manager.loadingCanvas.SetActive(true);
+			GameController.manager.loadingUI.ShowWithText("");
 			// The request waits for the server clock to be synced, polling once per second. It
 			// never times out, and the loading canvas stays up until it finishes.
 			while (NetworkController.manager.status != ConnectionStatus.TimeSynced)
@@ -51,7 +51,7 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 			// The reply is only parsed on the coroutine. changeUI defers building the list to
 			// Update on the main loop.
 			yield return base.StartCoroutine(this.SendRoomListReq("/api/v1/room/activity", new MatchContainer.DataUpFunc(GameController.manager.roomMan.ParseAllActRooms)));
-			GameController.manager.loadingCanvas.SetActive(false);
+			GameController.manager.loadingUI.Hide();
 			yield break;
 		}
 

@@ -208,7 +208,7 @@ public class MatchDes : MonoBehaviour
                 }
             }
 
-            GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("SignUpSuccess"));
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("SignUpSuccess"));
         }, delegate (long code)
         {
         }));
@@ -241,7 +241,7 @@ public class MatchDes : MonoBehaviour
                     break;
                 }
             }
-            GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("CancelSignUpSuccess"));
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("CancelSignUpSuccess"));
         }, delegate (long code)
         {
         }));

@@ -33,7 +33,7 @@ public class MatchPlayerInfoItem : MonoBehaviour {
             EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(mainEquip);
             try
             {
-                GameController.manager.equipMan.MakeSureResouceExist(resource);
+                EquipMan.MakeSureResourceExist(resource);
                 countryImage.sprite = resource.theIcon;
             }
             catch

@@ -47,7 +47,7 @@ public class MatchRankListItem : MonoBehaviour
             EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(mainEquip);
             try
             {
-                GameController.manager.equipMan.MakeSureResouceExist(resource);
+                EquipMan.MakeSureResourceExist(resource);
                 countryImage.sprite = resource.theIcon;
             }
             catch

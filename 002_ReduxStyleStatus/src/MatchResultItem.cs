@@ -53,7 +53,7 @@ public class MatchResultItem : MonoBehaviour
             EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(mainEquip);
             try
             {
-                GameController.manager.equipMan.MakeSureResouceExist(resource);
+                EquipMan.MakeSureResourceExist(resource);
                 countryImage.sprite = resource.theIcon;
             }
             catch

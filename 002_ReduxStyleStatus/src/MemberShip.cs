@@ -6,6 +6,14 @@ public class MemberShip
 {
     public int experience;                         
 
+    // The rider's VIP level (0 or less: none), its icon resource and badge resources, the renames
+    // left and the VIP's end (seconds since 1970).
+    public int vid;
+    public string icon;
+    public List<string> symbols = new List<string>();
+    public int renameTime;
+    public long experied_at;
+
     public List<int> experience_levels = new List<int>();
 
     public Dictionary<int, KeyValuePair<string, string>> vip_levels = new Dictionary<int, KeyValuePair<string, string>>();

@@ -67,7 +67,7 @@ public class Minimap3D : MonoBehaviour
         {
             // The same tracker is reused across iterations, so samples must be requested in
             // increasing distance.
-            Vector3 pos = route.GetPointByDistance(tracker, currentDistance);
+            Vector3 pos = route.GetPointByDistance(tracker, currentDistance, 0f);
 
             // On a loop the last sample uses a fresh tracker so its lookup starts from the
             // beginning of the route rather than from the shared tracker's state.
@@ -75,7 +75,7 @@ public class Minimap3D : MonoBehaviour
             {
                 CatumRomTracker tracker2 = new CatumRomTracker();
                
-                pos = route.GetPointByDistance(tracker2, currentDistance);
+                pos = route.GetPointByDistance(tracker2, currentDistance, 0f);
 
             }
 

@@ -38,19 +38,19 @@ public class ModeChooseAlert : MonoBehaviour
         type = OperationType.Join;
         if (room.type == "match" && NetworkController.manager.GetServerTime(Time.fixedTime) >= room.rstart)
         {
-            GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("CantEnterMatch"));
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("CantEnterMatch"));
             return;
         }
         if (room.type == "match" && room.isWalk == 1 && GameController.manager.teamMan.currentTeam != null)
         {
-            GameController.manager.infoShowAlert.ShowWithText(I18N.manager.GetText("TeamNotAllowIntoWalkingMatch"));
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("TeamNotAllowIntoWalkingMatch"));
             return;
         }
         // When a server walk starts, the join is deferred to WalkNextOperation and only the
         // loading screen is shown for now.
         if (CheckIfWalkToAnotherServer())
         {
-            GameController.manager.loadingCanvas.SetActive(true);
+            GameController.manager.loadingUI.ShowWithText("");
         }
         else
         {
@@ -79,7 +79,7 @@ public class ModeChooseAlert : MonoBehaviour
             },
               delegate (string msg)
               {
-                  GameController.manager.infoShowAlert.ShowWithText(msg);
+                  GameController.manager.ShowWarningAlert(msg);
                   if (GameController.manager.isInOtherServer)
                   {
                       NetworkController.manager.WalkToIp(GameController.manager.originalIp, string.Empty, () => { GameController.manager.isInOtherServer = false; });
@@ -92,7 +92,7 @@ public class ModeChooseAlert : MonoBehaviour
         type = OperationType.Observe;
         if (CheckIfWalkToAnotherServer())
         {
-            GameController.manager.loadingCanvas.SetActive(true);
+            GameController.manager.loadingUI.ShowWithText("");
         }
         else
         {
@@ -113,7 +113,7 @@ public class ModeChooseAlert : MonoBehaviour
 
             delegate (string msg)
             {
-                GameController.manager.infoShowAlert.ShowWithText(msg);
+                GameController.manager.ShowWarningAlert(msg);
                 if (GameController.manager.isInOtherServer)
                 {
                     NetworkController.manager.WalkToIp(GameController.manager.originalIp, string.Empty, () => { GameController.manager.isInOtherServer = false; });
@@ -141,7 +141,7 @@ public class ModeChooseAlert : MonoBehaviour
                     {
                         GameController.manager.isInOtherServer = false;
                         GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("EnterWalkingMatchFailed"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);
-                        GameController.manager.loadingCanvas.SetActive(false);
+                        GameController.manager.loadingUI.Hide();
                     });
                     return true;
                 }
@@ -165,7 +165,7 @@ public class ModeChooseAlert : MonoBehaviour
         {
             yield return new WaitForSeconds(0.1f);
         }
-        GameController.manager.loadingCanvas.SetActive(false);
+        GameController.manager.loadingUI.Hide();
         GameController.manager.isInOtherServer = true;
         if (type == OperationType.Join)
         {

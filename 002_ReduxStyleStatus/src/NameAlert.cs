@@ -4,6 +4,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
+using ReduxStyleStatus;
 
 /// <summary>
 /// Nickname change dialog; which panel shows depends on membership and remaining rename count.
@@ -102,7 +103,7 @@ public class NameAlert : MonoBehaviour
             }
 
             // 检查限定长度
-            if (GameController.manager.JudgeString(nameInput.text.Trim(), 2, 14) != LengthState.normal)
+            if (nameInput.text.Trim().JudgeString(2, 14) != LengthState.normal)
             {
                 markIcon.gameObject.SetActive(true);
                 tipText.text = I18N.manager.GetText("InvalidLength");

@@ -73,12 +73,12 @@ public class PauseMenuContentSetter : MonoBehaviour
         calText.text = calorie.ToString("0");
         slopeText.text = ei.ToString("0");
         npText.text = man.NP.ToString("0");
-        if (GameController.manager.trainingMan.FTP > 0)
+        if (GameController.manager.userInfo.FTP > 0)
         {
-            var IF = man.NP / GameController.manager.trainingMan.FTP;
+            var IF = man.NP / GameController.manager.userInfo.FTP;
             // TSS as seconds × NP × IF / (FTP × 3600), written with 36 to also scale by 100; one
             // hour at FTP gives 100.
-            var tss = time * man.NP * IF / (GameController.manager.trainingMan.FTP * 36);
+            var tss = time * man.NP * IF / (GameController.manager.userInfo.FTP * 36);
             tssText.text = tss.ToString("0.0");
         }
         else

@@ -192,7 +192,7 @@ public class PersonalInfoComponent : UIComponent, IShortcutHandler
             try
             {
                 var res = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.memberShipInfo.icon);
-                GameController.manager.equipMan.MakeSureResouceExist(res);
+                EquipMan.MakeSureResourceExist(res);
 
                 vipIcon.sprite = res.theIcon;
                 vipIcon.gameObject.SetActiveFast(true);
@@ -206,7 +206,7 @@ public class PersonalInfoComponent : UIComponent, IShortcutHandler
         try
         {
             var res = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
-            GameController.manager.equipMan.MakeSureResouceExist(res);
+            EquipMan.MakeSureResourceExist(res);
 
             headIcon.sprite = res.theIcon;
         }
@@ -228,7 +228,7 @@ public class PersonalInfoComponent : UIComponent, IShortcutHandler
             try
             {
                 var res = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.memberShipInfo.symbols[i]);
-                GameController.manager.equipMan.MakeSureResouceExist(res);
+                EquipMan.MakeSureResourceExist(res);
 
                 rightIcons[i].sprite = res.theIcon;
 

@@ -107,7 +107,7 @@ public class PrizePlatform : MonoBehaviour
                             else
                             {
                                 ClothMaterialChanger cmc = style.currentClothM;
-                                cmc.SetCloth(string.Empty, pbs.equipment);
+                                cmc.SetCloth(pbs.equipment);
                             }
                             break;
                         }

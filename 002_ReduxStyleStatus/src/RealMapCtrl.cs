@@ -290,7 +290,7 @@ public class RealMapCtrl : MonoBehaviour
 					                              rank, 
 					                              __total_time,
 					                              true);
-				    officialSummary.levelStatusUI.setExp(BikeManager.manager.deltaExp);
+				    officialSummary.levelStatusUI.setExp(BikeManager.manager.deltaExp, true);
                 }, FailUploadingHandle);
 	        }, 
             delegate{

@@ -158,15 +158,15 @@ public class RealMapSummary : MonoBehaviour
         npText.text = bikeman.NP.ToString("0");
 
         // FTP of zero or less would divide by zero, so TSS shows "--" instead.
-        if (GameController.manager.trainingMan.FTP > 0)
+        if (GameController.manager.userInfo.FTP > 0)
         {
             // Intensity factor; NP 200 with FTP 250 gives 0.8.
-            float IF = bikeman.NP / GameController.manager.trainingMan.FTP;
+            float IF = bikeman.NP / GameController.manager.userInfo.FTP;
 
             // TSS = seconds × NP × IF / (FTP × 3600) × 100, folded into FTP × 36. One hour at NP
             // 200, FTP 250: 3600×200×0.8/(250×36) = 64.0. This uses ridingTime, while the clock
             // above uses the totaltime argument.
-            float TSS = ((totalTime * bikeman.NP * IF) / (GameController.manager.trainingMan.FTP * 36));
+            float TSS = ((totalTime * bikeman.NP * IF) / (GameController.manager.userInfo.FTP * 36));
             tssText.text = TSS.ToString("0.0");
         }
         else
@@ -224,7 +224,7 @@ public class RealMapSummary : MonoBehaviour
             try
             {
                 var resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.memberShipInfo.icon);
-                GameController.manager.equipMan.MakeSureResouceExist(resource);
+                EquipMan.MakeSureResourceExist(resource);
                 vipIcon.sprite = resource.theIcon;
                 vipIcon.gameObject.SetActiveFast(true);
             }
@@ -244,7 +244,7 @@ public class RealMapSummary : MonoBehaviour
 
         try{
           EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
-                          GameController.manager.equipMan.MakeSureResouceExist(resource);
+                          EquipMan.MakeSureResourceExist(resource);
                           avatarImage.sprite = resource.theIcon;
         }catch{
            avatarImage.sprite = null;

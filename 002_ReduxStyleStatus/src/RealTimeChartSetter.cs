@@ -34,7 +34,7 @@ public class RealTimeChartSetter : MonoBehaviour {
                 
                 // FTP workouts store targets as percentages; the mean of low 80 and high 100 with
                 // an FTP of 250 gives 225 W.
-                currentPower = ( step.targetPowerLow + step.targetPowerHigh ) / 2 * GameController.manager.trainingMan.FTP / 100;
+                currentPower = ( step.targetPowerLow + step.targetPowerHigh ) / 2 * GameController.manager.userInfo.FTP / 100;
                 
             } else {
                 
@@ -74,24 +74,24 @@ public class RealTimeChartSetter : MonoBehaviour {
         {
             // Picks the smallest of FTP, 1.5×FTP or 2×FTP that still exceeds the current axis top
             // divided by 1.1, and labels it in percent.
-            if (GameController.manager.trainingMan.FTP > graph.yAxis.AxisMaxValue / 1.1f)
+            if (GameController.manager.userInfo.FTP > graph.yAxis.AxisMaxValue / 1.1f)
             {
                 //3 groups
                 graph.groups.Clear();
                 graph.groups.Add("0%");
                 graph.groups.Add("50%");
                 graph.groups.Add("100%");
-                graph.yAxis.AxisMaxValue = GameController.manager.trainingMan.FTP;
+                graph.yAxis.AxisMaxValue = GameController.manager.userInfo.FTP;
                 graph.yAxis.LabelType = WMG_Axis.labelTypes.groups;
             }
-            else  if ( GameController.manager.trainingMan.FTP * 1.5f > graph.yAxis.AxisMaxValue / 1.1f ){
+            else  if ( GameController.manager.userInfo.FTP * 1.5f > graph.yAxis.AxisMaxValue / 1.1f ){
                 //4 groups
                 graph.groups.Clear();
                 graph.groups.Add("0%");
                 graph.groups.Add("50%");
                 graph.groups.Add("100%");
                 graph.groups.Add("150%");
-                graph.yAxis.AxisMaxValue = GameController.manager.trainingMan.FTP * 1.5f;
+                graph.yAxis.AxisMaxValue = GameController.manager.userInfo.FTP * 1.5f;
                 graph.yAxis.LabelType = WMG_Axis.labelTypes.groups;
             }
             else
@@ -103,7 +103,7 @@ public class RealTimeChartSetter : MonoBehaviour {
                 graph.groups.Add("100%");
                 graph.groups.Add("150%");
                 graph.groups.Add("200%");
-                graph.yAxis.AxisMaxValue = GameController.manager.trainingMan.FTP * 2f;
+                graph.yAxis.AxisMaxValue = GameController.manager.userInfo.FTP * 2f;
                 graph.yAxis.LabelType = WMG_Axis.labelTypes.groups;
             }
         }
@@ -118,7 +118,7 @@ public class RealTimeChartSetter : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
         if (GameController.manager.inTrainingMode && enableAutoUpdatePlayer) {
-            SetTargetData(GameController.manager.thisWorkout);
+            SetTargetData(GameController.manager.trainingMan.selectedWorkout);
         }
         
 	}

@@ -31,7 +31,7 @@ public class RoadSelectItem : MonoBehaviour, IPointerClickHandler
         try
         {
             EquipResource res = GameController.manager.equipMan.GetResourceByIdDirect(line.thumbId);
-            GameController.manager.equipMan.MakeSureResouceExist(res);
+            EquipMan.MakeSureResourceExist(res);
             thumbnail.sprite = res.theIcon;
         }
         catch (Exception e)

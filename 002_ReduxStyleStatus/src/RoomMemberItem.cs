@@ -60,7 +60,7 @@ public class RoomMemberItem : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             try
             {
                 var res = GameController.manager.equipMan.GetResourceByIdDirect(info.avatarId);
-                GameController.manager.equipMan.MakeSureResouceExist(res);
+                EquipMan.MakeSureResourceExist(res);
                 avatarImage.sprite = res.theIcon;
             }
             catch
@@ -68,7 +68,7 @@ public class RoomMemberItem : MonoBehaviour, IPointerEnterHandler, IPointerExitH
                 avatarImage.sprite = null;
             }
             nameText.text = info.nickname;
-            levelText.text = GameController.manager.memberShipInfo.getLevel(info.experience).ToString();
+            levelText.text = GameController.manager.memberShipInfo.GetLevel(info.experience).ToString();
             createrImage.gameObject.SetActive(info.id == _room.createrId);
             // The team flag is shown only in rooms that are not type 1. Group 1 is red and group 2
             // is blue.

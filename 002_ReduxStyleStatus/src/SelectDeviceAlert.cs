@@ -227,7 +227,7 @@ public class SelectDeviceAlert : MonoBehaviour
 
                     if (hasCandidate)
                     {
-                        GameController.manager.loadingCanvas.SetActive(false);
+                        GameController.manager.loadingUI.Hide();
                         isConnecting = false;
                         cg.alpha = 0;
                         cg.blocksRaycasts = false;
@@ -440,7 +440,7 @@ public class SelectDeviceAlert : MonoBehaviour
             candiSearchConfirm = candiSearch;
             targetPoviderConfirm = targetProvide;
 
-            GameController.manager.loadingCanvas.SetActive(true);
+            GameController.manager.loadingUI.ShowWithText("");
         }
         else
         {

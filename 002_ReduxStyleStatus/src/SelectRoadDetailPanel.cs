@@ -141,7 +141,7 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
 
             // The other training modes are cleared before real-map mode is set, so the game scene
             // sees exactly one active mode.
-            GameController.manager.thisWorkout = null;
+            GameController.manager.trainingMan.selectedWorkout = null;
             GameController.manager.inTrainingMode = false;
             GameController.manager.inFTPTestMode = false;
             GameController.manager.trainingClsId = 0;
@@ -151,7 +151,7 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             UnityEngine.SceneManagement.SceneManager.LoadScene(4);
         }, (string msg) =>
         {
-            GameController.manager.infoShowAlert.ShowWithText(msg);
+            GameController.manager.ShowWarningAlert(msg);
         });
     }
 
@@ -412,7 +412,7 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
         {
             // Any failure to load the background leaves the previous sprite in place.
             EquipResource res = GameController.manager.equipMan.GetResourceByIdDirect(line.backgroundId);
-            GameController.manager.equipMan.MakeSureResouceExist(res);
+            EquipMan.MakeSureResourceExist(res);
             background.sprite = res.theIcon;
         }
         catch { }

@@ -268,7 +268,7 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
                     GameStatusManager.Inst().GetReducer<LoginReducer>().Logout();
                     UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex - 1);
                     GameController.manager.RemoveLanveviaRecorder();
-                    GameController.manager.firstIn = true;
+                    GameController.manager.firstComeIn = true;
                     // The tutorial object is destroyed, so TutorialControl.instance must be set
                     // again before StartTutorial is used.
                     Destroy(TutorialControl.instance.gameObject);

@@ -80,7 +80,7 @@ public class TaskDetail : MonoBehaviour
     public void Clear(bool noTask = false)
     {
         current = null;
-        GameController.manager.setCanvasGroupState(cg, false);
+        Utils.Util.SetCanvasGroupState(false, cg);
     }
     
     public void RenderWithTaskItem(TaskItemDetail item)
@@ -91,7 +91,7 @@ public class TaskDetail : MonoBehaviour
 
 		// The window is read from the first rule only, so a task with an empty ruleList throws
 		// here.
-		timeText.text = Utils.Util.timeStampToTimeStr(item.ruleList[0].start_at,"yyyy/MM/dd HH:mm:ss") + "-" + Utils.Util.timeStampToTimeStr(item.ruleList[0].end_at,"yyyy/MM/dd HH:mm:ss");
+		timeText.text = Utils.Util.TimeStampToTimeStr(item.ruleList[0].start_at,"yyyy/MM/dd HH:mm:ss") + "-" + Utils.Util.TimeStampToTimeStr(item.ruleList[0].end_at,"yyyy/MM/dd HH:mm:ss");
 
 		string ruleStr = string.Empty;
         for (int i = 0; i < item.ruleList.Count; i ++)
@@ -155,7 +155,7 @@ public class TaskDetail : MonoBehaviour
 			finishBtn.GetComponent<Image>().color = ActColor;
 			finishBtn.GetComponentInChildren<Text>().color = Color.black;
 		}
-        GameController.manager.setCanvasGroupState(cg, true);
+        Utils.Util.SetCanvasGroupState(true, cg);
         // Clear does not reset the selection, but rendering always publishes the shown task as
         // selected.
         ReduxStyleStatus.GameStatusManager.Inst().GetReducer<TaskReducer>().SelectTask(current.tid);

@@ -14,7 +14,7 @@ public class TaskEquipItem : MonoBehaviour
         countText.text = "x" + count;
         EquipResource re = GameController.manager.equipMan.GetResourceByIdDirect(rid);
         
-        GameController.manager.equipMan.MakeSureResouceExist(re);
+        EquipMan.MakeSureResourceExist(re);
         iconImage.sprite = re.theIcon;
     }
 }

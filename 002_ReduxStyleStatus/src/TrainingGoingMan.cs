@@ -244,7 +244,7 @@ public class TrainingGoingMan : MonoBehaviour
             {
                 // FTP workouts store targets as a percent of FTP. A 90–110 % step with an FTP of
                 // 250 gives a midpoint of 250 W.
-                completionX2 += Mathf.Pow(bike.Power - (stepLst[currentStep].targetPowerLow + stepLst[currentStep].targetPowerHigh) / 2 * GameController.manager.trainingMan.FTP / 100 , 2 );
+                completionX2 += Mathf.Pow(bike.Power - (stepLst[currentStep].targetPowerLow + stepLst[currentStep].targetPowerHigh) / 2 * GameController.manager.userInfo.FTP / 100 , 2 );
             }
             else
             {
@@ -299,17 +299,17 @@ public class TrainingGoingMan : MonoBehaviour
         }
 
         // A rider with no positive FTP gets -1 for IF and TSS, marking them as unavailable.
-        if (GameController.manager.trainingMan.FTP <= 0)
+        if (GameController.manager.userInfo.FTP <= 0)
         {
             IF = -1;
             TSS = -1;
         }
         else
         {
-            IF = NP / GameController.manager.trainingMan.FTP;
+            IF = NP / GameController.manager.userInfo.FTP;
             // TSS uses seconds × NP × IF / (FTP × 3600) × 100, written here with a divisor of FTP
             // × 36. One hour at FTP gives 100.
-            TSS = (totalDuration * NP * IF) / (GameController.manager.trainingMan.FTP * 36);
+            TSS = (totalDuration * NP * IF) / (GameController.manager.userInfo.FTP * 36);
         }
 
         // The estimated FTP is 95 % of the average power over the valid test step.
@@ -341,8 +341,8 @@ public class TrainingGoingMan : MonoBehaviour
         }
         else
         {
-            lowPow = step.targetPowerLow * GameController.manager.trainingMan.FTP / 100;
-            highPow = step.targetPowerHigh * GameController.manager.trainingMan.FTP / 100;
+            lowPow = step.targetPowerLow * GameController.manager.userInfo.FTP / 100;
+            highPow = step.targetPowerHigh * GameController.manager.userInfo.FTP / 100;
         }
 
         float lowCad = step.targetCadenceLow; 
@@ -526,7 +526,7 @@ public class TrainingGoingMan : MonoBehaviour
         }
 
         return (stepLst[currentStep].targetPowerHigh + stepLst[currentStep].targetPowerLow) / 2f *
-            GameController.manager.trainingMan.FTP / 100;
+            GameController.manager.userInfo.FTP / 100;
     }
 
     public float GetTargetCadence()
@@ -600,7 +600,7 @@ public class TrainingGoingMan : MonoBehaviour
             if (workout.isFTP == false)
                 TargetPower.text = ((step.targetPowerHigh + step.targetPowerLow) / 2f).ToString("0");
             else
-                TargetPower.text = ((step.targetPowerHigh + step.targetPowerLow) / 2f * GameController.manager.trainingMan.FTP / 100).ToString("0");
+                TargetPower.text = ((step.targetPowerHigh + step.targetPowerLow) / 2f * GameController.manager.userInfo.FTP / 100).ToString("0");
         }
 
         if (step.targetCadenceLow < 0)

@@ -352,6 +352,7 @@ public void ConfigStep(float time)
                 for (int j = 0; j < workoutJson.Count; j++)
                 {
                     Workout workout = ParseRidingWorkout(workoutJson[j]);
+                    workout.classid = classid;
                     workoutList.listDetails.Add(workout);
                     // Only the first workout seen with an id is stored. The ParseOneRidingWorkout
                     // detail parse later replaces it by assigning through the indexer.
@@ -407,6 +408,7 @@ public void ConfigStep(float time)
                 for (int j = 0; j < workoutJson.Count; j++)
                 {
                     Workout workout = ParseRidingWorkout(workoutJson[j]);
+                    workout.classid = classid;
                     workoutList.listDetails.Add(workout);
                     if (!workoutDict.ContainsKey(workout.id))
                     {
@@ -958,6 +960,16 @@ public void ConfigStep(float time)
         }
 
         return ws;
+    }
+
+    /// <summary>
+    /// The rides finished in this session, newest last.
+    /// </summary>
+    public List<HistoryEntry> histories = new List<HistoryEntry>();
+
+    public void AddOneHistory(HistoryEntry entry)
+    {
+        histories.Add(entry);
     }
 
 	

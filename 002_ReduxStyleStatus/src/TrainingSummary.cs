@@ -89,7 +89,7 @@ public class TrainingSummary : MonoBehaviour
 		powerChart.SetData3 (man.powerlst);
 		// The FTP is divided by 100 before it goes to the trend chart, e.g. FTP 250 is passed as
 		// 2.5.
-		powerTrendChart.SetData2 (man.powerlst, man.workout, man.timelst, 4, GameController.manager.trainingMan.FTP / 100.0f);
+		powerTrendChart.SetData2 (man.powerlst, man.workout, man.timelst, 4, GameController.manager.userInfo.FTP / 100.0f);
 		cadenceChart.SetData3 (man.cadencelst);
 		heartChart.SetData3 (man.heartlst);
 
@@ -117,7 +117,7 @@ public class TrainingSummary : MonoBehaviour
 			histEntry.classId = GameController.manager.trainingClsId;
 			// Stored for the local record; the server date is taken from startRidingTime instead.
 			histEntry.date = System.DateTime.Now;
-			histEntry.FTP = GameController.manager.trainingMan.FTP;
+			histEntry.FTP = GameController.manager.userInfo.FTP;
 			histEntry.fitUrl = string.Empty; 
 
 			histEntry.maxPower = BikeManager.manager.statsData.maxPower; 
@@ -171,7 +171,7 @@ public class TrainingSummary : MonoBehaviour
 			// sprite.
 			try {
 				EquipResource res = GameController.manager.equipMan.GetResourceByIdDirect (GameController.manager.memberShipInfo.icon);
-				GameController.manager.equipMan.MakeSureResouceExist (res);
+				EquipMan.MakeSureResourceExist(res);
 
 				vipIcon.sprite = res.theIcon;
 				vipIcon.gameObject.SetActiveFast (true);
@@ -191,7 +191,7 @@ public class TrainingSummary : MonoBehaviour
 		}
 
 		quitBtn.interactable = false;
-		GameController.manager.loadingCanvas.SetActive(true);
+		GameController.manager.loadingUI.ShowWithText("");
 
 		// Runs off the main thread; Unity objects and coroutines are only touched inside
 		// Dispatcher.Dispatch callbacks, which run on the main thread.
@@ -310,7 +310,7 @@ public class TrainingSummary : MonoBehaviour
 
 		// Quit stays disabled so the only ways out are the retry or cancel choices in the alert.
 		quitBtn.interactable = false;
-		GameController.manager.loadingCanvas.SetActive(false);
+		GameController.manager.loadingUI.Hide();
 	}
 
 	/// <summary>
@@ -469,7 +469,7 @@ public class TrainingSummary : MonoBehaviour
 				GameController.manager.serverToken,
 				postBytes,
 				(JsonData data) => {
-					GameController.manager.loadingCanvas.SetActive(false);
+					GameController.manager.loadingUI.Hide();
 					// The entry is added to local history only after the server accepts it.
 					GameController.manager.trainingMan.AddOneHistory(histEntry);
 
@@ -481,7 +481,7 @@ public class TrainingSummary : MonoBehaviour
 								// The calculated FTP is applied only if positive; SetContent
 								// starts it at the value from TrainingGoingMan.
 								if(manFTP > 0){
-									GameController.manager.trainingMan.FTP = manFTP;
+									GameController.manager.userInfo.FTP = manFTP;
 								}
 							},
 							() => {
@@ -502,7 +502,7 @@ public class TrainingSummary : MonoBehaviour
 					quitBtn.interactable = true;
 				},
 				(long code) =>{
-					GameController.manager.loadingCanvas.SetActive(false);
+					GameController.manager.loadingUI.Hide();
 					OnSaveRecordFailed();
 				},
 				null)

@@ -1547,7 +1547,7 @@ public class UISceneGameCtrl : MonoBehaviour
     {
         if (GameController.manager.isInObserveMode)
             return false;
-        if (NetworkController.manager.status == JsonMessage.CONNECTION_STATUS.DISCONNECTED)
+        if (NetworkController.manager.status == ConnectionStatus.OffLine)
         {
             return false;
         }

@@ -51,7 +51,7 @@ public class VipComponent : UIComponent, IShortcutHandler
         if (!isDirty) return;
         nameText.text = reducer.GetCurrentStatus().nickname;
         Debug.Log("exp : " + GameController.manager.memberShipInfo.experied_at);
-		remainTimeText.text = I18N.manager.GetText("VipRemainTime") + ":" + Utils.Util.timeStampToTimeStr(GameController.manager.memberShipInfo.experied_at, "yyyy-MM-dd");
+		remainTimeText.text = I18N.manager.GetText("VipRemainTime") + ":" + Utils.Util.TimeStampToTimeStr(GameController.manager.memberShipInfo.experied_at, "yyyy-MM-dd");
         // An expiry of 0 hides the remaining-time line.
         remainTimeText.gameObject.SetActive(GameController.manager.memberShipInfo.experied_at != 0);
         titleText.text = GameController.manager.userInfo.achievementInfo.name;
@@ -68,7 +68,7 @@ public class VipComponent : UIComponent, IShortcutHandler
             {
                 EquipResource re = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.memberShipInfo.icon);
 
-                GameController.manager.equipMan.MakeSureResouceExist(re);
+                EquipMan.MakeSureResourceExist(re);
                 vipIcon.sprite = re.theIcon;
                 vipIcon.gameObject.SetActiveFast(true);
             }
@@ -81,7 +81,7 @@ public class VipComponent : UIComponent, IShortcutHandler
         try
         {
             EquipResource exre = GameController.manager.equipMan.GetResourceByIdDirect(GameController.manager.userInfo.avatar);
-            GameController.manager.equipMan.MakeSureResouceExist(exre);
+            EquipMan.MakeSureResourceExist(exre);
             headIcon.sprite = exre.theIcon;
         }
         catch (System.Exception ex)

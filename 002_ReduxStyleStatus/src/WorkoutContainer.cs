@@ -131,7 +131,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             // panel and hands keys back to the class list.
             if (classDetailPanel.alpha == 1)
             {
-                GameController.manager.setCanvasGroupState(classDetailPanel, false);
+                Util.SetCanvasGroupState(false, classDetailPanel);
                 classBasicPanel.SetActive(true);
                 ShortcutKeyCenter.center.currentInterface = classDetailGo.GetComponent<IShortcutHandler>();
             }
@@ -212,7 +212,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
                         GameController.manager.roomMan.SetSelectedRoom(room.info.id, room.id, room.type,
                             room.rstart, room.distance, 0, false, 0, false);
 
-                        GameController.manager.thisWorkout = workout;
+                        GameController.manager.trainingMan.selectedWorkout = workout;
                         GameController.manager.inTrainingMode = true;
                         GameController.manager.inFTPTestMode = false;
                         // The class id is narrowed to int here; -1 goes through when no class is
@@ -303,7 +303,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
 
             ShortcutKeyCenter.center.currentInterface = classDetailPanel.GetComponent<WorkoutDetailShortcut>();
 
-            GameController.manager.setCanvasGroupState(classDetailPanel, true);
+            Util.SetCanvasGroupState(true, classDetailPanel);
 
 
             OnSelectStepItem(GameStatusManager.Inst().GetReducer<HomePageReducer>().GetCurrentStatus().wid, false);
@@ -369,7 +369,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             {
                 Debug.Log("data : " + data.ToJson());
 
-                GameController.manager.trainingMan.ParseWorkoutList(data);
+                GameController.manager.trainingMan.ParseRidingWorkoutList(data);
                 PreWorkout preWorkout = null;
 
                 // Children go into a list first and are destroyed afterwards, so the transform is
@@ -493,7 +493,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             try
             {
                 EquipResource resource = GameController.manager.equipMan.GetResourceByIdDirect(selected.curCat.image);
-                GameController.manager.equipMan.MakeSureResouceExist(resource);
+                EquipMan.MakeSureResourceExist(resource);
                 introShowImage.sprite = resource.theIcon;
             }
             catch (Exception)
@@ -608,14 +608,14 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
         StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v1/workout/" + wid,
             GameController.manager.serverToken, delegate(JsonData data)
             {
-                GameController.manager.trainingMan.ParseOneWorkout(data);
+                GameController.manager.trainingMan.ParseOneRidingWorkout(data);
                 // This assumes ParseOneWorkout stored the workout under the same wid that was
                 // requested.
                 InitDetailPanel(GameController.manager.trainingMan.workoutDict[wid]);
                 classBasicPanel.SetActive(false);
                 ShortcutKeyCenter.center.currentInterface =
                     classDetailPanel.GetComponent<WorkoutDetailShortcut>();
-                GameController.manager.setCanvasGroupState(classDetailPanel, true);
+                Util.SetCanvasGroupState(true, classDetailPanel);
             }, delegate(long code) { Debug.Log(code); }));
     }
 
@@ -649,7 +649,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
         // Esc first closes the ftp panel if it is open, and only then acts as Back.
         if (ftpCg.alpha == 1)
         {
-            GameController.manager.setCanvasGroupState(ftpCg, false);
+            Util.SetCanvasGroupState(false, ftpCg);
         }
         else
         {
@@ -774,7 +774,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
         if (key == KeyCode.KeypadEnter || key == KeyCode.Return)
         {
             ShortcutKeyCenter.center.currentInterface = classDetailGo.GetComponent<IShortcutHandler>();
-            InitClassDetailPanel(selectedDetail.curWorkout.classid, true);
+            InitClassDetailPanel(selectedDetail.workout.classid, true);
         }
         else if (key == KeyCode.LeftArrow)
         {

@@ -62,6 +62,7 @@ public class Workout
     public string creater = I18N.manager.GetText("BLS_75");
     public long id;
     public int available;
+    public long classid; // the class (PreWorkout) the workout was listed in
     public string name;
     public int duration;
     public float IF;

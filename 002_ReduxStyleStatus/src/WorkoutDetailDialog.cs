@@ -24,8 +24,8 @@ public class WorkoutDetailDialog : MonoBehaviour {
 	}
 	public void SetWorkout(Workout w){
 		title.text = w.name;
-		IFText.text = w.IF;
-		TSSText.text = w.TSS;
+		IFText.text = w.IF.ToString();
+		TSSText.text = w.TSS.ToString();
 		// Duration is truncated to whole seconds, so 3725 shows as 01:02:05. Hours above 99 print
 		// with more digits.
 		uint seconds = (uint)w.duration;

@@ -92,6 +92,7 @@ namespace GameHost
                 Root("Cameras", typeof(CameraGroupInit), typeof(CameraSwitch));
                 Root("LandMaster", typeof(LandMaster));
                 Root("LightSwitch", typeof(LightSwitch));
+                PlaceRideAds();
             });
             // 3: SceneADM.SceneExitGame, shown on leaving an online ride; the code shows nothing that lives there
             Player.RegisterScene(3, "ExitGame", () => { });

@@ -328,7 +328,7 @@ namespace ReduxStyleStatus
         public void AddAward(int exp, int gold)
         {
             GameController.manager.memberShipInfo.experience += exp;
-            GameController.manager.memberShipInfo.gold += gold;
+            GameController.manager.userInfo.gold += gold;
             status.IncreaseVersion();
         }
 

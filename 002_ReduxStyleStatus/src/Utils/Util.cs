@@ -1427,6 +1427,23 @@ namespace Utils
                 UnityEngine.Debug.LogError("delete error");
             }
         }
+        /// <summary>
+        /// A 256x256 QR code of text, as a sprite (ZXing, as the match items draw theirs).
+        /// </summary>
+        public static Sprite drawQRCode(string text)
+        {
+            int size = 256;
+            ZXing.BarcodeWriter writer = new ZXing.BarcodeWriter
+            {
+                Format = ZXing.BarcodeFormat.QR_CODE,
+                Options = new ZXing.QrCode.QrCodeEncodingOptions { Height = size, Width = size, Margin = 0 }
+            };
+            Texture2D t2d = new Texture2D(size, size, TextureFormat.RGBA32, false);
+            t2d.SetPixels32(writer.Write(text));
+            t2d.Apply();
+            return Sprite.Create(t2d, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f));
+        }
+
         public static void SetCanvasGroupState(bool show, CanvasGroup cg)
         {
             if (show)

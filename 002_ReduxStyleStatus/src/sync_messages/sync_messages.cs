@@ -285,6 +285,8 @@ namespace sync_messages
         public uint LTHR;
         public uint mhrMode;
         public long loginTime;
+        public UserAchievementInfo achievementInfo = new UserAchievementInfo();
+        public bool isFirstLogin;
     }
 
     [Serializable]
