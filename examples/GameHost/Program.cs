@@ -65,6 +65,7 @@ namespace GameHost
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
                 check.loginWindowCg = window.GetComponent<CanvasGroup>();
+                PlaceSubscribePlans(alerts);
             });
             // 1: the home ("Index")
             Player.RegisterScene(1, "Index", () =>
@@ -82,6 +83,12 @@ namespace GameHost
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 Root("Player", typeof(PlayerControl));
+                PlaceEquipment(index);
+                PlaceCashBuy(index);
+                PlaceRewardAndActivities(index, indexUI);
+                PlaceProfile(index, indexUI);
+                PlaceQuestions(indexUI);
+                PlaceService(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

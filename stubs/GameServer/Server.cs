@@ -4,6 +4,8 @@
 //   data/<path>.json   a JSON reply, served as it is (the {"code":200,"data":...} envelope the client reads)
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
+// A request body naming an "account" (the login) for which data/accounts/<account>/ exists makes that folder's
+// <path>.json replies stand before the common ones until the next such body (an account whose answers differ).
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
 using System;
 using System.Collections.Generic;
@@ -11,6 +13,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -22,6 +25,7 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        private string m_AccountDir;
 
         public Server(string dataDir, int port, TextWriter log)
         {
@@ -83,7 +87,12 @@ namespace GameServer
             string[] parts = requestLine.Split(' ');
             string method = parts[0];
             string target = parts.Length > 1 ? parts[1] : "/";
-            ReadBody(stream, headers);
+            string account = AccountOf(ReadBody(stream, headers));
+            if (account != null)
+            {
+                string dir = Path.Combine(m_DataDir, "accounts", account);
+                m_AccountDir = account.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !account.Contains("..") && Directory.Exists(dir) ? dir : null;
+            }
 
             string path = target;
             Uri uri;
@@ -124,6 +133,9 @@ namespace GameServer
         {
             string rel = path.Trim('/');
             string file = rel.Length == 0 || rel.Contains("..") ? null : Path.Combine(m_DataDir, rel.Replace('/', Path.DirectorySeparatorChar));
+            string accountDir = m_AccountDir;
+            if (file != null && accountDir != null && File.Exists(Path.Combine(accountDir, rel.Replace('/', Path.DirectorySeparatorChar)) + ".json"))
+                file = Path.Combine(accountDir, rel.Replace('/', Path.DirectorySeparatorChar));
             if (file != null)
             {
                 string dir = Path.GetDirectoryName(file);
@@ -141,9 +153,25 @@ namespace GameServer
             type = "application/json";
         }
 
-        private static void ReadBody(Stream stream, Dictionary<string, string> headers)
+        // The "account" field of a JSON object body, or null
+        private static string AccountOf(byte[] body)
+        {
+            if (body.Length == 0 || body[0] != '{') return null;
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(body))
+                {
+                    JsonElement a;
+                    return doc.RootElement.TryGetProperty("account", out a) && a.ValueKind == JsonValueKind.String ? a.GetString().Trim() : null;
+                }
+            }
+            catch (JsonException) { return null; }
+        }
+
+        private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
         {
             string v;
+            MemoryStream body = new MemoryStream();
             if (headers.TryGetValue("Content-Length", out v))
             {
                 long left = long.Parse(v);
@@ -152,6 +180,7 @@ namespace GameServer
                 {
                     int n = stream.Read(buf, 0, (int)Math.Min(buf.Length, left));
                     if (n <= 0) throw new IOException("body cut short");
+                    body.Write(buf, 0, n);
                     left -= n;
                 }
             }
@@ -165,12 +194,18 @@ namespace GameServer
                     if (n == 0)
                     {
                         while (!string.IsNullOrEmpty(ReadLine(stream))) { }
-                        return;
+                        return body.ToArray();
                     }
-                    for (int i = 0; i < n; i++) if (stream.ReadByte() < 0) throw new IOException("body cut short");
+                    for (int i = 0; i < n; i++)
+                    {
+                        int b = stream.ReadByte();
+                        if (b < 0) throw new IOException("body cut short");
+                        body.WriteByte((byte)b);
+                    }
                     ReadLine(stream);
                 }
             }
+            return body.ToArray();
         }
 
         private static string ReadLine(Stream stream)

@@ -865,12 +865,20 @@ namespace UnityStandIn
                 foreach (MonoBehaviour mb in batch)
                 {
                     mb.m_StartQueued = false;
-                    if (mb.m_Destroyed || mb.m_Started) continue;
+                    if (mb.m_Destroyed || mb.m_Started || DestroyDue(mb)) continue;
                     if (!mb.m_OnEnableCalled) continue; // Start comes when it is first enabled
                     mb.m_Started = true;
                     Call(mb, MessagesOf(mb).Start, null);
                 }
             }
+        }
+
+        // A script whose Destroy has come due (it goes at the end of this frame) gets no Start, as in Unity.
+        static bool DestroyDue(MonoBehaviour mb)
+        {
+            foreach (DestroyEntry e in s_DestroyQueue)
+                if (e.Time <= UnityEngine.Time.s_Time && (ReferenceEquals(e.Target, mb) || ReferenceEquals(e.Target, mb.m_GameObject))) return true;
+            return false;
         }
 
         static bool Running(MonoBehaviour mb) { return mb.m_Started && mb.m_OnEnableCalled && !mb.m_Destroyed; }

@@ -33,7 +33,29 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         // Loaders for asset types the other stand-ins own (Texture2D, Sprite, AudioClip...): file path -> asset.
-        internal static readonly Dictionary<Type, Func<string, Object>> s_Loaders = new Dictionary<Type, Func<string, Object>>();
+        internal static readonly Dictionary<Type, Func<string, Object>> s_Loaders = new Dictionary<Type, Func<string, Object>>
+        {
+            // an image file: a texture of its size (see Texture2D.LoadImage) and a sprite over the whole of it
+            { typeof(Texture2D), LoadTexture },
+            { typeof(Sprite), LoadSprite },
+        };
+
+        static Sprite LoadSprite(string file)
+        {
+            Texture2D t = LoadTexture(file);
+            if (t == null) return null;
+            Sprite s = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
+            s.name = t.name;
+            return s;
+        }
+
+        static Texture2D LoadTexture(string file)
+        {
+            Texture2D t = new Texture2D(1, 1);
+            if (!t.LoadImage(File.ReadAllBytes(file))) return null;
+            t.name = Path.GetFileNameWithoutExtension(file);
+            return t;
+        }
 
         internal static string Folder
         {
