@@ -37,11 +37,12 @@ namespace GameHost
             Child(sub.subItemPro.gameObject, "originPriceText", typeof(Text), typeof(DeleteLine));
         }
 
-        // The equipment page: five category toggles (bicycle, jerseys, helmet, glasses, dress), the equip button's two
-        // backgrounds, the item template, and the purchase-done panel, hidden until a purchase
+        // The equipment page (placed with the home, see PlaceHome), hidden until opened: five category toggles (bicycle,
+        // jerseys, helmet, glasses, dress), the equip button's two backgrounds and the item template
         static void PlaceEquipment(GameObject index)
         {
-            GameObject page = Hidden(index, "equipUI", typeof(EquipmentUI));
+            GameObject page = index.transform.Find("equipUI").gameObject;
+            page.SetActive(false);
             EquipmentUI equip = page.GetComponent<EquipmentUI>();
             index.GetComponent<IndexPageCtrl>().equipUI = equip;
             ToggleGroup types = page.AddComponent<ToggleGroup>();
@@ -58,7 +59,6 @@ namespace GameHost
             equip.outBtn.group = equip.fieldBtn.group = scenes.GetComponent<ToggleGroup>();
             equip.equipBtnBgSprites = new Sprite[2];
             equip.itemPrefab = Child(Prefabs(page), "EquipItem", typeof(Image), typeof(EquipItem)).GetComponent<EquipItem>();
-            equip.equipBuyFinishUi = Hidden(page, "equipBuyFinishUi", typeof(EquipBuyFinishUI)).GetComponent<EquipBuyFinishUI>();
         }
 
         // The cash purchase dialog: its backdrop is the dialog's own button; it opens when a plan is paid for

@@ -83,6 +83,7 @@ namespace GameHost
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 Root("Player", typeof(PlayerControl));
+                PlaceHome(index);
                 PlaceEquipment(index);
                 PlaceCashBuy(index);
                 PlaceRewardAndActivities(index, indexUI);
