@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using GameServer;
 using ReduxStyleStatus;
 using UnityEngine;
@@ -21,13 +22,42 @@ namespace Tests.Game
     public class HomeShopTests
     {
         [Fact]
+        public void Equipment_FirstBikeIsChosen_OneIsTriedOn_AndBuyingItAnswersUnpaid()
+        {
+            using (Home home = new Home("rider@example.com"))
+            {
+                // a new account has no bike: the home asks for the first one
+                home.Do("click bike1Btn");
+                home.Frames(2);
+                home.Do("click confirmBt");
+                home.Until(() => GameController.manager.userInfo.equipmentDict.ContainsKey("bicycle"), "the first bike");
+                home.Do("click equipBtn");
+                home.Until(() => home.Screen().Contains("[click] EquipItem(Clone) 3"), "the bikes");
+                home.Do("click EquipItem(Clone) 1");
+                home.Frames(2);
+                Assert.True(home.Shows("equipBtnText", "Equiped"));
+                home.Do("click EquipItem(Clone) 3");
+                home.Frames(2);
+                Assert.True(home.Shows("equipBtnText", "BLS_979"));
+                home.Do("click EquipItem(Clone) 2");
+                home.Frames(2);
+                Assert.Contains("[text] nameText 1: Aero Two", home.Screen());
+                Assert.Equal("E20001", PlayerControl.player.getEid("bicycle"));
+                home.Do("click equipBtn");
+                home.Until(() => home.Shows("showText", "BLS_340"), "the unpaid answer");
+                Assert.Contains("POST /api/v2/match/equipment/buy 200", home.Server.Requests);
+                Assert.Equal(0, GameController.manager.userInfo.gold);
+            }
+        }
+
+        [Fact]
         public void Subscription_ListsThePlans_PayingShowsTheCode_AndFinishingReVerifiesUnpaid()
         {
             using (Home home = new Home("rider@example.com"))
             {
                 home.Do("click subscribeBtn");
-                home.Until(() => home.Screen().Contains("[text] priceText: 298"), "the plans");
-                Assert.Contains("[text] priceText: 30", home.Screen());
+                home.Until(() => home.Shows("priceText", "298"), "the plans");
+                Assert.True(home.Shows("priceText", "30"));
                 home.Do("click payBtn");
                 home.Until(() => home.Server.Requests.Contains("GET /api/v2/match/subscribe/wechat_code/S1M 200"), "the payment code");
                 Assert.Contains("[button] buyCourseFinishBtn", home.Screen());
@@ -36,7 +66,7 @@ namespace Tests.Game
                 home.Until(() => home.Server.Requests.Count(r => r == "GET /api/v2/match/subscribe 200") > verified, "the re-verify");
                 home.Frames(3);
                 Assert.DoesNotContain("buyCourseFinishBtn", home.Screen());
-                Assert.Contains("[text] timeText: GKC_874", home.Screen());
+                Assert.True(home.Shows("timeText", "GKC_874"));
                 Assert.False(GameController.manager.subscribeMan.IsDuringSubscribeTime());
             }
         }
@@ -47,9 +77,9 @@ namespace Tests.Game
             using (Home home = new Home("rider@example.com"))
             {
                 home.Do("click rewardBtn");
-                home.Until(() => home.Screen().Contains("[text] distanceText: 12.5"), "the day's distance");
+                home.Until(() => home.Shows("distanceText", "12.5BLS_360"), "the day's distance");
                 home.Do("click getRewardBtn");
-                home.Until(() => home.Screen().Contains("[button] getRewardBtn: BLS_317 (disabled)"), "the claim");
+                home.Until(() => home.Shows("getRewardBtn", "BLS_317 (disabled)"), "the claim");
                 Assert.Contains("POST /api/v2/match/award/gold 200", home.Server.Requests);
                 Assert.Equal("getRewardBtn is not interactable\n", ConsoleInput.Execute("click getRewardBtn"));
                 // the countdown runs to the next refresh, so the page asks once
@@ -58,8 +88,8 @@ namespace Tests.Game
                 home.Do("click backBtn");
                 home.Until(() => home.Screen().Contains("[button] activeBtn"), "the home");
                 home.Do("click activeBtn");
-                home.Until(() => home.Screen().Contains("[text] describeText: Ride 100 km this month."), "the activities");
-                Assert.Contains("[text] nameText: Club Night", home.Screen());
+                home.Until(() => home.Shows("describeText", "Ride 100 km this month."), "the activities");
+                Assert.Contains("[click] ActiveItem(Clone) 2: Club Night", home.Screen());
             }
         }
 
@@ -70,7 +100,7 @@ namespace Tests.Game
             {
                 home.Do("type nickNameInput_PerfectUserInfo  ");
                 home.Do("click nextBtn_PerfectUserInfo");
-                home.Until(() => home.Screen().Contains("[text] warningText: BLS_57"), "the empty name's warning");
+                home.Until(() => home.Shows("warningText", "BLS_57"), "the empty name's warning");
                 home.Do("type nickNameInput_PerfectUserInfo Mira");
                 home.Do("type weightInput_PerfectUserInfo 58");
                 home.Do("click nextBtn_PerfectUserInfo");
@@ -82,7 +112,7 @@ namespace Tests.Game
                 // the login said the name must change: the home opened on the nickname page
                 home.Do("type nameText Mira Vale");
                 home.Do("click confirmBtn");
-                home.Until(() => home.Screen().Contains("[text] nameText: Mira Vale"), "the new name on the home");
+                home.Until(() => home.Shows("nameText", "Mira Vale"), "the new name on the home");
                 Assert.False(GameController.manager.changeNameFlag);
             }
         }
@@ -106,25 +136,32 @@ namespace Tests.Game
                 home.Do("type ftpInput 230");
                 home.Frames(2);
                 home.Do("click saveBtn");
-                home.Until(() => home.Screen().Contains("[text] warningText: SaveSuc"), "the saved settings");
+                home.Until(() => home.Shows("warningText", "SaveSuc"), "the saved settings");
                 Assert.Contains("POST /api/v2/match/user/profile 200", home.Server.Requests);
                 Assert.Equal(230, GameController.manager.userInfo.FTP);
             }
         }
 
         [Fact]
-        public void FeedbackIsSentOnceWritten()
+        public void FeedbackIsSentOnceWritten_AndASupportMessage()
         {
             using (Home home = new Home("rider@example.com"))
             {
-                home.Until(() => home.Screen().Contains("[text] contentText: Open the device page and pick it from the list."), "the support messages");
+                home.Until(() => home.Shows("contentText", "Open the device page and pick it from the list."), "the support messages");
                 Assert.Equal("sendBtn is not interactable\n", ConsoleInput.Execute("click sendBtn"));
                 home.Do("type content The map stutters on climbs");
                 home.Do("click adviceTopic");
                 home.Frames(2);
                 home.Do("click sendBtn");
-                home.Until(() => home.Screen().Contains("[text] showText: SubmitSuccDesc"), "the sent feedback");
+                home.Until(() => home.Shows("showText", "SubmitSuccDesc"), "the sent feedback");
                 Assert.Contains("POST /api/v1/feedback 200", home.Server.Requests);
+                // the support page beside it: an empty message is refused, a written one is posted
+                home.Do("click confirmBt");
+                home.Do("click sendBtn 2");
+                home.Until(() => home.Shows("warningText", "BLS_351"), "the empty message's warning");
+                home.Do("type messageInputField Thanks!");
+                home.Do("click sendBtn 2");
+                home.Until(() => home.Screen().Contains("Thanks!") && home.Server.Requests.Contains("POST /api/v2/customer/service 200"), "the sent message");
             }
         }
 
@@ -170,6 +207,12 @@ namespace Tests.Game
             }
 
             public string Screen() { return ConsoleInput.Screen(); }
+
+            /// <summary>The screen shows the object (by its name, with or without the index of a repeated name) with this text.</summary>
+            public bool Shows(string name, string text)
+            {
+                return Regex.IsMatch(Screen(), "^\\[\\w+\\] " + Regex.Escape(name) + "( \\d+)?: " + Regex.Escape(text) + "$", RegexOptions.Multiline);
+            }
 
             public void Do(string line) { Assert.Equal("", ConsoleInput.Execute(line)); }
 
