@@ -64,9 +64,7 @@ namespace Tests.Game
                 int verified = home.Server.Requests.Count(r => r == "GET /api/v2/match/subscribe 200");
                 home.Do("click buyCourseFinishBtn");
                 home.Until(() => home.Server.Requests.Count(r => r == "GET /api/v2/match/subscribe 200") > verified, "the re-verify");
-                home.Frames(3);
-                Assert.DoesNotContain("buyCourseFinishBtn", home.Screen());
-                Assert.True(home.Shows("timeText", "GKC_874"));
+                home.Until(() => !home.Screen().Contains("buyCourseFinishBtn") && home.Shows("timeText", "GKC_874"), "the dialog closed on the unpaid answer");
                 Assert.False(GameController.manager.subscribeMan.IsDuringSubscribeTime());
             }
         }
@@ -183,8 +181,7 @@ namespace Tests.Game
             {
                 Directory.CreateDirectory(m_Dir);
                 Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
-                // a fresh program: a new store
-                typeof(GameStatusManager).GetField("man", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                FreshProgram();
                 Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null);
                 Server.Start();
                 HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
@@ -227,8 +224,17 @@ namespace Tests.Game
                 }
             }
 
+            // what a new run of the program starts with: a new store, no asset bundles loaded
+            static void FreshProgram()
+            {
+                typeof(GameStatusManager).GetField("man", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                ResourceLoader.bundle = ResourceLoader.equip = null;
+                ResourceLoader.assetsLoaded = false;
+            }
+
             public void Dispose()
             {
+                FreshProgram();
                 Server.Dispose();
                 HttpClient.DefaultProxy = m_SavedProxy;
                 Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
