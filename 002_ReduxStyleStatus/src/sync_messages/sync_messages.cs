@@ -285,6 +285,8 @@ namespace sync_messages
         public uint LTHR;
         public uint mhrMode;
         public long loginTime;
+        public UserAchievementInfo achievementInfo = new UserAchievementInfo();
+        public bool isFirstLogin;
     }
 
     [Serializable]
@@ -332,6 +334,9 @@ namespace sync_messages
         public uint MHR;
         public uint LTHR;
         public uint mhrMode;
+        // the rider (the ride's bike id, else the user id) and the wheel size, as the settings menu fills them
+        public uint id;
+        public uint BWD;
         /// <summary>
         /// Requires userInfo.birthday to be non-null.
         /// </summary>
