@@ -68,6 +68,7 @@ namespace GameHost
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
                 check.loginWindowCg = window.GetComponent<CanvasGroup>();
+                PlaceSubscribePlans(alerts);
             });
             // 1: the home ("Index")
             Player.RegisterScene(1, "Index", () =>
@@ -91,6 +92,12 @@ namespace GameHost
                 intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceEquipment(index);
+                PlaceCashBuy(index);
+                PlaceRewardAndActivities(index, indexUI);
+                PlaceProfile(index, indexUI);
+                PlaceQuestions(indexUI);
+                PlaceService(index);
                 PlaceSystemSetting(indexUI);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)

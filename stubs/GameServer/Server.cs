@@ -4,6 +4,8 @@
 //   data/<path>.json   a JSON reply, served as it is (the {"code":200,"data":...} envelope the client reads)
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
+// A request body naming an "account" (the login) for which data/accounts/<account>/ exists makes that folder's
+// <path>.json replies stand before the common ones until the next such body (an account whose answers differ).
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged,
 // with its body when that is JSON.
 using System;
@@ -12,6 +14,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -23,6 +26,7 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        private string m_AccountDir;
 
         public Server(string dataDir, int port, TextWriter log)
         {
@@ -85,6 +89,12 @@ namespace GameServer
             string method = parts[0];
             string target = parts.Length > 1 ? parts[1] : "/";
             byte[] sent = ReadBody(stream, headers);
+            string account = AccountOf(sent);
+            if (account != null)
+            {
+                string dir = Path.Combine(m_DataDir, "accounts", account);
+                m_AccountDir = account.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !account.Contains("..") && Directory.Exists(dir) ? dir : null;
+            }
 
             string path = target;
             Uri uri;
@@ -128,6 +138,9 @@ namespace GameServer
         {
             string rel = path.Trim('/');
             string file = rel.Length == 0 || rel.Contains("..") ? null : Path.Combine(m_DataDir, rel.Replace('/', Path.DirectorySeparatorChar));
+            string accountDir = m_AccountDir;
+            if (file != null && accountDir != null && File.Exists(Path.Combine(accountDir, rel.Replace('/', Path.DirectorySeparatorChar)) + ".json"))
+                file = Path.Combine(accountDir, rel.Replace('/', Path.DirectorySeparatorChar));
             if (file != null)
             {
                 string dir = Path.GetDirectoryName(file);
@@ -143,6 +156,21 @@ namespace GameServer
             status = 404;
             body = Encoding.UTF8.GetBytes("{\"code\":404,\"msg\":\"the server stand-in has no data for " + path.Replace("\"", "") + "\"}");
             type = "application/json";
+        }
+
+        // The "account" field of a JSON object body, or null
+        private static string AccountOf(byte[] body)
+        {
+            if (body.Length == 0 || body[0] != '{') return null;
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(body))
+                {
+                    JsonElement a;
+                    return doc.RootElement.TryGetProperty("account", out a) && a.ValueKind == JsonValueKind.String ? a.GetString().Trim() : null;
+                }
+            }
+            catch (JsonException) { return null; }
         }
 
         private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
