@@ -369,7 +369,7 @@ public class EquipmentController : MonoBehaviour, IShortcutHandler
         // Updates the saved id first, so a later reset keeps the new choice instead of reverting.
         equiped_ids[type] = item.eid;
 
-        NetworkController.manager.PublishEquipmentChange(typeString, item.eid);
+        NetworkController.manager.UseEquip(typeString, item.eid);
 
         Bike.userInfo.equipmentDict[typeString].rid = item.rid;
         Bike.userInfo.equipmentDict[typeString].eid = item.eid;

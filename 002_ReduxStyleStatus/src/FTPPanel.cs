@@ -101,7 +101,7 @@ public class FTPPanel : MonoBehaviour {
 			ftpConfirmButton.interactable = false;
 			// The FTP test always enters the first room in the room list.
 			MapRoom nowRoom = GameController.manager.roomMan.rooms[0];
-			NetworkController.manager.SendEnterRoomReq(nowRoom.id, nowRoom.info.id, delegate() {
+			NetworkController.manager.SendEnterRoom(MatchType.Workout, (uint)nowRoom.info.id, 0, true, nowRoom.id, delegate() {
 				GameController.manager.roomMan.SetSelectedRoom(nowRoom.info.id, nowRoom.id, nowRoom.type, nowRoom.rstart, 
 					nowRoom.distance, 0, false, 0, false);
                 // 训练
@@ -116,7 +116,7 @@ public class FTPPanel : MonoBehaviour {
                     SceneManager.LoadScene((int)Utils.Scenes.ROAD);
                 });
 			},
-			delegate (string msg) {
+			delegate () {
 				GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("EnterRoomFailed"));
 				return;
 			});

@@ -52,7 +52,7 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
                 });
             }
             else {
-                NetworkController.manager.SendEnterRoomReq(nowRoom.id, nowMap.id, delegate () {
+                NetworkController.manager.SendEnterRoom(MatchType.FreeRiding, (uint)nowMap.id, 0, true, nowRoom.id, delegate () {
                 // Clears workout and test flags so a previous FTP test or training session does
                 // not carry over into free ride.
                 GameController.manager.roomMan.SetSelectedRoom(nowMap.id, nowRoom.id, nowRoom.type, nowRoom.rstart, nowRoom.distance, 0, false, 0/*默认骑行课程类型*/, false);
@@ -61,8 +61,6 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
                     GameController.manager.inFTPTestMode = false;
                     GameController.manager.trainingClsId = 0;
                     SceneManager.LoadScene((int)Utils.Scenes.ROAD);
-                }, delegate (string msg) {
-                    GameController.manager.ShowWarningAlert(msg);
                 });
             }
         });

@@ -92,6 +92,9 @@ public class GameController : MonoBehaviour
     public GameObject tssDescriptionGo;
 
     public EnterRoomInfo enterRoomInfo = new EnterRoomInfo();
+    // While a walking match is ridden on the contest server: the server the rider came from.
+    public string originalIp = string.Empty;
+    public bool isInOtherServer = false;
     public string compeCid = "";
     public string ReloadCid = "";
 

@@ -72,14 +72,13 @@ public class ModeChooseAlert : MonoBehaviour
                 Debug.Log("Enter fail, retry");
             });
         else
-            NetworkController.manager.SendEnterRoomReq(room.rid, room.info.id, delegate ()
+            NetworkController.manager.SendEnterRoom(MatchType.Match, (uint)room.info.id, 0, true, room.rid, delegate ()
             {
                 GameController.manager.roomMan.SetSelectedRoom(room.info.id, room.rid, room.type, room.rstart, room.distance, room.createrId, false, room.duration);
                 SceneManager.LoadScene((int)GameScene.Match);
             },
-              delegate (string msg)
+              delegate ()
               {
-                  GameController.manager.ShowWarningAlert(msg);
                   if (GameController.manager.isInOtherServer)
                   {
                       NetworkController.manager.WalkToIp(GameController.manager.originalIp, string.Empty, () => { GameController.manager.isInOtherServer = false; });
@@ -136,8 +135,8 @@ public class ModeChooseAlert : MonoBehaviour
             {
                 if (login.serverList[i].isContest && login.serverList[i] != login.selectedServer)
                 {
-                    GameController.manager.originalIp = NetworkInfo.mIp;
-                    NetworkController.manager.WalkToIp(login.serverList[i].ip, GameController.manager.originalIp, WalkNextOperation, delegate ()
+                    GameController.manager.originalIp = NetworkController.manager.host;
+                    NetworkController.manager.WalkToIp(login.serverList[i].domain, GameController.manager.originalIp, WalkNextOperation, delegate ()
                     {
                         GameController.manager.isInOtherServer = false;
                         GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("EnterWalkingMatchFailed"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);

@@ -966,6 +966,167 @@ public class NetworkController : MonoBehaviour
 		}));
 	}
 
+	// The old lobby's requests on the ride link (circle rooms, rank matches, team starts). The
+	// callbacks of those that expect a reply wait here for it.
+	public Action<JsonData> createTeamMatchOk;
+	public Util.NoneParamFunction createTeamMatchFail;
+	public Util.NoneParamFunction listRoomOk;
+	public Util.NoneParamFunction observeRoomOk;
+	public Action<string> observeRoomFail;
+	public Util.NoneParamFunction teamStartFail;
+
+	public void SendCircleRoomJoin(uint tid, int usergroup)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_JOIN, w => { w.WritePropertyName("tid"); w.Write((long)tid); w.WritePropertyName("usergroup"); w.Write(usergroup); });
+	}
+
+	public void SendCircleRoomChangeInfo(uint tid, string name, int rule)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_CHANGE_INFO, w => { w.WritePropertyName("tid"); w.Write((long)tid); w.WritePropertyName("name"); w.Write(name); w.WritePropertyName("rule"); w.Write(rule); });
+	}
+
+	public void SendCircleRoomChat(uint tid, string text)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_CHAT, w => { w.WritePropertyName("tid"); w.Write((long)tid); w.WritePropertyName("text"); w.Write(text); });
+	}
+
+	public void SendCircleRoomStart(uint tid)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_START, w => { w.WritePropertyName("tid"); w.Write((long)tid); });
+	}
+
+	public void SendCircleRoomDisolve(uint tid)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_DISOLVE, w => { w.WritePropertyName("tid"); w.Write((long)tid); });
+	}
+
+	public void SendCircleRoomLeave(uint tid)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_LEAVE, w => { w.WritePropertyName("tid"); w.Write((long)tid); });
+	}
+
+	public void SendCircleRoomRemovePlayer(uint tid, uint uid)
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_ROOM_REMOVE_PLAYER, w => { w.WritePropertyName("tid"); w.Write((long)tid); w.WritePropertyName("uid"); w.Write((long)uid); });
+	}
+
+	public void SendCircleMatchRoomList()
+	{
+		SendJsonMessage(Message.MSG_SEND_CIRCLE_MATCH_ROOM_LIST, w => { });
+	}
+
+	public void SendCreateCircleRoom(CreateRoomInfo info)
+	{
+		SendJsonMessage(Message.MSG_SEND_CREATE_CIRCLE_ROOM, w =>
+		{
+			w.WritePropertyName("name"); w.Write(info.name);
+			w.WritePropertyName("type"); w.Write(info.type);
+			w.WritePropertyName("elap"); w.Write(info.elap);
+			w.WritePropertyName("map"); w.Write(info.map);
+			w.WritePropertyName("passwd"); w.Write(info.passwd);
+		});
+	}
+
+	public void SendCreateTeamMatch(int distance, int map, Action<JsonData> ok, Util.NoneParamFunction fail)
+	{
+		createTeamMatchOk = ok;
+		createTeamMatchFail = fail;
+		SendJsonMessage(Message.MSG_SEND_CREATE_TEAM_MATCH, w => { w.WritePropertyName("distance"); w.Write(distance); w.WritePropertyName("map"); w.Write(map); });
+	}
+
+	public void SendListRoomReq(Util.NoneParamFunction ok)
+	{
+		listRoomOk = ok;
+		SendJsonMessage(Message.MSG_SEND_LIST_ROOM_REQ, w => { });
+	}
+
+	public void SendObserveRoomReq(int rid, int map, Util.NoneParamFunction ok, Action<string> fail)
+	{
+		observeRoomOk = ok;
+		observeRoomFail = fail;
+		SendJsonMessage(Message.MSG_SEND_OBSERVE_ROOM_REQ, w => { w.WritePropertyName("rid"); w.Write(rid); w.WritePropertyName("map"); w.Write(map); });
+	}
+
+	public void SendStartMatch(int type, bool rank)
+	{
+		SendJsonMessage(Message.MSG_SEND_START_MATCH, w => { w.WritePropertyName("type"); w.Write(type); w.WritePropertyName("rank"); w.Write(rank); });
+	}
+
+	public void SendExitMatch(int type, bool rank)
+	{
+		SendJsonMessage(Message.MSG_SEND_EXIT_MATCH, w => { w.WritePropertyName("type"); w.Write(type); w.WritePropertyName("rank"); w.Write(rank); });
+	}
+
+	public void SendTeamStartFreeRiding(uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
+	{
+		teamStartFail = fail;
+		SendJsonMessage(Message.MSG_SEND_TEAM_START_FREE_RIDING, w => WriteTeamStart(w, teamId, uid, rid, map));
+	}
+
+	public void SendTeamStartRacing(int distance, int duration, long rstart, uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
+	{
+		teamStartFail = fail;
+		SendJsonMessage(Message.MSG_SEND_TEAM_START_RACING, w =>
+		{
+			WriteTeamStart(w, teamId, uid, rid, map);
+			w.WritePropertyName("distance"); w.Write(distance);
+			w.WritePropertyName("duration"); w.Write(duration);
+			w.WritePropertyName("rstart"); w.Write(rstart);
+		});
+	}
+
+	public void SendTeamStartWorkout(long wid, uint teamId, uint uid, int rid, int map, bool startNow, Util.NoneParamFunction fail)
+	{
+		teamStartFail = fail;
+		SendJsonMessage(Message.MSG_SEND_TEAM_START_WORKOUT, w =>
+		{
+			WriteTeamStart(w, teamId, uid, rid, map);
+			w.WritePropertyName("wid"); w.Write(wid);
+			w.WritePropertyName("startNow"); w.Write(startNow);
+		});
+	}
+
+	void WriteTeamStart(JsonWriter w, uint teamId, uint uid, int rid, int map)
+	{
+		w.WritePropertyName("teamId"); w.Write((long)teamId);
+		w.WritePropertyName("uid"); w.Write((long)uid);
+		w.WritePropertyName("rid"); w.Write(rid);
+		w.WritePropertyName("map"); w.Write(map);
+	}
+
+	public void PublishAchievenmentChange(string tid)
+	{
+		SendJsonMessage(Message.MSG_PUBLISH_ACHIEVENMENT_CHANGE, w => { w.WritePropertyName("tid"); w.Write(tid); });
+	}
+
+	public void PublishTutorialValue(int value)
+	{
+		SendJsonMessage(Message.MSG_PUBLISH_TUTORIAL_VALUE, w => { w.WritePropertyName("value"); w.Write(value); });
+	}
+
+	/// <summary>
+	/// Moves the ride link to the server ip (the domain of one of the listed servers, on its port)
+	/// and reconnects, then ok; fail when ip is none of them. originIp is the server the rider
+	/// comes from (the caller keeps it in GameController.originalIp for the walk back).
+	/// </summary>
+	public void WalkToIp(string ip, string originIp, Util.NoneParamFunction ok, Util.NoneParamFunction fail = null)
+	{
+		ServerStatus server = GameStatusManager.Inst().GetReducer<LoginReducer>().GetCurrentStatus().serverList.Find(s => s.domain == ip);
+		if (server == null)
+		{
+			if (fail != null)
+			{
+				fail();
+			}
+			return;
+		}
+		host = server.domain;
+		enetClient.Config(server.domain, server.port);
+		enetEstablish = true;
+		enetClient.Connect(reconnectTracker.CreateConnectMsg ());
+		ok();
+	}
+
 	void OnRecvConnection(int msgno, MemoryStream stream)
 	{
 		try

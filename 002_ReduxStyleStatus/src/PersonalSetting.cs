@@ -500,7 +500,7 @@ public class PersonalSetting : MonoBehaviour
                 {
                     msg.BWD = 2050;
                 }
-                NetworkController.manager.PublishAttrUpdate(msg);
+                NetworkController.manager.SendAttrInfo(msg);
                 changeWeightStatus();
                 
 

@@ -45,7 +45,7 @@ public class PrizePlatform : MonoBehaviour
     {
         for (int i = 0; i < ids.Length; ++i)
         {
-            NetworkController.manager.RequestUserInfo(ids[i]);
+            NetworkController.manager.RequestUserProfile(new List<uint> { ids[i] });
         }
     }
 

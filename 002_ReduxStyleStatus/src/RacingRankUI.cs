@@ -136,7 +136,7 @@ public class RacingRankUI : MonoBehaviour
                 {
                     // Unknown riders appear as "--" until their info arrives and a later update
                     // fills it in.
-                    NetworkController.manager.RequestUserInfo (rangItem.id);
+                    NetworkController.manager.RequestUserProfile (new System.Collections.Generic.List<uint> { rangItem.id });
                 }
                 item.SetDistanceContent(count + 1, nickname, rangItem.distance);
                 if (rangItem.id == GameController.manager.userInfo.id)

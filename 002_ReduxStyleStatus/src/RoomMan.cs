@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Google.ProtocolBuffers;
 using Google.ProtocolBuffers.Collections;
 using InGame;
@@ -30,6 +31,7 @@ public class ActivityRoom
     public int enrolled;
     public bool applied;
     public int isWalk;
+    public MapInfo info;
 }
 
 public class RoomMan
@@ -39,9 +41,43 @@ public class RoomMan
     /// </summary>
     public int roomId = -1;
 
+    // The old screens' lists: the maps' rooms, the activity rooms, the maps by id, and the map of
+    // the selected room.
+    public List<MapRoom> rooms = new List<MapRoom>();
+    public List<ActivityRoom> actRooms = new List<ActivityRoom>();
+    public Dictionary<int, MapInfo> maps = new Dictionary<int, MapInfo>();
+    public MapInfo selectedInfo;
+
     public void SetSelectedRoom(int roomId)
     {
         this.roomId=roomId;
+    }
+
+    /// <summary>
+    /// The old screens' choice of a room on a map; the room's other values are the caller's.
+    /// </summary>
+    public void SetSelectedRoom(int map, int rid, string type, long rstart, int distance, uint creater = 0, bool observe = false, int duration = 0, bool option = false)
+    {
+        SetSelectedRoom(rid);
+        selectedInfo = MapOf(map);
+    }
+
+    MapInfo MapOf(int id)
+    {
+        MapInfo info;
+        return maps.TryGetValue(id, out info) ? info : new MapInfo { id = id };
+    }
+
+    /// <summary>
+    /// The activity rooms' list replaces actRooms.
+    /// </summary>
+    public void ParseAllActRooms(JsonData data)
+    {
+        actRooms.Clear();
+        for (int i = 0; i < data.Count; i++)
+        {
+            ParseOneActRoom(data[i]);
+        }
     }
 
     public void LeaveRoom()
@@ -118,6 +154,8 @@ public class RoomMan
             room.enrolled = (int)content["enrolled"];
             room.applied = (int)content["applied"] > 0 ? true : false; ;
             room.isWalk = (int)content["is_walk"];
+            room.info = MapOf(room.mapId);
+            actRooms.Add(room);
         }
         catch (Exception ee)
         {

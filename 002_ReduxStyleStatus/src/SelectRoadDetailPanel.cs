@@ -133,7 +133,7 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             map = room.info;
         }
 
-        NetworkController.manager.SendEnterRoomReq(room.id, map.id, () =>
+        NetworkController.manager.SendEnterRoom(MatchType.FreeRiding, (uint)map.id, 0, true, room.id, () =>
         {
             // Room Selected
             GameController.manager.roomMan.SetSelectedRoom(
@@ -149,9 +149,6 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             GameController.manager.inRealMapTrainingMode = true;
             GameController.manager.realMapStore.SetSelectRoute(this.targetId);
             UnityEngine.SceneManagement.SceneManager.LoadScene(4);
-        }, (string msg) =>
-        {
-            GameController.manager.ShowWarningAlert(msg);
         });
     }
 

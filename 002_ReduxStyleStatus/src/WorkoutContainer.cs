@@ -205,8 +205,8 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
             }
             else
             {
-                NetworkController.manager.SendEnterRoomReq(
-                    room.id, room.info.id,
+                NetworkController.manager.SendEnterRoom(
+                    MatchType.Workout, (uint)room.info.id, 0, true, room.id,
                     delegate
                     {
                         GameController.manager.roomMan.SetSelectedRoom(room.info.id, room.id, room.type,
@@ -220,7 +220,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
                         GameController.manager.trainingClsId = (int) currentClassId;
                         SceneManager.LoadScene(4);
                     },
-                    delegate(string msg)
+                    delegate
                     {
                         GameController.manager.infoConfirmAlert.ShowWithText(
                             I18N.manager.GetText("EnterRoomFailed"), null, null, String.Empty, String.Empty, -1,

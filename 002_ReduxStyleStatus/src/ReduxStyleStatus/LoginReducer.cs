@@ -389,6 +389,7 @@ namespace ReduxStyleStatus
 						{
 							aServerStatusInfo.isRecommend = false;
 						}
+						aServerStatusInfo.isContest = theSelectNode == ping;
 					
 						if (firstAviServer == null && !aServerStatusInfo.IsServerFull())
 						{

@@ -13,6 +13,7 @@ namespace ReduxStyleStatus{
         public bool enable;
         public float delay;
         public bool isRecommend; //是否是推荐标签
+        public bool isContest; // the contest node (walking matches are ridden there)
         public int nums;
         public int capacity;
         /// <summary>
