@@ -81,6 +81,7 @@ namespace GameHost
                 indexUI.rewardBtnSps = new Sprite[2];
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                PlaceDevicePage(device.GetComponent<DeviceUICtrl>());
                 Root("Player", typeof(PlayerControl));
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
