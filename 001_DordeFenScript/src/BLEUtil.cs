@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 using System.Threading;
@@ -199,14 +200,16 @@ namespace DordeFen.Script
 
                 var bluetoothLeDevice = await BluetoothLEDevice.FromIdAsync(deviceId);
                 bleDevice.bluetoothLEDevice = bluetoothLeDevice;
-                bleDevice = null;
 
-                // The device is read back from the dictionary after each await, because the entry
-                // may have been replaced while waiting.
+                // The entry is put back after each await: a scan started while waiting (the game's
+                // restore sends ScanStart right after DeviceConnectByStartGame) drops entries that
+                // are not connected yet.
+                BleDeviceDic[deviceId] = bleDevice;
                 BleDeviceDic[deviceId].bluetoothLEDevice.ConnectionStatusChanged +=
                     BluetoothDevice_ConnectionStatusChanged;
 
                 var gatt = await BleDeviceDic[deviceId].bluetoothLEDevice.GetGattServicesAsync();
+                BleDeviceDic[deviceId] = bleDevice;
                 if (gatt.Status == GattCommunicationStatus.Success)
                 {
                     BleDeviceDic[deviceId].ConnectedDevice = true;
@@ -722,12 +725,11 @@ namespace DordeFen.Script
                 type = "FecNotifyUUID";
 
                 var timeStamp = GetTimeStamp();
-                // Each notify type is throttled to one forwarded value per 1000 ms. The timestamps
-                // are shared by all devices, so two heart-rate straps share one slot per second.
+                // Each notify type of each device is throttled to one forwarded value per 1000 ms.
                 // Values inside the window are dropped, not queued.
-                if (timeStamp - FecNotifyUUIDTime >= 1000)
+                if (timeStamp - _notifyTimes.GetValueOrDefault(sender.Service.Device.DeviceId + type) >= 1000)
                 {
-                    FecNotifyUUIDTime = timeStamp;
+                    _notifyTimes[sender.Service.Device.DeviceId + type] = timeStamp;
                     SetCharacteristicAction(sender.Service.Device.DeviceId, type, dataString);
                 }
             }
@@ -735,9 +737,9 @@ namespace DordeFen.Script
             {
                 type = "FTMSIndoorBikeDataNotifyUuid";
                 var timeStamp = GetTimeStamp();
-                if (timeStamp - FTMSIndoorBikeDataNotifyUUIDTime >= 1000)
+                if (timeStamp - _notifyTimes.GetValueOrDefault(sender.Service.Device.DeviceId + type) >= 1000)
                 {
-                    FTMSIndoorBikeDataNotifyUUIDTime = timeStamp;
+                    _notifyTimes[sender.Service.Device.DeviceId + type] = timeStamp;
                     SetCharacteristicAction(sender.Service.Device.DeviceId, type, dataString);
                 }
             }
@@ -746,9 +748,9 @@ namespace DordeFen.Script
                 type = "PowerNotifyUUID";
 
                 var timeStamp = GetTimeStamp();
-                if (timeStamp - PowerNotifyUUIDTime >= 1000)
+                if (timeStamp - _notifyTimes.GetValueOrDefault(sender.Service.Device.DeviceId + type) >= 1000)
                 {
-                    PowerNotifyUUIDTime = timeStamp;
+                    _notifyTimes[sender.Service.Device.DeviceId + type] = timeStamp;
                     SetCharacteristicAction(sender.Service.Device.DeviceId, type, dataString);
                 }
             }
@@ -756,9 +758,9 @@ namespace DordeFen.Script
             {
                 type = "HeartNotifyUUID";
                 var timeStamp = GetTimeStamp();
-                if (timeStamp - HeartNotifyUUIDTime >= 1000)
+                if (timeStamp - _notifyTimes.GetValueOrDefault(sender.Service.Device.DeviceId + type) >= 1000)
                 {
-                    HeartNotifyUUIDTime = timeStamp;
+                    _notifyTimes[sender.Service.Device.DeviceId + type] = timeStamp;
                     SetCharacteristicAction(sender.Service.Device.DeviceId, type, dataString);
                 }
             }
@@ -767,9 +769,9 @@ namespace DordeFen.Script
                 type = "SpeedCadenceNotifyUUID";
 
                 var timeStamp = GetTimeStamp();
-                if (timeStamp - SpeedCadenceNotifyUUIDTime >= 1000)
+                if (timeStamp - _notifyTimes.GetValueOrDefault(sender.Service.Device.DeviceId + type) >= 1000)
                 {
-                    SpeedCadenceNotifyUUIDTime = timeStamp;
+                    _notifyTimes[sender.Service.Device.DeviceId + type] = timeStamp;
                     SetCharacteristicAction(sender.Service.Device.DeviceId, type, dataString);
                 }
             }
@@ -783,14 +785,10 @@ namespace DordeFen.Script
 
         #region UUID
         /// <summary>
-        /// These start at construction time, so nothing of a type is forwarded in the first second
-        /// after the instance is created.
+        /// The last forwarding time of each device and notify type (device id + type name), so two
+        /// devices of one kind are throttled apart.
         /// </summary>
-        private long FecNotifyUUIDTime = GetTimeStamp();
-        private long FTMSIndoorBikeDataNotifyUUIDTime = GetTimeStamp();
-        private long PowerNotifyUUIDTime = GetTimeStamp();
-        private long HeartNotifyUUIDTime = GetTimeStamp();
-        private long SpeedCadenceNotifyUUIDTime = GetTimeStamp();
+        private readonly ConcurrentDictionary<string, long> _notifyTimes = new ConcurrentDictionary<string, long>();
         #endregion
 
         #region 时间戳
