@@ -1478,9 +1478,9 @@ public sealed class BLEBridge : MonoBehaviour {
     }
 
     public static int GetHexVal(char hex) {
-        // Characters below ':' are digits and give 0 to 9. Others have 55 subtracted, so 'A' to
-        // 'F' give 10 to 15.
-        return hex - (hex < ':' ? 48 : 55);
+        // Characters below ':' are digits and give 0 to 9; 'A' to 'F' and 'a' to 'f' (as
+        // ByteArrayToString writes them) give 10 to 15.
+        return hex - (hex < ':' ? 48 : hex < 'a' ? 55 : 87);
     }
 
     private static string[] SplitData(string str) {
@@ -1943,9 +1943,11 @@ public sealed class BLEBridge : MonoBehaviour {
     }
 
     public static void BLETBWriteCharaterictisSetDeviceMode(string uuid, string hexString) {
+        BLETBWriteCharaterictis(uuid, StringToByteArrayFastest(hexString));
     }
 
     public static void BLETBWriteCharaterictisSetFTP(string uuid, string hexString) {
+        BLETBWriteCharaterictis(uuid, StringToByteArrayFastest(hexString));
     }
 
     public static void BLETBSendUARTMsg(string uuid, string msg) {

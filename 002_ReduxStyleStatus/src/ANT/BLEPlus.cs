@@ -43,6 +43,11 @@ namespace ANT
         public bool BLEStatus { get; set; }
 
         /// <summary>
+        /// 蓝牙状态改变回调
+        /// </summary>
+        Action<bool> _OnBLEStatusListener { get; set; }
+
+        /// <summary>
         /// 当前扫描回来的回调
         /// </summary>
         Action<DeviceBLEBean> _OnScannedDeviceListener {get;set;}
@@ -209,6 +214,7 @@ namespace ANT
                         // SupportBLE is only ever set true here and never cleared, so one true
                         // status keeps it on.
                         if (BLEStatus) SupportBLE = true;
+                        if (_OnBLEStatusListener != null) _OnBLEStatusListener(BLEStatus);
                         break;
 
                     case "ScanedDevice":
@@ -388,6 +394,7 @@ namespace ANT
 
         public void SetBLEStatusListener(Action<bool> action)
         {
+            _OnBLEStatusListener = action;
         }
 
         public void SetBLEScanListener(Action<DeviceBLEBean> action)
