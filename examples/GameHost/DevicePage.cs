@@ -15,7 +15,8 @@ namespace GameHost
             GameObject prefabs = Child(device.gameObject, "Prefabs");
             prefabs.SetActive(false);
             device.DeviceTypeItem.transform.SetParent(prefabs.transform, false);
-            // the reading shows and hides with its panel
+            // the reading shows and hides with its panel, after the type's name (the button's label)
+            device.DeviceTypeItem.DeviceTypeText = Child(device.DeviceTypeItem.gameObject, "DeviceTypeText", typeof(Text)).GetComponent<Text>();
             device.DeviceTypeItem.dataShowObj = Child(device.DeviceTypeItem.gameObject, "dataShowObj");
             device.DeviceTypeItem.dataShowText = Child(device.DeviceTypeItem.dataShowObj, "dataShowText", typeof(Text)).GetComponent<Text>();
             GameObject row = Child(prefabs, "SearchItem", typeof(SearchItem));
