@@ -477,7 +477,8 @@ public class NetworkController : MonoBehaviour
 		writer.WritePropertyName("password");
 		if (!isAutoLogin)
         {
-			writer.Write(Md5Sum(reducer.GetCurrentStatus().password));
+			// a remembered account shows stars for its password and keeps only the password's hash
+			writer.Write(loginStatus.selectedAccount != null ? loginStatus.selectedAccount.md5Password : Md5Sum(reducer.GetCurrentStatus().password));
 		}
 		else
         {
@@ -781,6 +782,16 @@ public class NetworkController : MonoBehaviour
 				GameController.manager.ShowWarningAlert (I18N.manager.GetText ("BLS_250"), 3);
 			}
 		}));
+	}
+
+	// the tutorial step the rider reached (TutorialControl: 10 asked ... 50 done or skipped), kept as tutorialPos
+	public void PublishTutorialStatus(int step)
+	{
+		GameController.manager.tutorialPos = step;
+		SendJsonMessage (Message.MSG_PUBLISH_TUTORIAL_STATUS, w => {
+			w.WritePropertyName ("status");
+			w.Write (step);
+		});
 	}
 
 	public void PublishStatus(MsgRidingState msgSend)

@@ -12,8 +12,7 @@ namespace GameHost
         /// as a scene file would.</summary>
         static void PlaceDevicePage(DeviceUICtrl device)
         {
-            GameObject prefabs = Child(device.gameObject, "Prefabs");
-            prefabs.SetActive(false);
+            GameObject prefabs = Prefabs(device.gameObject);
             device.DeviceTypeItem.transform.SetParent(prefabs.transform, false);
             // the reading shows and hides with its panel, after the type's name (the button's label)
             device.DeviceTypeItem.DeviceTypeText = Child(device.DeviceTypeItem.gameObject, "DeviceTypeText", typeof(Text)).GetComponent<Text>();

@@ -35,18 +35,19 @@ namespace GameHost
                 foreach (Type t in new[] { typeof(InfoConfirmAlert), typeof(NoticeAlert), typeof(RiderLevelAlert), typeof(LoadingUI), typeof(WarningAlert),
                     typeof(SubscribeUI), typeof(StampsUI), typeof(PositionAlert), typeof(ResourceDownloadCtrl) })
                     Child(alerts, t.Name, t).SetActive(false);
+                PlaceSpeedDevicePop(alerts, gc.GetComponent<GameController>());
                 Root("NetworkController", typeof(NetworkController));
                 Root("CommonDataManager", typeof(CommonDataManager));
                 Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
                 Root("ShortcutKeyCenter", typeof(ShortcutKeyCenter));
                 Root("RiderLevelControl", typeof(RectTransform), typeof(CanvasGroup), typeof(RiderLevelControl));
+                PlaceTutorial();
                 Root("PayManager", typeof(PayManager));
                 Root("BLEBridge", typeof(BLEBridge));
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
                 GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck));
-                // the intro and the announcement dialog hide their own objects when done
-                Child(canvas, "IntroUI", typeof(IntroUI));
+                // the announcement dialog hides its own object when done
                 Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
@@ -58,13 +59,16 @@ namespace GameHost
                 prefabs.SetActive(false);
                 login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
                 login.lngPrefab.spArr = new Sprite[3];
+                PlaceLoginSettingsMenu(window, prefabs);
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
+                PlaceLoginPages(window);
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
                 check.loginWindowCg = window.GetComponent<CanvasGroup>();
+                PlaceSubscribePlans(alerts);
             });
             // 1: the home ("Index")
             Player.RegisterScene(1, "Index", () =>
@@ -82,8 +86,20 @@ namespace GameHost
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 PlaceDevicePage(device.GetComponent<DeviceUICtrl>());
+                // the intro reads the logged-in user's equipment and hides its own object when done; its video (blank
+                // clips, one per language group) fades out on its RawImage
+                IntroUI intro = Child(index, "IntroUI", typeof(IntroUI)).GetComponent<IntroUI>();
+                intro.clips = new UnityEngine.Video.VideoClip[2];
+                intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceEquipment(index);
+                PlaceCashBuy(index);
+                PlaceRewardAndActivities(index, indexUI);
+                PlaceProfile(index, indexUI);
+                PlaceQuestions(indexUI);
+                PlaceService(index);
+                PlaceSystemSetting(indexUI);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
@@ -94,6 +110,7 @@ namespace GameHost
                 Root("Cameras", typeof(CameraGroupInit), typeof(CameraSwitch));
                 Root("LandMaster", typeof(LandMaster));
                 Root("LightSwitch", typeof(LightSwitch));
+                PlaceRideAds();
             });
             // 3: SceneADM.SceneExitGame, shown on leaving an online ride; the code shows nothing that lives there
             Player.RegisterScene(3, "ExitGame", () => { });

@@ -98,7 +98,7 @@ namespace ReduxStyleStatus
         {
             get
             {
-                return GameController.manager.deviceMan.DeviceAvailable;
+                return BLEBridge.deviceMan.DeviceAvailable;
             }
         }
 
@@ -117,7 +117,7 @@ namespace ReduxStyleStatus
 
                 __time = Time.realtimeSinceStartup;
                 __device__list.Clear();
-                foreach(var item in GameController.manager.deviceMan.channels)
+                foreach(var item in BLEBridge.deviceMan.devices.Values)
                 {
                     if (item == null) continue;
                     ANTPlusChannel c = item.GetChannel();
@@ -328,7 +328,7 @@ namespace ReduxStyleStatus
         public void AddAward(int exp, int gold)
         {
             GameController.manager.memberShipInfo.experience += exp;
-            GameController.manager.memberShipInfo.gold += gold;
+            GameController.manager.userInfo.gold += gold;
             status.IncreaseVersion();
         }
 
