@@ -85,6 +85,7 @@ namespace GameHost
                 indexUI.rewardBtnSps = new Sprite[2];
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                PlaceDevicePage(device.GetComponent<DeviceUICtrl>());
                 // the intro reads the logged-in user's equipment and hides its own object when done; its video (blank
                 // clips, one per language group) fades out on its RawImage
                 IntroUI intro = Child(index, "IntroUI", typeof(IntroUI)).GetComponent<IntroUI>();
