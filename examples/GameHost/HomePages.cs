@@ -26,6 +26,45 @@ namespace GameHost
             equip.equipBuyFinishUi.gameObject.SetActive(false);
         }
 
+        // the online page: the solo-route list with its item template (row backgrounds, the elevation chart's image
+        // template); the route's leaderboard (opened by the page's next button) with its row template and the group
+        // page start hidden; the
+        // mini-map the route and event pages share draws the map's roads, one trace each (blank art, a straight line)
+        static void PlaceOnlinePage(GameObject index)
+        {
+            OnLineMatchUI online = Child(index, "onLineMatchUI", typeof(OnLineMatchUI)).GetComponent<OnLineMatchUI>();
+            GameObject prefabs = Child(online.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            online.selfExerciseUI = Child(online.gameObject, "selfExerciseUI", typeof(SelfExerciseUI));
+            SelfExerciseUI self = online.selfExerciseUI.GetComponent<SelfExerciseUI>();
+            self.selfExerItem = Child(prefabs, "selfExerItem", typeof(SelfExerItem)).GetComponent<SelfExerItem>();
+            self.sprite = new Sprite[2];
+            self.imagePrefab = Child(prefabs, "imagePrefab", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement)).GetComponent<UnityEngine.UI.Image>();
+            online.routeListUI = Child(online.gameObject, "routeListUI", typeof(RouteListUI));
+            online.routeListUI.SetActive(false);
+            RouteListUI routeList = online.routeListUI.GetComponent<RouteListUI>();
+            routeList.routeListItemPrefab = Child(prefabs, "routeListItem", typeof(RouteListItem)).GetComponent<RouteListItem>();
+            // the challenge's confirmation opens when a recorded ride is picked
+            routeList.challengeAlert = Child(online.routeListUI, "challengeAlert");
+            routeList.challengeAlert.SetActive(false);
+            routeList.challengeAlertBackBtn = Child(routeList.challengeAlert, "challengeAlertBackBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+            routeList.challengeAlertConfirmBtn = Child(routeList.challengeAlert, "challengeAlertConfirmBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+            online.unitMatchUI = Child(online.gameObject, "unitMatchUI");
+            online.unitMatchUI.SetActive(false);
+
+            RouteMinMap map = Child(index, "routeMinMap", typeof(RouteMinMap)).GetComponent<RouteMinMap>();
+            map.traces = new RouteMinTrace[3];
+            for (int i = 0; i < map.traces.Length; i++)
+            {
+                RouteMinTrace trace = map.traces[i] = Child(map.gameObject, "trace" + (i + 1), typeof(LineRenderer), typeof(RouteMinTrace)).GetComponent<RouteMinTrace>();
+                trace.render = trace.GetComponent<LineRenderer>();
+                trace.roadId = i + 1;
+                trace.totalDistance = 6200;
+                trace.render.positionCount = 5;
+                for (int j = 0; j < 5; j++) trace.render.SetPosition(j, new Vector3(i * 100 + j * 20, -20, j * 10));
+            }
+        }
+
         // a rider as the ride's bike prefab is built, shown only (its ride scripts off) and hidden until the home shows it:
         // the bike's four gear slots, the normal model and the dress model's place
         static MBikeStyle RiderModel(GameObject parent, string name)

@@ -83,6 +83,7 @@ namespace GameHost
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceOnlinePage(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

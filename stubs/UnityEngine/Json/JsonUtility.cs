@@ -71,5 +71,8 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             return JsonConvert.DeserializeObject(json, type, s_Settings);
         }
+
+        // the fields of an existing object (a script loaded from Resources) set from JSON
+        internal static void Overwrite(string json, object obj) { JsonConvert.PopulateObject(json, obj, s_Settings); }
     }
 }

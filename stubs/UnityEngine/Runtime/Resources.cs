@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads 002_ReduxStyleStatus/Resources/
 // (found from UNITY_RESOURCES_DIR, or by searching up from the working folder and the program's folder).
-// Text files load as TextAsset, other types from loaders the other engine stand-ins register; anything else
-// is null.
+// Text files load as TextAsset, a script type from <name>.json (a prefab by its root script's fields), other types
+// from loaders the other engine stand-ins register; anything else is null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -80,6 +80,17 @@ namespace UnityEngine
             {
                 Func<string, Object> loader;
                 if (s_Loaders.TryGetValue(t, out loader)) return loader(file);
+            }
+            // a prefab loaded by its root script: <name>.json holds that script's serialized fields (JsonUtility's
+            // form); the asset is an inactive object kept across scenes, so it runs nothing, as an asset does not
+            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
+            {
+                GameObject go = new GameObject(Path.GetFileNameWithoutExtension(file));
+                go.SetActive(false);
+                Object.DontDestroyOnLoad(go);
+                Component c = go.AddComponent(type);
+                JsonUtility.Overwrite(File.ReadAllText(file), c);
+                return c;
             }
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
