@@ -65,6 +65,27 @@ namespace GameHost
             }
         }
 
+        // the home's event cards (their template with its eight pictures: four for races, four for workouts) and the
+        // event detail page, which the cards open (hidden until then): the two places of its sport panel, the surface
+        // and map pictures, its step row template (whose badge holds the step number) and the elevation chart's image
+        static void PlaceEventPages(GameObject index)
+        {
+            GameObject prefabs = Child(index, "EventPrefabs");
+            prefabs.SetActive(false);
+            EventItem card = Child(prefabs, "eventItem", typeof(EventItem)).GetComponent<EventItem>();
+            card.sps = new Sprite[8];
+            index.GetComponent<IndexPageCtrl>().indexUI.eventItemPrefab = card;
+            MatchDetailUI detail = Child(index, "matchDetailUI", typeof(MatchDetailUI)).GetComponent<MatchDetailUI>();
+            detail.gameObject.SetActive(false);
+            detail.sportPos = new[] { Child(detail.gameObject, "sportPos0").transform, Child(detail.gameObject, "sportPos1").transform };
+            detail.surfaceSprite = new Sprite[2];
+            detail.mapSprites = new Sprite[2];
+            detail.prefab = Child(prefabs, "workoutStepItem", typeof(IndexWorkoutStepItem)).GetComponent<IndexWorkoutStepItem>();
+            detail.prefab.leftImg = Child(detail.prefab.gameObject, "leftImg", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            Child(detail.prefab.leftImg.gameObject, "indexText", typeof(UnityEngine.UI.Text));
+            detail.imagePrefab = Child(prefabs, "imagePrefab", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement)).GetComponent<UnityEngine.UI.Image>();
+        }
+
         // a rider as the ride's bike prefab is built, shown only (its ride scripts off) and hidden until the home shows it:
         // the bike's four gear slots, the normal model and the dress model's place
         static MBikeStyle RiderModel(GameObject parent, string name)

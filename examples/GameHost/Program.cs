@@ -84,6 +84,7 @@ namespace GameHost
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
                 PlaceOnlinePage(index);
+                PlaceEventPages(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
