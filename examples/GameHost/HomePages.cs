@@ -86,6 +86,56 @@ namespace GameHost
             detail.imagePrefab = Child(prefabs, "imagePrefab", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement)).GetComponent<UnityEngine.UI.Image>();
         }
 
+        // the competitions page: its list's scroll control, the challenge and series item templates, the stage and rank
+        // row templates (medal pictures bronze, silver, gold); the introduction, sign-up, rank, detail and reward panels,
+        // the notice and the disclaimer start hidden (their openers show them); the detail's rank list rolls on drag.
+        // The challenges' art (blank) is in the downloaded bundle, one prefab a challenge symbol.
+        static void PlaceCompetitionPage(GameObject index)
+        {
+            CompetitionBasicUI comp = Child(index, "competitionUI", typeof(UnityEngine.UI.ScrollRect), typeof(ScrollCtrl), typeof(CompetitionBasicUI)).GetComponent<CompetitionBasicUI>();
+            GameObject prefabs = Child(comp.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            comp.compItem = Child(prefabs, "compItem", typeof(CompetitionItem)).GetComponent<CompetitionItem>();
+            comp.basicItem = Child(prefabs, "basicItem", typeof(BasicItem)).GetComponent<BasicItem>();
+            comp.introducePanel = Hidden(Child(comp.gameObject, "introducePanel", typeof(IntroducePanel))).GetComponent<IntroducePanel>();
+            comp.registPanel = Hidden(Child(comp.gameObject, "registPanel", typeof(RegistPanel))).GetComponent<RegistPanel>();
+            comp.rankPanel = Hidden(Child(comp.gameObject, "rankPanel", typeof(RankPanel))).GetComponent<RankPanel>();
+            comp.noticePanelObj = Hidden(Child(comp.gameObject, "noticePanelObj"));
+            comp.disclaimerObj = Hidden(Child(comp.gameObject, "disclaimerObj"));
+            ComBasicDetail detail = comp.detailPanel = Hidden(Child(comp.gameObject, "detailPanel", typeof(ComBasicDetail))).GetComponent<ComBasicDetail>();
+            detail.rankScroll = Child(detail.gameObject, "rankScroll", typeof(UnityEngine.UI.ScrollRect), typeof(ForeverRoll)).GetComponent<UnityEngine.UI.ScrollRect>();
+            detail.medalSprites = new Sprite[3];
+            detail.legItem = Child(prefabs, "legItem", typeof(LegItem)).GetComponent<LegItem>();
+            detail.legItem.medalSprites = new Sprite[3];
+            detail.legRankItem = Child(prefabs, "legRankItem", typeof(LegRankItem)).GetComponent<LegRankItem>();
+            detail.legRankItem.medalSprites = new Sprite[3];
+            detail.SelfLegRankItem = Child(detail.gameObject, "SelfLegRankItem", typeof(LegRankItem)).GetComponent<LegRankItem>();
+            detail.SelfLegRankItem.medalSprites = new Sprite[3];
+            detail.medalRuleObj = Hidden(Child(detail.gameObject, "medalRuleObj"));
+            detail.compRwardPanel = Hidden(Child(detail.gameObject, "compRwardPanel", typeof(CompRwardPanel))).GetComponent<CompRwardPanel>();
+
+            if (!s_CompetitionArt)
+            {
+                s_CompetitionArt = new GameObject("CompetitionArt");
+                s_CompetitionArt.SetActive(false);
+                UnityEngine.Object.DontDestroyOnLoad(s_CompetitionArt);
+                foreach (string symbol in new[] { "lake", "hill" })
+                {
+                    CompetionRes res = Child(s_CompetitionArt, symbol, typeof(CompetionRes)).GetComponent<CompetionRes>();
+                    res.detailSp = new Texture2D(1, 1);
+                    Player.RegisterBundleAsset("Assets/_AB/Competition/" + symbol + ".prefab", res.gameObject);
+                }
+            }
+        }
+
+        static GameObject s_CompetitionArt;
+
+        static GameObject Hidden(GameObject go)
+        {
+            go.SetActive(false);
+            return go;
+        }
+
         // a rider as the ride's bike prefab is built, shown only (its ride scripts off) and hidden until the home shows it:
         // the bike's four gear slots, the normal model and the dress model's place
         static MBikeStyle RiderModel(GameObject parent, string name)

@@ -85,6 +85,7 @@ namespace GameHost
                 PlaceHome(index);
                 PlaceOnlinePage(index);
                 PlaceEventPages(index);
+                PlaceCompetitionPage(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

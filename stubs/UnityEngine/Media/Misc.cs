@@ -1,6 +1,7 @@
 // Stand-in for Unity's asset bundles, cache, ping and Android bridge (AssetBundle, Caching, Ping,
-// AndroidJavaObject): plain. A bundle holds no assets (LoadAsset gives null), the cache is empty, a ping
-// to an address answers through System.Net.NetworkInformation.Ping, an Android object does nothing.
+// AndroidJavaObject): plain. A bundle holds the assets the host registers by their path (others are null), the
+// cache is empty, a ping to an address answers through System.Net.NetworkInformation.Ping, an Android object
+// does nothing.
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -14,7 +15,17 @@ namespace UnityEngine
             return System.IO.File.Exists(path) ? new AssetBundle { name = System.IO.Path.GetFileName(path) } : null;
         }
 
-        public T LoadAsset<T>(string name) where T : Object { return null; }
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            Object asset;
+            if (name == null || !s_Assets.TryGetValue(name, out asset) || !asset) return null;
+            if (typeof(Component).IsAssignableFrom(typeof(T)) && asset is GameObject) return ((GameObject)asset).GetComponent(typeof(T)) as T;
+            return asset as T;
+        }
+
+        // Assets the host supplies by their path in the bundles (Player.RegisterBundleAsset): bundles, like scenes,
+        // are not written as files.
+        internal static readonly System.Collections.Generic.Dictionary<string, Object> s_Assets = new System.Collections.Generic.Dictionary<string, Object>();
     }
 
     public static class Caching

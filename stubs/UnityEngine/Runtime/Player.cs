@@ -1035,6 +1035,13 @@ namespace UnityStandIn
 
         static bool s_ResetOnce;
 
+        /// <summary>An asset of the downloaded bundles, by its path in them (bundles, like scenes, are not written as
+        /// files): the host supplies it, and AssetBundle.LoadAsset answers it (or its component of the type asked).</summary>
+        public static void RegisterBundleAsset(string path, Object asset)
+        {
+            AssetBundle.s_Assets[path] = asset;
+        }
+
         static Player() { Reset(); }
     }
 }
