@@ -80,9 +80,7 @@ namespace GameHost
             detail.sportPos = new[] { Child(detail.gameObject, "sportPos0").transform, Child(detail.gameObject, "sportPos1").transform };
             detail.surfaceSprite = new Sprite[2];
             detail.mapSprites = new Sprite[2];
-            detail.prefab = Child(prefabs, "workoutStepItem", typeof(IndexWorkoutStepItem)).GetComponent<IndexWorkoutStepItem>();
-            detail.prefab.leftImg = Child(detail.prefab.gameObject, "leftImg", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-            Child(detail.prefab.leftImg.gameObject, "indexText", typeof(UnityEngine.UI.Text));
+            detail.prefab = StepRow(prefabs, "workoutStepItem");
             detail.imagePrefab = Child(prefabs, "imagePrefab", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement)).GetComponent<UnityEngine.UI.Image>();
         }
 
@@ -134,6 +132,34 @@ namespace GameHost
         {
             go.SetActive(false);
             return go;
+        }
+
+        // the workouts page: the category list with its card and category-toggle templates; the course detail (it reads
+        // the picked course, so it starts hidden), its lesson row and lesson-page toggle templates; the steps list and the
+        // rank list start hidden (the page shows them by its status)
+        static void PlaceWorkoutPage(GameObject index)
+        {
+            WorkoutUI workout = Child(index, "workoutUI", typeof(WorkoutUI)).GetComponent<WorkoutUI>();
+            GameObject prefabs = Child(workout.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+            WorkoutCatUI cat = workout.workCatUI = Child(workout.gameObject, "workCatUI", typeof(WorkoutCatUI)).GetComponent<WorkoutCatUI>();
+            cat.workoutPrefab = Child(prefabs, "workoutCatItem", typeof(WorkoutCatItem)).GetComponent<WorkoutCatItem>();
+            cat.topTogglePrefab = Child(prefabs, "catToggle", typeof(CustomToggle)).GetComponent<CustomToggle>();
+            WorkoutDetailUI detail = workout.workDetailUI = Hidden(Child(workout.gameObject, "workDetailUI", typeof(WorkoutDetailUI))).GetComponent<WorkoutDetailUI>();
+            detail.detailPrefab = Child(prefabs, "workoutDetailItem", typeof(WorkoutDetailItem)).GetComponent<WorkoutDetailItem>();
+            detail.stepToggle = Child(prefabs, "stepToggle", typeof(CustomToggle)).GetComponent<CustomToggle>();
+            workout.workoutStepUI = Hidden(Child(workout.gameObject, "workoutStepUI", typeof(WorkoutStepUI))).GetComponent<WorkoutStepUI>();
+            workout.workoutStepUI.ridingStepItem = StepRow(prefabs, "stepItem");
+            workout.workoutRankUI = Hidden(Child(workout.gameObject, "workoutRankUI", typeof(WorkoutRankUI))).GetComponent<WorkoutRankUI>();
+        }
+
+        // a workout step's row: its badge holds the step's number
+        static IndexWorkoutStepItem StepRow(GameObject parent, string name)
+        {
+            IndexWorkoutStepItem row = Child(parent, name, typeof(IndexWorkoutStepItem)).GetComponent<IndexWorkoutStepItem>();
+            row.leftImg = Child(row.gameObject, "leftImg", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            Child(row.leftImg.gameObject, "indexText", typeof(UnityEngine.UI.Text));
+            return row;
         }
 
         // a rider as the ride's bike prefab is built, shown only (its ride scripts off) and hidden until the home shows it:

@@ -86,6 +86,7 @@ namespace GameHost
                 PlaceOnlinePage(index);
                 PlaceEventPages(index);
                 PlaceCompetitionPage(index);
+                PlaceWorkoutPage(index);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
