@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+using Xunit;
+
+namespace Tests.Game.HomePages
+{
+    /// <summary>J8-J12: the home's pages in the host's scenes against the server stand-in (through the HTTP proxy
+    /// setting), from the login, used through the input lines: the events, the online routes, the competitions and
+    /// the workouts, each with the mistake its code checks.</summary>
+    [Collection("Unity")]
+    public class HomePagesTests : IDisposable
+    {
+        readonly StringWriter m_Log = new StringWriter();
+        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
+        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "homepages-" + Guid.NewGuid().ToString("N"));
+        readonly Server m_Server;
+
+        public HomePagesTests()
+        {
+            Directory.CreateDirectory(m_Dir);
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
+            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null);
+            m_Server.Start();
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
+            Player.Reset(true);
+            Player.LogWriter = m_Log;
+            GameHost.Program.RegisterScenes();
+            SceneManager.LoadScene(0);
+            Until(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<UnityEngine.UI.Button>().IsInteractable()), "the login window");
+            Do("type emailInputField rider@example.com");
+            Do("type passwordInputField secret1");
+            Do("click loginBtn");
+            Until(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
+            Do("click nextBtn");
+            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn") && m_Server.Requests.Contains("GET /api/v2/match/events/plan 200"), "the home page's menu");
+            Frames(30);
+        }
+
+        public void Dispose()
+        {
+            HttpClient.DefaultProxy = m_SavedProxy;
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
+            Player.Reset(true);
+            Player.LogWriter = null;
+            m_Server.Dispose();
+            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void Home_ShowsTheRiderAndTheEvents_AndARaceIsEnrolled()
+        {
+            // the rider model is the one for the account's sex (1), chosen before the events refresh that shows it
+            Assert.Same(UnityEngine.Object.FindObjectOfType<PlayerControl>().normalBikeArr[1], PlayerControl.player);
+            Until(() => new[] { "Tempo Intervals", "Easy Spin", "Lakeside Race", "Tempo Group Ride" }.All(ConsoleInput.Screen().Contains), "the event cards");
+
+            Do("click eventItem(Clone) 3");
+            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderNull(12/50)"), "the race's detail");
+            Do("click joinBtn");
+            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderSucceed(13/50)"), "the enrolment");
+            Assert.Contains("POST /api/v2/match/event/enroll 200", m_Server.Requests);
+
+            // the group ride is full: its tip says so
+            Do("click backBtn");
+            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
+            Do("click eventItem(Clone) 4");
+            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderFull(20/20)"), "the group ride's detail");
+            Do("click orderTipBtn");
+            Until(() => ConsoleInput.Screen().Contains("showText: OrderFullTip"), "the full-house tip");
+            NoExceptionIn("IndexUI", "PlayerControl", "SceneUI", "EventItem", "MatchDetailUI", "IndexWorkoutStepItem");
+        }
+
+        [Fact]
+        public void Online_ListsRoutes_DrawsTheMap_AndARideThatCannotLoadIsReported()
+        {
+            Do("click onLineMatchBtn");
+            Until(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the first route's detail");
+            RouteMinMap map = IndexPageCtrl.Instance.routeMinMap;
+            Until(() => map.endIcon.activeSelf, "the mini-map");
+            Assert.Equal(20f, map.GetRoadById(1).GetPosition(0).y);
+            Assert.Equal(-20f, map.GetRoadById(3).GetPosition(0).y);
+
+            Do("click selfExerItem(Clone) 2");
+            Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the second route's detail");
+            Do("click routeListNextBtn");
+            Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
+            Assert.Contains("GET /api/v2/match/line/rank/102 200", m_Server.Requests);
+            // the leader's recorded ride has no file to load
+            Do("click routeListItem(Clone) 1");
+            Do("click flagStartBtn");
+            Do("click challengeAlertConfirmBtn");
+            Until(() => ConsoleInput.Screen().Contains("showText: BLS_306"), "the failed download's message");
+            Do("click confirmBt");
+            Do("click routeListBackBtn");
+            Do("click exerciseBackBtn");
+            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
+            NoExceptionIn("OnLineMatchUI", "SelfExerciseUI", "SelfExerItem", "RouteListUI", "RouteListItem", "RouteMinMap", "Utils.Util");
+        }
+
+        [Fact]
+        public void Competitions_SignUpNeedsTheAgreements_ThenPostsAndShowsTheStages()
+        {
+            Do("click competitionBtn");
+            Until(() => ConsoleInput.Screen().Contains("Hill Series"), "the challenges");
+            Do("click compItem(Clone) 1");
+            Do("click registBtn");
+            // the form is filled from the rider's saved details (a sex, no name)
+            Until(() => ConsoleInput.Screen().Contains("[toggle] maleToggle: on"), "the sign-up's data");
+            Do("click confirmBtn");
+            Until(() => ConsoleInput.Screen().Contains("warningText: BLS_121"), "the sign-up's warning");
+            Assert.DoesNotContain("POST /api/v2/match/challenge/entry/information 200", m_Server.Requests);
+
+            Do("click stateMentToggle");
+            Do("click noticeToggle");
+            Do("type nameText Alice Rider");
+            Do("type teleText 13800000000");
+            Do("click confirmBtn");
+            Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Sprint"), "the challenge's stages");
+            Assert.Contains("POST /api/v2/match/challenge/entry/information 200", m_Server.Requests);
+            Do("click legItem(Clone) 2");
+            Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Loop"), "the second stage");
+            Do("click compRankBtn");
+            Until(() => ConsoleInput.Screen().Contains("Sprinter"), "the stage's ranks");
+            NoExceptionIn("CompetitionBasicUI", "CompetitionItem", "IntroducePanel", "RegistPanel", "ComBasicDetail", "LegItem", "LegRankItem");
+        }
+
+        [Fact]
+        public void Workouts_ShowACourseAndAWorkoutsSteps_AndBuyingWithoutPointsOffersARecharge()
+        {
+            Do("click workOutBtn");
+            Until(() => ConsoleInput.Screen().Contains("Tempo Builder"), "the catalogue");
+            Assert.Contains(": Intervals", ConsoleInput.Screen());
+            Do("click workoutCatItem(Clone) 1");
+            Until(() => ConsoleInput.Screen().Contains("authorText: Coach"), "the course");
+            Do("click explainBtn 1");
+            Until(() => ConsoleInput.Screen().Contains("targetPercentText 8: 45%FTP"), "the workout's eight steps");
+            Do("click closeBtn");
+            Do("click buyButton 1");
+            Until(() => ConsoleInput.Screen().Contains("showText 1: TicketNullPleaseRecharge"), "the recharge offer");
+            Assert.DoesNotContain(m_Server.Requests, r => r.Contains("/workout/point/buy/"));
+            NoExceptionIn("WorkoutUI", "WorkoutCatUI", "WorkoutCatItem", "CustomToggle", "WorkoutDetailUI", "WorkoutDetailItem", "WorkoutStepUI");
+        }
+
+        // none of the page's scripts threw, from the start
+        void NoExceptionIn(params string[] scripts)
+        {
+            Frames(10);
+            foreach (string script in scripts) Assert.DoesNotContain("   at " + script + ".", m_Log.ToString());
+        }
+
+        void Until(Func<bool> done, string what) { GameStartTests.RunUntil(done, what, m_Log); }
+
+        static void Frames(int n)
+        {
+            for (int i = 0; i < n; i++) { Player.RunFrame(1f / 60f); System.Threading.Thread.Sleep(2); }
+        }
+
+        // a line as the player types it, then two frames (a panel the line opens starts before the next line)
+        static void Do(string line)
+        {
+            string said = ConsoleInput.Execute(line);
+            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
+            Frames(2);
+        }
+    }
+}
