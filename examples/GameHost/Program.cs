@@ -35,11 +35,13 @@ namespace GameHost
                 foreach (Type t in new[] { typeof(InfoConfirmAlert), typeof(NoticeAlert), typeof(RiderLevelAlert), typeof(LoadingUI), typeof(WarningAlert),
                     typeof(SubscribeUI), typeof(StampsUI), typeof(PositionAlert), typeof(ResourceDownloadCtrl) })
                     Child(alerts, t.Name, t).SetActive(false);
+                PlaceSpeedDevicePop(alerts, gc.GetComponent<GameController>());
                 Root("NetworkController", typeof(NetworkController));
                 Root("CommonDataManager", typeof(CommonDataManager));
                 Root("StaticSoundMan", typeof(StaticSoundMan)).GetComponent<StaticSoundMan>().mixer = new UnityEngine.Audio.AudioMixer();
                 Root("ShortcutKeyCenter", typeof(ShortcutKeyCenter));
                 Root("RiderLevelControl", typeof(RectTransform), typeof(CanvasGroup), typeof(RiderLevelControl));
+                PlaceTutorial();
                 Root("PayManager", typeof(PayManager));
                 Root("BLEBridge", typeof(BLEBridge));
                 Root("CrashReport", typeof(CrashReport));
@@ -58,6 +60,7 @@ namespace GameHost
                 prefabs.SetActive(false);
                 login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
                 login.lngPrefab.spArr = new Sprite[3];
+                PlaceLoginSettingsMenu(window, prefabs);
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
