@@ -84,9 +84,10 @@ namespace GameHost
             detail.imagePrefab = Child(prefabs, "imagePrefab", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement)).GetComponent<UnityEngine.UI.Image>();
         }
 
-        // the competitions page: its list's scroll control, the challenge and series item templates, the stage and rank
-        // row templates (medal pictures bronze, silver, gold); the introduction, sign-up, rank, detail and reward panels,
-        // the notice and the disclaimer start hidden (their openers show them); the detail's rank list rolls on drag.
+        // the competitions page: its list's scroll control, the challenge and series tabs' lists and item templates, the
+        // stage and rank row templates (medal pictures bronze, silver, gold); the introduction, sign-up, rank, detail and
+        // reward panels, the notice and the disclaimer start hidden (their openers show them); the detail's rank list
+        // rolls on drag.
         // The challenges' art (blank) is in the downloaded bundle, one prefab a challenge symbol.
         static void PlaceCompetitionPage(GameObject index)
         {
@@ -95,6 +96,11 @@ namespace GameHost
             prefabs.SetActive(false);
             comp.compItem = Child(prefabs, "compItem", typeof(CompetitionItem)).GetComponent<CompetitionItem>();
             comp.basicItem = Child(prefabs, "basicItem", typeof(BasicItem)).GetComponent<BasicItem>();
+            // each list lies in its tab's panel
+            comp.competitionPanel = Child(comp.gameObject, "competitionPanel");
+            comp.compItemParent = Child(comp.competitionPanel, "compItemParent").transform;
+            comp.basicPanel = Child(comp.gameObject, "basicPanel", typeof(BasicPanel)).GetComponent<BasicPanel>();
+            comp.basicParent = Child(comp.basicPanel.gameObject, "basicParent").transform;
             comp.introducePanel = Hidden(Child(comp.gameObject, "introducePanel", typeof(IntroducePanel))).GetComponent<IntroducePanel>();
             comp.registPanel = Hidden(Child(comp.gameObject, "registPanel", typeof(RegistPanel))).GetComponent<RegistPanel>();
             comp.rankPanel = Hidden(Child(comp.gameObject, "rankPanel", typeof(RankPanel))).GetComponent<RankPanel>();
