@@ -5,12 +5,14 @@
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
+// The events the rider enrols in are remembered: the event list and an event's detail answer with them.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -22,6 +24,7 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
 
         public Server(string dataDir, int port, TextWriter log)
         {
@@ -83,7 +86,7 @@ namespace GameServer
             string[] parts = requestLine.Split(' ');
             string method = parts[0];
             string target = parts.Length > 1 ? parts[1] : "/";
-            ReadBody(stream, headers);
+            byte[] sent = ReadBody(stream, headers);
 
             string path = target;
             Uri uri;
@@ -102,6 +105,8 @@ namespace GameServer
                 type = "application/json";
             }
             else Answer(path, out status, out body, out type);
+            if (status == 200 && method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
+            else if (status == 200 && (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/"))) body = WithEnrolments(body);
 
             string logLine = method + " " + target + " " + status;
             lock (m_Requests) m_Requests.Add(method + " " + path + " " + status);
@@ -141,9 +146,36 @@ namespace GameServer
             type = "application/json";
         }
 
-        private static void ReadBody(Stream stream, Dictionary<string, string> headers)
+        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered, and the event list and an event's detail
+        // answer with it: enrolled, and the count one more (or one less).
+        private void Enrol(byte[] sent)
+        {
+            JsonNode request = JsonNode.Parse(sent);
+            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
+        }
+
+        private byte[] WithEnrolments(byte[] body)
+        {
+            JsonNode reply = JsonNode.Parse(body);
+            JsonNode data = reply["data"];
+            List<JsonNode> events = new List<JsonNode>();
+            if (data is JsonArray) events.AddRange(data.AsArray());
+            else if (data is JsonObject) events.Add(data);
+            lock (m_Enrolled)
+                foreach (JsonNode e in events)
+                {
+                    bool joined;
+                    if (e == null || e["eid"] == null || !m_Enrolled.TryGetValue((long)e["eid"], out joined) || (bool)e["enrolled"] == joined) continue;
+                    e["enrolled"] = joined;
+                    e["enroll_num"] = (int)e["enroll_num"] + (joined ? 1 : -1);
+                }
+            return Encoding.UTF8.GetBytes(reply.ToJsonString());
+        }
+
+        private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
         {
             string v;
+            MemoryStream body = new MemoryStream();
             if (headers.TryGetValue("Content-Length", out v))
             {
                 long left = long.Parse(v);
@@ -152,6 +184,7 @@ namespace GameServer
                 {
                     int n = stream.Read(buf, 0, (int)Math.Min(buf.Length, left));
                     if (n <= 0) throw new IOException("body cut short");
+                    body.Write(buf, 0, n);
                     left -= n;
                 }
             }
@@ -165,12 +198,18 @@ namespace GameServer
                     if (n == 0)
                     {
                         while (!string.IsNullOrEmpty(ReadLine(stream))) { }
-                        return;
+                        return body.ToArray();
                     }
-                    for (int i = 0; i < n; i++) if (stream.ReadByte() < 0) throw new IOException("body cut short");
+                    for (int i = 0; i < n; i++)
+                    {
+                        int b = stream.ReadByte();
+                        if (b < 0) throw new IOException("body cut short");
+                        body.WriteByte((byte)b);
+                    }
                     ReadLine(stream);
                 }
             }
+            return body.ToArray();
         }
 
         private static string ReadLine(Stream stream)

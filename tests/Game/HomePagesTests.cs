@@ -66,9 +66,14 @@ namespace Tests.Game.HomePages
             Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderSucceed(13/50)"), "the enrolment");
             Assert.Contains("POST /api/v2/match/event/enroll 200", m_Server.Requests);
 
-            // the group ride is full: its tip says so
+            // back on the home, the card shows the enrolment, also once the list is fetched again
+            int fetched = m_Server.Requests.Count(r => r == "GET /api/v2/match/events 200");
             Do("click backBtn");
-            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
+            Until(() => m_Server.Requests.Count(r => r == "GET /api/v2/match/events 200") > fetched, "the events fetched again");
+            Frames(10);
+            Until(() => ConsoleInput.Screen().Contains("orderNumText 3: OrderSucceed(13/50)"), "the enrolled card");
+
+            // the group ride is full: its tip says so
             Do("click eventItem(Clone) 4");
             Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderFull(20/20)"), "the group ride's detail");
             Do("click orderTipBtn");
