@@ -5,7 +5,6 @@
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
-// The events the rider enrols in are remembered: the event list and an event's detail answer with them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +23,7 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        // the events the rider enrols in (not in the data files): the event list and an event's detail answer with them
         private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
 
         public Server(string dataDir, int port, TextWriter log)
@@ -37,6 +37,32 @@ namespace GameServer
 
         /// <summary>The request lines answered so far ("GET /api/v1/endpoints 200").</summary>
         public string[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
+
+        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered, and the event list and an event's detail
+        // answer with it: enrolled, and the count one more (or one less).
+        private void Enrol(byte[] sent)
+        {
+            JsonNode request = JsonNode.Parse(sent);
+            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
+        }
+
+        private byte[] WithEnrolments(byte[] body)
+        {
+            JsonNode reply = JsonNode.Parse(body);
+            JsonNode data = reply["data"];
+            List<JsonNode> events = new List<JsonNode>();
+            if (data is JsonArray) events.AddRange(data.AsArray());
+            else if (data is JsonObject) events.Add(data);
+            lock (m_Enrolled)
+                foreach (JsonNode e in events)
+                {
+                    bool joined;
+                    if (e == null || e["eid"] == null || !m_Enrolled.TryGetValue((long)e["eid"], out joined) || (bool)e["enrolled"] == joined) continue;
+                    e["enrolled"] = joined;
+                    e["enroll_num"] = (int)e["enroll_num"] + (joined ? 1 : -1);
+                }
+            return Encoding.UTF8.GetBytes(reply.ToJsonString());
+        }
 
         public void Start()
         {
@@ -144,32 +170,6 @@ namespace GameServer
             status = 404;
             body = Encoding.UTF8.GetBytes("{\"code\":404,\"msg\":\"the server stand-in has no data for " + path.Replace("\"", "") + "\"}");
             type = "application/json";
-        }
-
-        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered, and the event list and an event's detail
-        // answer with it: enrolled, and the count one more (or one less).
-        private void Enrol(byte[] sent)
-        {
-            JsonNode request = JsonNode.Parse(sent);
-            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
-        }
-
-        private byte[] WithEnrolments(byte[] body)
-        {
-            JsonNode reply = JsonNode.Parse(body);
-            JsonNode data = reply["data"];
-            List<JsonNode> events = new List<JsonNode>();
-            if (data is JsonArray) events.AddRange(data.AsArray());
-            else if (data is JsonObject) events.Add(data);
-            lock (m_Enrolled)
-                foreach (JsonNode e in events)
-                {
-                    bool joined;
-                    if (e == null || e["eid"] == null || !m_Enrolled.TryGetValue((long)e["eid"], out joined) || (bool)e["enrolled"] == joined) continue;
-                    e["enrolled"] = joined;
-                    e["enroll_num"] = (int)e["enroll_num"] + (joined ? 1 : -1);
-                }
-            return Encoding.UTF8.GetBytes(reply.ToJsonString());
         }
 
         private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
