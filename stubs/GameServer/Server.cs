@@ -23,8 +23,6 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
-        // the events the rider enrols in (not in the data files): the event list and an event's detail answer with them
-        private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
 
         public Server(string dataDir, int port, TextWriter log)
         {
@@ -38,8 +36,10 @@ namespace GameServer
         /// <summary>The request lines answered so far ("GET /api/v1/endpoints 200").</summary>
         public string[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
 
-        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered, and the event list and an event's detail
-        // answer with it: enrolled, and the count one more (or one less).
+        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered (the data files do not hold it), and the event
+        // list and an event's detail answer with it: enrolled, and the count one more (or one less).
+        private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
+
         private void Enrol(byte[] sent)
         {
             JsonNode request = JsonNode.Parse(sent);
@@ -120,6 +120,7 @@ namespace GameServer
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
             path = Uri.UnescapeDataString(path);
+            if (method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
 
             int status;
             byte[] body;
@@ -131,8 +132,6 @@ namespace GameServer
                 type = "application/json";
             }
             else Answer(path, out status, out body, out type);
-            if (status == 200 && method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
-            else if (status == 200 && (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/"))) body = WithEnrolments(body);
 
             string logLine = method + " " + target + " " + status;
             lock (m_Requests) m_Requests.Add(method + " " + path + " " + status);
@@ -163,6 +162,7 @@ namespace GameServer
                     if (!File.Exists(candidate)) continue;
                     status = 200;
                     body = File.ReadAllBytes(candidate);
+                    if (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/")) body = WithEnrolments(body);
                     type = candidate.EndsWith(".json") ? "application/json" : "application/octet-stream";
                     return;
                 }
