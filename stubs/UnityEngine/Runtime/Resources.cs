@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads 002_ReduxStyleStatus/Resources/
 // (found from UNITY_RESOURCES_DIR, or by searching up from the working folder and the program's folder).
-// Text files load as TextAsset, a script type from <name>.json (a prefab by its root script's fields), other types
-// from loaders the other engine stand-ins register; anything else is null.
+// Text files load as TextAsset, other types from loaders the other engine stand-ins register; anything else
+// is null.
 using System;
 using System.Collections.Generic;
 using System.IO;
