@@ -45,6 +45,9 @@ namespace Tests.Game.HomePages
 
         public void Dispose()
         {
+            // the replies still on their way land while the home is alive, not in the next test's scenes
+            DateTime until = DateTime.UtcNow.AddSeconds(1);
+            while (DateTime.UtcNow < until) Frames(1);
             HttpClient.DefaultProxy = m_SavedProxy;
             Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
             Player.Reset(true);
