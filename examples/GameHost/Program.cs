@@ -93,6 +93,10 @@ namespace GameHost
                 intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceOnlinePage(index);
+                PlaceEventPages(index);
+                PlaceCompetitionPage(index);
+                PlaceWorkoutPage(index);
                 PlaceEquipment(index);
                 PlaceCashBuy(index);
                 PlaceRewardAndActivities(index, indexUI);

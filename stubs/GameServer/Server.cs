@@ -15,6 +15,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -39,6 +40,34 @@ namespace GameServer
 
         /// <summary>The request lines answered so far ("GET /api/v1/endpoints 200").</summary>
         public string[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
+
+        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered (the data files do not hold it), and the event
+        // list and an event's detail answer with it: enrolled, and the count one more (or one less).
+        private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
+
+        private void Enrol(byte[] sent)
+        {
+            JsonNode request = JsonNode.Parse(sent);
+            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
+        }
+
+        private byte[] WithEnrolments(byte[] body)
+        {
+            JsonNode reply = JsonNode.Parse(body);
+            JsonNode data = reply["data"];
+            List<JsonNode> events = new List<JsonNode>();
+            if (data is JsonArray) events.AddRange(data.AsArray());
+            else if (data is JsonObject) events.Add(data);
+            lock (m_Enrolled)
+                foreach (JsonNode e in events)
+                {
+                    bool joined;
+                    if (e == null || e["eid"] == null || !m_Enrolled.TryGetValue((long)e["eid"], out joined) || (bool)e["enrolled"] == joined) continue;
+                    e["enrolled"] = joined;
+                    e["enroll_num"] = (int)e["enroll_num"] + (joined ? 1 : -1);
+                }
+            return Encoding.UTF8.GetBytes(reply.ToJsonString());
+        }
 
         public void Start()
         {
@@ -102,6 +131,7 @@ namespace GameServer
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
             path = Uri.UnescapeDataString(path);
+            if (method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
 
             int status;
             byte[] body;
@@ -149,6 +179,7 @@ namespace GameServer
                     if (!File.Exists(candidate)) continue;
                     status = 200;
                     body = File.ReadAllBytes(candidate);
+                    if (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/")) body = WithEnrolments(body);
                     type = candidate.EndsWith(".json") ? "application/json" : "application/octet-stream";
                     return;
                 }

@@ -103,6 +103,17 @@ namespace UnityEngine
                 Func<string, Object> loader;
                 if (s_Loaders.TryGetValue(t, out loader)) return loader(file);
             }
+            // a prefab loaded by its root script: <name>.json holds that script's serialized fields (JsonUtility's
+            // form); the asset is an inactive object kept across scenes, so it runs nothing, as an asset does not
+            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
+            {
+                GameObject go = new GameObject(Path.GetFileNameWithoutExtension(file));
+                go.SetActive(false);
+                Object.DontDestroyOnLoad(go);
+                Component c = go.AddComponent(type);
+                JsonUtility.Overwrite(File.ReadAllText(file), c);
+                return c;
+            }
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 if (type != typeof(TextAsset) && IsImageOrSound(file)) return null;
