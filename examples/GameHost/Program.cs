@@ -87,11 +87,12 @@ namespace GameHost
             Player.RegisterScene(2, "RidingScene", () =>
             {
                 Root("EventSystem", typeof(EventSystem));
-                Root("BikeManager", typeof(BikeManager));
-                Root("RouteNet", typeof(RouteNet), typeof(CatmullRomSpline));
+                PlaceRidePrefabs(Root("BikeManager", typeof(BikeManager)).GetComponent<BikeManager>());
+                PlaceRideRoads(Root("RouteNet", typeof(RouteNet)).GetComponent<RouteNet>());
                 Root("Cameras", typeof(CameraGroupInit), typeof(CameraSwitch));
                 Root("LandMaster", typeof(LandMaster));
                 Root("LightSwitch", typeof(LightSwitch));
+                PlaceRideSky();
             });
             // 3: SceneADM.SceneExitGame, shown on leaving an online ride; the code shows nothing that lives there
             Player.RegisterScene(3, "ExitGame", () => { });

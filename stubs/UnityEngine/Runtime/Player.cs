@@ -58,6 +58,13 @@ namespace UnityStandIn
             s_SceneTable.Sort((a, b) => a.BuildIndex.CompareTo(b.BuildIndex));
         }
 
+        /// <summary>A prefab under a Resources path (prefabs, like scenes, are not written as files): the host supplies
+        /// it while building the scene that holds it, and Resources.Load answers it (or its component of the type asked).</summary>
+        public static void RegisterResource(string path, Object prefab)
+        {
+            Resources.s_Prefabs[path] = prefab;
+        }
+
         static SceneEntry FindEntry(int buildIndex)
         {
             foreach (SceneEntry e in s_SceneTable) if (e.BuildIndex == buildIndex) return e;

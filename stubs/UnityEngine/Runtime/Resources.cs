@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads 002_ReduxStyleStatus/Resources/
 // (found from UNITY_RESOURCES_DIR, or by searching up from the working folder and the program's folder).
 // Text files load as TextAsset, other types from loaders the other engine stand-ins register; anything else
-// is null.
+// is null. Prefabs come from the host (Player.RegisterResource), as scenes do.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +35,9 @@ namespace UnityEngine
         // Loaders for asset types the other stand-ins own (Texture2D, Sprite, AudioClip...): file path -> asset.
         internal static readonly Dictionary<Type, Func<string, Object>> s_Loaders = new Dictionary<Type, Func<string, Object>>();
 
+        // Prefabs the host supplies under Resources paths (Player.RegisterResource).
+        internal static readonly Dictionary<string, Object> s_Prefabs = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
         internal static string Folder
         {
             get
@@ -58,6 +61,7 @@ namespace UnityEngine
         {
             s_Dir = null;
             s_Cache.Clear();
+            s_Prefabs.Clear();
         }
 
         static string FindFile(string path)
@@ -110,6 +114,12 @@ namespace UnityEngine
             Object cached;
             if (s_Cache.TryGetValue(key, out cached) && cached) return cached;
             Object result = null;
+            Object prefab;
+            if (s_Prefabs.TryGetValue(path, out prefab) && prefab)
+            {
+                if (typeof(Component).IsAssignableFrom(type) && prefab is GameObject) return ((GameObject)prefab).GetComponent(type);
+                return type.IsInstanceOfType(prefab) ? prefab : null;
+            }
             string file = FindFile(path);
             if (file != null)
             {
