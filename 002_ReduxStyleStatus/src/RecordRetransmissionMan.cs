@@ -100,7 +100,7 @@ public class RecordRetransmissionMan : MonoBehaviour {
                     (com.dalmenex.app.proto.Header header) => {
                         // Header timestamp is in seconds; it is scaled to milliseconds so record
                         // times can add the millisecond offset from LanveviaInstant.
-                        startTimemSec = header.Timestamp*1000;
+                        startTimemSec = (long)header.Timestamp * 1000;
                         return false;
                     },
                     (com.dalmenex.app.proto.ActStart start) => {

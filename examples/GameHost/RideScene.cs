@@ -78,7 +78,11 @@ namespace GameHost
             GameObject prefabs = Root("RidePrefabs");
             prefabs.SetActive(false);
             bikes.bikePrefabs = new[] { Bike(prefabs, "BikeFemale"), Bike(prefabs, "BikeMale") };
-            bikes.gameUIPrefab = PlaceHud(prefabs);
+            GameUIControl hud = PlaceHud(prefabs);
+            bikes.gameUIPrefab = hud;
+            // the list rows the HUD clones
+            hud.roadChallengeUI.roadRankItem = Child(prefabs, "RoadRankItem", typeof(Image), typeof(RoadRankItem)).GetComponent<RoadRankItem>();
+            hud.messageAlertUI.messageItem = Child(prefabs, "MessageItem", typeof(Image), typeof(CanvasGroup), typeof(MessageItem)).GetComponent<MessageItem>();
             // the prefabs the ride loads from Resources: the riders' map icon and the empty chart the result pages draw in
             UnityStandIn.Player.RegisterResource("MapBikeIcon", Child(prefabs, "MapBikeIcon", typeof(BikeMapIcon)));
             UnityStandIn.Player.RegisterResource("Chart/EmptyGraph", Child(prefabs, "EmptyGraph", typeof(WMG_Axis_Graph)));
@@ -87,6 +91,8 @@ namespace GameHost
         static FixRouteControl Bike(GameObject prefabs, string name)
         {
             GameObject bike = Child(prefabs, name, typeof(FixRouteControl), typeof(MBike), typeof(BikeCollisionStatus), typeof(MBikeStyle));
+            // the start and stop sounds (blank)
+            bike.GetComponent<FixRouteControl>().onOffMusic = new AudioClip[2];
             // where the cameras look from
             Child(bike, "EyePosition");
             Child(bike, "EyeCameraPos");
@@ -143,6 +149,7 @@ namespace GameHost
 
             GameObject road = Child(hud, "roadChallengeUI", typeof(RoadChallengeUI));
             ui.roadChallengeUI = road.GetComponent<RoadChallengeUI>();
+            ui.roadChallengeUI.selfRankItem = Child(road, "selfRankItem", typeof(Image), typeof(RoadRankItem)).GetComponent<RoadRankItem>();
             GameObject changer = Child(road, "routeChanger", typeof(CanvasGroup), typeof(RouteChanger));
             ui.roadChallengeUI.routeChanger = changer.GetComponent<RouteChanger>();
             changer.GetComponent<RouteChanger>().btns = new List<ChooseRoadBtn> { RoadButton(changer, 0), RoadButton(changer, 1), RoadButton(changer, 2) };

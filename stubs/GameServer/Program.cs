@@ -1,5 +1,6 @@
-// Stand-in for the game's server (plain): `GameServer [PORT] [DATA_DIR]` answers on 127.0.0.1:PORT (8080 unless
-// given) from DATA_DIR (the data/ folder beside the program unless given) until it is stopped.
+// Stand-in for the game's server (plain): `GameServer [PORT] [DATA_DIR] [RECEIVED_DIR]` answers on 127.0.0.1:PORT
+// (8080 unless given) from DATA_DIR (the data/ folder beside the program unless given) until it is stopped, and
+// keeps what it receives under RECEIVED_DIR (received/ in the working folder unless given).
 using System;
 using System.IO;
 using System.Threading;
@@ -12,10 +13,11 @@ namespace GameServer
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
             string data = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
-            using (Server server = new Server(data, port, Console.Out))
+            string received = args.Length > 2 ? args[2] : "received";
+            using (Server server = new Server(data, port, Console.Out, received))
             {
                 server.Start();
-                Console.WriteLine("game server stand-in on 127.0.0.1:" + server.Port + " answering from " + data);
+                Console.WriteLine("game server stand-in on 127.0.0.1:" + server.Port + " answering from " + data + ", keeping what it receives in " + Path.GetFullPath(received));
                 new ManualResetEvent(false).WaitOne();
             }
             return 0;

@@ -5,6 +5,9 @@
 //   data/<path>        any other file (the asset bundles), served as bytes
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged.
+// What it receives is kept under the received folder (when one is given): each request body on a line of
+// requests.log ("METHOD path body"), and an upload (the cloud-storage form: fields token, key and file, sent to
+// the upload host) as the file uploads/<key>, answered {"hash":...,"key":...}; an upload without a token is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,10 +25,12 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        private readonly string m_ReceivedDir;
 
-        public Server(string dataDir, int port, TextWriter log)
+        public Server(string dataDir, int port, TextWriter log, string receivedDir = null)
         {
             m_DataDir = Path.GetFullPath(dataDir);
+            m_ReceivedDir = receivedDir == null ? null : Path.GetFullPath(receivedDir);
             m_Log = log ?? TextWriter.Null;
             m_Listener = new TcpListener(IPAddress.Loopback, port);
         }
@@ -83,7 +88,7 @@ namespace GameServer
             string[] parts = requestLine.Split(' ');
             string method = parts[0];
             string target = parts.Length > 1 ? parts[1] : "/";
-            ReadBody(stream, headers);
+            byte[] request = ReadBody(stream, headers);
 
             string path = target;
             Uri uri;
@@ -94,14 +99,17 @@ namespace GameServer
 
             int status;
             byte[] body;
-            string type;
+            string type, form;
             if (method == "CONNECT")
             {
                 status = 405;
                 body = Encoding.UTF8.GetBytes("{\"code\":405,\"msg\":\"no https here\"}");
                 type = "application/json";
             }
+            else if (method == "POST" && headers.TryGetValue("Content-Type", out form) && form.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
+                Upload(form, request, out status, out body, out type);
             else Answer(path, out status, out body, out type);
+            Keep(method, path, headers, request);
 
             string logLine = method + " " + target + " " + status;
             lock (m_Requests) m_Requests.Add(method + " " + path + " " + status);
@@ -141,8 +149,9 @@ namespace GameServer
             type = "application/json";
         }
 
-        private static void ReadBody(Stream stream, Dictionary<string, string> headers)
+        private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
         {
+            MemoryStream body = new MemoryStream();
             string v;
             if (headers.TryGetValue("Content-Length", out v))
             {
@@ -152,6 +161,7 @@ namespace GameServer
                 {
                     int n = stream.Read(buf, 0, (int)Math.Min(buf.Length, left));
                     if (n <= 0) throw new IOException("body cut short");
+                    body.Write(buf, 0, n);
                     left -= n;
                 }
             }
@@ -165,12 +175,84 @@ namespace GameServer
                     if (n == 0)
                     {
                         while (!string.IsNullOrEmpty(ReadLine(stream))) { }
-                        return;
+                        break;
                     }
-                    for (int i = 0; i < n; i++) if (stream.ReadByte() < 0) throw new IOException("body cut short");
+                    for (int i = 0; i < n; i++)
+                    {
+                        int b = stream.ReadByte();
+                        if (b < 0) throw new IOException("body cut short");
+                        body.WriteByte((byte)b);
+                    }
                     ReadLine(stream);
                 }
             }
+            return body.ToArray();
+        }
+
+        // A request body, kept as a line of requests.log (uploads are kept as files instead).
+        private void Keep(string method, string path, Dictionary<string, string> headers, byte[] request)
+        {
+            string type;
+            if (m_ReceivedDir == null || request.Length == 0) return;
+            if (headers.TryGetValue("Content-Type", out type) && type.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase)) return;
+            lock (m_Requests)
+            {
+                Directory.CreateDirectory(m_ReceivedDir);
+                File.AppendAllText(Path.Combine(m_ReceivedDir, "requests.log"), method + " " + path + " " + Encoding.UTF8.GetString(request).Replace("\n", " ") + "\n");
+            }
+        }
+
+        // The cloud-storage form upload: the file part is kept under uploads/<key>.
+        private void Upload(string contentType, byte[] request, out int status, out byte[] body, out string type)
+        {
+            type = "application/json";
+            Dictionary<string, byte[]> fields = new Dictionary<string, byte[]>();
+            int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+            byte[] boundary = Encoding.ASCII.GetBytes("--" + contentType.Substring(b + 9).Trim('"'));
+            int at = IndexOf(request, boundary, 0);
+            while (at >= 0)
+            {
+                int start = at + boundary.Length + 2;
+                int next = IndexOf(request, boundary, start);
+                int headEnd = next < 0 ? -1 : IndexOf(request, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
+                if (headEnd < 0 || headEnd > next) break;
+                string head = Encoding.UTF8.GetString(request, start, headEnd - start);
+                int n = head.IndexOf("name=", StringComparison.OrdinalIgnoreCase);
+                string name = head.Substring(n + 5).Split(';', '\r')[0].Trim('"');
+                byte[] value = new byte[next - 2 - (headEnd + 4)];
+                Array.Copy(request, headEnd + 4, value, 0, value.Length);
+                fields[name] = value;
+                at = next;
+            }
+            byte[] token, key, file;
+            if (!fields.TryGetValue("token", out token) || token.Length == 0 || !fields.TryGetValue("file", out file))
+            {
+                status = 401;
+                body = Encoding.UTF8.GetBytes("{\"error\":\"no upload token or file\"}");
+                return;
+            }
+            string k = fields.TryGetValue("key", out key) ? Encoding.UTF8.GetString(key) : "";
+            string hash = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(file)).ToLowerInvariant();
+            if (k.Length == 0) k = hash;
+            if (m_ReceivedDir != null)
+            {
+                string dest = Path.Combine(m_ReceivedDir, "uploads", k.Replace("..", "_").TrimStart('/', '\\'));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.WriteAllBytes(dest, file);
+            }
+            status = 200;
+            body = Encoding.UTF8.GetBytes("{\"hash\":\"" + hash + "\",\"key\":\"" + k.Replace("\"", "") + "\"}");
+        }
+
+        private static int IndexOf(byte[] data, byte[] pattern, int from)
+        {
+            for (int i = from; i <= data.Length - pattern.Length; i++)
+            {
+                int j = 0;
+                while (j < pattern.Length && data[i + j] == pattern[j]) j++;
+                if (j == pattern.Length) return i;
+            }
+            return -1;
         }
 
         private static string ReadLine(Stream stream)

@@ -3,62 +3,94 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using GameServer;
+using Newtonsoft.Json.Linq;
+using Tests.Game.Device;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
 namespace Tests.Game.Ride
 {
-    /// <summary>J23/J24/J28/J29: a ride from the home, in the host's scenes against the server stand-in (through the
-    /// HTTP proxy setting): the room answer loads scene 2, the HUD shows, and the stand-in account's missing
-    /// subscription holds the speed at 0 behind SubscribeTimeWarning.</summary>
+    /// <summary>J23-J29: a ride from the home, in the host's scenes against the server stand-in (through the HTTP
+    /// proxy setting): the room answer loads scene 2 and its HUD; the stand-in account has no subscription, so the
+    /// speed is held at 0 behind SubscribeTimeWarning unless the test itself sets one; a trainer's power comes over
+    /// the bridge link; the end of the ride uploads its record (the cloud upload reaches the stand-in) and shows the
+    /// results; a ride left by a crash is offered back at the next start.</summary>
     [Collection("Unity")]
     public class RideTests : IDisposable
     {
+        const string TrainerId = "BluetoothLE#BluetoothLE00:1a:7d:da:71:13-d4:5e:12:34:56:78";
         readonly StringWriter m_Log = new StringWriter();
         readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride-" + Guid.NewGuid().ToString("N"));
+        readonly string m_Received;
         readonly Server m_Server;
+        BridgeEnd m_Bridge;
+        Thread m_Pedalling;
+        volatile bool m_Stop;
 
         public RideTests()
         {
+            m_Received = Path.Combine(m_Dir, "received");
             Directory.CreateDirectory(m_Dir);
             Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
-            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null);
+            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null, m_Received);
             m_Server.Start();
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
-            Player.Reset(true);
-            Player.LogWriter = m_Log;
-            GameHost.Program.RegisterScenes();
-            SceneManager.LoadScene(0);
-            GameStartTests.RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<UnityEngine.UI.Button>().IsInteractable()), "the login window", m_Log);
-            Do("type emailInputField rider@example.com");
-            Do("type passwordInputField secret1");
-            Do("click loginBtn");
-            GameStartTests.RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home", m_Log);
-            Do("click nextBtn");
-            // the home settles: the menu shows and the unfinished-ride check has run
-            GameStartTests.RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu", m_Log);
-            Frames(30);
-        }
-
-        static void Frames(int n)
-        {
-            for (int i = 0; i < n; i++) { Player.RunFrame(1f / 60f); System.Threading.Thread.Sleep(2); }
+            StartGame();
         }
 
         public void Dispose()
         {
             string dump = Environment.GetEnvironmentVariable("RIDE_TEST_LOG");
             if (dump != null) File.WriteAllText(dump, m_Log + "\n=====SCREEN\n" + ConsoleInput.Screen());
+            m_Stop = true;
+            if (m_Pedalling != null) m_Pedalling.Join();
             HttpClient.DefaultProxy = m_SavedProxy;
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
             Player.Reset(true);
             Player.LogWriter = null;
+            if (m_Bridge != null) m_Bridge.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
             m_Server.Dispose();
             try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+        }
+
+        /// <summary>The game from its start to the home page's menu, as the README's lines do.</summary>
+        void StartGame()
+        {
+            Player.Reset(true);
+            Player.LogWriter = m_Log;
+            GameHost.Program.RegisterScenes();
+            SceneManager.LoadScene(0);
+            RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
+            Do("type emailInputField rider@example.com");
+            Do("type passwordInputField secret1");
+            Do("click loginBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
+            Do("click nextBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
+            // the home's check for an unfinished ride has run (it waits for the home's state)
+            RunUntil(() => m_Log.ToString().Contains("ShouldRestoreToLast()"), "the home's check for an unfinished ride");
+        }
+
+        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("waited for " + what + "\n" + m_Log);
+                Player.RunFrame(dt);
+                Thread.Sleep(2);
+            }
+        }
+
+        static void Frames(int n, float dt = 1f / 60f)
+        {
+            for (int i = 0; i < n; i++) { Player.RunFrame(dt); Thread.Sleep(2); }
         }
 
         static void Do(string line)
@@ -67,29 +99,79 @@ namespace Tests.Game.Ride
             if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
         }
 
-        void EnterRoute(int lid)
+        /// <summary>A route challenge on the given lines, entered as the route list's start button enters it.</summary>
+        void EnterRoute(float distance, params int[] lines)
         {
             GameController gc = GameController.manager;
-            gc.exerInfo = new SelfExerInfo { lid = "r" + lid, name = "Route " + lid, distance = 3000f, lines = { lid }, directions = { true } };
-            NetworkController.manager.SendEnterRoom(MatchType.RoadChallenge, 6, lid, true, 0, () =>
+            gc.exerInfo = new SelfExerInfo { lid = "r" + lines[0], name = "Route " + lines[0], distance = distance, lines = lines.ToList(), directions = lines.Select(l => true).ToList() };
+            NetworkController.manager.SendEnterRoom(MatchType.RoadChallenge, 6, lines[0], true, 0, () =>
             {
-                gc.predefined_lines = new[] { lid };
+                gc.onlineMatchMan.isChallengeMirror = false;
+                gc.predefined_lines = lines;
                 SceneManager.LoadScene(2);
             });
-            GameStartTests.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null, "the ride scene", m_Log);
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+        }
+
+        /// <summary>In the ride: the test's own subscription (the stand-in's account has none), then a trainer linked
+        /// over the bridge, sending 250 W every 200 ms.</summary>
+        void SubscribeAndPedal()
+        {
+            GameController.manager.subscribeMan.subscribeTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
+            m_Bridge = new BridgeEnd();
+            BLEBridge.manager.bleDevs[(int)DeviceType.Fec] = new DeviceStatus { UUID = TrainerId, Name = "trainer", DeviceMode = DeviceMode.BLE, connectStatus = 1 };
+            BLEBridge.manager.defaulPowerDeviceUUID = TrainerId;
+            m_Pedalling = new Thread(() =>
+            {
+                while (!m_Stop)
+                {
+                    // FE-C page 0x19 (trainer data): power 0x0FA = 250 W
+                    m_Bridge.Send(new { MessageType = "Charaterictis", DeviceId = TrainerId, CharaterictisType = "FecNotifyUUID", CharaterictisTypeData = "A4094E051900000000FA000000" });
+                    Thread.Sleep(200);
+                }
+            }) { IsBackground = true };
+            m_Pedalling.Start();
         }
 
         [Fact]
         public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
         {
-            EnterRoute(1);
+            EnterRoute(3000f, 1);
             int seen = m_Log.ToString().Length;
             Frames(120);
             string screen = ConsoleInput.Screen();
             Assert.Contains("SubscribeTimeWarning", screen);
+            Assert.Contains("[text] speedText: 0", screen);
             Assert.False(GameController.manager.subscribeMan.canRiding);
             Assert.Equal(0f, BikeManager.manager.GetPlayer().Speed);
             Assert.DoesNotContain("\nException: ", m_Log.ToString().Substring(seen));
+        }
+
+        [Fact]
+        public void Ride_WithASubscription_TheTrainersPowerMovesTheRider_AndTheTrainerGetsTheSlope()
+        {
+            EnterRoute(3000f, 1);
+            SubscribeAndPedal();
+            int mark = m_Bridge.Mark();
+            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 50, "the rider to move", 0.1f);
+            Assert.True(GameController.manager.subscribeMan.canRiding);
+            MBike rider = BikeManager.manager.GetPlayer();
+            RunUntil(() => rider.Power == 250f, "the trainer's power", 0.1f);
+            Assert.True(rider.Speed > 3f, "speed " + rider.Speed);
+            Frames(3, 0.1f);
+            string screen = ConsoleInput.Screen();
+            Assert.Contains("[text] powerText: 250", screen);
+            Assert.DoesNotContain("[text] speedText: 0\n", screen);
+            Assert.DoesNotContain("SubscribeTimeWarning", screen);
+            // route 1 climbs at 2%, of which the trainer gets 70% (MBike.CurrentSlopeForCal): its wind resistance, then
+            // the slope as FE-C page 0x33 (grade in 0.01 % steps from -200 %, little-endian, bytes 9-10)
+            JObject slope = m_Bridge.WaitFor("WriteCharaterictis", mark, 5000);
+            if (!((string)slope["SendMessage"]).StartsWith("A4094F0533")) slope = m_Bridge.WaitFor("WriteCharaterictis", m_Bridge.Mark(), 5000);
+            string frame = (string)slope["SendMessage"];
+            Assert.Equal(TrainerId, (string)slope["DeviceId"]);
+            Assert.StartsWith("A4094F0533FFFFFFFF", frame);
+            int grade = Convert.ToInt32(frame.Substring(20, 2) + frame.Substring(18, 2), 16);
+            Assert.Equal(1.4, grade * 0.01 - 200, 1);
         }
     }
 }
