@@ -165,7 +165,21 @@ namespace GameHost
             ui.playerResultUI.playerResultDataUI = Page<PlayerResultDataUI>(result, "playerResultDataUI");
             ui.playerResultUI.trainingResultUI = Page<TrainingResultUI>(result, "trainingResultUI");
             ui.playerResultUI.compResultUI = Page<CompResultUI>(result, "compResultUI");
-            ui.playerResultUI.playerResultDataUI.charts = new[] { Page<CanvasGroup>(result, "powerChart"), Page<CanvasGroup>(result, "heartChart"), Page<CanvasGroup>(result, "cadenceChart") };
+            PlayerResultDataUI resultData = ui.playerResultUI.playerResultDataUI;
+            resultData.charts = new[] { Page<CanvasGroup>(result, "powerChart"), Page<CanvasGroup>(result, "heartChart"), Page<CanvasGroup>(result, "cadenceChart") };
+            // each chart's own x axis and its extra items; the four power-duration dots and their values, animated
+            resultData.customXAxis = Array.ConvertAll(resultData.charts, c => Child(c.gameObject, "customXAxis").transform);
+            resultData.addAxisItem = Array.ConvertAll(resultData.charts, c => Child(c.gameObject, "addAxisItem"));
+            foreach (GameObject end in resultData.addAxisItem) Child(end, "Text", typeof(Text));
+            resultData.axisItem = Child(prefabs, "AxisItem", typeof(LayoutElement), typeof(Image));
+            Child(resultData.axisItem, "Text", typeof(Text));
+            resultData.dots = new List<Image>();
+            resultData.powerTexts = new List<Text>();
+            for (int i = 0; i < 4; i++)
+            {
+                resultData.dots.Add(Child(resultData.gameObject, "dot" + i, typeof(Image), typeof(Animator)).GetComponent<Image>());
+                resultData.powerTexts.Add(Child(resultData.gameObject, "powerDotText" + i, typeof(Text), typeof(Animator)).GetComponent<Text>());
+            }
             Hide(result.GetComponent<CanvasGroup>());
 
             ui.matchRemindUI = Child(hud, "matchRemindUI", typeof(MatchRemindUI)).GetComponent<MatchRemindUI>();

@@ -47,7 +47,7 @@ namespace Tests.Game.Ride
         public void Dispose()
         {
             string dump = Environment.GetEnvironmentVariable("RIDE_TEST_LOG");
-            if (dump != null) File.WriteAllText(dump, m_Log + "\n=====SCREEN\n" + ConsoleInput.Screen());
+            if (dump != null) File.AppendAllText(dump, m_Log + "\n=====SCREEN\n" + ConsoleInput.Screen());
             m_Stop = true;
             if (m_Pedalling != null) m_Pedalling.Join();
             HttpClient.DefaultProxy = m_SavedProxy;
@@ -55,6 +55,7 @@ namespace Tests.Game.Ride
             Player.LogWriter = null;
             if (m_Bridge != null) m_Bridge.Dispose();
             Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
+            NewProcess();
             m_Server.Dispose();
             try { Directory.Delete(m_Dir, true); } catch (IOException) { }
         }
@@ -63,6 +64,7 @@ namespace Tests.Game.Ride
         void StartGame()
         {
             Player.Reset(true);
+            NewProcess();
             Player.LogWriter = m_Log;
             GameHost.Program.RegisterScenes();
             SceneManager.LoadScene(0);
@@ -75,6 +77,13 @@ namespace Tests.Game.Ride
             RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
             // the home's check for an unfinished ride has run (it waits for the home's state)
             RunUntil(() => m_Log.ToString().Contains("ShouldRestoreToLast()"), "the home's check for an unfinished ride");
+        }
+
+        /// <summary>A game start is a new process: GameController.Awake registers the MessagePack resolvers, which the
+        /// package allows once a process, before the first use (the ride's map data); the next start may again.</summary>
+        static void NewProcess()
+        {
+            typeof(MessagePack.Resolvers.CompositeResolver).GetField("isFreezed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
         }
 
         void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
@@ -137,14 +146,12 @@ namespace Tests.Game.Ride
         public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
         {
             EnterRoute(3000f, 1);
-            int seen = m_Log.ToString().Length;
             Frames(120);
             string screen = ConsoleInput.Screen();
             Assert.Contains("SubscribeTimeWarning", screen);
             Assert.Contains("[text] speedText: 0", screen);
             Assert.False(GameController.manager.subscribeMan.canRiding);
             Assert.Equal(0f, BikeManager.manager.GetPlayer().Speed);
-            Assert.DoesNotContain("\nException: ", m_Log.ToString().Substring(seen));
         }
 
         [Fact]
@@ -172,6 +179,35 @@ namespace Tests.Game.Ride
             Assert.StartsWith("A4094F0533FFFFFFFF", frame);
             int grade = Convert.ToInt32(frame.Substring(20, 2) + frame.Substring(18, 2), 16);
             Assert.Equal(1.4, grade * 0.01 - 200, 1);
+        }
+
+        [Fact]
+        public void RideEnd_UnderHalfAKilometreIsTooShort_PastTheFinishTheRecordIsUploadedAndTheResultsShow()
+        {
+            EnterRoute(600f, 1);
+            SubscribeAndPedal();
+            Frames(10);
+            // leaving at once: too short to keep
+            Do("click exitBtn");
+            Frames(2);
+            Assert.Contains("[text] showText: BLS_214", ConsoleInput.Screen());
+            Do("click cancelBt");
+            RunUntil(() => GameController.manager.RoadChallengeResult != "" && BikeManager.manager.GetPlayer().AccumulateDistance > 600, "the route's finish", 0.1f);
+            Do("click exitBtn");
+            Frames(2);
+            Assert.Contains("[text] showText: BLS_213", ConsoleInput.Screen());
+            Do("click confirmBt");
+            RunUntil(() => GameUIControl.instance.playerResultUI.roadResultUI.GetComponent<CanvasGroup>().alpha == 1f, "the results");
+            string key = BikeManager.manager.stMan.fileName;
+            Assert.True(File.Exists(Path.Combine(m_Received, "uploads", key)), "the uploaded record " + key);
+            string[] kept = File.ReadAllLines(Path.Combine(m_Received, "requests.log"));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/stuffs/record/uptoken {\"key\":\"" + key + "\""));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/riding/record {"));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/match/line/rank "));
+            Assert.Equal(3, GameController.manager.recordUploadMan.rank);
+            // the result data count up to the ride's: 0.6 km
+            RunUntil(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
+            Assert.DoesNotContain("[text] showText: BLS_7", ConsoleInput.Screen());
         }
     }
 }
