@@ -66,6 +66,7 @@ namespace Tests.Game.Ride
             Player.Reset(true);
             NewProcess();
             Player.LogWriter = m_Log;
+            int start = m_Log.ToString().Length;
             GameHost.Program.RegisterScenes();
             SceneManager.LoadScene(0);
             RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
@@ -76,7 +77,7 @@ namespace Tests.Game.Ride
             Do("click nextBtn");
             RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
             // the home's check for an unfinished ride has run (it waits for the home's state)
-            RunUntil(() => m_Log.ToString().Contains("ShouldRestoreToLast()"), "the home's check for an unfinished ride");
+            RunUntil(() => m_Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
         }
 
         /// <summary>A game start is a new process: GameController.Awake registers the MessagePack resolvers, which the
@@ -208,6 +209,53 @@ namespace Tests.Game.Ride
             // the result data count up to the ride's: 0.6 km
             RunUntil(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
             Assert.DoesNotContain("[text] showText: BLS_7", ConsoleInput.Screen());
+        }
+
+        [Fact]
+        public void RideLeftByACrash_IsResumedWithItsDistance_OrDeclinedAndUploaded()
+        {
+            EnterRoute(3000f, 1);
+            SubscribeAndPedal();
+            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 600, "a ride of 600 m", 0.1f);
+            Frames(20, 0.1f);
+            float ridden = BikeManager.manager.GetPlayer().AccumulateDistance;
+
+            // the game dies mid-ride; at the next start the home offers the ride back
+            Crash();
+            StartGame();
+            Assert.Contains("[text] showText: BLS_839", ConsoleInput.Screen());
+            Do("click confirmBt");
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
+            Frames(10);
+            Assert.Equal(MatchType.RoadChallenge, GameController.manager.CurMatchType);
+            Assert.Equal(new[] { 1 }, GameController.manager.predefined_lines);
+            Assert.InRange(BikeManager.manager.GetPlayer().AccumulateDistance, ridden - 60, ridden + 60);
+
+            // it dies again; this time the rider declines, and the record is queued and uploaded from the home
+            Crash();
+            StartGame();
+            Assert.Contains("[text] showText: BLS_839", ConsoleInput.Screen());
+            Do("click cancelBt");
+            RunUntil(() => File.Exists(Path.Combine(m_Received, "requests.log"))
+                && File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Any(l => l.StartsWith("POST /api/v2/riding/record {")), "the queued record's upload", 0.1f);
+            string record = File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Last(l => l.StartsWith("POST /api/v2/riding/record {"));
+            JObject sent = JObject.Parse(record.Substring(record.IndexOf('{')));
+            Assert.True(File.Exists(Path.Combine(m_Received, "uploads", (string)sent["fitUrl"])), "the uploaded record file " + sent["fitUrl"]);
+            Assert.InRange((float)sent["totalDistance"], ridden - 60, ridden + 400);
+            // the ride's start time is read from the record in milliseconds: this year, not 1970
+            Assert.InRange((long)sent["startRidingTime"], DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeMilliseconds(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        /// <summary>The game's process ends without leaving the ride: nothing is closed or sent; the player's files stay.</summary>
+        void Crash()
+        {
+            m_Stop = true;
+            if (m_Pedalling != null) m_Pedalling.Join();
+            m_Pedalling = null;
+            m_Stop = false;
+            Player.Reset(true);
+            if (m_Bridge != null) m_Bridge.Dispose();
+            m_Bridge = null;
         }
     }
 }
