@@ -103,6 +103,12 @@ namespace Tests.Game.Ride
             for (int i = 0; i < n; i++) { Player.RunFrame(dt); Thread.Sleep(2); }
         }
 
+        /// <summary>An alert's text on the screen (its name may carry an index when another alert is up too).</summary>
+        static bool Shows(string text)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(ConsoleInput.Screen(), @"\[text\] showText( \d+)?: " + text);
+        }
+
         static void Do(string line)
         {
             string said = ConsoleInput.Execute(line);
@@ -149,7 +155,7 @@ namespace Tests.Game.Ride
             EnterRoute(3000f, 1);
             Frames(120);
             string screen = ConsoleInput.Screen();
-            Assert.Contains("SubscribeTimeWarning", screen);
+            Assert.True(Shows("SubscribeTimeWarning"), screen);
             Assert.Contains("[text] speedText: 0", screen);
             Assert.False(GameController.manager.subscribeMan.canRiding);
             Assert.Equal(0f, BikeManager.manager.GetPlayer().Speed);
@@ -170,7 +176,7 @@ namespace Tests.Game.Ride
             string screen = ConsoleInput.Screen();
             Assert.Contains("[text] powerText: 250", screen);
             Assert.DoesNotContain("[text] speedText: 0\n", screen);
-            Assert.DoesNotContain("SubscribeTimeWarning", screen);
+            Assert.False(Shows("SubscribeTimeWarning"), screen);
             // route 1 climbs at 2%, of which the trainer gets 70% (MBike.CurrentSlopeForCal): its wind resistance, then
             // the slope as FE-C page 0x33 (grade in 0.01 % steps from -200 %, little-endian, bytes 9-10)
             JObject slope = m_Bridge.WaitFor("WriteCharaterictis", mark, 5000);
@@ -191,12 +197,12 @@ namespace Tests.Game.Ride
             // leaving at once: too short to keep
             Do("click exitBtn");
             Frames(2);
-            Assert.Contains("[text] showText: BLS_214", ConsoleInput.Screen());
+            Assert.True(Shows("BLS_214"), ConsoleInput.Screen());
             Do("click cancelBt");
             RunUntil(() => GameController.manager.RoadChallengeResult != "" && BikeManager.manager.GetPlayer().AccumulateDistance > 600, "the route's finish", 0.1f);
             Do("click exitBtn");
             Frames(2);
-            Assert.Contains("[text] showText: BLS_213", ConsoleInput.Screen());
+            Assert.True(Shows("BLS_213"), ConsoleInput.Screen());
             Do("click confirmBt");
             RunUntil(() => GameUIControl.instance.playerResultUI.roadResultUI.GetComponent<CanvasGroup>().alpha == 1f, "the results");
             string key = BikeManager.manager.stMan.fileName;
@@ -208,7 +214,7 @@ namespace Tests.Game.Ride
             Assert.Equal(3, GameController.manager.recordUploadMan.rank);
             // the result data count up to the ride's: 0.6 km
             RunUntil(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
-            Assert.DoesNotContain("[text] showText: BLS_7", ConsoleInput.Screen());
+            Assert.False(Shows("BLS_7"), ConsoleInput.Screen());
         }
 
         [Fact]
@@ -223,7 +229,7 @@ namespace Tests.Game.Ride
             // the game dies mid-ride; at the next start the home offers the ride back
             Crash();
             StartGame();
-            Assert.Contains("[text] showText: BLS_839", ConsoleInput.Screen());
+            Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
             Do("click confirmBt");
             RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
             Frames(10);
@@ -234,7 +240,7 @@ namespace Tests.Game.Ride
             // it dies again; this time the rider declines, and the record is queued and uploaded from the home
             Crash();
             StartGame();
-            Assert.Contains("[text] showText: BLS_839", ConsoleInput.Screen());
+            Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
             Do("click cancelBt");
             RunUntil(() => File.Exists(Path.Combine(m_Received, "requests.log"))
                 && File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Any(l => l.StartsWith("POST /api/v2/riding/record {")), "the queued record's upload", 0.1f);
