@@ -104,8 +104,9 @@ namespace GameHost
         }
 
         /// <summary>The HUD prefab: GameUIControl on a canvas with its panels. The panels the code opens (device
-        /// pairing, training, settings, the subscription tip, event reminders) start hidden; the result pages stand
-        /// behind their CanvasGroups, which the code fades in.</summary>
+        /// pairing, training, settings, the subscription tip, event reminders) start hidden; each result page stands
+        /// behind its CanvasGroup, which the code fades in (the quit of a route shows its page without the panel's
+        /// own fade, so the panel's group starts shown).</summary>
         static GameUIControl PlaceHud(GameObject prefabs)
         {
             GameObject hud = Child(prefabs, "GameUIControl", typeof(Canvas), typeof(CanvasScaler), typeof(GameUIControl));
@@ -180,7 +181,6 @@ namespace GameHost
                 resultData.dots.Add(Child(resultData.gameObject, "dot" + i, typeof(Image), typeof(Animator)).GetComponent<Image>());
                 resultData.powerTexts.Add(Child(resultData.gameObject, "powerDotText" + i, typeof(Text), typeof(Animator)).GetComponent<Text>());
             }
-            Hide(result.GetComponent<CanvasGroup>());
 
             ui.matchRemindUI = Child(hud, "matchRemindUI", typeof(MatchRemindUI)).GetComponent<MatchRemindUI>();
             ui.matchRemindUI.gameObject.SetActive(false);
