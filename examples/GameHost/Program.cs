@@ -47,8 +47,7 @@ namespace GameHost
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
                 GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck));
-                // the intro and the announcement dialog hide their own objects when done
-                Child(canvas, "IntroUI", typeof(IntroUI));
+                // the announcement dialog hides its own object when done
                 Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
@@ -64,10 +63,12 @@ namespace GameHost
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
+                PlaceLoginPages(window);
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
                 check.loginWindowCg = window.GetComponent<CanvasGroup>();
+                PlaceSubscribePlans(alerts);
             });
             // 1: the home ("Index")
             Player.RegisterScene(1, "Index", () =>
@@ -84,8 +85,20 @@ namespace GameHost
                 indexUI.rewardBtnSps = new Sprite[2];
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                // the intro reads the logged-in user's equipment and hides its own object when done; its video (blank
+                // clips, one per language group) fades out on its RawImage
+                IntroUI intro = Child(index, "IntroUI", typeof(IntroUI)).GetComponent<IntroUI>();
+                intro.clips = new UnityEngine.Video.VideoClip[2];
+                intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceEquipment(index);
+                PlaceCashBuy(index);
+                PlaceRewardAndActivities(index, indexUI);
+                PlaceProfile(index, indexUI);
+                PlaceQuestions(indexUI);
+                PlaceService(index);
+                PlaceSystemSetting(indexUI);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>
