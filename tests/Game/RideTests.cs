@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Tests.Game.Device;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+namespace Tests.Game.Ride
+{
+    /// <summary>J23-J29: a ride from the home, in the host's scenes against the server stand-in (through the HTTP
+    /// proxy setting): the room answer loads scene 2 and its HUD; the stand-in account has no subscription, so the
+    /// speed is held at 0 behind SubscribeTimeWarning unless the test itself sets one; a trainer's power comes over
+    /// the bridge link; the end of the ride uploads its record (the cloud upload reaches the stand-in) and shows the
+    /// results; a ride left by a crash is offered back at the next start.</summary>
+    [Collection("Unity")]
+    public class RideTests : IDisposable
+    {
+        const string TrainerId = "BluetoothLE#BluetoothLE00:1a:7d:da:71:13-d4:5e:12:34:56:78";
+        readonly StringWriter m_Log = new StringWriter();
+        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
+        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride-" + Guid.NewGuid().ToString("N"));
+        readonly string m_Received;
+        readonly Server m_Server;
+        BridgeEnd m_Bridge;
+        Thread m_Pedalling;
+        volatile bool m_Stop;
+
+        public RideTests()
+        {
+            m_Received = Path.Combine(m_Dir, "received");
+            Directory.CreateDirectory(m_Dir);
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
+            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null, m_Received);
+            m_Server.Start();
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
+            StartGame();
+        }
+
+        public void Dispose()
+        {
+            string dump = Environment.GetEnvironmentVariable("RIDE_TEST_LOG");
+            if (dump != null) File.AppendAllText(dump, m_Log + "\n=====SCREEN\n" + ConsoleInput.Screen());
+            m_Stop = true;
+            if (m_Pedalling != null) m_Pedalling.Join();
+            HttpClient.DefaultProxy = m_SavedProxy;
+            Player.Reset(true);
+            Player.LogWriter = null;
+            if (m_Bridge != null) m_Bridge.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
+            NewProcess();
+            m_Server.Dispose();
+            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+        }
+
+        /// <summary>The game from its start to the home page's menu, as the README's lines do.</summary>
+        void StartGame()
+        {
+            Player.Reset(true);
+            NewProcess();
+            Player.LogWriter = m_Log;
+            int start = m_Log.ToString().Length;
+            GameHost.Program.RegisterScenes();
+            SceneManager.LoadScene(0);
+            RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
+            Do("type emailInputField rider@example.com");
+            Do("type passwordInputField secret1");
+            Do("click loginBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
+            Do("click nextBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
+            // the home's check for an unfinished ride has run (it waits for the home's state)
+            RunUntil(() => m_Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
+        }
+
+        /// <summary>A game start is a new process: GameController.Awake registers the MessagePack resolvers, which the
+        /// package allows once a process, before the first use (the ride's map data); the next start may again.</summary>
+        static void NewProcess()
+        {
+            typeof(MessagePack.Resolvers.CompositeResolver).GetField("isFreezed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        }
+
+        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("waited for " + what + "\n" + m_Log);
+                Player.RunFrame(dt);
+                Thread.Sleep(2);
+            }
+        }
+
+        static void Frames(int n, float dt = 1f / 60f)
+        {
+            for (int i = 0; i < n; i++) { Player.RunFrame(dt); Thread.Sleep(2); }
+        }
+
+        /// <summary>An alert's text on the screen (its name may carry an index when another alert is up too).</summary>
+        static bool Shows(string text)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(ConsoleInput.Screen(), @"\[text\] showText( \d+)?: " + text);
+        }
+
+        static void Do(string line)
+        {
+            string said = ConsoleInput.Execute(line);
+            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
+        }
+
+        /// <summary>A route challenge on the given lines, entered as the route list's start button enters it.</summary>
+        void EnterRoute(float distance, params int[] lines)
+        {
+            GameController gc = GameController.manager;
+            gc.exerInfo = new SelfExerInfo { lid = "r" + lines[0], name = "Route " + lines[0], distance = distance, lines = lines.ToList(), directions = lines.Select(l => true).ToList() };
+            NetworkController.manager.SendEnterRoom(MatchType.RoadChallenge, 6, lines[0], true, 0, () =>
+            {
+                gc.onlineMatchMan.isChallengeMirror = false;
+                gc.predefined_lines = lines;
+                SceneManager.LoadScene(2);
+            });
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+        }
+
+        /// <summary>In the ride: the test's own subscription (the stand-in's account has none), then a trainer linked
+        /// over the bridge, sending 250 W every 200 ms.</summary>
+        void SubscribeAndPedal()
+        {
+            GameController.manager.subscribeMan.subscribeTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
+            m_Bridge = new BridgeEnd();
+            BLEBridge.manager.bleDevs[(int)DeviceType.Fec] = new DeviceStatus { UUID = TrainerId, Name = "trainer", DeviceMode = DeviceMode.BLE, connectStatus = 1 };
+            BLEBridge.manager.defaulPowerDeviceUUID = TrainerId;
+            m_Pedalling = new Thread(() =>
+            {
+                while (!m_Stop)
+                {
+                    // FE-C page 0x19 (trainer data): power 0x0FA = 250 W
+                    m_Bridge.Send(new { MessageType = "Charaterictis", DeviceId = TrainerId, CharaterictisType = "FecNotifyUUID", CharaterictisTypeData = "A4094E051900000000FA000000" });
+                    Thread.Sleep(200);
+                }
+            }) { IsBackground = true };
+            m_Pedalling.Start();
+        }
+
+        [Fact]
+        public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
+        {
+            EnterRoute(3000f, 1);
+            Frames(120);
+            string screen = ConsoleInput.Screen();
+            Assert.True(Shows("SubscribeTimeWarning"), screen);
+            Assert.Contains("[text] speedText: 0", screen);
+            Assert.False(GameController.manager.subscribeMan.canRiding);
+            Assert.Equal(0f, BikeManager.manager.GetPlayer().Speed);
+        }
+
+        [Fact]
+        public void Ride_WithASubscription_TheTrainersPowerMovesTheRider_AndTheTrainerGetsTheSlope()
+        {
+            EnterRoute(3000f, 1);
+            SubscribeAndPedal();
+            int mark = m_Bridge.Mark();
+            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 50, "the rider to move", 0.1f);
+            Assert.True(GameController.manager.subscribeMan.canRiding);
+            MBike rider = BikeManager.manager.GetPlayer();
+            RunUntil(() => rider.Power == 250f, "the trainer's power", 0.1f);
+            Assert.True(rider.Speed > 3f, "speed " + rider.Speed);
+            Frames(3, 0.1f);
+            string screen = ConsoleInput.Screen();
+            Assert.Contains("[text] powerText: 250", screen);
+            Assert.DoesNotContain("[text] speedText: 0\n", screen);
+            Assert.False(Shows("SubscribeTimeWarning"), screen);
+            // route 1 climbs at 2%, of which the trainer gets 70% (MBike.CurrentSlopeForCal): its wind resistance, then
+            // the slope as FE-C page 0x33 (grade in 0.01 % steps from -200 %, little-endian, bytes 9-10)
+            JObject slope = m_Bridge.WaitFor("WriteCharaterictis", mark, 5000);
+            if (!((string)slope["SendMessage"]).StartsWith("A4094F0533")) slope = m_Bridge.WaitFor("WriteCharaterictis", m_Bridge.Mark(), 5000);
+            string frame = (string)slope["SendMessage"];
+            Assert.Equal(TrainerId, (string)slope["DeviceId"]);
+            Assert.StartsWith("A4094F0533FFFFFFFF", frame);
+            int grade = Convert.ToInt32(frame.Substring(20, 2) + frame.Substring(18, 2), 16);
+            Assert.Equal(1.4, grade * 0.01 - 200, 1);
+        }
+
+        [Fact]
+        public void RideEnd_UnderHalfAKilometreIsTooShort_PastTheFinishTheRecordIsUploadedAndTheResultsShow()
+        {
+            EnterRoute(600f, 1);
+            SubscribeAndPedal();
+            Frames(10);
+            // leaving at once: too short to keep
+            Do("click exitBtn");
+            Frames(2);
+            Assert.True(Shows("BLS_214"), ConsoleInput.Screen());
+            Do("click cancelBt");
+            RunUntil(() => GameController.manager.RoadChallengeResult != "" && BikeManager.manager.GetPlayer().AccumulateDistance > 600, "the route's finish", 0.1f);
+            Do("click exitBtn");
+            Frames(2);
+            Assert.True(Shows("BLS_213"), ConsoleInput.Screen());
+            Do("click confirmBt");
+            RunUntil(() => GameUIControl.instance.playerResultUI.roadResultUI.GetComponent<CanvasGroup>().alpha == 1f, "the results");
+            string key = BikeManager.manager.stMan.fileName;
+            Assert.True(File.Exists(Path.Combine(m_Received, "uploads", key)), "the uploaded record " + key);
+            string[] kept = File.ReadAllLines(Path.Combine(m_Received, "requests.log"));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/stuffs/record/uptoken {\"key\":\"" + key + "\""));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/riding/record {"));
+            Assert.Contains(kept, l => l.StartsWith("POST /api/v2/match/line/rank "));
+            Assert.Equal(3, GameController.manager.recordUploadMan.rank);
+            // the result data count up to the ride's: 0.6 km
+            RunUntil(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
+            Assert.False(Shows("BLS_7"), ConsoleInput.Screen());
+        }
+
+        [Fact]
+        public void RideLeftByACrash_IsResumedWithItsDistance_OrDeclinedAndUploaded()
+        {
+            EnterRoute(3000f, 1);
+            SubscribeAndPedal();
+            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 600, "a ride of 600 m", 0.1f);
+            Frames(20, 0.1f);
+            float ridden = BikeManager.manager.GetPlayer().AccumulateDistance;
+
+            // the game dies mid-ride; at the next start the home offers the ride back
+            Crash();
+            StartGame();
+            Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
+            Do("click confirmBt");
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
+            Frames(10);
+            Assert.Equal(MatchType.RoadChallenge, GameController.manager.CurMatchType);
+            Assert.Equal(new[] { 1 }, GameController.manager.predefined_lines);
+            Assert.InRange(BikeManager.manager.GetPlayer().AccumulateDistance, ridden - 60, ridden + 60);
+
+            // it dies again; this time the rider declines, and the record is queued and uploaded from the home
+            Crash();
+            StartGame();
+            Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
+            Do("click cancelBt");
+            RunUntil(() => File.Exists(Path.Combine(m_Received, "requests.log"))
+                && File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Any(l => l.StartsWith("POST /api/v2/riding/record {")), "the queued record's upload", 0.1f);
+            string record = File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Last(l => l.StartsWith("POST /api/v2/riding/record {"));
+            JObject sent = JObject.Parse(record.Substring(record.IndexOf('{')));
+            Assert.True(File.Exists(Path.Combine(m_Received, "uploads", (string)sent["fitUrl"])), "the uploaded record file " + sent["fitUrl"]);
+            Assert.InRange((float)sent["totalDistance"], ridden - 60, ridden + 400);
+            // the ride's start time is read from the record in milliseconds: this year, not 1970
+            Assert.InRange((long)sent["startRidingTime"], DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeMilliseconds(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        /// <summary>The game's process ends without leaving the ride: nothing is closed or sent; the player's files stay.</summary>
+        void Crash()
+        {
+            m_Stop = true;
+            if (m_Pedalling != null) m_Pedalling.Join();
+            m_Pedalling = null;
+            m_Stop = false;
+            Player.Reset(true);
+            if (m_Bridge != null) m_Bridge.Dispose();
+            m_Bridge = null;
+        }
+    }
+}
