@@ -327,6 +327,12 @@ public class GameController : MonoBehaviour
         }
     }
 
+    // the voice engine delivers its callbacks (room joined, quit) only from Poll, called each frame
+    void Update()
+    {
+        voiceMan.Poll();
+    }
+
     public void UpdateUserInfo(UserInfo info, string token, string rToken)
     {
         NormalizeWheelDiameter(info);

@@ -1,7 +1,8 @@
 // Stand-in for the Tencent GCloud Voice SDK interface (namespace gcloud_voice: IGCloudVoice,
 // GCloudVoiceEngine and the enums); the game's own wrapper gcloud_voice/GCloudVoice.cs creates the engine.
-// Plain stand-in: the engine sets up locally (SetAppInfo/Init/SetMode succeed), but no voice service can
-// be reached here, so joining or quitting a room fails at once, no event is ever raised, levels read 0.
+// Plain stand-in: the engine sets up locally (SetAppInfo/Init/SetMode succeed); there is no voice service and no
+// audio here, so it joins a room by name and quits the room it is in (quitting another fails), and delivers each
+// join or quit completion from the next Poll, as the SDK does; mic and speaker open only in a room; levels read 0.
 namespace gcloud_voice
 {
     public enum GCloudVoiceErr
@@ -28,6 +29,8 @@ namespace gcloud_voice
     {
         public enum GCloudVoiceCompleteCode
         {
+            JoinRoomSucc = 1,
+            QuitRoomSucc = 2
         }
 
         public delegate void EventUpdateHandler(GCloudVoiceEvent code, string str);
@@ -87,17 +90,39 @@ namespace gcloud_voice
 
         public override int SetMode(GCloudVoiceMode mode) { return Succ; }
 
-        public override int Poll() { return Succ; }
+        // the room joined (null: none), and the completions the next Poll delivers
+        private string m_Room;
+        private readonly System.Collections.Generic.List<System.Action> m_Completed = new System.Collections.Generic.List<System.Action>();
 
-        public override int JoinNationalRoom(string roomName, GCloudVoiceRole role, int msTimeout) { return NoService; }
+        public override int Poll()
+        {
+            System.Action[] completed = m_Completed.ToArray();
+            m_Completed.Clear();
+            foreach (System.Action c in completed) c();
+            return Succ;
+        }
 
-        public override int QuitRoom(string roomName, int msTimeout) { return NoService; }
+        public override int JoinNationalRoom(string roomName, GCloudVoiceRole role, int msTimeout)
+        {
+            if (string.IsNullOrEmpty(roomName)) return NoService;
+            m_Room = roomName;
+            m_Completed.Add(() => { if (OnJoinRoomComplete != null) OnJoinRoomComplete(GCloudVoiceCompleteCode.JoinRoomSucc, roomName, 0); });
+            return Succ;
+        }
 
-        public override int OpenMic() { return NoService; }
+        public override int QuitRoom(string roomName, int msTimeout)
+        {
+            if (m_Room == null || m_Room != roomName) return NoService;
+            m_Room = null;
+            m_Completed.Add(() => { if (OnQuitRoomComplete != null) OnQuitRoomComplete(GCloudVoiceCompleteCode.QuitRoomSucc, roomName, 0); });
+            return Succ;
+        }
+
+        public override int OpenMic() { return m_Room == null ? NoService : Succ; }
 
         public override int CloseMic() { return Succ; }
 
-        public override int OpenSpeaker() { return NoService; }
+        public override int OpenSpeaker() { return m_Room == null ? NoService : Succ; }
 
         public override int CloseSpeaker() { return Succ; }
 

@@ -1,5 +1,6 @@
 // Stand-in for the game's server (plain): `GameServer [PORT] [DATA_DIR]` answers on 127.0.0.1:PORT (8080 unless
-// given) from DATA_DIR (the data/ folder beside the program unless given) until it is stopped.
+// given) from DATA_DIR (the data/ folder beside the program unless given) until it is stopped; beside it the ride
+// server stand-in (RideServer.cs), which takes its console lines from standard input.
 using System;
 using System.IO;
 using System.Threading;
@@ -16,7 +17,13 @@ namespace GameServer
             {
                 server.Start();
                 Console.WriteLine("game server stand-in on 127.0.0.1:" + server.Port + " answering from " + data);
-                new ManualResetEvent(false).WaitOne();
+                using (RideServer ride = new RideServer(data, RideServer.PortIn(data), Console.Out))
+                {
+                    Console.WriteLine("ride server stand-in on 127.0.0.1:" + ride.Port + "; console lines: popup, voice, achievement, hold, release, clock, riders");
+                    string line;
+                    while ((line = Console.ReadLine()) != null) Console.WriteLine(ride.Command(line));
+                    new ManualResetEvent(false).WaitOne();
+                }
             }
             return 0;
         }
