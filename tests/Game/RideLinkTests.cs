@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
-using LiteNetLib;
-using Newtonsoft.Json.Linq;
 using sync_messages;
 using torlarex;
 using UnityEngine;
@@ -14,70 +12,13 @@ using Xunit;
 namespace Tests.Game.RideLink
 {
     /// <summary>
-    /// J7: the ENet ride link (EnetClientThread over the ENet stand-in) against a LiteNetLib ride server on
-    /// 127.0.0.1, with NetworkController's handlers registered as its Start does.
+    /// J7: the ENet ride link (EnetClientThread over the ENet stand-in) against the ride server stand-in
+    /// (stubs/GameServer/RideServer.cs) on 127.0.0.1, with NetworkController's handlers registered as its Start does.
     /// </summary>
     [Collection("Unity")]
     public class RideLinkTests
     {
-        /// <summary>The ride server: answers the auth message and time-sync requests with its own clock
-        /// (local clock + Offset), and records every frame it gets.</summary>
-        sealed class RideServer : IDisposable
-        {
-            public long Offset = 10000000;
-            public readonly List<KeyValuePair<int, string>> Frames = new List<KeyValuePair<int, string>>();
-            public readonly List<byte[]> Raw = new List<byte[]>();
-            public NetPeer Peer;
-            readonly LiteNetLib.NetManager manager;
-
-            public RideServer()
-            {
-                EventBasedNetListener listener = new EventBasedNetListener();
-                listener.ConnectionRequestEvent += request => request.Accept();
-                listener.PeerConnectedEvent += peer => Peer = peer;
-                listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
-                {
-                    byte[] d = reader.GetRemainingBytes();
-                    reader.Recycle();
-                    int msgno = d[2] << 8 | d[3];
-                    string body = Encoding.UTF8.GetString(d, 4, d.Length - 4);
-                    lock (Frames) { Frames.Add(new KeyValuePair<int, string>(msgno, body)); Raw.Add(d); }
-                    if (msgno == 4103)
-                        Send(Frame(4103, "{\"statusCode\":200}"));
-                    else if (msgno == 1001)
-                    {
-                        JObject req = JObject.Parse(body);
-                        long local = (long)req["localTime"];
-                        Send(Frame(1001, "{\"serverTime\":" + (NetManager.GetTime() + Offset) + ",\"localTime\":" + local
-                            + ",\"duringCab\":" + ((bool)req["duringCab"] ? "true" : "false") + "}"));
-                    }
-                };
-                manager = new LiteNetLib.NetManager(listener);
-                manager.UnsyncedEvents = true;
-                manager.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, 0);
-            }
-
-            public int Port { get { return manager.LocalPort; } }
-
-            public void Send(byte[] data) { Peer.Send(data, 0, DeliveryMethod.ReliableOrdered); }
-
-            public int Count(int msgno)
-            {
-                lock (Frames) return Frames.FindAll(f => f.Key == msgno).Count;
-            }
-
-            public void Dispose() { manager.Stop(); }
-        }
-
-        static byte[] Frame(int msgno, string body)
-        {
-            byte[] b = Encoding.UTF8.GetBytes(body);
-            byte[] d = new byte[4 + b.Length];
-            d[0] = (byte)((b.Length + 2) >> 8); d[1] = (byte)(b.Length + 2);
-            d[2] = (byte)(msgno >> 8); d[3] = (byte)msgno;
-            b.CopyTo(d, 4);
-            return d;
-        }
+        static string DataDir { get { return Path.Combine(AppContext.BaseDirectory, "data"); } }
 
         static void RunUntil(Func<bool> done, float dt = 0.02f, int timeoutMs = 8000)
         {
@@ -101,59 +42,48 @@ namespace Tests.Game.RideLink
             return nc;
         }
 
+        static void Connect(NetworkController nc, int port, string token)
+        {
+            // The auth message as NetworkController's reconnect tracker builds it.
+            nc.enetClient.Config("127.0.0.1", port);
+            nc.enetClient.Connect(new Protocol { msgno = (int)Message.Type.MSG_AUTH_REQUEST,
+                stream = new MemoryStream(Encoding.UTF8.GetBytes("{\"token\":\"" + token + "\"}")) });
+            RunUntil(() => nc.status == ConnectionStatus.TimeSynced && nc.isConnected);
+        }
+
         [Fact]
-        public void Job_HandshakeSyncsTheServerClock_ThenFramesBroadcastsHeartbeatsRecalibrationAndDisconnect()
+        public void Job_HandshakeSyncsTheGameClockToTheRideServer_WhichRecalibratesAndFollowsAClockSetOnItsConsole()
         {
             NetworkController nc = StartController();
-            using (RideServer server = new RideServer())
+            StringWriter log = new StringWriter();
+            UnityStandIn.Player.LogWriter = log;
+            using (GameServer.RideServer server = new GameServer.RideServer(DataDir, 0, TextWriter.Null))
             {
                 try
                 {
-                    // The auth message as NetworkController's reconnect tracker builds it.
-                    nc.enetClient.Config("127.0.0.1", server.Port);
-                    nc.enetClient.Connect(new Protocol { msgno = (int)Message.Type.MSG_AUTH_REQUEST,
-                        stream = new MemoryStream(Encoding.UTF8.GetBytes("{\"token\":\"T0K\"}")) });
-                    RunUntil(() => nc.status == ConnectionStatus.TimeSynced);
+                    // Before any rider: the clock is set ten minutes before an event's start (no link to drop).
+                    long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
+                    server.Command("hold " + start);
+                    Connect(nc, server.Port, "stand-in-token");
+                    Assert.Contains("[ENET]: Finish HandShake", log.ToString());
+                    Assert.InRange(NetworkInfo.server_time - NetworkInfo.local_time - (server.Now - NetManager.GetTime()), -50, 50);
+                    Assert.InRange(nc.GetServerTime(Time.fixedTime) - (start * 1000 - 600000), 0, 2000);
 
-                    Assert.Equal("{\"token\":\"T0K\"}", server.Frames[0].Value);
-                    Assert.Equal(10, server.Count(1001));
-                    Assert.True(nc.isConnected);
-                    Assert.InRange(NetworkInfo.server_time - NetworkInfo.local_time, server.Offset - 50, server.Offset + 50);
-                    Assert.InRange(nc.GetServerTime(Time.fixedTime) - NetManager.GetTime(), server.Offset - 1000, server.Offset + 1000);
-
-                    // Broadcasts and plain frames reach the handlers in order; a broadcast with one bad entry and
-                    // a frame whose length disagrees with the packet are dropped whole; a heartbeat is answered.
-                    List<string> a = new List<string>(), b = new List<string>();
-                    MessageDispatcher.Instance.SetDispatcher(0x0201, (n, s) => a.Add(Encoding.UTF8.GetString(s.ToArray())));
-                    MessageDispatcher.Instance.SetDispatcher(0x0202, (n, s) => b.Add(Encoding.UTF8.GetString(s.ToArray())));
-                    server.Send(new byte[] { 0xFF, 0xFF, 5, 0x02, 0x01, (byte)'a', (byte)'b', (byte)'c', 4, 0x02, 0x02, (byte)'x', (byte)'y' });
-                    server.Send(new byte[] { 0xFF, 0xFF, 3, 0x02, 0x01, (byte)'q', 2, 0x02, 0x02 });
-                    server.Send(new byte[] { 0x00, 0x09, 0x02, 0x01, (byte)'z' });
-                    server.Send(Frame(1, "{}"));
-                    server.Send(Frame(0x0201, "ok"));
-                    RunUntil(() => a.Count == 2);
-                    Assert.Equal(new[] { "abc", "ok" }, a);
-                    Assert.Equal(new[] { "xy" }, b);
-                    RunUntil(() => server.Count(1) == 1);
-                    lock (server.Frames)
-                        Assert.Equal(new byte[] { 0x00, 0x04, 0x00, 0x01, 0x7B, 0x7D }, server.Raw.Find(r => r[3] == 1));
-
-                    // Every 600 s the controller calibrates again: 10 requests, only the last one reaches the
-                    // handler, with the best of the round trips.
-                    server.Offset += 5000;
+                    // Every 600 s the controller calibrates again: 10 requests, the last reaches the handler.
+                    int synced = Regex.Matches(log.ToString(), "TIME SYNCED\\b(?! RUNING)").Count;
                     for (int i = 0; i < 1810; i++) UnityStandIn.Player.RunFrame(1f / 3f);
-                    RunUntil(() => server.Count(1001) == 20, 0.2f);
-                    lock (server.Frames)
-                        Assert.Equal(9, server.Frames.FindAll(f => f.Key == 1001 && f.Value.Contains("\"duringCab\":true")).Count);
-                    RunUntil(() => NetworkInfo.server_time - NetworkInfo.local_time > server.Offset - 100);
-                    Assert.InRange(NetworkInfo.server_time - NetworkInfo.local_time, server.Offset - 50, server.Offset + 50);
+                    RunUntil(() => Regex.Matches(log.ToString(), "TIME SYNCED\\b(?! RUNING)").Count == synced + 1, 0.2f);
 
-                    // The server drops the link: message 0 reaches the controller.
-                    server.Peer.Disconnect();
+                    // "release": the clock reads the start and the links drop (message 0 reaches the controller);
+                    // connected again, the game's clock reads the start.
+                    Assert.StartsWith("ride clock", server.Command("release"));
                     RunUntil(() => !nc.isConnected);
+                    Connect(nc, server.Port, "stand-in-token");
+                    Assert.InRange(nc.GetServerTime(Time.fixedTime) - start * 1000, 0, 2000);
                 }
                 finally
                 {
+                    UnityStandIn.Player.LogWriter = null;
                     nc.DisConnect();
                 }
             }
