@@ -72,7 +72,8 @@ namespace GameServer
             };
             m_Manager = new LiteNetLib.NetManager(listener);
             m_Manager.UnsyncedEvents = true;
-            m_Manager.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, port);
+            if (!m_Manager.Start(IPAddress.Loopback, IPAddress.IPv6Loopback, port))
+                m_Log.WriteLine("ride server stand-in: port " + port + " is taken, no ride server");
             m_Timer = new Timer(_ => { lock (m_Riders) SendPositions(); }, null, 1000, 1000);
         }
 
@@ -229,7 +230,7 @@ namespace GameServer
             int n = 0;
             foreach (Rider r in m_Riders.Values)
                 if (r.Room == room) { Send(r.Peer, msgno, body.ToString(Newtonsoft.Json.Formatting.None)); n++; }
-            return "sent " + msgno + " " + body.ToString(Newtonsoft.Json.Formatting.None) + " to " + n + " rider(s) of room " + room;
+            return "sent 0x" + msgno.ToString("X4") + " " + body.ToString(Newtonsoft.Json.Formatting.None) + " to " + n + " rider(s) of room " + room;
         }
 
         void ToRoom(long room, NetPeer from, byte[] frame)
