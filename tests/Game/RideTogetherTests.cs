@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using GameServer;
+using Lanvevia.proto;
+using LiteNetLib;
+using ProtoBuf;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+namespace Tests.Game.RideLink
+{
+    /// <summary>The ride link in a ride from the home, against the server stand-in and the ride server stand-in (on
+    /// ports of their own): a second rider on the same route is seen, and an event's riders are held and released by
+    /// the ride server's clock (its console's hold and release lines).</summary>
+    [Collection("Unity")]
+    public class RideTogetherTests : IDisposable
+    {
+        readonly StringWriter m_Log = new StringWriter();
+        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
+        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride16-" + Guid.NewGuid().ToString("N"));
+        readonly Server m_Server;
+        readonly RideServer m_Ride;
+
+        public RideTogetherTests()
+        {
+            Directory.CreateDirectory(m_Dir);
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
+            string data = Path.Combine(AppContext.BaseDirectory, "data");
+            m_Server = new Server(data, 0, TextWriter.Null);
+            m_Server.Start();
+            m_Ride = new RideServer(data, 0, TextWriter.Null);
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
+            Player.Reset(true);
+            Player.LogWriter = m_Log;
+            GameHost.Program.RegisterScenes();
+            SceneManager.LoadScene(0);
+            RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
+            Do("type emailInputField rider@example.com");
+            Do("type passwordInputField secret1");
+            Do("click loginBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
+            Do("click nextBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
+            // the node the login chose (endpoints.json) is this test's ride server
+            NetworkController.manager.enetClient.Config("127.0.0.1", m_Ride.Port);
+        }
+
+        public void Dispose()
+        {
+            HttpClient.DefaultProxy = m_SavedProxy;
+            Player.Reset(true);
+            Player.LogWriter = null;
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
+            m_Ride.Dispose();
+            m_Server.Dispose();
+            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+        }
+
+        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("waited for " + what + "\n" + m_Log);
+                Player.RunFrame(dt);
+                Thread.Sleep(2);
+            }
+        }
+
+        static void Do(string line)
+        {
+            string said = ConsoleInput.Execute(line);
+            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
+        }
+
+        /// <summary>A second game's side of the link, as its EnetClientThread frames it: it logs in with the second
+        /// account's token and rides beside the first rider (its riding state copied, under its own id, 20 m on).</summary>
+        sealed class SecondRider : IDisposable
+        {
+            public readonly List<KeyValuePair<int, byte[]>> Received = new List<KeyValuePair<int, byte[]>>();
+            readonly LiteNetLib.NetManager m_Client;
+            NetPeer m_Server;
+
+            public SecondRider(int port)
+            {
+                EventBasedNetListener listener = new EventBasedNetListener();
+                listener.PeerConnectedEvent += peer => Send(peer, 4103, Encoding.UTF8.GetBytes("{\"token\":\"stand-in-token-2\"}"));
+                listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
+                {
+                    byte[] d = reader.GetRemainingBytes();
+                    reader.Recycle();
+                    int msgno = d[2] << 8 | d[3];
+                    byte[] body = d.Skip(4).ToArray();
+                    lock (Received) Received.Add(new KeyValuePair<int, byte[]>(msgno, body));
+                    if (msgno == 4103) m_Server = peer;
+                    if (msgno == 0x0101)
+                    {
+                        MsgRidingState state = Serializer.Deserialize<MsgRidingState>(new MemoryStream(body));
+                        state.id = 10002;
+                        state.SetDistance(state.GetDistance() + 20f);
+                        MemoryStream s = new MemoryStream();
+                        Serializer.Serialize(s, state);
+                        Send(peer, 0x0101, s.ToArray());
+                    }
+                };
+                m_Client = new LiteNetLib.NetManager(listener);
+                m_Client.UnsyncedEvents = true;
+                m_Client.Start();
+                m_Client.Connect("127.0.0.1", port, "");
+            }
+
+            public bool Got(int msgno, Func<byte[], bool> match)
+            {
+                lock (Received) return Received.Any(r => r.Key == msgno && match(r.Value));
+            }
+
+            static void Send(NetPeer peer, int msgno, byte[] body)
+            {
+                byte[] d = new byte[4 + body.Length];
+                d[0] = (byte)((body.Length + 2) >> 8); d[1] = (byte)(body.Length + 2);
+                d[2] = (byte)(msgno >> 8); d[3] = (byte)msgno;
+                body.CopyTo(d, 4);
+                peer.Send(d, 0, DeliveryMethod.ReliableOrdered);
+            }
+
+            public void Dispose() { m_Client.Stop(); }
+        }
+
+        [Fact]
+        public void Job_TwoRidersOnOneRoute_SeeEachOther()
+        {
+            GameController gc = GameController.manager;
+            gc.exerInfo = new SelfExerInfo { lid = "r1", name = "Route 1", distance = 3000f, lines = new List<int> { 1 }, directions = new List<bool> { true } };
+            NetworkController.manager.SendEnterRoom(MatchType.RoadChallenge, 6, 1, true, 0, () =>
+            {
+                gc.onlineMatchMan.isChallengeMirror = false;
+                gc.predefined_lines = new[] { 1 };
+                SceneManager.LoadScene(2);
+            });
+            RunUntil(() => BikeManager.manager != null && NetworkController.manager.isConnected, "the ride and its link");
+            using (SecondRider second = new SecondRider(m_Ride.Port))
+            {
+                // the first rider sees the second: its riding state, its profile (name), its position
+                RunUntil(() => BikeManager.manager.GetPlayerById(10002) != null, "the second rider's bike");
+                UserInfoOf(10002, "SecondRider");
+                RunUntil(() => BikeManager.manager.nearByDatas != null && BikeManager.manager.nearByDatas.positions.Any(p => p.id == 10002), "the second rider's position");
+                Assert.Contains(BikeManager.manager.nearByDatas.positions, p => p.id == 10001);
+                // the second sees the first: its riding states and the room's positions
+                Assert.True(second.Got(0x0101, b => Serializer.Deserialize<MsgRidingState>(new MemoryStream(b)).id == 10001));
+                RunUntil(() => second.Got(0x0108, b => Serializer.Deserialize<MsgUserPositionsMessage>(new MemoryStream(b)).positions.Any(p => p.id == 10001)), "the positions at the second rider");
+            }
+        }
+
+        static void UserInfoOf(uint id, string nickname)
+        {
+            sync_messages.UserInfo user;
+            Assert.True(GameController.manager.TryGetUser(id, out user));
+            Assert.Equal(nickname, user.nickname);
+        }
+
+        [Fact]
+        public void Job_AnEventsRidersAreHeldBeforeTheStart_AndReleasedWhenTheRideServersClockReachesIt()
+        {
+            long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
+            m_Ride.Command("hold " + start);
+            GameController gc = GameController.manager;
+            EventInfo info = new EventInfo { eid = 7, rid = 1, type = "match", mapId = 6, startTime = start,
+                lines = new List<int> { 1 }, directions = new List<bool> { true },
+                matchInfo = new MatchEventInfo { distance = 100000f, leastTime = 36000f } };
+            gc.eventManager.selectedInfo = info;
+            gc.joinEventManager.JoinEvent(info);
+            RunUntil(() => BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
+            MBike rider = BikeManager.manager.GetPlayer();
+            // ActivityCtrlMan.Init: the match's rank request, and the hold once the synced clock is 10 min before the start
+            RunUntil(() => m_Server.Requests.Contains("GET /api/v2/match/event/rank/7 200"), "the rank request");
+            RunUntil(() => rider.lockSpeed, "the hold", 0.1f);
+            Assert.False(gc.activityCtrlMan.matchStart);
+            for (int i = 0; i < 30; i++) { Player.RunFrame(0.1f); Thread.Sleep(2); }
+            Assert.True(rider.lockSpeed);
+
+            // release: the ride server's clock reads the start, the link drops, the game connects and syncs again
+            m_Ride.Command("release");
+            RunUntil(() => gc.activityCtrlMan.matchStart, "the release", 0.1f);
+            Assert.False(rider.lockSpeed);
+            Assert.InRange(NetworkController.manager.GetServerTime(Time.fixedTime) - start * 1000, 0, 5000);
+        }
+    }
+}
