@@ -88,7 +88,6 @@ namespace Tests.Game.RideLink
         {
             public readonly List<KeyValuePair<int, byte[]>> Received = new List<KeyValuePair<int, byte[]>>();
             readonly LiteNetLib.NetManager m_Client;
-            NetPeer m_Server;
 
             public SecondRider(int port)
             {
@@ -101,15 +100,14 @@ namespace Tests.Game.RideLink
                     int msgno = d[2] << 8 | d[3];
                     byte[] body = d.Skip(4).ToArray();
                     lock (Received) Received.Add(new KeyValuePair<int, byte[]>(msgno, body));
-                    if (msgno == 4103) m_Server = peer;
+                    // its first riding state names its room (1, the room answer's); then it rides beside the first rider
+                    if (msgno == 4103) Send(peer, 0x0101, State(new MsgRidingState { id = 10002, rid = 1 }));
                     if (msgno == 0x0101)
                     {
                         MsgRidingState state = Serializer.Deserialize<MsgRidingState>(new MemoryStream(body));
                         state.id = 10002;
                         state.SetDistance(state.GetDistance() + 20f);
-                        MemoryStream s = new MemoryStream();
-                        Serializer.Serialize(s, state);
-                        Send(peer, 0x0101, s.ToArray());
+                        Send(peer, 0x0101, State(state));
                     }
                 };
                 m_Client = new LiteNetLib.NetManager(listener);
@@ -121,6 +119,13 @@ namespace Tests.Game.RideLink
             public bool Got(int msgno, Func<byte[], bool> match)
             {
                 lock (Received) return Received.Any(r => r.Key == msgno && match(r.Value));
+            }
+
+            static byte[] State(MsgRidingState state)
+            {
+                MemoryStream s = new MemoryStream();
+                Serializer.Serialize(s, state);
+                return s.ToArray();
             }
 
             static void Send(NetPeer peer, int msgno, byte[] body)
