@@ -1,11 +1,11 @@
 // Stand-in for the game's ride server (plain): LiteNetLib (the transport of the ENet stand-in) on 127.0.0.1 at the
 // port the node of data/api/v1/endpoints.json names; it accepts every connection and speaks on channel 0 in the
 // game's frames: u16be (body+2) | u16be msgno | body. It only answers, relays and sends what is typed:
-//   4103 {"token"}               -> 4103 {"statusCode":200}; the rider is the account whose login answer (data/api/v2/
-//                                   match/login.json, login/<account>.json) holds that token
+//   4103 {"token"}               -> 4103 {"statusCode":200}
 //   1001 {"localTime",...}       -> 1001 {"serverTime": its clock in UTC ms, "localTime" and "duringCab" as sent}
 //   0x0101 riding state, 1003    -> to the other riders of the sender's room (the riding state's rid, protobuf field 18)
-//   0x0109 {"uids":[...]}        -> 0x0109 the profiles (protobuf) of the riders whose login answers it has
+//   0x0109 {"uids":[...]}        -> 0x0109 the profiles (protobuf) of the users of the login answers under data/
+//                                   (api/v2/match/login.json, accounts/<account>/api/v2/match/login.json)
 //   each second, to each rider of a room: 0x0108 positions and 0x0104 map icons, from the room's last riding states
 // Console lines (Command): to the riders of room ROOM,
 //   popup ROOM STYLE             0x1400 {"style":STYLE} (the game acts on "kick")
@@ -16,7 +16,7 @@
 //   release                      the clock reads the START of the last hold, and runs
 //   clock                        the clock is the machine's again
 //   (each of the three drops the riders' links, so the games connect and sync their time again, as they do after a drop)
-//   riders                       lists the riders: id, room, name
+//   riders                       lists the riders that sent a riding state: id, room, name
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,14 +36,13 @@ namespace GameServer
         sealed class Rider
         {
             public NetPeer Peer;
-            public JObject User;
             public long Room = -1;
             public Dictionary<int, ulong> State;
         }
 
         readonly LiteNetLib.NetManager m_Manager;
         readonly Dictionary<NetPeer, Rider> m_Riders = new Dictionary<NetPeer, Rider>();
-        readonly Dictionary<string, JObject> m_Users = new Dictionary<string, JObject>();
+        readonly Dictionary<long, JObject> m_Users = new Dictionary<long, JObject>();
         readonly TextWriter m_Log;
         readonly Timer m_Timer;
         long m_ClockOffset, m_HoldStart = -1;
@@ -51,14 +50,15 @@ namespace GameServer
         public RideServer(string dataDir, int port, TextWriter log)
         {
             m_Log = log ?? TextWriter.Null;
-            string match = Path.Combine(dataDir, "api", "v2", "match");
-            List<string> answers = new List<string> { Path.Combine(match, "login.json") };
-            if (Directory.Exists(Path.Combine(match, "login"))) answers.AddRange(Directory.GetFiles(Path.Combine(match, "login"), "*.json"));
+            string login = Path.Combine("api", "v2", "match", "login.json");
+            List<string> answers = new List<string> { Path.Combine(dataDir, login) };
+            if (Directory.Exists(Path.Combine(dataDir, "accounts")))
+                foreach (string account in Directory.GetDirectories(Path.Combine(dataDir, "accounts"))) answers.Add(Path.Combine(account, login));
             foreach (string file in answers)
             {
                 if (!File.Exists(file)) continue;
-                JObject data = (JObject)JObject.Parse(File.ReadAllText(file))["data"];
-                m_Users[(string)data["token"]] = (JObject)data["userinfo"];
+                JObject user = (JObject)JObject.Parse(File.ReadAllText(file))["data"]["userinfo"];
+                m_Users[(long)user["id"]] = user;
             }
             EventBasedNetListener listener = new EventBasedNetListener();
             listener.ConnectionRequestEvent += request => request.Accept();
@@ -102,8 +102,7 @@ namespace GameServer
             string body = Encoding.UTF8.GetString(frame, 4, frame.Length - 4);
             if (msgno == Auth)
             {
-                m_Users.TryGetValue((string)JObject.Parse(body)["token"] ?? "", out rider.User);
-                m_Log.WriteLine("ride: rider " + (rider.User == null ? "?" : rider.User["id"] + " " + rider.User["nickname"]) + " connected");
+                m_Log.WriteLine("ride: a rider connected (" + peer.Address + ":" + peer.Port + ")");
                 Send(peer, Auth, "{\"statusCode\":200}");
             }
             else if (msgno == TimeSync)
@@ -124,21 +123,22 @@ namespace GameServer
             else if (msgno == Profiles)
             {
                 MemoryStream profiles = new MemoryStream();
+                JObject user;
                 foreach (JToken uid in JObject.Parse(body)["uids"])
-                    foreach (JObject user in m_Users.Values)
-                        if ((long)user["id"] == (long)uid)
-                        {
-                            MemoryStream p = new MemoryStream();
-                            Varint(p, 1, (ulong)(long)user["id"]);
-                            Text(p, 2, (string)user["nickname"] ?? "");
-                            Varint(p, 3, 0);
-                            Varint(p, 4, (ulong)(long)(user["sex"] ?? 0));
-                            Varint(p, 5, (ulong)(long)Math.Round((double)(user["weight"] ?? 70)));
-                            Varint(p, 6, (ulong)(long)(user["height"] ?? 175));
-                            Varint(p, 7, 0);
-                            Bytes(profiles, 1, p.ToArray());
-                            break;
-                        }
+                    if (m_Users.TryGetValue((long)uid, out user))
+                    {
+                        MemoryStream p = new MemoryStream();
+                        Varint(p, 1, (ulong)(long)user["id"]);
+                        Text(p, 2, (string)user["nickname"] ?? "");
+                        string avatar = (string)user["avatar"] ?? "";
+                        uint number;
+                        Varint(p, 3, avatar.StartsWith("P5") && uint.TryParse(avatar.Substring(2), out number) ? number : 0);
+                        Varint(p, 4, (ulong)(long)(user["sex"] ?? 0));
+                        Varint(p, 5, (ulong)(long)Math.Round((double)(user["weight"] ?? 70)));
+                        Varint(p, 6, (ulong)(long)(user["height"] ?? 175));
+                        Varint(p, 7, 0);
+                        Bytes(profiles, 1, p.ToArray());
+                    }
                 Send(peer, Profiles, profiles.ToArray());
             }
         }
@@ -210,9 +210,11 @@ namespace GameServer
                 if (w[0] == "riders")
                 {
                     StringBuilder sb = new StringBuilder();
+                    JObject user;
                     foreach (Rider r in m_Riders.Values)
-                        sb.Append(r.User == null ? "?" : r.User["id"] + " room " + r.Room + " " + r.User["nickname"]).Append('\n');
-                    return sb.ToString().TrimEnd('\n');
+                        if (r.State != null)
+                            sb.Append(Field(r.State, 1) + " room " + r.Room + " " + (m_Users.TryGetValue((long)Field(r.State, 1), out user) ? user["nickname"] : "?")).Append('\n');
+                    return sb.Length == 0 ? "no riders" : sb.ToString().TrimEnd('\n');
                 }
             }
             return "? " + line + " (popup ROOM STYLE, voice ROOM FROM [UID ...], achievement ROOM NAME, hold START, release, clock, riders)";

@@ -101,11 +101,11 @@ namespace Tests.Game.RideLink
                     byte[] body = d.Skip(4).ToArray();
                     lock (Received) Received.Add(new KeyValuePair<int, byte[]>(msgno, body));
                     // its first riding state names its room (1, the room answer's); then it rides beside the first rider
-                    if (msgno == 4103) Send(peer, 0x0101, State(new MsgRidingState { id = 10002, rid = 1 }));
+                    if (msgno == 4103) Send(peer, 0x0101, State(new MsgRidingState { id = 10003, rid = 1 }));
                     if (msgno == 0x0101)
                     {
                         MsgRidingState state = Serializer.Deserialize<MsgRidingState>(new MemoryStream(body));
-                        state.id = 10002;
+                        state.id = 10003;
                         state.SetDistance(state.GetDistance() + 20f);
                         Send(peer, 0x0101, State(state));
                     }
@@ -155,9 +155,9 @@ namespace Tests.Game.RideLink
             using (SecondRider second = new SecondRider(m_Ride.Port))
             {
                 // the first rider sees the second: its riding state, its profile (name), its position
-                RunUntil(() => BikeManager.manager.GetPlayerById(10002) != null, "the second rider's bike");
-                UserInfoOf(10002, "SecondRider");
-                RunUntil(() => BikeManager.manager.nearByDatas != null && BikeManager.manager.nearByDatas.positions.Any(p => p.id == 10002), "the second rider's position");
+                RunUntil(() => BikeManager.manager.GetPlayerById(10003) != null, "the second rider's bike");
+                UserInfoOf(10003, "SecondRider");
+                RunUntil(() => BikeManager.manager.nearByDatas != null && BikeManager.manager.nearByDatas.positions.Any(p => p.id == 10003), "the second rider's position");
                 Assert.Contains(BikeManager.manager.nearByDatas.positions, p => p.id == 10001);
                 // the second sees the first: its riding states and the room's positions
                 Assert.True(second.Got(0x0101, b => Serializer.Deserialize<MsgRidingState>(new MemoryStream(b)).id == 10001));
