@@ -130,10 +130,11 @@ namespace Tests.Game
                 home.Frames(2);
                 home.Do("type ftpInput abc");
                 home.Frames(2);
-                Assert.Contains("[button] saveBtn (disabled)", home.Screen());
+                // the intro, still open over the home, has a save button of its own: the settings' one is the first
+                Assert.Contains("[button] saveBtn 1 (disabled)", home.Screen());
                 home.Do("type ftpInput 230");
                 home.Frames(2);
-                home.Do("click saveBtn");
+                home.Do("click saveBtn 1");
                 home.Until(() => home.Shows("warningText", "SaveSuc"), "the saved settings");
                 Assert.Contains("POST /api/v2/match/user/profile 200", home.Server.Requests);
                 Assert.Equal(230, GameController.manager.userInfo.FTP);
