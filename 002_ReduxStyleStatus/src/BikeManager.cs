@@ -1208,6 +1208,36 @@ public class BikeManager : MonoBehaviour
 
     }
 
+    // the old ride HUD's side (UISceneGameCtrl, TrainingGoingMan, TrainingSummary, the circle-race results)
+    public bool raceStarted { get { return startRidingTime != 0; } }
+    public bool trainingStart;
+
+    public void SaveRidingInfoToServer(Util.NoneParamFunction succ, Util.NoneParamFunction fail)
+    {
+        // no record was started (InitRidingRecord): SaveRidingRecord reports success without one
+        if (GameController.manager.recordUploadMan.ridingRecord != null)
+            GameController.manager.recordUploadMan.GenerateRidingRecordString();
+        GameController.manager.recordUploadMan.SaveRidingRecord(succ, fail);
+    }
+
+    public void ToggleTrainingStartStop()
+    {
+        trainingStart = !trainingStart;
+    }
+
+    public void TrainModeToNormalMode()
+    {
+        GameController.manager.inTrainingMode = false;
+        GameController.manager.inFTPTestMode = false;
+    }
+
+    public void __SendDeviceInfo()
+    {
+        // the devices in use go into the ride record, which the upload sends
+        if (stMan.duringRecording)
+            BLEBridge.manager.DumpDevices(stMan.encoder);
+    }
+
     public void RemovePlayer(UInt32 id,bool force = false)
     {
         // The local rider's own bike is never removed here, even with force.

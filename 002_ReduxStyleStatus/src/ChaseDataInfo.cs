@@ -71,7 +71,7 @@ public class ChaseDataInfo : MonoBehaviour {
                     // Laps are counted from total distance over one route length and shown
                     // one-based, capped at totalLap. Example: 2500 m on a 1000 m route gives 2,
                     // shown as 3/5, while 5000 m with totalLap 5 stays 5/5.
-                    int currentLap = (int)(((float)firstBike.recentDisplayInfo.totalDistance) / firstBike.Tracker.route.totalDistance);
+                    int currentLap = (int)(((float)firstBike.recentRidingInfo.totalDistance) / firstBike.Tracker.route.totalDistance);
                     if (currentLap < GameController.manager.combatMan.totalLap) currentLap++;
                     leftLapText.text = currentLap.ToString("0") + "/" + GameController.manager.combatMan.totalLap.ToString();
                 }
@@ -82,8 +82,8 @@ public class ChaseDataInfo : MonoBehaviour {
                 leftPowerText.text = firstBike.Power.ToString();
                 // Speed is in m/s; multiplying by 3.6 gives km/h, so 10 m/s shows as 36.0.
                 leftSpeedText.text = (firstBike.Speed * 3.6f).ToString("0.0");
-                leftCadenceText.text = (firstBike.recentDisplayInfo.cadence).ToString("0");
-                leftHeartText.text = (firstBike.recentDisplayInfo.heartrate).ToString("0");
+                leftCadenceText.text = (firstBike.recentRidingInfo.cadence).ToString("0");
+                leftHeartText.text = (firstBike.recentRidingInfo.heartrate).ToString("0");
                 leftNameText.text = firstBike.userInfo.nickname;
             }
             else
@@ -102,7 +102,7 @@ public class ChaseDataInfo : MonoBehaviour {
                 rightWeightText.text = secondBike.userInfo.weight.ToString("0.0");
                 try
                 {
-                    int currentLap = (int)(((float)secondBike.recentDisplayInfo.totalDistance) / secondBike.Tracker.route.totalDistance);
+                    int currentLap = (int)(((float)secondBike.recentRidingInfo.totalDistance) / secondBike.Tracker.route.totalDistance);
                     if (currentLap < GameController.manager.combatMan.totalLap) currentLap++;
                     rightLapText.text = currentLap.ToString("0") + "/" + GameController.manager.combatMan.totalLap.ToString();
                 }
@@ -112,8 +112,8 @@ public class ChaseDataInfo : MonoBehaviour {
                 }
                 rightPowerText.text = secondBike.Power.ToString();
                 rightSpeedText.text = (secondBike.Speed * 3.6f).ToString("0.0");
-                rightCadenceText.text = (secondBike.recentDisplayInfo.cadence).ToString("0");
-                rightHeartText.text = (secondBike.recentDisplayInfo.heartrate).ToString("0");
+                rightCadenceText.text = (secondBike.recentRidingInfo.cadence).ToString("0");
+                rightHeartText.text = (secondBike.recentRidingInfo.heartrate).ToString("0");
                 rightNameText.text = secondBike.userInfo.nickname;
             }
             else
@@ -127,7 +127,7 @@ public class ChaseDataInfo : MonoBehaviour {
                 rightNameText.text = "--";
             }
 
-            if (firstBike!=null&&secondBike!=null&& firstBike.recentDisplayInfo != null && secondBike != null)
+            if (firstBike!=null&&secondBike!=null&& firstBike.recentRidingInfo != null && secondBike != null)
             {
                 float deltaDis = 0f;
                 if (clickLeft)
@@ -136,9 +136,9 @@ public class ChaseDataInfo : MonoBehaviour {
                     // times their speed, so both riders are compared at the same moment, and the
                     // gap is measured from half a route. Example: a 1000 m route with the leader
                     // 100 m ahead and equal times gives 500 - 100 = 400 m.
-                    deltaDis = secondBike.Tracker.route.totalDistance/2f - (firstBike.recentDisplayInfo.totalDistance - (secondBike.recentDisplayInfo.totalDistance + (firstBike.recentDisplayInfo.ridingtime - secondBike.recentDisplayInfo.ridingtime) * secondBike.Speed));
+                    deltaDis = secondBike.Tracker.route.totalDistance/2f - (firstBike.recentRidingInfo.totalDistance - (secondBike.recentRidingInfo.totalDistance + (firstBike.recentRidingInfo.ridingtime - secondBike.recentRidingInfo.ridingtime) * secondBike.Speed));
                 }
-                else deltaDis = firstBike.Tracker.route.totalDistance/2f - (secondBike.recentDisplayInfo.totalDistance - (firstBike.recentDisplayInfo.totalDistance + (secondBike.recentDisplayInfo.ridingtime - firstBike.recentDisplayInfo.ridingtime)  * firstBike.Speed));
+                else deltaDis = firstBike.Tracker.route.totalDistance/2f - (secondBike.recentRidingInfo.totalDistance - (firstBike.recentRidingInfo.totalDistance + (secondBike.recentRidingInfo.ridingtime - firstBike.recentRidingInfo.ridingtime)  * firstBike.Speed));
                 // Clamped so the display never shows a negative gap.
                 if (deltaDis < 0) deltaDis = 0;
                 distanceText.text = deltaDis.ToString("0")+"m";
@@ -155,7 +155,7 @@ public class ChaseDataInfo : MonoBehaviour {
         MBike focusBike = BikeManager.manager.GetFocusPlayer();
         // With no focused rider the lap and clock show "--", but the extra-lap badge still follows
         // isFinalAddLap.
-        if (focusBike==null||focusBike.recentDisplayInfo==null)
+        if (focusBike==null||focusBike.recentRidingInfo==null)
         {
             currentLapText.text = "--";
             timeText.text = "--";
@@ -169,12 +169,12 @@ public class ChaseDataInfo : MonoBehaviour {
         uint totalLap = GameController.manager.combatMan.totalLap;
         // Uses Ceil, so this lap count can differ from the one-based count above: exactly 2000 m
         // on a 1000 m route gives 2 here, and 0 m gives 0.
-        float currentLap = Mathf.Ceil(((float)focusBike.recentDisplayInfo.totalDistance ) / focusBike.Tracker.route.totalDistance);
+        float currentLap = Mathf.Ceil(((float)focusBike.recentRidingInfo.totalDistance ) / focusBike.Tracker.route.totalDistance);
         currentLapText.text = currentLap.ToString() + "/" + totalLap.ToString();
 
         // The clock format switches to include hours only once the focused rider has ridden past
         // 3600 s.
-        if (((float)focusBike.recentDisplayInfo.ridingtime) > 3600f)
+        if (((float)focusBike.recentRidingInfo.ridingtime) > 3600f)
             timeText.text = UISceneGameCtrl.SecondToTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
         else
             timeText.text = UISceneGameCtrl.SecondToMinTimeString(GameController.manager.combatMan.theCtrl.ridingTime);

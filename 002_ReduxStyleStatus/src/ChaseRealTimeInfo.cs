@@ -95,15 +95,15 @@ public class ChaseRealTimeInfo : MonoBehaviour {
                 rightBike = BikeManager.manager.GetPlayer();
                 BikeManager.manager.peers.TryGetValue(leftInfo.id, out leftBike);
             }
-            if (leftBike!=null&&rightBike!=null&& leftBike.recentDisplayInfo!=null&&rightBike.recentDisplayInfo!=null) {
+            if (leftBike!=null&&rightBike!=null&& leftBike.recentRidingInfo!=null&&rightBike.recentRidingInfo!=null) {
                 float deltaDis = 0;
                 // The gap is always taken from the local rider's side, with the other rider's
                 // distance moved to the same moment by the riding-time difference times speed. Its
                 // sign may be either way, so Abs is used below.
-                if (leftInfo.id == GameController.manager.userInfo.id) deltaDis = leftBike.recentDisplayInfo.totalDistance - (rightBike.recentDisplayInfo.totalDistance + (leftBike.recentDisplayInfo.ridingtime - rightBike.recentDisplayInfo.ridingtime) * rightBike.Speed);
-                else deltaDis = rightBike.recentDisplayInfo.totalDistance - (leftBike.recentDisplayInfo.totalDistance + (rightBike.recentDisplayInfo.ridingtime - leftBike.recentDisplayInfo.ridingtime) * leftBike.Speed);
+                if (leftInfo.id == GameController.manager.userInfo.id) deltaDis = leftBike.recentRidingInfo.totalDistance - (rightBike.recentRidingInfo.totalDistance + (leftBike.recentRidingInfo.ridingtime - rightBike.recentRidingInfo.ridingtime) * rightBike.Speed);
+                else deltaDis = rightBike.recentRidingInfo.totalDistance - (leftBike.recentRidingInfo.totalDistance + (rightBike.recentRidingInfo.ridingtime - leftBike.recentRidingInfo.ridingtime) * leftBike.Speed);
                 // The rider with more total distance gets the blue label and background.
-                if (leftBike.recentDisplayInfo.totalDistance > rightBike.recentDisplayInfo.totalDistance)
+                if (leftBike.recentRidingInfo.totalDistance > rightBike.recentRidingInfo.totalDistance)
                 {
                     blueNameText.text = leftInfo.nickname;
                     redNameText.text = rightInfo.nickname;

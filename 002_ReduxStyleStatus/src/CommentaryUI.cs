@@ -132,7 +132,7 @@ public class CommentaryUI : MonoBehaviour
 			text2 = _teamTimeText;
 			text3 = _teamIsAddLap;
 		}
-		if (focusPlayer.recentDisplayInfo == null)
+		if (focusPlayer.recentRidingInfo == null)
 		{
 			text.text = "--";
 			text2.text = "--";
@@ -143,7 +143,7 @@ public class CommentaryUI : MonoBehaviour
 		}
 		uint totalLap = GameController.manager.combatMan.totalLap;
 		// Laps started, rounded up. 2500 m on a 1000 m route shows lap 3.
-		float num = Mathf.Ceil((float)focusPlayer.recentDisplayInfo.totalDistance / focusPlayer.Tracker.route.totalDistance);
+		float num = Mathf.Ceil((float)focusPlayer.recentRidingInfo.totalDistance / focusPlayer.Tracker.route.totalDistance);
 		text.text = num + "/" + totalLap;
 		text2.text = UISceneGameCtrl.SecondToTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
 		if (GameController.manager.combatMan.isFinalAddLap)

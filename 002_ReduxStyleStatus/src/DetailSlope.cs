@@ -176,7 +176,7 @@ public class DetailSlope : MonoBehaviour {
         }
         else
         {
-            int pid = manager.GetFocusPlayer().Tracker.currentPredefinedRouteId;
+            int pid = manager.GetFocusPlayer().Tracker.route.id;
             DisableAllIndiSlopes();
             CreateBigMesh(pid);
             CreateDetailMesh(pid);

@@ -111,6 +111,14 @@ public class GameController : MonoBehaviour
     public bool aiRiding;
     public bool isLimitRecreate = false;
 
+    // the old ride HUD's modes, set by the old choosers before the ride scene loads
+    public bool inTrainingMode, inFTPTestMode, inRealMapTrainingMode, inTrainingPower, inTrainingSlope;
+    public bool inCombatMode, isInRacingMode, isInLeadingMode, isInObserveMode, isTeamRacing;
+    public uint leaderUserId;
+    public float TrainTargetPower, TrainTargetSlope;
+    public int FTPValidSegEdx;
+    public bool hasShownWearDeiveUI, disableRidingInput, charUIisFocus;
+
     #region Data Driven ECS
     public EquipMan equipMan = new EquipMan();
     public RoomMan roomMan = new RoomMan();
@@ -128,6 +136,7 @@ public class GameController : MonoBehaviour
     public ExperienceShopMode expShopMan = new ExperienceShopMode();
 
     public MatchRankMan matchRankMan = new MatchRankMan();
+    public StageRankMan stageMan = new StageRankMan();
     public VoiceManager voiceMan = new VoiceManager();
     public RecordUploadMan recordUploadMan = new RecordUploadMan();
     public ActivityCtrlMan activityCtrlMan = new ActivityCtrlMan();

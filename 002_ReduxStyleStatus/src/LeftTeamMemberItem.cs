@@ -67,10 +67,10 @@ public class LeftTeamMemberItem : MonoBehaviour, IPointerClickHandler, IEventSys
 			wkgText.text = (bike.Power / bike.userInfo.weight).ToString("0.0");
 		}
 		// Without recent data, heart rate and cadence both show "--".
-		if (bike.recentDisplayInfo != null)
+		if (bike.recentRidingInfo != null)
 		{
-			BPMText.text = bike.recentDisplayInfo.heartrate.ToString();
-			RPMText.text = bike.recentDisplayInfo.cadence.ToString();
+			BPMText.text = bike.recentRidingInfo.heartrate.ToString();
+			RPMText.text = bike.recentRidingInfo.cadence.ToString();
 		}
 		else
 		{

@@ -1149,6 +1149,8 @@ public class MBike : MonoBehaviour {
     public bool isTurning = false; //当为true时，改对象会从现实里慢慢消失并估计新对象
     public MsgRidingState ridingStatusAfterTurn = null;
     public MsgRidingState recentRidingInfo = null;
+    // rides in the room the local rider is in (the room id its last status carried)
+    public bool isInSameRacing { get { return recentRidingInfo != null && recentRidingInfo.rid == (uint)GameController.manager.roomMan.roomId; } }
 
     public uint bikeID;
     public GameObject slopeChartPointer;

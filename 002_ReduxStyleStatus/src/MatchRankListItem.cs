@@ -81,7 +81,7 @@ public class MatchRankListItem : MonoBehaviour
                 {
                     // The gap is this rider's total distance minus the local player's, so riders
                     // ahead show positive numbers; any lookup failure shows "--".
-                    distanceText.text = (selfBike.recentDisplayInfo.totalDistance - BikeManager.manager.GetPlayer().recentDisplayInfo.totalDistance).ToString("0");
+                    distanceText.text = (selfBike.recentRidingInfo.totalDistance - BikeManager.manager.GetPlayer().recentRidingInfo.totalDistance).ToString("0");
                 }
                 catch
                 {
@@ -138,11 +138,11 @@ public class MatchRankListItem : MonoBehaviour
         {
             distanceText.text = "0";
         }
-        else if (selfBike.recentDisplayInfo != null)
+        else if (selfBike.recentRidingInfo != null)
         {
             try
             {
-                distanceText.text = ((float)selfBike.recentDisplayInfo.totalDistance - (float)BikeManager.manager.GetPlayer().recentDisplayInfo.totalDistance).ToString("0");
+                distanceText.text = ((float)selfBike.recentRidingInfo.totalDistance - (float)BikeManager.manager.GetPlayer().recentRidingInfo.totalDistance).ToString("0");
             }
             catch
             {

@@ -10,6 +10,9 @@ public class MemberShip
 
     public Dictionary<int, KeyValuePair<string, string>> vip_levels = new Dictionary<int, KeyValuePair<string, string>>();
 
+    // horns left for ride-wide messages (ChatUI, HornMsgControl); no reply in the tree fills it
+    public int typhonNumber;
+
     public struct LevelStatus
     {
         public int level;

@@ -25,6 +25,14 @@ public class Message
 	public const int MSG_PUSH_POPUP = 0x1400; // 弹窗推送
 	public const int MSG_VOICE_PERMISSION = 1002; // 对讲机权限	
 
+	// the old ride protocol, in the ride (numbers chosen here; 0x2028-0x203F)
+	public const int MSG_SEND_STAGE_EVENT = 0x2028;
+	public const int MSG_SEND_HORN_MSG = 0x2029;
+	public const int MSG_SEND_NORMAL_PLAYER_MSG = 0x202A;
+	public const int MSG_SEND_LEADER_END = 0x202B;
+	public const int MSG_SEND_CIRCLE_MATCH_PLAYER_INFO = 0x202C;
+	public const int MSG_SEND_CIRCLE_MATCH_FINISH_LOOP_MSG = 0x202D;
+
 	/// <summary>
 	/// The names the ride-server code of NetworkController uses for the codes above. Authentication
 	/// sends a {"token"} body and gets a {"statusCode"} reply, both under MSG_CONNECT_ENET.

@@ -563,6 +563,58 @@ public class NetworkController : MonoBehaviour
 		}
 	}
 
+	// the old ride protocol in the ride: stage events, chat and horns, the lead ride's end, circle-race progress
+	public void SendStageEvent(StageEvent evt)
+	{
+		SendJsonMessage (Message.MSG_SEND_STAGE_EVENT, w => {
+			w.WritePropertyName ("type"); w.Write (evt.type);
+			w.WritePropertyName ("direction"); w.Write (evt.direction);
+			w.WritePropertyName ("action"); w.Write (evt.action);
+			w.WritePropertyName ("id"); w.Write ((long)evt.id);
+			w.WritePropertyName ("distance"); w.Write (evt.distance);
+			w.WritePropertyName ("NP"); w.Write ((long)evt.NP);
+			w.WritePropertyName ("WKG"); w.Write (evt.WKG);
+			w.WritePropertyName ("heartrate"); w.Write ((long)evt.heartrate);
+			w.WritePropertyName ("device"); w.Write ((long)evt.device);
+			w.WritePropertyName ("limit"); w.Write ((long)evt.limit);
+		});
+	}
+
+	public void SendHornMsg(string text)
+	{
+		SendJsonMessage (Message.MSG_SEND_HORN_MSG, w => {
+			w.WritePropertyName ("name"); w.Write (GameController.manager.userInfo.nickname);
+			w.WritePropertyName ("content"); w.Write (text);
+		});
+	}
+
+	public void SendNormalPlayerMsg(string text, string nickname)
+	{
+		SendJsonMessage (Message.MSG_SEND_NORMAL_PLAYER_MSG, w => {
+			w.WritePropertyName ("name"); w.Write (nickname);
+			w.WritePropertyName ("content"); w.Write (text);
+		});
+	}
+
+	public void SendLeaderEnd()
+	{
+		SendJsonMessage (Message.MSG_SEND_LEADER_END, w => {
+			w.WritePropertyName ("id"); w.Write ((long)GameController.manager.userInfo.id);
+		});
+	}
+
+	// the fields CombatMan.ParseCircleMatchPlayerInfo reads from each rider's
+	public void SendCircleMatchPlayerInfo()
+	{
+		RidingStatsData stats = BikeManager.manager.statsData;
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_MATCH_PLAYER_INFO, w => {
+			w.WritePropertyName ("id"); w.Write ((long)GameController.manager.userInfo.id);
+			w.WritePropertyName ("NP"); w.Write (BikeManager.manager.NP);
+			w.WritePropertyName ("maxSpeed"); w.Write (stats.maxSpeed);
+			w.WritePropertyName ("avgSpeed"); w.Write (stats.AvgSpeed ());
+		});
+	}
+
 	public void SendChangeAvatar(int aid)
 	{
 		GameController.manager.loadingUI.ShowWithText("");

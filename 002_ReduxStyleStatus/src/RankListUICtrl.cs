@@ -109,7 +109,7 @@ public class RankListUICtrl : MonoBehaviour
 	public void Switch(string type, bool direction)
 	{
 		StageConfig conf = null;
-		StageConfig[] confs = BikeManager.manager.stageConfigs.GetComponentsInChildren<StageConfig>();
+		StageConfig[] confs = SceneConfigObj.instance.stageConfigs.GetComponentsInChildren<StageConfig>();
 		foreach (var cur in confs)
 		{
 			if (type == cur.type && direction == cur.direction)

@@ -279,7 +279,7 @@ public class RealMapCtrl : MonoBehaviour
 	        GameController.manager.realMapStore.selectedRoute.id, 
             GameController.manager.userInfo.id,
             - 1, 
-            BikeManager.manager.StartTimeStamp, 
+            BikeManager.manager.startRidingTime, 
             __total_time, 
 			delegate(int rank, string url, string rank_id) {
                 final_rank_id = rank_id;
@@ -407,7 +407,7 @@ public class RealMapCtrl : MonoBehaviour
                 GameController.manager.realMapStore.selectedRoute.id,
                 GameController.manager.userInfo.id,
                 keyPoints[passed_key_point_idx].index, 
-                BikeManager.manager.StartTimeStamp,
+                BikeManager.manager.startRidingTime,
                 tp, 
                 delegate(int rank, string url, string rank_id)
                 //success handler

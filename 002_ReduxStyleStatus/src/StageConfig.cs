@@ -78,7 +78,7 @@ public class StageConfig : MonoBehaviour
     {
         // Starts only while moving faster than 0.1, so a stationary rider who is merely on the
         // right route and direction does not open a run.
-        if (!isStarting && direction == this.primaryBike.Direction && primaryBike.Tracker.currentPredefinedRouteId == this.predefinedRouteId && primaryBike.Speed > 0.1f)
+        if (!isStarting && direction == this.primaryBike.Direction && primaryBike.Tracker.route.id == this.predefinedRouteId && primaryBike.Speed > 0.1f)
         {
 
             isStarting = true;
@@ -132,7 +132,7 @@ public class StageConfig : MonoBehaviour
         {
             // Cancels once the rider turns around or leaves the predefined route. Speed alone
             // never cancels a run.
-            if (direction != this.primaryBike.Direction || primaryBike.Tracker.currentPredefinedRouteId != this.predefinedRouteId)
+            if (direction != this.primaryBike.Direction || primaryBike.Tracker.route.id != this.predefinedRouteId)
             {
                 sync_messages.StageEvent evt = new sync_messages.StageEvent();
                 evt.type = this.type;

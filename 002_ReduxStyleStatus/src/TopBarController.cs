@@ -21,7 +21,7 @@ public class TopBarController : MonoBehaviour
         if (BikeManager.manager != null)
         {
             MBike mp = BikeManager.manager.GetFocusPlayer();
-            if (mp == null || mp.recentDisplayInfo == null)
+            if (mp == null || mp.recentRidingInfo == null)
             {
                 Power_text.text = "--";
                 Cadence_text.text = "--";
@@ -58,21 +58,21 @@ public class TopBarController : MonoBehaviour
                     var powerList = BikeManager.manager.statsData.powerlst;
                     Power_text.text = powerList[powerList.Count - 1].ToString("0");
                 }
-                Cadence_text.text = mp.recentDisplayInfo.cadence.ToString("0");
-                Heart_text.text = mp.recentDisplayInfo.heartrate.ToString("0");
+                Cadence_text.text = mp.recentRidingInfo.cadence.ToString("0");
+                Heart_text.text = mp.recentRidingInfo.heartrate.ToString("0");
                 // Speed is in m/s; times 3.6 gives km/h, so 10 m/s shows as 36.0.
                 Speed_text.text = (mp.Speed * 3.6f).ToString("0.0");
                 // Distance is in metres; 12345 shows as 12.3 km.
-                Distance_text.text = ((float)mp.recentDisplayInfo.totalDistance / 1000).ToString("0.0");
+                Distance_text.text = ((float)mp.recentRidingInfo.totalDistance / 1000).ToString("0.0");
 			var realMapMan = BikeManager.manager.realMapMan;
 			// On real-map routes the route controller's elapsed time takes precedence over the
 			// bike's riding time.
 			if ( realMapMan != null ) {
 					Time_text.text =  UISceneGameCtrl.SecondToTimeString( ( float )( uint )realMapMan.ctrl.TimePassed );
 				} else {
-					Time_text.text =  UISceneGameCtrl.SecondToTimeString( mp.recentDisplayInfo.ridingtime );
+					Time_text.text =  UISceneGameCtrl.SecondToTimeString( mp.recentRidingInfo.ridingtime );
 				}
-                elevation_text.text = mp.recentDisplayInfo.elevation.ToString("0");
+                elevation_text.text = mp.recentRidingInfo.elevation.ToString("0");
 
             }
         }

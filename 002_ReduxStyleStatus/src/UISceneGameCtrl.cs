@@ -537,7 +537,7 @@ public class UISceneGameCtrl : MonoBehaviour
         // A powerIdx of 1 selects the 3-second average power display.
         show3secPower = tmpEnv.powerIdx == 1 ? true : false;
 
-        if (GameController.manager.tutorial_mode)
+        if (GameController.manager.inTutorialMode)
         {
             leftDown.SetActive(false);
         }
@@ -936,7 +936,7 @@ public class UISceneGameCtrl : MonoBehaviour
         bike = manager.GetFocusPlayer();
 
         ///玩家显示数据
-        if (bike == null || bike.recentDisplayInfo == null)
+        if (bike == null || bike.recentRidingInfo == null)
         {
             Power_text.text = "--";
             Cadence_text.text = "--";
@@ -990,11 +990,11 @@ public class UISceneGameCtrl : MonoBehaviour
                 }
             }
 
-            Cadence_text.text = bike.recentDisplayInfo.cadence.ToString("0");
-            Heart_text.text = bike.recentDisplayInfo.heartrate.ToString("0");
+            Cadence_text.text = bike.recentRidingInfo.cadence.ToString("0");
+            Heart_text.text = bike.recentRidingInfo.heartrate.ToString("0");
             // Speed is in m/s. Multiplying by 3.6 gives km/h, so 10 m/s shows as "36.0".
             Speed_text.text = (bike.Speed * 3.6f).ToString("0.0");
-            Distance_text.text = ((float)bike.recentDisplayInfo.totalDistance / 1000).ToString("0.0");
+            Distance_text.text = ((float)bike.recentRidingInfo.totalDistance / 1000).ToString("0.0");
             if (BikeManager.manager.realMapMan != null)
             {
                 Time_text.text = SecondToTimeString((uint)BikeManager.manager.realMapMan.ctrl.TimePassed);
@@ -1010,11 +1010,11 @@ public class UISceneGameCtrl : MonoBehaviour
                 else
                 {
                     Time_text.text =
-                    SecondToTimeString(bike.recentDisplayInfo.ridingtime);
+                    SecondToTimeString(bike.recentRidingInfo.ridingtime);
                 }
                 Time_text_title.text = "ET";
             }
-            elevation_text.text = bike.recentDisplayInfo.elevation.ToString("0");
+            elevation_text.text = bike.recentRidingInfo.elevation.ToString("0");
             Slope_text.text = bike.CurrentSlope.ToString("0.0");
 
             // Before team training starts, the raw device readings are shown, because the bike
@@ -1069,11 +1069,11 @@ public class UISceneGameCtrl : MonoBehaviour
         float powerRate = BikeManager.manager.GetFocusPlayer().Power / BikeManager.manager.GetFocusPlayer().userInfo.FTP;
 
         float heartRateRate = 0;
-        if (bike.recentDisplayInfo != null)
+        if (bike.recentRidingInfo != null)
         {
             // Heart rate is taken as a fraction of 220 minus age. At age 40, 162 bpm gives 162/180
             // = 0.9.
-            heartRateRate = (float)bike.recentDisplayInfo.heartrate * 1.0f / GetStandardHeartRate(BikeManager.manager.GetFocusPlayer().userInfo.age);
+            heartRateRate = (float)bike.recentRidingInfo.heartrate * 1.0f / GetStandardHeartRate(BikeManager.manager.GetFocusPlayer().userInfo.age);
         }
 
         Power_text.color = GetFTPColor(powerRate);
@@ -1483,13 +1483,13 @@ public class UISceneGameCtrl : MonoBehaviour
 
     public void HideMenuButton()
     {
-        if (!GameController.manager.tutorial_mode && leftDown.activeSelf)
+        if (!GameController.manager.inTutorialMode && leftDown.activeSelf)
             leftDown.SetActive(false);
     }
 
     public void ShowMenuButton()
     {
-        if (!GameController.manager.tutorial_mode && !leftDown.activeSelf)
+        if (!GameController.manager.inTutorialMode && !leftDown.activeSelf)
             leftDown.SetActive(true);
     }
 

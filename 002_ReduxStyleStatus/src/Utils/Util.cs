@@ -36,6 +36,10 @@ namespace Utils
         public static Color climbColor = ColorFromString("#FF3939FF");
         public static Color actYellowColor = ColorFromString("#FFD843FF");
         public static Color inactGrayColor = ColorFromString("#C8C8C8FF");
+        // backgrounds of the stage start and result panels (RoadStage), by stage type
+        public static Color sprintResultColor = ColorFromString("#A9DB40FF");
+        public static Color climbResultColor = ColorFromString("#FF3939FF");
+        public static Color singleLapResultColor = ColorFromString("#3EBFFFFF");
 
         public static List<uint> DelayList = new List<uint>();
 
