@@ -1211,6 +1211,20 @@ public class BikeManager : MonoBehaviour
     // the old ride HUD's side (UISceneGameCtrl, TrainingGoingMan, TrainingSummary, the circle-race results)
     public bool raceStarted { get { return startRidingTime != 0; } }
     public bool trainingStart;
+    // the old HUD, map view and training panel; none is in the ride scene of this version
+    [NonSerialized] public UISceneGameCtrl uiCtrl;
+    [NonSerialized] public RealMapMan realMapMan;
+    [NonSerialized] public TrainingGoingMan trainingUIMan;
+
+    public void SwitchToRealMap()
+    {
+        realMapMan.OpenMap();
+    }
+
+    public void SwitchFromRealMap()
+    {
+        realMapMan.CloseMap();
+    }
 
     public void SaveRidingInfoToServer(Util.NoneParamFunction succ, Util.NoneParamFunction fail)
     {

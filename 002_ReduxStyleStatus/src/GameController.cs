@@ -141,6 +141,8 @@ public class GameController : MonoBehaviour
 
     public bool aiRiding;
     public bool isLimitRecreate = false;
+    public bool isInOtherServer;
+    public string originalIp;
 
     // the old ride HUD's modes, set by the old choosers before the ride scene loads
     public bool inTrainingMode, inFTPTestMode, inRealMapTrainingMode, inTrainingPower, inTrainingSlope;
@@ -172,6 +174,7 @@ public class GameController : MonoBehaviour
 
     public MatchRankMan matchRankMan = new MatchRankMan();
     public StageRankMan stageMan = new StageRankMan();
+    public CombatMan combatMan = new CombatMan();
     public VoiceManager voiceMan = new VoiceManager();
     public RecordUploadMan recordUploadMan = new RecordUploadMan();
     public ActivityCtrlMan activityCtrlMan = new ActivityCtrlMan();

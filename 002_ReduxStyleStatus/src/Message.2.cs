@@ -1,6 +1,7 @@
 using System;
 
 public static class NetworkInfo{ //保存服务器时间
+    public static string mIp;
     public static long local_time; //本地时间
     /// <summary>
     /// -1 means no server time received yet.

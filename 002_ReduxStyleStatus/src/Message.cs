@@ -26,6 +26,29 @@ public class Message
 	public const int MSG_VOICE_PERMISSION = 1002; // 对讲机权限	
 	public const int MSG_PUBLISH_TUTORIAL_STATUS = 0x2020; // the old ride protocol: tutorial step
 
+	// the old lobby's requests (numbers chosen here, written minimally for issue 11's switch)
+	public const int MSG_PUBLISH_TUTORIAL_VALUE = 0x2001;
+	public const int MSG_SEND_CREATE_CIRCLE_ROOM = 0x2002;
+	public const int MSG_SEND_CIRCLE_ROOM_JOIN = 0x2003;
+	public const int MSG_SEND_CIRCLE_MATCH_ROOM_LIST = 0x2004;
+	public const int MSG_SEND_CREATE_ROOM_REQ = 0x2005;
+	public const int MSG_SEND_CREATE_TEAM_MATCH = 0x2006;
+	public const int MSG_SEND_ENTER_ROOM_REQ = 0x2007;
+	public const int MSG_SEND_TEAM_START_FREE_RIDING = 0x2008;
+	public const int MSG_SEND_LIST_ROOM_REQ = 0x2009;
+	public const int MSG_SEND_OBSERVE_ROOM_REQ = 0x200A;
+	public const int MSG_SEND_TEAM_START_RACING = 0x200B;
+	public const int MSG_SEND_START_MATCH = 0x200C;
+	public const int MSG_SEND_EXIT_MATCH = 0x200D;
+	public const int MSG_SEND_CIRCLE_ROOM_START = 0x200E;
+	public const int MSG_SEND_CIRCLE_ROOM_DISOLVE = 0x200F;
+	public const int MSG_SEND_CIRCLE_ROOM_LEAVE = 0x2010;
+	public const int MSG_SEND_CIRCLE_ROOM_CHAT = 0x2011;
+	public const int MSG_SEND_CIRCLE_ROOM_CHANGE_INFO = 0x2012;
+	public const int MSG_SEND_CIRCLE_ROOM_REMOVE_PLAYER = 0x2013;
+	public const int MSG_PUBLISH_ACHIEVENMENT_CHANGE = 0x2014;
+	public const int MSG_SEND_TEAM_START_WORKOUT = 0x2015;
+
 	// the old ride protocol, in the ride (numbers chosen here; 0x2028-0x203F)
 	public const int MSG_SEND_STAGE_EVENT = 0x2028;
 	public const int MSG_SEND_HORN_MSG = 0x2029;

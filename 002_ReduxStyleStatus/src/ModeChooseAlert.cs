@@ -137,7 +137,7 @@ public class ModeChooseAlert : MonoBehaviour
                 if (login.serverList[i].isContest && login.serverList[i] != login.selectedServer)
                 {
                     GameController.manager.originalIp = NetworkInfo.mIp;
-                    NetworkController.manager.WalkToIp(login.serverList[i].ip, GameController.manager.originalIp, WalkNextOperation, delegate ()
+                    NetworkController.manager.WalkToIp(login.serverList[i].domain, GameController.manager.originalIp, WalkNextOperation, delegate ()
                     {
                         GameController.manager.isInOtherServer = false;
                         GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("EnterWalkingMatchFailed"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);

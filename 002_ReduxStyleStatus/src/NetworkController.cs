@@ -564,6 +564,191 @@ public class NetworkController : MonoBehaviour
 		}
 	}
 
+	// the old lobby's requests, written minimally for issue 11's switch (issue 9 writes them)
+	public void PublishTutorialValue(int value)
+	{
+		SendJsonMessage (Message.MSG_PUBLISH_TUTORIAL_VALUE, w => {
+			w.WritePropertyName ("value"); w.Write (value);
+		});
+	}
+
+	public void SendCreateCircleRoom(CreateRoomInfo info)
+	{
+		SendJsonMessage (Message.MSG_SEND_CREATE_CIRCLE_ROOM, w => { w.WritePropertyName ("room"); w.Write (JsonMapper.ToJson (info)); });
+	}
+
+	public void SendCircleRoomJoin(uint tid, int usergroup)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_JOIN, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+			w.WritePropertyName ("usergroup"); w.Write (usergroup);
+		});
+	}
+
+	public void SendCircleMatchRoomList()
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_MATCH_ROOM_LIST, w => {
+		});
+	}
+
+	public void SendCreateRoomReq(CreateRoomMsg msg, CreateRoomDialog dialog)
+	{
+		SendJsonMessage (Message.MSG_SEND_CREATE_ROOM_REQ, w => { w.WritePropertyName ("room"); w.Write (JsonMapper.ToJson (msg)); });
+	}
+
+	public void SendCreateTeamMatch(int distance, int map, Action<JsonData> ok, Util.NoneParamFunction fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_CREATE_TEAM_MATCH, w => {
+			w.WritePropertyName ("distance"); w.Write (distance);
+			w.WritePropertyName ("map"); w.Write (map);
+		});
+	}
+
+	public void PublishEquipmentChange(string type, string eid)
+	{
+		UseEquip (type, eid);
+	}
+
+	public void SendEnterRoomReq(int rid, int map, Util.NoneParamFunction ok, Action<string> fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_ENTER_ROOM_REQ, w => {
+			w.WritePropertyName ("rid"); w.Write (rid);
+			w.WritePropertyName ("map"); w.Write (map);
+		});
+		ok ();
+	}
+
+	public void SendTeamStartFreeRiding(uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_TEAM_START_FREE_RIDING, w => {
+			w.WritePropertyName ("teamId"); w.Write ((long)teamId);
+			w.WritePropertyName ("uid"); w.Write ((long)uid);
+			w.WritePropertyName ("rid"); w.Write (rid);
+			w.WritePropertyName ("map"); w.Write (map);
+		});
+	}
+
+	public void SendListRoomReq(Util.NoneParamFunction ok)
+	{
+		SendJsonMessage (Message.MSG_SEND_LIST_ROOM_REQ, w => {
+		});
+		ok ();
+	}
+
+	public void WalkToIp(string ip, string originIp, Util.NoneParamFunction ok, Util.NoneParamFunction fail = null)
+	{
+		NetworkInfo.mIp = ip;
+		ok ();
+	}
+
+	public void SendObserveRoomReq(int rid, int map, Util.NoneParamFunction ok, Action<string> fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_OBSERVE_ROOM_REQ, w => {
+			w.WritePropertyName ("rid"); w.Write (rid);
+			w.WritePropertyName ("map"); w.Write (map);
+		});
+		ok ();
+	}
+
+	public void SendTeamStartRacing(int distance, int duration, long rstart, uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_TEAM_START_RACING, w => {
+			w.WritePropertyName ("distance"); w.Write (distance);
+			w.WritePropertyName ("duration"); w.Write (duration);
+			w.WritePropertyName ("rstart"); w.Write (rstart);
+			w.WritePropertyName ("teamId"); w.Write ((long)teamId);
+			w.WritePropertyName ("uid"); w.Write ((long)uid);
+			w.WritePropertyName ("rid"); w.Write (rid);
+			w.WritePropertyName ("map"); w.Write (map);
+		});
+	}
+
+	public void RequestUserInfo(uint id)
+	{
+		RequestUserProfile (new List<uint> { id });
+	}
+
+	public void SendStartMatch(int type, bool rank)
+	{
+		SendJsonMessage (Message.MSG_SEND_START_MATCH, w => {
+			w.WritePropertyName ("type"); w.Write (type);
+			w.WritePropertyName ("rank"); w.Write (rank);
+		});
+	}
+
+	public void SendExitMatch(int type, bool rank)
+	{
+		SendJsonMessage (Message.MSG_SEND_EXIT_MATCH, w => {
+			w.WritePropertyName ("type"); w.Write (type);
+			w.WritePropertyName ("rank"); w.Write (rank);
+		});
+	}
+
+	public void SendCircleRoomStart(uint tid)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_START, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+		});
+	}
+
+	public void SendCircleRoomDisolve(uint tid)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_DISOLVE, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+		});
+	}
+
+	public void SendCircleRoomLeave(uint tid)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_LEAVE, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+		});
+	}
+
+	public void SendCircleRoomChat(uint tid, string text)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_CHAT, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+			w.WritePropertyName ("text"); w.Write (text);
+		});
+	}
+
+	public void SendCircleRoomChangeInfo(uint tid, string name, int rule)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_CHANGE_INFO, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+			w.WritePropertyName ("name"); w.Write (name);
+			w.WritePropertyName ("rule"); w.Write (rule);
+		});
+	}
+
+	public void SendCircleRoomRemovePlayer(uint tid, uint uid)
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_ROOM_REMOVE_PLAYER, w => {
+			w.WritePropertyName ("tid"); w.Write ((long)tid);
+			w.WritePropertyName ("uid"); w.Write ((long)uid);
+		});
+	}
+
+	public void PublishAchievenmentChange(string tid)
+	{
+		SendJsonMessage (Message.MSG_PUBLISH_ACHIEVENMENT_CHANGE, w => {
+			w.WritePropertyName ("tid"); w.Write (tid);
+		});
+	}
+
+	public void SendTeamStartWorkout(long wid, uint teamId, uint uid, int rid, int map, bool startNow, Util.NoneParamFunction fail)
+	{
+		SendJsonMessage (Message.MSG_SEND_TEAM_START_WORKOUT, w => {
+			w.WritePropertyName ("wid"); w.Write (wid);
+			w.WritePropertyName ("teamId"); w.Write ((long)teamId);
+			w.WritePropertyName ("uid"); w.Write ((long)uid);
+			w.WritePropertyName ("rid"); w.Write (rid);
+			w.WritePropertyName ("map"); w.Write (map);
+			w.WritePropertyName ("startNow"); w.Write (startNow);
+		});
+	}
+
 	// the old ride protocol in the ride: stage events, chat and horns, the lead ride's end, circle-race progress
 	public void SendStageEvent(StageEvent evt)
 	{
@@ -613,6 +798,14 @@ public class NetworkController : MonoBehaviour
 			w.WritePropertyName ("NP"); w.Write (BikeManager.manager.NP);
 			w.WritePropertyName ("maxSpeed"); w.Write (stats.maxSpeed);
 			w.WritePropertyName ("avgSpeed"); w.Write (stats.AvgSpeed ());
+		});
+	}
+
+	public void SendCircleMatchFinishLoopMsg()
+	{
+		SendJsonMessage (Message.MSG_SEND_CIRCLE_MATCH_FINISH_LOOP_MSG, w => {
+			w.WritePropertyName ("id"); w.Write ((long)GameController.manager.userInfo.id);
+			w.WritePropertyName ("lap"); w.Write ((long)GameController.manager.combatMan.finished_lap);
 		});
 	}
 

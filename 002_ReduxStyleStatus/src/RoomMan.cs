@@ -12,6 +12,7 @@ using UnityEngine.Networking;
 /// </summary>
 public class ActivityRoom
 {
+    public MapInfo info;
     public int rid;
     public string name;
     public string type;
@@ -34,6 +35,25 @@ public class ActivityRoom
 
 public class RoomMan
 {
+    // the old lobby's lists and selection (written minimally for issue 11's switch; issue 9 writes them)
+    public System.Collections.Generic.List<MapRoom> rooms = new System.Collections.Generic.List<MapRoom>();
+    public System.Collections.Generic.List<ActivityRoom> actRooms = new System.Collections.Generic.List<ActivityRoom>();
+    public System.Collections.Generic.Dictionary<int, MapInfo> maps = new System.Collections.Generic.Dictionary<int, MapInfo>();
+    public MapInfo selectedInfo;
+
+    public void ParseAllActRooms(JsonData data)
+    {
+        actRooms.Clear();
+        for (int i = 0; i < data.Count; i++)
+            ParseOneActRoom(data[i]);
+    }
+
+    public void SetSelectedRoom(int map, int rid, string type, long rstart, int distance, uint creater = 0, bool observe = false, int duration = 0, bool _ = false)
+    {
+        SetSelectedRoom(rid);
+        maps.TryGetValue(map, out selectedInfo);
+    }
+
     /// <summary>
     /// -1 means no room is selected; LeaveRoom puts it back to this value.
     /// </summary>

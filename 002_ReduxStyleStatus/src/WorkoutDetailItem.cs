@@ -134,6 +134,18 @@ public class WorkoutDetailItem : MonoBehaviour
         }
     }
     /// <summary>
+    /// The old workout page's card for a course (WorkoutContainer's class grid): the course's name, intro and
+    /// picture. The card's workout carries the course's class id, which opens the class's details.
+    /// </summary>
+    public void SetContent(PreWorkout pw, WorkoutContainer container)
+    {
+        workout = new Workout { classid = pw.classid, name = pw.classname, intro = pw.intro };
+        nameText.text = pw.classname;
+        desText.text = pw.intro;
+        chartImage.sprite = null;
+        GameController.manager.StartCoroutine(Util.DownloadImage(pw.thumb, chartImage));
+    }
+    /// <summary>
     /// True when w lies within the first pw.trial lessons counted across all lists up to stepNum.
     /// Example: trial 3, lists of 2 and 4 lessons, stepNum 1: the first list brings the sum to 2,
     /// so only the first lesson of the second list (count 3) is free.

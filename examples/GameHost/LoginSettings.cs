@@ -22,7 +22,7 @@ namespace GameHost
         }
 
         // the settings menu and the tutorial overlay: written in LoginSettingsMenu.cs, which comes into the build with
-        // TabPageCtrl and TutorialControl (see GameHost.csproj); until then these calls do nothing
+        // TabPageCtrl and TutorialControl
         static partial void PlaceLoginSettingsMenu(GameObject window, GameObject prefabs);
         static partial void PlaceTutorial();
     }

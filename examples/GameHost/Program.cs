@@ -65,6 +65,7 @@ namespace GameHost
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
                 PlaceLoginPages(window);
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
+                PlaceErrorHandler(canvas);
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();
                 check.loginWindow = window;
                 check.loginWindowCg = window.GetComponent<CanvasGroup>();

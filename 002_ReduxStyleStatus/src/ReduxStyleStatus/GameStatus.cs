@@ -10,6 +10,8 @@ namespace ReduxStyleStatus{
         public IndexStatus indexStatus;
         public WorkoutStatus workoutStatus;
         public RoadChanllengeStatus roadStatus;
+        public HomePageStatus homePageStatus;
+        public CommonStatus commonStatus;
 
 
         /// <summary>
@@ -21,6 +23,8 @@ namespace ReduxStyleStatus{
             indexStatus = new IndexStatus(this);
             workoutStatus = new WorkoutStatus(this);
             roadStatus = new RoadChanllengeStatus(this);
+            homePageStatus = new HomePageStatus(this);
+            commonStatus = new CommonStatus(this);
         }
     }
 }

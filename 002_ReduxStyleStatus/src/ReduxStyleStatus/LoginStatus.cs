@@ -5,6 +5,7 @@ using sync_messages;
 
 namespace ReduxStyleStatus{
     public class ServerStatus{
+        public bool isContest;
         public string node;
         public string name;
         public int nid;

@@ -34,7 +34,7 @@ namespace SYVOVIO
         [Header("Common")] public Button settingBtn;
         public Button languageBtn;
 
-        public GameObject loginSetting; 
+        public TabPageCtrl loginSetting; 
 
         //@ ========================================================================
         //@ SELECT LNG
