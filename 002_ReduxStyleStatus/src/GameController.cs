@@ -92,6 +92,9 @@ public class GameController : MonoBehaviour
     public GameObject tssDescriptionGo;
 
     public EnterRoomInfo enterRoomInfo = new EnterRoomInfo();
+    // While a walking match is ridden on the contest server: the server the rider came from.
+    public string originalIp = string.Empty;
+    public bool isInOtherServer = false;
     public string compeCid = "";
     public string ReloadCid = "";
 
@@ -141,8 +144,6 @@ public class GameController : MonoBehaviour
 
     public bool aiRiding;
     public bool isLimitRecreate = false;
-    public bool isInOtherServer;
-    public string originalIp;
 
     // the old ride HUD's modes, set by the old choosers before the ride scene loads
     public bool inTrainingMode, inFTPTestMode, inRealMapTrainingMode, inTrainingPower, inTrainingSlope;
@@ -372,6 +373,12 @@ public class GameController : MonoBehaviour
         {
             info.BWD = 2050;
         }
+    }
+
+    // the voice engine delivers its callbacks (room joined, quit) only from Poll, called each frame
+    void Update()
+    {
+        voiceMan.Poll();
     }
 
     public void UpdateUserInfo(UserInfo info, string token, string rToken)

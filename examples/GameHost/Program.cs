@@ -86,6 +86,7 @@ namespace GameHost
                 indexUI.rewardBtnSps = new Sprite[2];
                 indexUI.subMiniSps = new Sprite[2];
                 device.GetComponent<DeviceUICtrl>().noDevicePrompts = new[] { Child(device, "noDevicePrompt0"), Child(device, "noDevicePrompt1") };
+                PlaceDevicePage(device.GetComponent<DeviceUICtrl>());
                 // the intro reads the logged-in user's equipment and hides its own object when done; its video (blank
                 // clips, one per language group) fades out on its RawImage
                 IntroUI intro = Child(index, "IntroUI", typeof(IntroUI)).GetComponent<IntroUI>();
@@ -93,6 +94,10 @@ namespace GameHost
                 intro.videoPlayer = Child(intro.gameObject, "videoPlayer", typeof(UnityEngine.UI.RawImage), typeof(UnityEngine.Video.VideoPlayer)).GetComponent<UnityEngine.Video.VideoPlayer>();
                 Root("Player", typeof(PlayerControl));
                 PlaceHome(index);
+                PlaceOnlinePage(index);
+                PlaceEventPages(index);
+                PlaceCompetitionPage(index);
+                PlaceWorkoutPage(index);
                 PlaceEquipment(index);
                 PlaceCashBuy(index);
                 PlaceRewardAndActivities(index, indexUI);
@@ -105,11 +110,12 @@ namespace GameHost
             Player.RegisterScene(2, "RidingScene", () =>
             {
                 Root("EventSystem", typeof(EventSystem));
-                Root("BikeManager", typeof(BikeManager));
-                Root("RouteNet", typeof(RouteNet), typeof(CatmullRomSpline));
+                PlaceRidePrefabs(Root("BikeManager", typeof(BikeManager)).GetComponent<BikeManager>());
+                PlaceRideRoads(Root("RouteNet", typeof(RouteNet)).GetComponent<RouteNet>());
                 Root("Cameras", typeof(CameraGroupInit), typeof(CameraSwitch));
                 Root("LandMaster", typeof(LandMaster));
                 Root("LightSwitch", typeof(LightSwitch));
+                PlaceRideSky();
                 PlaceRideAds();
             });
             // 3: SceneADM.SceneExitGame, shown on leaving an online ride; the code shows nothing that lives there

@@ -8,6 +8,9 @@
 // <path>.json replies stand before the common ones until the next such body (an account whose answers differ).
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged,
 // with its body when that is JSON.
+// What it receives is kept under the received folder (when one is given): each request body on a line of
+// requests.log ("METHOD path body"), and an upload (the cloud-storage form: fields token, key and file, sent to
+// the upload host) as the file uploads/<key>, answered {"hash":...,"key":...}; an upload without a token is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +18,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -27,10 +31,12 @@ namespace GameServer
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
         private string m_AccountDir;
+        private readonly string m_ReceivedDir;
 
-        public Server(string dataDir, int port, TextWriter log)
+        public Server(string dataDir, int port, TextWriter log, string receivedDir = null)
         {
             m_DataDir = Path.GetFullPath(dataDir);
+            m_ReceivedDir = receivedDir == null ? null : Path.GetFullPath(receivedDir);
             m_Log = log ?? TextWriter.Null;
             m_Listener = new TcpListener(IPAddress.Loopback, port);
         }
@@ -39,6 +45,34 @@ namespace GameServer
 
         /// <summary>The request lines answered so far ("GET /api/v1/endpoints 200").</summary>
         public string[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
+
+        // An enrolment ({"eid":..,"action":"join"|"quit"}) is remembered (the data files do not hold it), and the event
+        // list and an event's detail answer with it: enrolled, and the count one more (or one less).
+        private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
+
+        private void Enrol(byte[] sent)
+        {
+            JsonNode request = JsonNode.Parse(sent);
+            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
+        }
+
+        private byte[] WithEnrolments(byte[] body)
+        {
+            JsonNode reply = JsonNode.Parse(body);
+            JsonNode data = reply["data"];
+            List<JsonNode> events = new List<JsonNode>();
+            if (data is JsonArray) events.AddRange(data.AsArray());
+            else if (data is JsonObject) events.Add(data);
+            lock (m_Enrolled)
+                foreach (JsonNode e in events)
+                {
+                    bool joined;
+                    if (e == null || e["eid"] == null || !m_Enrolled.TryGetValue((long)e["eid"], out joined) || (bool)e["enrolled"] == joined) continue;
+                    e["enrolled"] = joined;
+                    e["enroll_num"] = (int)e["enroll_num"] + (joined ? 1 : -1);
+                }
+            return Encoding.UTF8.GetBytes(reply.ToJsonString());
+        }
 
         public void Start()
         {
@@ -102,17 +136,21 @@ namespace GameServer
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
             path = Uri.UnescapeDataString(path);
+            if (method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
 
             int status;
             byte[] body;
-            string type;
+            string type, form;
             if (method == "CONNECT")
             {
                 status = 405;
                 body = Encoding.UTF8.GetBytes("{\"code\":405,\"msg\":\"no https here\"}");
                 type = "application/json";
             }
+            else if (method == "POST" && headers.TryGetValue("Content-Type", out form) && form.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
+                Upload(form, sent, out status, out body, out type);
             else Answer(path, out status, out body, out type);
+            Keep(method, path, headers, sent);
 
             string logLine = method + " " + target + " " + status;
             // a JSON body is logged after the request line, as the game sent it
@@ -149,6 +187,7 @@ namespace GameServer
                     if (!File.Exists(candidate)) continue;
                     status = 200;
                     body = File.ReadAllBytes(candidate);
+                    if (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/")) body = WithEnrolments(body);
                     type = candidate.EndsWith(".json") ? "application/json" : "application/octet-stream";
                     return;
                 }
@@ -211,6 +250,72 @@ namespace GameServer
                 }
             }
             return body.ToArray();
+        }
+
+        // A request body, kept as a line of requests.log (uploads are kept as files instead).
+        private void Keep(string method, string path, Dictionary<string, string> headers, byte[] request)
+        {
+            string type;
+            if (m_ReceivedDir == null || request.Length == 0) return;
+            if (headers.TryGetValue("Content-Type", out type) && type.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase)) return;
+            lock (m_Requests)
+            {
+                Directory.CreateDirectory(m_ReceivedDir);
+                File.AppendAllText(Path.Combine(m_ReceivedDir, "requests.log"), method + " " + path + " " + Encoding.UTF8.GetString(request).Replace("\n", " ") + "\n");
+            }
+        }
+
+        // The cloud-storage form upload: the file part is kept under uploads/<key>.
+        private void Upload(string contentType, byte[] request, out int status, out byte[] body, out string type)
+        {
+            type = "application/json";
+            Dictionary<string, byte[]> fields = new Dictionary<string, byte[]>();
+            int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
+            byte[] boundary = Encoding.ASCII.GetBytes("--" + contentType.Substring(b + 9).Trim('"'));
+            int at = IndexOf(request, boundary, 0);
+            while (at >= 0)
+            {
+                int start = at + boundary.Length + 2;
+                int next = IndexOf(request, boundary, start);
+                int headEnd = next < 0 ? -1 : IndexOf(request, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
+                if (headEnd < 0 || headEnd > next) break;
+                string head = Encoding.UTF8.GetString(request, start, headEnd - start);
+                int n = head.IndexOf("name=", StringComparison.OrdinalIgnoreCase);
+                string name = head.Substring(n + 5).Split(';', '\r')[0].Trim('"');
+                byte[] value = new byte[next - 2 - (headEnd + 4)];
+                Array.Copy(request, headEnd + 4, value, 0, value.Length);
+                fields[name] = value;
+                at = next;
+            }
+            byte[] token, key, file;
+            if (!fields.TryGetValue("token", out token) || token.Length == 0 || !fields.TryGetValue("file", out file))
+            {
+                status = 401;
+                body = Encoding.UTF8.GetBytes("{\"error\":\"no upload token or file\"}");
+                return;
+            }
+            string k = fields.TryGetValue("key", out key) ? Encoding.UTF8.GetString(key) : "";
+            string hash = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(file)).ToLowerInvariant();
+            if (k.Length == 0) k = hash;
+            if (m_ReceivedDir != null)
+            {
+                string dest = Path.Combine(m_ReceivedDir, "uploads", k.Replace("..", "_").TrimStart('/', '\\'));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.WriteAllBytes(dest, file);
+            }
+            status = 200;
+            body = Encoding.UTF8.GetBytes("{\"hash\":\"" + hash + "\",\"key\":\"" + k.Replace("\"", "") + "\"}");
+        }
+
+        private static int IndexOf(byte[] data, byte[] pattern, int from)
+        {
+            for (int i = from; i <= data.Length - pattern.Length; i++)
+            {
+                int j = 0;
+                while (j < pattern.Length && data[i + j] == pattern[j]) j++;
+                if (j == pattern.Length) return i;
+            }
+            return -1;
         }
 
         private static string ReadLine(Stream stream)
