@@ -30,6 +30,7 @@ namespace GameServer
         private readonly TextWriter m_Log;
         private readonly TcpListener m_Listener;
         private readonly List<string> m_Requests = new List<string>();
+        private readonly List<TcpClient> m_Clients = new List<TcpClient>();
         private string m_AccountDir;
         private readonly string m_ReceivedDir;
 
@@ -80,7 +81,12 @@ namespace GameServer
             Task.Run(AcceptLoop);
         }
 
-        public void Dispose() { m_Listener.Stop(); }
+        // The server stops: its kept-alive connections close too, and their threads end.
+        public void Dispose()
+        {
+            m_Listener.Stop();
+            lock (m_Clients) foreach (TcpClient c in m_Clients) c.Close();
+        }
 
         private async Task AcceptLoop()
         {
@@ -89,7 +95,9 @@ namespace GameServer
                 TcpClient client;
                 try { client = await m_Listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
+                lock (m_Clients) m_Clients.Add(client);
+                // a kept-alive connection blocks its thread while it waits: a thread of its own, not the pool's
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
@@ -104,7 +112,9 @@ namespace GameServer
                 }
                 catch (IOException) { }
                 catch (SocketException) { }
+                catch (ObjectDisposedException) { }
             }
+            lock (m_Clients) m_Clients.Remove(client);
         }
 
         // One request on a kept-alive connection; false when the connection ends.

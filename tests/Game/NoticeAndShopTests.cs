@@ -32,6 +32,7 @@ namespace Tests.Game.Menus2
             ResourceLoader.bundle = null;
             ResourceLoader.equip = null;
             IntroUI.alreadyShowed = false;
+            typeof(ReduxStyleStatus.GameStatusManager).GetField("man", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             StringWriter log = new StringWriter();
             IWebProxy savedProxy = HttpClient.DefaultProxy;
             string dir = Path.Combine(Path.GetTempPath(), "notice-" + Guid.NewGuid().ToString("N"));

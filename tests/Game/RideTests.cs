@@ -32,6 +32,9 @@ namespace Tests.Game.Ride
         BridgeEnd m_Bridge;
         Thread m_Pedalling;
         volatile bool m_Stop;
+        // the ride server the login's node names (127.0.0.1:7777) may be another program's: this test's link goes to
+        // a port of its own where nothing answers, so the ride runs on the offline clock
+        readonly System.Net.Sockets.UdpClient m_NoRideServer = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 
         public RideTests()
         {
@@ -78,6 +81,7 @@ namespace Tests.Game.Ride
             RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
             // the home's check for an unfinished ride has run (it waits for the home's state)
             RunUntil(() => m_Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
+            NetworkController.manager.enetClient.Config("127.0.0.1", ((IPEndPoint)m_NoRideServer.Client.LocalEndPoint).Port);
         }
 
         /// <summary>A game start is a new process: GameController.Awake registers the MessagePack resolvers, which the

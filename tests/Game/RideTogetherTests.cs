@@ -24,8 +24,6 @@ namespace Tests.Game.RideLink
     [Collection("Unity")]
     public class RideTogetherTests : IDisposable
     {
-        // the ride scene's roads, prefabs and room answer come with issue 15; until it lands these cannot ride
-        const string NeedsTheRide = "needs the ride from the home (issue 15)";
         readonly StringWriter m_Log = new StringWriter();
         readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride16-" + Guid.NewGuid().ToString("N"));
@@ -142,7 +140,7 @@ namespace Tests.Game.RideLink
             public void Dispose() { m_Client.Stop(); }
         }
 
-        [Fact(Skip = NeedsTheRide)]
+        [Fact]
         public void Job_TwoRidersOnOneRoute_SeeEachOther()
         {
             GameController gc = GameController.manager;
@@ -174,7 +172,7 @@ namespace Tests.Game.RideLink
             Assert.Equal(nickname, user.nickname);
         }
 
-        [Fact(Skip = NeedsTheRide)]
+        [Fact]
         public void Job_AnEventsRidersAreHeldBeforeTheStart_AndReleasedWhenTheRideServersClockReachesIt()
         {
             long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 86400;
