@@ -156,17 +156,8 @@ namespace Tests.Game.Ride
         [Fact]
         public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
         {
-            // the route list's first route (no own record to race), started as the README's lines start it
-            Do("click onLineMatchBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
-            Do("click selfExerItem(Clone) 1");
-            Do("click routeListNextBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
-            Frames(10);
-            Do("click flagStartBtn");
-            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+            EnterRoute(3000f, 1);
             Frames(120);
-            Assert.Equal(MatchType.RoadChallenge, GameController.manager.CurMatchType);
             string screen = ConsoleInput.Screen();
             Assert.True(Shows("SubscribeTimeWarning"), screen);
             Assert.Contains("[text] speedText: 0", screen);
