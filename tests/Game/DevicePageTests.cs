@@ -50,6 +50,9 @@ namespace Tests.Game
                     {
                         bridge.Send(new { MessageType = "BLEStatus", BLEStatus = true });
                         GameStartTests.RunUntil(() => ANT.BLEPlus.Instance.BLEStatus, "the Bluetooth status", log);
+                        // a user's search comes after the device manager's restore, one second into the game (the ANT
+                        // search holds the device lock while it waits on the main thread, where the restore takes it)
+                        GameStartTests.RunUntil(() => UnityEngine.Time.time > 1.5f, "the device restore", log);
                         int mark = bridge.Mark();
                         Assert.Equal("", ConsoleInput.Execute("click DeviceTypeItem(Clone) 1"));
                         GameStartTests.RunUntil(() => bridge.Has("ScanStart", mark), "the scan", log);

@@ -81,6 +81,9 @@ namespace Tests.Game.Ride
             RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
             // the home's check for an unfinished ride has run (it waits for the home's state)
             RunUntil(() => m_Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
+            // the device manager restores the last devices one second into the game (BLEBridge.Start); a rider's
+            // trainer is linked after that
+            RunUntil(() => Time.time > 1.5f, "the device restore");
             NetworkController.manager.enetClient.Config("127.0.0.1", ((IPEndPoint)m_NoRideServer.Client.LocalEndPoint).Port);
         }
 

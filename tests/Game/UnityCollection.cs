@@ -1,5 +1,8 @@
 using Xunit;
 
+// the game's link to the bridge and the bridge tests' game side both hold 127.0.0.1:13000: collections run one after another
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Game
 {
     /// <summary>Tests that use the Unity stand-in's runtime (objects, PlayerPrefs, Application paths, Time, Debug)
