@@ -53,7 +53,8 @@ namespace GameHost
             online.unitMatchUI.SetActive(false);
 
             RouteMinMap map = Child(index, "routeMinMap", typeof(RouteMinMap)).GetComponent<RouteMinMap>();
-            map.traces = new RouteMinTrace[3];
+            // a trace for each road of the ride's network (RideScene.cs), connecting roads too: a route names them
+            map.traces = new RouteMinTrace[RideMainRoutes + s_RideLinks.GetLength(0)];
             for (int i = 0; i < map.traces.Length; i++)
             {
                 RouteMinTrace trace = map.traces[i] = Child(map.gameObject, "trace" + (i + 1), typeof(LineRenderer), typeof(RouteMinTrace)).GetComponent<RouteMinTrace>();

@@ -159,8 +159,19 @@ namespace Tests.Game.Ride
         [Fact]
         public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
         {
-            EnterRoute(3000f, 1);
+            // the route list's first route (no own record to race), started as the README's lines start it: its lines
+            // (a main route, a connecting road, another main route) pass the ride's route check
+            Do("click onLineMatchBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
+            Do("click selfExerItem(Clone) 1");
+            RunUntil(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the route's detail");
+            Do("click routeListNextBtn");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
+            Frames(10);
+            Do("click flagStartBtn");
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
             Frames(120);
+            Assert.Equal(new[] { 1, 17, 15 }, GameController.manager.predefined_lines);
             string screen = ConsoleInput.Screen();
             Assert.True(Shows("SubscribeTimeWarning"), screen);
             Assert.Contains("[text] speedText: 0", screen);
