@@ -1,11 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using GameServer;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
@@ -17,29 +12,11 @@ namespace Tests.Game.HomePages
     [Collection("Unity")]
     public class HomePagesTests : IDisposable
     {
-        readonly StringWriter m_Log = new StringWriter();
-        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
-        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "homepages-" + Guid.NewGuid().ToString("N"));
-        readonly Server m_Server;
+        readonly GameRun m_Game = GameRun.AtHome();
 
         public HomePagesTests()
         {
-            Directory.CreateDirectory(m_Dir);
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
-            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null);
-            m_Server.Start();
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
-            Player.Reset(true);
-            Player.LogWriter = m_Log;
-            GameHost.Program.RegisterScenes();
-            SceneManager.LoadScene(0);
-            Until(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<UnityEngine.UI.Button>().IsInteractable()), "the login window");
-            Do("type emailInputField rider@example.com");
-            Do("type passwordInputField secret1");
-            Do("click loginBtn");
-            Until(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
-            Do("click nextBtn");
-            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn") && m_Server.Requests.Contains("GET /api/v2/match/events/plan 200"), "the home page's menu");
+            Until(() => m_Game.Server.Requests.Contains("GET /api/v2/match/events/plan 200"), "the home page's menu");
             Frames(30);
         }
 
@@ -48,12 +25,7 @@ namespace Tests.Game.HomePages
             // the replies still on their way land while the home is alive, not in the next test's scenes
             DateTime until = DateTime.UtcNow.AddSeconds(1);
             while (DateTime.UtcNow < until) Frames(1);
-            HttpClient.DefaultProxy = m_SavedProxy;
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
-            Player.Reset(true);
-            Player.LogWriter = null;
-            m_Server.Dispose();
-            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+            m_Game.Dispose();
         }
 
         [Fact]
@@ -67,12 +39,12 @@ namespace Tests.Game.HomePages
             Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderNull(12/50)"), "the race's detail");
             Do("click joinBtn");
             Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderSucceed(13/50)"), "the enrolment");
-            Assert.Contains("POST /api/v2/match/event/enroll 200", m_Server.Requests);
+            Assert.Contains("POST /api/v2/match/event/enroll 200", m_Game.Server.Requests);
 
             // back on the home, the card shows the enrolment, also once the list is fetched again
-            int fetched = m_Server.Requests.Count(r => r == "GET /api/v2/match/events 200");
+            int fetched = m_Game.Server.Requests.Count(r => r == "GET /api/v2/match/events 200");
             Do("click backBtn");
-            Until(() => m_Server.Requests.Count(r => r == "GET /api/v2/match/events 200") > fetched, "the events fetched again");
+            Until(() => m_Game.Server.Requests.Count(r => r == "GET /api/v2/match/events 200") > fetched, "the events fetched again");
             Frames(10);
             Until(() => ConsoleInput.Screen().Contains("orderNumText 3: OrderSucceed(13/50)"), "the enrolled card");
 
@@ -98,7 +70,7 @@ namespace Tests.Game.HomePages
             Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the second route's detail");
             Do("click routeListNextBtn");
             Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
-            Assert.Contains("GET /api/v2/match/line/rank/102 200", m_Server.Requests);
+            Assert.Contains("GET /api/v2/match/line/rank/102 200", m_Game.Server.Requests);
             // the leader's recorded ride has no file to load
             Do("click routeListItem(Clone) 1");
             Do("click flagStartBtn");
@@ -122,7 +94,7 @@ namespace Tests.Game.HomePages
             Until(() => ConsoleInput.Screen().Contains("[toggle] maleToggle: on"), "the sign-up's data");
             Do("click confirmBtn");
             Until(() => ConsoleInput.Screen().Contains("warningText: BLS_121"), "the sign-up's warning");
-            Assert.DoesNotContain("POST /api/v2/match/challenge/entry/information 200", m_Server.Requests);
+            Assert.DoesNotContain("POST /api/v2/match/challenge/entry/information 200", m_Game.Server.Requests);
 
             Do("click stateMentToggle");
             Do("click noticeToggle");
@@ -130,7 +102,7 @@ namespace Tests.Game.HomePages
             Do("type teleText 13800000000");
             Do("click confirmBtn");
             Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Sprint"), "the challenge's stages");
-            Assert.Contains("POST /api/v2/match/challenge/entry/information 200", m_Server.Requests);
+            Assert.Contains("POST /api/v2/match/challenge/entry/information 200", m_Game.Server.Requests);
             Do("click legItem(Clone) 2");
             Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Loop"), "the second stage");
             Do("click compRankBtn");
@@ -151,7 +123,7 @@ namespace Tests.Game.HomePages
             Do("click closeBtn");
             Do("click buyButton 1");
             Until(() => ConsoleInput.Screen().Contains("showText 1: TicketNullPleaseRecharge"), "the recharge offer");
-            Assert.DoesNotContain(m_Server.Requests, r => r.Contains("/workout/point/buy/"));
+            Assert.DoesNotContain(m_Game.Server.Requests, r => r.Contains("/workout/point/buy/"));
             NoExceptionIn("WorkoutUI", "WorkoutCatUI", "WorkoutCatItem", "CustomToggle", "WorkoutDetailUI", "WorkoutDetailItem", "WorkoutStepUI");
         }
 
@@ -159,10 +131,10 @@ namespace Tests.Game.HomePages
         void NoExceptionIn(params string[] scripts)
         {
             Frames(10);
-            foreach (string script in scripts) Assert.DoesNotContain("   at " + script + ".", m_Log.ToString());
+            foreach (string script in scripts) Assert.DoesNotContain("   at " + script + ".", m_Game.Log.ToString());
         }
 
-        void Until(Func<bool> done, string what) { GameStartTests.RunUntil(done, what, m_Log); }
+        void Until(Func<bool> done, string what) { m_Game.Until(done, what); }
 
         static void Frames(int n)
         {

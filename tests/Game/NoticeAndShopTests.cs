@@ -1,14 +1,9 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using GameServer;
 using LitJson;
 using SYVOVIO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
@@ -28,59 +23,27 @@ namespace Tests.Game.Menus2
         [Fact]
         public void LoginAnnouncements_ShowOneAfterAnother_ByKeyAndButton_ThenClose()
         {
-            Player.Reset(true);
-            ResourceLoader.bundle = null;
-            ResourceLoader.equip = null;
-            IntroUI.alreadyShowed = false;
-            typeof(ReduxStyleStatus.GameStatusManager).GetField("man", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            StringWriter log = new StringWriter();
-            IWebProxy savedProxy = HttpClient.DefaultProxy;
-            string dir = Path.Combine(Path.GetTempPath(), "notice-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", dir);
-            try
+            using (GameRun game = new GameRun())
             {
-                using (Server server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null))
-                {
-                    server.Start();
-                    HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
-                    Player.Reset(true);
-                    Player.LogWriter = log;
-                    GameHost.Program.RegisterScenes();
-                    SceneManager.LoadScene(0);
-                    Player.RunFrame(1f / 60f);
-                    LoginWindowComponent window = UnityEngine.Object.FindObjectOfType<BeforeLoginCheck>().loginWindow.GetComponent<LoginWindowComponent>();
-                    GameStartTests.RunUntil(() => window.gameObject.activeInHierarchy && window.GetComponent<CanvasGroup>().interactable, "the login window", log);
+                game.Start();
+                LoginWindowComponent window = UnityEngine.Object.FindObjectOfType<BeforeLoginCheck>().loginWindow.GetComponent<LoginWindowComponent>();
 
-                    // The notices arrive (/api/v1/notice/announcement's data): the window shows the first.
-                    GameStartTests.RunUntil(() => window.announcementPanel.gameObject.activeSelf && window.announcementTitleText.text == "Maintenance", "the first notice", log);
-                    Assert.Equal("Servers down at 2am", window.announcementContentText.text);
-                    Assert.True(window.announcementTextSc.gameObject.activeSelf);
-                    Assert.IsType<AnnouncementShortcut>(ShortcutKeyCenter.center.currentInterface);
+                // The notices arrive (/api/v1/notice/announcement's data): the window shows the first.
+                game.Until(() => window.announcementPanel.gameObject.activeSelf && window.announcementTitleText.text == "Maintenance", "the first notice");
+                Assert.Equal("Servers down at 2am", window.announcementContentText.text);
+                Assert.True(window.announcementTextSc.gameObject.activeSelf);
+                Assert.IsType<AnnouncementShortcut>(ShortcutKeyCenter.center.currentInterface);
 
-                    // Enter confirms it (ShortcutKeyCenter → the panel's handler → the confirm button): the next one.
-                    Assert.Equal("", ConsoleInput.Execute("key Return"));
-                    GameStartTests.RunUntil(() => window.announcementTitleText.text == "New route", "the second notice", log);
-                    Assert.True(window.announcementPanel.gameObject.activeSelf);
+                // Enter confirms it (ShortcutKeyCenter → the panel's handler → the confirm button): the next one.
+                game.Do("key Return");
+                game.Until(() => window.announcementTitleText.text == "New route", "the second notice");
+                Assert.True(window.announcementPanel.gameObject.activeSelf);
 
-                    // The close button with none left unseen: the panel closes and the keys go back to the window.
-                    Assert.Equal("", ConsoleInput.Execute("click announcementCloesBtn"));
-                    GameStartTests.RunUntil(() => !window.announcementPanel.gameObject.activeSelf, "the panel to close", log);
-                    Assert.Same(window, ShortcutKeyCenter.center.currentInterface);
-                    Assert.All(GameController.manager.csMsgMan.annos, a => Assert.True(a.consumed));
-                }
-            }
-            finally
-            {
-                HttpClient.DefaultProxy = savedProxy;
-                // what the start keeps for the process (loaded bundles, the intro seen): the next test starts afresh
-                ResourceLoader.bundle = null;
-                ResourceLoader.equip = null;
-                IntroUI.alreadyShowed = false;
-                Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
-                Player.Reset(true);
-                Player.LogWriter = null;
-                try { Directory.Delete(dir, true); } catch (IOException) { }
+                // The close button with none left unseen: the panel closes and the keys go back to the window.
+                game.Do("click announcementCloesBtn");
+                game.Until(() => !window.announcementPanel.gameObject.activeSelf, "the panel to close");
+                Assert.Same(window, ShortcutKeyCenter.center.currentInterface);
+                Assert.All(GameController.manager.csMsgMan.annos, a => Assert.True(a.consumed));
             }
         }
 

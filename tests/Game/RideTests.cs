@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Threading;
-using GameServer;
 using Newtonsoft.Json.Linq;
 using Tests.Game.Device;
 using UnityEngine;
@@ -24,11 +22,8 @@ namespace Tests.Game.Ride
     public class RideTests : IDisposable
     {
         const string TrainerId = "BluetoothLE#BluetoothLE00:1a:7d:da:71:13-d4:5e:12:34:56:78";
-        readonly StringWriter m_Log = new StringWriter();
-        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
-        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride-" + Guid.NewGuid().ToString("N"));
+        readonly GameRun m_Game = new GameRun(keepReceived: true);
         readonly string m_Received;
-        readonly Server m_Server;
         BridgeEnd m_Bridge;
         Thread m_Pedalling;
         volatile bool m_Stop;
@@ -38,72 +33,34 @@ namespace Tests.Game.Ride
 
         public RideTests()
         {
-            m_Received = Path.Combine(m_Dir, "received");
-            Directory.CreateDirectory(m_Dir);
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
-            m_Server = new Server(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null, m_Received);
-            m_Server.Start();
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
+            m_Received = Path.Combine(m_Game.Dir, "received");
             StartGame();
         }
 
         public void Dispose()
         {
-            string dump = Environment.GetEnvironmentVariable("RIDE_TEST_LOG");
-            if (dump != null) File.AppendAllText(dump, m_Log + "\n=====SCREEN\n" + ConsoleInput.Screen());
             m_Stop = true;
             if (m_Pedalling != null) m_Pedalling.Join();
-            HttpClient.DefaultProxy = m_SavedProxy;
-            Player.Reset(true);
-            Player.LogWriter = null;
             if (m_Bridge != null) m_Bridge.Dispose();
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
-            NewProcess();
-            m_Server.Dispose();
-            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+            m_Game.Dispose();
+            m_NoRideServer.Dispose();
         }
 
         /// <summary>The game from its start to the home page's menu, as the README's lines do.</summary>
         void StartGame()
         {
-            Player.Reset(true);
-            NewProcess();
-            Player.LogWriter = m_Log;
-            int start = m_Log.ToString().Length;
-            GameHost.Program.RegisterScenes();
-            SceneManager.LoadScene(0);
-            RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
-            Do("type emailInputField rider@example.com");
-            Do("type passwordInputField secret1");
-            Do("click loginBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
-            Do("click nextBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
+            m_Game.Start();
+            int start = m_Game.Log.ToString().Length;
+            m_Game.ToHomeMenu();
             // the home's check for an unfinished ride has run (it waits for the home's state)
-            RunUntil(() => m_Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
+            RunUntil(() => m_Game.Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
             // the device manager restores the last devices one second into the game (BLEBridge.Start); a rider's
             // trainer is linked after that
             RunUntil(() => Time.time > 1.5f, "the device restore");
             NetworkController.manager.enetClient.Config("127.0.0.1", ((IPEndPoint)m_NoRideServer.Client.LocalEndPoint).Port);
         }
 
-        /// <summary>A game start is a new process: GameController.Awake registers the MessagePack resolvers, which the
-        /// package allows once a process, before the first use (the ride's map data); the next start may again.</summary>
-        static void NewProcess()
-        {
-            typeof(MessagePack.Resolvers.CompositeResolver).GetField("isFreezed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        }
-
-        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
-        {
-            DateTime until = DateTime.UtcNow.AddSeconds(30);
-            while (!done())
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException("waited for " + what + "\n" + m_Log);
-                Player.RunFrame(dt);
-                Thread.Sleep(2);
-            }
-        }
+        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f) { m_Game.Until(done, what, dt); }
 
         static void Frames(int n, float dt = 1f / 60f)
         {
@@ -266,8 +223,9 @@ namespace Tests.Game.Ride
             JObject sent = JObject.Parse(record.Substring(record.IndexOf('{')));
             Assert.True(File.Exists(Path.Combine(m_Received, "uploads", (string)sent["fitUrl"])), "the uploaded record file " + sent["fitUrl"]);
             Assert.InRange((float)sent["totalDistance"], ridden - 60, ridden + 400);
-            // the ride's start time is read from the record in milliseconds: this year, not 1970
-            Assert.InRange((long)sent["startRidingTime"], DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeMilliseconds(), DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            // the ride's start time is read from the record in milliseconds: this year, not 1970 (the offline clock runs
+            // on the frame time, ahead of the wall clock here)
+            Assert.InRange((long)sent["startRidingTime"], DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeMilliseconds(), DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds());
         }
 
         /// <summary>The game's process ends without leaving the ride: nothing is closed or sent; the player's files stay.</summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Text;
 using System.Threading;
 using GameServer;
@@ -24,63 +22,22 @@ namespace Tests.Game.RideLink
     [Collection("Unity")]
     public class RideTogetherTests : IDisposable
     {
-        readonly StringWriter m_Log = new StringWriter();
-        readonly IWebProxy m_SavedProxy = HttpClient.DefaultProxy;
-        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "ride16-" + Guid.NewGuid().ToString("N"));
-        readonly Server m_Server;
-        readonly RideServer m_Ride;
+        readonly RideServer m_Ride = new RideServer(Path.Combine(AppContext.BaseDirectory, "data"), 0, TextWriter.Null);
+        readonly GameRun m_Game = GameRun.AtHome();
 
         public RideTogetherTests()
         {
-            Directory.CreateDirectory(m_Dir);
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", m_Dir);
-            string data = Path.Combine(AppContext.BaseDirectory, "data");
-            m_Server = new Server(data, 0, TextWriter.Null);
-            m_Server.Start();
-            m_Ride = new RideServer(data, 0, TextWriter.Null);
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + m_Server.Port);
-            Player.Reset(true);
-            Player.LogWriter = m_Log;
-            GameHost.Program.RegisterScenes();
-            SceneManager.LoadScene(0);
-            RunUntil(() => Player.ActiveGameObjects().Any(go => go.name == "loginBtn" && go.GetComponent<Button>().IsInteractable()), "the login window");
-            Do("type emailInputField rider@example.com");
-            Do("type passwordInputField secret1");
-            Do("click loginBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] nextBtn"), "the home");
-            Do("click nextBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home page's menu");
             // the node the login chose (endpoints.json) is this test's ride server
             NetworkController.manager.enetClient.Config("127.0.0.1", m_Ride.Port);
         }
 
         public void Dispose()
         {
-            HttpClient.DefaultProxy = m_SavedProxy;
-            Player.Reset(true);
-            Player.LogWriter = null;
-            Environment.SetEnvironmentVariable("UNITY_PLAYER_DIR", null);
+            m_Game.Dispose();
             m_Ride.Dispose();
-            m_Server.Dispose();
-            try { Directory.Delete(m_Dir, true); } catch (IOException) { }
         }
 
-        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f)
-        {
-            DateTime until = DateTime.UtcNow.AddSeconds(30);
-            while (!done())
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException("waited for " + what + "\n" + m_Log);
-                Player.RunFrame(dt);
-                Thread.Sleep(2);
-            }
-        }
-
-        static void Do(string line)
-        {
-            string said = ConsoleInput.Execute(line);
-            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
-        }
+        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f) { m_Game.Until(done, what, dt); }
 
         /// <summary>A second game's side of the link, as its EnetClientThread frames it: it logs in with the second
         /// account's token and rides beside the first rider (its riding state copied, under its own id, 20 m on).</summary>
@@ -186,7 +143,7 @@ namespace Tests.Game.RideLink
             RunUntil(() => BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
             MBike rider = BikeManager.manager.GetPlayer();
             // ActivityCtrlMan.Init: the match's rank request, and the hold once the synced clock is 10 min before the start
-            RunUntil(() => m_Server.Requests.Contains("GET /api/v2/match/event/rank/7 200"), "the rank request");
+            RunUntil(() => m_Game.Server.Requests.Contains("GET /api/v2/match/event/rank/7 200"), "the rank request");
             RunUntil(() => rider.lockSpeed, "the hold", 0.1f);
             Assert.False(gc.activityCtrlMan.matchStart);
             for (int i = 0; i < 30; i++) { Player.RunFrame(0.1f); Thread.Sleep(2); }
