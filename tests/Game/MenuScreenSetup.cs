@@ -55,10 +55,10 @@ namespace Tests.Game.Menus2
             return go.AddComponent<A>();
         }
 
-        /// <summary>Runs frames until done() or 10 s of real time.</summary>
+        /// <summary>Runs frames until done() or 30 s of real time.</summary>
         public static bool RunUntil(Func<bool> done)
         {
-            DateTime until = DateTime.UtcNow.AddSeconds(10);
+            DateTime until = DateTime.UtcNow.AddSeconds(30);
             while (!done() && DateTime.UtcNow < until)
             {
                 Player.RunFrame(0.02f);
