@@ -127,6 +127,8 @@ namespace GameHost
             ui.ridingSettingUI.powerSwitchSprites = new Sprite[2];
             ui.ridingSettingUI.menuSps = new Sprite[2];
             ui.messageAlertUI = Child(hud, "messageAlertUI", typeof(MessageAlertUI)).GetComponent<MessageAlertUI>();
+            // the message stack, laid out in a column (a workout's ride aligns it to the top left)
+            ui.messageAlertUI.messegeAlertParent = Child(ui.messageAlertUI.gameObject, "messegeAlertParent", typeof(VerticalLayoutGroup)).transform;
             ui.gameAlert = Child(hud, "gameAlert", typeof(GameAlertUI)).GetComponent<GameAlertUI>();
 
             // the mini-map: the route map under a holder the map UI moves, found by its tag
