@@ -60,7 +60,7 @@ public class EventRankItem : MonoBehaviour {
 		// A non-positive time means no result, so every stat shows "--" and the rank badge is
 		// hidden.
 		if (info.secs > 0) {
-            rankImg.GetComponentInChildren<Text>().text = rank.ToString ();
+            rankImg.GetComponentInChildren<Text>(true).text = rank.ToString ();
             // A nonzero limit hides the rank number and shows the exception label in its place.
             rankImg.gameObject.SetActive(info.limit == 0);
             exceptionText.gameObject.SetActive(info.limit != 0);
@@ -75,7 +75,7 @@ public class EventRankItem : MonoBehaviour {
             rankImg.gameObject.SetActiveFast(info.limit == 0);
         } else {
             rankImg.gameObject.SetActive(false);
-            rankImg.GetComponentInChildren<Text>().text = "--";
+            rankImg.GetComponentInChildren<Text>(true).text = "--";
             exceptionText.gameObject.SetActive(true);
             exceptionText.text = I18N.manager.GetText("BLS_293");
             timeText.text = "--";

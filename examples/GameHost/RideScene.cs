@@ -82,7 +82,14 @@ namespace GameHost
             bikes.gameUIPrefab = hud;
             // the list rows the HUD clones
             hud.roadChallengeUI.roadRankItem = Child(prefabs, "RoadRankItem", typeof(Image), typeof(RoadRankItem)).GetComponent<RoadRankItem>();
+            // an event's rank rows: the rank badge holds the rank's number
+            EventRankItem eventRank = hud.allButtonUI.rankItem = Child(prefabs, "EventRankItem", typeof(Image), typeof(EventRankItem)).GetComponent<EventRankItem>();
+            eventRank.rankImg = Child(eventRank.gameObject, "rankImg", typeof(Image)).GetComponent<Image>();
+            Child(eventRank.rankImg.gameObject, "rankNumText", typeof(Text));
             hud.messageAlertUI.messageItem = Child(prefabs, "MessageItem", typeof(Image), typeof(CanvasGroup), typeof(MessageItem)).GetComponent<MessageItem>();
+            // its icons and colours as the messages index them (icon 1 or 2, colour 0 or 2)
+            hud.messageAlertUI.messageItem.sps = new Sprite[3];
+            hud.messageAlertUI.messageItem.colors = new Color[3];
             // the prefabs the ride loads from Resources: the riders' map icon and the empty chart the result pages draw in
             UnityStandIn.Player.RegisterResource("MapBikeIcon", Child(prefabs, "MapBikeIcon", typeof(BikeMapIcon)));
             UnityStandIn.Player.RegisterResource("Chart/EmptyGraph", Child(prefabs, "EmptyGraph", typeof(WMG_Axis_Graph)));

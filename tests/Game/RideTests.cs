@@ -137,6 +137,22 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void Event_UnderWay_IsEnteredFromItsCard_AndItsRanksShow()
+        {
+            // the stand-in's third event started before today and runs on: its entry is open
+            RunUntil(() => ConsoleInput.Screen().Contains(": Open Crit"), "the event cards");
+            Do("click eventItem(Clone) 5");
+            RunUntil(() => ConsoleInput.Screen().Contains("[button] joinBtn"), "the event's detail");
+            Do("click joinBtn");
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
+            Assert.Equal(MatchType.Match, GameController.manager.CurMatchType);
+            Assert.Equal(503, GameController.manager.eventManager.selectedInfo.eid);
+            // the event's ranks, riders without a result among them, list every rider
+            RunUntil(() => ConsoleInput.Screen().Contains(": SecondRider"), "the event's ranks");
+            Assert.DoesNotContain("EventRankItem", m_Game.Log.ToString());
+        }
+
+        [Fact]
         public void Ride_WithASubscription_TheTrainersPowerMovesTheRider_AndTheTrainerGetsTheSlope()
         {
             EnterRoute(3000f, 1);
