@@ -120,6 +120,11 @@ namespace Tests.Game.RideLink
                 Assert.True(second.Got(0x0101, b => Serializer.Deserialize<MsgRidingState>(new MemoryStream(b)).id == 10001));
                 RunUntil(() => second.Got(0x0108, b => Serializer.Deserialize<MsgUserPositionsMessage>(new MemoryStream(b)).positions.Any(p => p.id == 10001)), "the positions at the second rider");
             }
+            // a rider of the room finished (the ride server's achievement line): one message in the ride's messages
+            m_Ride.Command("achievement 1 Bob");
+            RunUntil(() => m_Game.Screen().Contains("CombatModeResult1BobBLS_798"), "the achievement's message");
+            GameRun.Frames(10);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(m_Game.Screen(), "CombatModeResult1Bob"));
         }
 
         static void UserInfoOf(uint id, string nickname)
