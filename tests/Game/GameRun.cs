@@ -36,12 +36,12 @@ namespace Tests.Game
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
         }
 
-        /// <summary>The game started, logged in with the account, on the home's menu (device pairing left first).</summary>
-        public static GameRun AtHome(string account = "rider@example.com", bool keepReceived = false)
+        /// <summary>The game started, logged in, on the home's menu (device pairing left first).</summary>
+        public static GameRun AtHome()
         {
-            GameRun run = new GameRun(keepReceived);
+            GameRun run = new GameRun();
             run.Start();
-            run.ToHomeMenu(account);
+            run.ToHomeMenu();
             return run;
         }
 
@@ -63,9 +63,9 @@ namespace Tests.Game
             Do("click loginBtn");
         }
 
-        public void ToHomeMenu(string account = "rider@example.com")
+        public void ToHomeMenu()
         {
-            Login(account);
+            Login();
             Until(() => SceneManager.GetActiveScene().name == "Index" && Screen().Contains("[button] nextBtn"), "device pairing");
             Do("click nextBtn");
             Until(() => Screen().Contains("[button] workOutBtn"), "the home's menu");

@@ -16,15 +16,15 @@ namespace Tests.Game.HomePages
 
         public HomePagesTests()
         {
-            Until(() => m_Game.Server.Requests.Contains("GET /api/v2/match/events/plan 200"), "the home page's menu");
-            Frames(30);
+            m_Game.Until(() => m_Game.Server.Requests.Contains("GET /api/v2/match/events/plan 200"), "the home page's menu");
+            GameRun.Frames(30);
         }
 
         public void Dispose()
         {
             // the replies still on their way land while the home is alive, not in the next test's scenes
             DateTime until = DateTime.UtcNow.AddSeconds(1);
-            while (DateTime.UtcNow < until) Frames(1);
+            while (DateTime.UtcNow < until) GameRun.Frames(1);
             m_Game.Dispose();
         }
 
@@ -33,26 +33,26 @@ namespace Tests.Game.HomePages
         {
             // the rider model is the one for the account's sex (1), chosen before the events refresh that shows it
             Assert.Same(UnityEngine.Object.FindObjectOfType<PlayerControl>().normalBikeArr[1], PlayerControl.player);
-            Until(() => new[] { "Tempo Intervals", "Easy Spin", "Lakeside Race", "Tempo Group Ride" }.All(ConsoleInput.Screen().Contains), "the event cards");
+            m_Game.Until(() => new[] { "Tempo Intervals", "Easy Spin", "Lakeside Race", "Tempo Group Ride" }.All(ConsoleInput.Screen().Contains), "the event cards");
 
             Do("click eventItem(Clone) 3");
-            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderNull(12/50)"), "the race's detail");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderNull(12/50)"), "the race's detail");
             Do("click joinBtn");
-            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderSucceed(13/50)"), "the enrolment");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderSucceed(13/50)"), "the enrolment");
             Assert.Contains("POST /api/v2/match/event/enroll 200", m_Game.Server.Requests);
 
             // back on the home, the card shows the enrolment, also once the list is fetched again
             int fetched = m_Game.Server.Requests.Count(r => r == "GET /api/v2/match/events 200");
             Do("click backBtn");
-            Until(() => m_Game.Server.Requests.Count(r => r == "GET /api/v2/match/events 200") > fetched, "the events fetched again");
-            Frames(10);
-            Until(() => ConsoleInput.Screen().Contains("orderNumText 3: OrderSucceed(13/50)"), "the enrolled card");
+            m_Game.Until(() => m_Game.Server.Requests.Count(r => r == "GET /api/v2/match/events 200") > fetched, "the events fetched again");
+            GameRun.Frames(10);
+            m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText 3: OrderSucceed(13/50)"), "the enrolled card");
 
             // the group ride is full: its tip says so
             Do("click eventItem(Clone) 4");
-            Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderFull(20/20)"), "the group ride's detail");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderFull(20/20)"), "the group ride's detail");
             Do("click orderTipBtn");
-            Until(() => ConsoleInput.Screen().Contains("showText: OrderFullTip"), "the full-house tip");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("showText: OrderFullTip"), "the full-house tip");
             NoExceptionIn("IndexUI", "PlayerControl", "SceneUI", "EventItem", "MatchDetailUI", "IndexWorkoutStepItem");
         }
 
@@ -60,26 +60,26 @@ namespace Tests.Game.HomePages
         public void Online_ListsRoutes_DrawsTheMap_AndARideThatCannotLoadIsReported()
         {
             Do("click onLineMatchBtn");
-            Until(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the first route's detail");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the first route's detail");
             RouteMinMap map = IndexPageCtrl.Instance.routeMinMap;
-            Until(() => map.endIcon.activeSelf, "the mini-map");
+            m_Game.Until(() => map.endIcon.activeSelf, "the mini-map");
             Assert.Equal(20f, map.GetRoadById(1).GetPosition(0).y);
             Assert.Equal(-20f, map.GetRoadById(3).GetPosition(0).y);
 
             Do("click selfExerItem(Clone) 2");
-            Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the second route's detail");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the second route's detail");
             Do("click routeListNextBtn");
-            Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
             Assert.Contains("GET /api/v2/match/line/rank/102 200", m_Game.Server.Requests);
             // the leader's recorded ride has no file to load
             Do("click routeListItem(Clone) 1");
             Do("click flagStartBtn");
             Do("click challengeAlertConfirmBtn");
-            Until(() => ConsoleInput.Screen().Contains("showText: BLS_306"), "the failed download's message");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("showText: BLS_306"), "the failed download's message");
             Do("click confirmBt");
             Do("click routeListBackBtn");
             Do("click exerciseBackBtn");
-            Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
             NoExceptionIn("OnLineMatchUI", "SelfExerciseUI", "SelfExerItem", "RouteListUI", "RouteListItem", "RouteMinMap", "Utils.Util");
         }
 
@@ -87,13 +87,13 @@ namespace Tests.Game.HomePages
         public void Competitions_SignUpNeedsTheAgreements_ThenPostsAndShowsTheStages()
         {
             Do("click competitionBtn");
-            Until(() => ConsoleInput.Screen().Contains("Hill Series"), "the challenges");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("Hill Series"), "the challenges");
             Do("click compItem(Clone) 1");
             Do("click registBtn");
             // the form is filled from the rider's saved details (a sex, no name)
-            Until(() => ConsoleInput.Screen().Contains("[toggle] maleToggle: on"), "the sign-up's data");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[toggle] maleToggle: on"), "the sign-up's data");
             Do("click confirmBtn");
-            Until(() => ConsoleInput.Screen().Contains("warningText: BLS_121"), "the sign-up's warning");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("warningText: BLS_121"), "the sign-up's warning");
             Assert.DoesNotContain("POST /api/v2/match/challenge/entry/information 200", m_Game.Server.Requests);
 
             Do("click stateMentToggle");
@@ -101,12 +101,12 @@ namespace Tests.Game.HomePages
             Do("type nameText Alice Rider");
             Do("type teleText 13800000000");
             Do("click confirmBtn");
-            Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Sprint"), "the challenge's stages");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Sprint"), "the challenge's stages");
             Assert.Contains("POST /api/v2/match/challenge/entry/information 200", m_Game.Server.Requests);
             Do("click legItem(Clone) 2");
-            Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Loop"), "the second stage");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Loop"), "the second stage");
             Do("click compRankBtn");
-            Until(() => ConsoleInput.Screen().Contains("Sprinter"), "the stage's ranks");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("Sprinter"), "the stage's ranks");
             NoExceptionIn("CompetitionBasicUI", "CompetitionItem", "IntroducePanel", "RegistPanel", "ComBasicDetail", "LegItem", "LegRankItem");
         }
 
@@ -114,15 +114,15 @@ namespace Tests.Game.HomePages
         public void Workouts_ShowACourseAndAWorkoutsSteps_AndBuyingWithoutPointsOffersARecharge()
         {
             Do("click workOutBtn");
-            Until(() => ConsoleInput.Screen().Contains("Tempo Builder"), "the catalogue");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("Tempo Builder"), "the catalogue");
             Assert.Contains(": Intervals", ConsoleInput.Screen());
             Do("click workoutCatItem(Clone) 1");
-            Until(() => ConsoleInput.Screen().Contains("authorText: Coach"), "the course");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("authorText: Coach"), "the course");
             Do("click explainBtn 1");
-            Until(() => ConsoleInput.Screen().Contains("targetPercentText 8: 45%FTP"), "the workout's eight steps");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("targetPercentText 8: 45%FTP"), "the workout's eight steps");
             Do("click closeBtn");
             Do("click buyButton 1");
-            Until(() => ConsoleInput.Screen().Contains("showText 1: TicketNullPleaseRecharge"), "the recharge offer");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("showText 1: TicketNullPleaseRecharge"), "the recharge offer");
             Assert.DoesNotContain(m_Game.Server.Requests, r => r.Contains("/workout/point/buy/"));
             NoExceptionIn("WorkoutUI", "WorkoutCatUI", "WorkoutCatItem", "CustomToggle", "WorkoutDetailUI", "WorkoutDetailItem", "WorkoutStepUI");
         }
@@ -130,23 +130,15 @@ namespace Tests.Game.HomePages
         // none of the page's scripts threw, from the start
         void NoExceptionIn(params string[] scripts)
         {
-            Frames(10);
+            GameRun.Frames(10);
             foreach (string script in scripts) Assert.DoesNotContain("   at " + script + ".", m_Game.Log.ToString());
         }
 
-        void Until(Func<bool> done, string what) { m_Game.Until(done, what); }
-
-        static void Frames(int n)
-        {
-            for (int i = 0; i < n; i++) { Player.RunFrame(1f / 60f); System.Threading.Thread.Sleep(2); }
-        }
-
         // a line as the player types it, then two frames (a panel the line opens starts before the next line)
-        static void Do(string line)
+        void Do(string line)
         {
-            string said = ConsoleInput.Execute(line);
-            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
-            Frames(2);
+            m_Game.Do(line);
+            GameRun.Frames(2);
         }
     }
 }

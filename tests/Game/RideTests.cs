@@ -53,30 +53,17 @@ namespace Tests.Game.Ride
             int start = m_Game.Log.ToString().Length;
             m_Game.ToHomeMenu();
             // the home's check for an unfinished ride has run (it waits for the home's state)
-            RunUntil(() => m_Game.Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
+            m_Game.Until(() => m_Game.Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
             // the device manager restores the last devices one second into the game (BLEBridge.Start); a rider's
             // trainer is linked after that
-            RunUntil(() => Time.time > 1.5f, "the device restore");
+            m_Game.Until(() => Time.time > 1.5f, "the device restore");
             NetworkController.manager.enetClient.Config("127.0.0.1", ((IPEndPoint)m_NoRideServer.Client.LocalEndPoint).Port);
-        }
-
-        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f) { m_Game.Until(done, what, dt); }
-
-        static void Frames(int n, float dt = 1f / 60f)
-        {
-            for (int i = 0; i < n; i++) { Player.RunFrame(dt); Thread.Sleep(2); }
         }
 
         /// <summary>An alert's text on the screen (its name may carry an index when another alert is up too).</summary>
         static bool Shows(string text)
         {
             return System.Text.RegularExpressions.Regex.IsMatch(ConsoleInput.Screen(), @"\[text\] showText( \d+)?: " + text);
-        }
-
-        static void Do(string line)
-        {
-            string said = ConsoleInput.Execute(line);
-            if (said.Length > 0) throw new InvalidOperationException(line + ": " + said);
         }
 
         /// <summary>A route challenge on the given lines, entered as the route list's start button enters it.</summary>
@@ -90,7 +77,7 @@ namespace Tests.Game.Ride
                 gc.predefined_lines = lines;
                 SceneManager.LoadScene(2);
             });
-            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
         }
 
         /// <summary>In the ride: the test's own subscription (the stand-in's account has none), then a trainer linked
@@ -118,16 +105,16 @@ namespace Tests.Game.Ride
         {
             // the route list's first route (no own record to race), started as the README's lines start it: its lines
             // (a main route, a connecting road, another main route) pass the ride's route check
-            Do("click onLineMatchBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
-            Do("click selfExerItem(Clone) 1");
-            RunUntil(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the route's detail");
-            Do("click routeListNextBtn");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
-            Frames(10);
-            Do("click flagStartBtn");
-            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
-            Frames(120);
+            m_Game.Do("click onLineMatchBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
+            m_Game.Do("click selfExerItem(Clone) 1");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the route's detail");
+            m_Game.Do("click routeListNextBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
+            GameRun.Frames(10);
+            m_Game.Do("click flagStartBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+            GameRun.Frames(120);
             Assert.Equal(new[] { 1, 17, 15 }, GameController.manager.predefined_lines);
             string screen = ConsoleInput.Screen();
             Assert.True(Shows("SubscribeTimeWarning"), screen);
@@ -140,15 +127,15 @@ namespace Tests.Game.Ride
         public void Event_UnderWay_IsEnteredFromItsCard_AndItsRanksShow()
         {
             // the stand-in's third event started before today and runs on: its entry is open
-            RunUntil(() => ConsoleInput.Screen().Contains(": Open Crit"), "the event cards");
-            Do("click eventItem(Clone) 5");
-            RunUntil(() => ConsoleInput.Screen().Contains("[button] joinBtn"), "the event's detail");
-            Do("click joinBtn");
-            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
+            m_Game.Until(() => ConsoleInput.Screen().Contains(": Open Crit"), "the event cards");
+            m_Game.Do("click eventItem(Clone) 5");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[button] joinBtn"), "the event's detail");
+            m_Game.Do("click joinBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
             Assert.Equal(MatchType.Match, GameController.manager.CurMatchType);
             Assert.Equal(503, GameController.manager.eventManager.selectedInfo.eid);
             // the event's ranks, riders without a result among them, list every rider
-            RunUntil(() => ConsoleInput.Screen().Contains(": SecondRider"), "the event's ranks");
+            m_Game.Until(() => ConsoleInput.Screen().Contains(": SecondRider"), "the event's ranks");
             Assert.DoesNotContain("EventRankItem", m_Game.Log.ToString());
         }
 
@@ -158,12 +145,12 @@ namespace Tests.Game.Ride
             EnterRoute(3000f, 1);
             SubscribeAndPedal();
             int mark = m_Bridge.Mark();
-            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 50, "the rider to move", 0.1f);
+            m_Game.Until(() => BikeManager.manager.GetPlayer().AccumulateDistance > 50, "the rider to move", 0.1f);
             Assert.True(GameController.manager.subscribeMan.canRiding);
             MBike rider = BikeManager.manager.GetPlayer();
-            RunUntil(() => rider.Power == 250f, "the trainer's power", 0.1f);
+            m_Game.Until(() => rider.Power == 250f, "the trainer's power", 0.1f);
             Assert.True(rider.Speed > 3f, "speed " + rider.Speed);
-            Frames(3, 0.1f);
+            GameRun.Frames(3, 0.1f);
             string screen = ConsoleInput.Screen();
             Assert.Contains("[text] powerText: 250", screen);
             Assert.DoesNotContain("[text] speedText: 0\n", screen);
@@ -184,18 +171,18 @@ namespace Tests.Game.Ride
         {
             EnterRoute(600f, 1);
             SubscribeAndPedal();
-            Frames(10);
+            GameRun.Frames(10);
             // leaving at once: too short to keep
-            Do("click exitBtn");
-            Frames(2);
+            m_Game.Do("click exitBtn");
+            GameRun.Frames(2);
             Assert.True(Shows("BLS_214"), ConsoleInput.Screen());
-            Do("click cancelBt");
-            RunUntil(() => GameController.manager.RoadChallengeResult != "" && BikeManager.manager.GetPlayer().AccumulateDistance > 600, "the route's finish", 0.1f);
-            Do("click exitBtn");
-            Frames(2);
+            m_Game.Do("click cancelBt");
+            m_Game.Until(() => GameController.manager.RoadChallengeResult != "" && BikeManager.manager.GetPlayer().AccumulateDistance > 600, "the route's finish", 0.1f);
+            m_Game.Do("click exitBtn");
+            GameRun.Frames(2);
             Assert.True(Shows("BLS_213"), ConsoleInput.Screen());
-            Do("click confirmBt");
-            RunUntil(() => GameUIControl.instance.playerResultUI.roadResultUI.GetComponent<CanvasGroup>().alpha == 1f, "the results");
+            m_Game.Do("click confirmBt");
+            m_Game.Until(() => GameUIControl.instance.playerResultUI.roadResultUI.GetComponent<CanvasGroup>().alpha == 1f, "the results");
             string key = BikeManager.manager.stMan.fileName;
             Assert.True(File.Exists(Path.Combine(m_Received, "uploads", key)), "the uploaded record " + key);
             string[] kept = File.ReadAllLines(Path.Combine(m_Received, "requests.log"));
@@ -204,7 +191,7 @@ namespace Tests.Game.Ride
             Assert.Contains(kept, l => l.StartsWith("POST /api/v2/match/line/rank "));
             Assert.Equal(3, GameController.manager.recordUploadMan.rank);
             // the result data count up to the ride's: 0.6 km
-            RunUntil(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[text] dataDistanceText: 0.6"), "the ride's distance in the results");
             Assert.False(Shows("BLS_7"), ConsoleInput.Screen());
         }
 
@@ -213,17 +200,17 @@ namespace Tests.Game.Ride
         {
             EnterRoute(3000f, 1);
             SubscribeAndPedal();
-            RunUntil(() => BikeManager.manager.GetPlayer().AccumulateDistance > 600, "a ride of 600 m", 0.1f);
-            Frames(20, 0.1f);
+            m_Game.Until(() => BikeManager.manager.GetPlayer().AccumulateDistance > 600, "a ride of 600 m", 0.1f);
+            GameRun.Frames(20, 0.1f);
             float ridden = BikeManager.manager.GetPlayer().AccumulateDistance;
 
             // the game dies mid-ride; at the next start the home offers the ride back
             Crash();
             StartGame();
             Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
-            Do("click confirmBt");
-            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
-            Frames(10);
+            m_Game.Do("click confirmBt");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
+            GameRun.Frames(10);
             Assert.Equal(MatchType.RoadChallenge, GameController.manager.CurMatchType);
             Assert.Equal(new[] { 1 }, GameController.manager.predefined_lines);
             Assert.InRange(BikeManager.manager.GetPlayer().AccumulateDistance, ridden - 60, ridden + 60);
@@ -232,8 +219,8 @@ namespace Tests.Game.Ride
             Crash();
             StartGame();
             Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
-            Do("click cancelBt");
-            RunUntil(() => File.Exists(Path.Combine(m_Received, "requests.log"))
+            m_Game.Do("click cancelBt");
+            m_Game.Until(() => File.Exists(Path.Combine(m_Received, "requests.log"))
                 && File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Any(l => l.StartsWith("POST /api/v2/riding/record {")), "the queued record's upload", 0.1f);
             string record = File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Last(l => l.StartsWith("POST /api/v2/riding/record {"));
             JObject sent = JObject.Parse(record.Substring(record.IndexOf('{')));

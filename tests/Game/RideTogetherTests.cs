@@ -37,8 +37,6 @@ namespace Tests.Game.RideLink
             m_Ride.Dispose();
         }
 
-        void RunUntil(Func<bool> done, string what, float dt = 1f / 60f) { m_Game.Until(done, what, dt); }
-
         /// <summary>A second game's side of the link, as its EnetClientThread frames it: it logs in with the second
         /// account's token and rides beside the first rider (its riding state copied, under its own id, 20 m on).</summary>
         sealed class SecondRider : IDisposable
@@ -108,21 +106,21 @@ namespace Tests.Game.RideLink
                 gc.predefined_lines = new[] { 1 };
                 SceneManager.LoadScene(2);
             });
-            RunUntil(() => BikeManager.manager != null && NetworkController.manager.isConnected, "the ride and its link");
+            m_Game.Until(() => BikeManager.manager != null && NetworkController.manager.isConnected, "the ride and its link");
             using (SecondRider second = new SecondRider(m_Ride.Port))
             {
                 // the first rider sees the second: its riding state, its profile (name), its position
-                RunUntil(() => BikeManager.manager.GetPlayerById(10003) != null, "the second rider's bike");
+                m_Game.Until(() => BikeManager.manager.GetPlayerById(10003) != null, "the second rider's bike");
                 UserInfoOf(10003, "SecondRider");
-                RunUntil(() => BikeManager.manager.nearByDatas != null && BikeManager.manager.nearByDatas.positions.Any(p => p.id == 10003), "the second rider's position");
+                m_Game.Until(() => BikeManager.manager.nearByDatas != null && BikeManager.manager.nearByDatas.positions.Any(p => p.id == 10003), "the second rider's position");
                 Assert.Contains(BikeManager.manager.nearByDatas.positions, p => p.id == 10001);
                 // the second sees the first: its riding states and the room's positions
                 Assert.True(second.Got(0x0101, b => Serializer.Deserialize<MsgRidingState>(new MemoryStream(b)).id == 10001));
-                RunUntil(() => second.Got(0x0108, b => Serializer.Deserialize<MsgUserPositionsMessage>(new MemoryStream(b)).positions.Any(p => p.id == 10001)), "the positions at the second rider");
+                m_Game.Until(() => second.Got(0x0108, b => Serializer.Deserialize<MsgUserPositionsMessage>(new MemoryStream(b)).positions.Any(p => p.id == 10001)), "the positions at the second rider");
             }
             // a rider of the room finished (the ride server's achievement line): one message in the ride's messages
             m_Ride.Command("achievement 1 Bob");
-            RunUntil(() => m_Game.Screen().Contains("CombatModeResult1BobBLS_798"), "the achievement's message");
+            m_Game.Until(() => m_Game.Screen().Contains("CombatModeResult1BobBLS_798"), "the achievement's message");
             GameRun.Frames(10);
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(m_Game.Screen(), "CombatModeResult1Bob"));
         }
@@ -145,18 +143,18 @@ namespace Tests.Game.RideLink
                 matchInfo = new MatchEventInfo { distance = 100000f, leastTime = 36000f } };
             gc.eventManager.selectedInfo = info;
             gc.joinEventManager.JoinEvent(info);
-            RunUntil(() => BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
+            m_Game.Until(() => BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the event's ride");
             MBike rider = BikeManager.manager.GetPlayer();
             // ActivityCtrlMan.Init: the match's rank request, and the hold once the synced clock is 10 min before the start
-            RunUntil(() => m_Game.Server.Requests.Contains("GET /api/v2/match/event/rank/7 200"), "the rank request");
-            RunUntil(() => rider.lockSpeed, "the hold", 0.1f);
+            m_Game.Until(() => m_Game.Server.Requests.Contains("GET /api/v2/match/event/rank/7 200"), "the rank request");
+            m_Game.Until(() => rider.lockSpeed, "the hold", 0.1f);
             Assert.False(gc.activityCtrlMan.matchStart);
             for (int i = 0; i < 30; i++) { Player.RunFrame(0.1f); Thread.Sleep(2); }
             Assert.True(rider.lockSpeed);
 
             // release: the ride server's clock reads the start, the link drops, the game connects and syncs again
             m_Ride.Command("release");
-            RunUntil(() => gc.activityCtrlMan.matchStart, "the release", 0.1f);
+            m_Game.Until(() => gc.activityCtrlMan.matchStart, "the release", 0.1f);
             Assert.False(rider.lockSpeed);
             Assert.InRange(NetworkController.manager.GetServerTime(Time.fixedTime) - start * 1000, 0, 5000);
         }
