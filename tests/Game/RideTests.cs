@@ -127,7 +127,8 @@ namespace Tests.Game.Ride
         public void Event_UnderWay_IsEnteredFromItsCard_AndItsRanksShow()
         {
             // the stand-in's third event started before today and runs on: its entry is open
-            m_Game.Until(() => ConsoleInput.Screen().Contains(": Open Crit"), "the event cards");
+            // the day's workout cards come first, then the events
+            m_Game.Until(() => new[] { ": Easy Spin", ": Open Crit", "[click] eventItem(Clone) 5" }.All(ConsoleInput.Screen().Contains), "the event cards");
             m_Game.Do("click eventItem(Clone) 5");
             m_Game.Until(() => ConsoleInput.Screen().Contains("[button] joinBtn"), "the event's detail");
             m_Game.Do("click joinBtn");
