@@ -47,8 +47,6 @@ namespace GameHost
                 Root("CrashReport", typeof(CrashReport));
                 Root("EventSystem", typeof(EventSystem));
                 GameObject canvas = Root("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(BeforeLoginCheck));
-                // the announcement dialog hides its own object when done
-                Child(canvas, "AnnounceDialog", typeof(AnnounceDialog));
                 GameObject window = Child(canvas, "LoginWindow", typeof(UnityEngine.UI.Image), typeof(CanvasGroup), typeof(LoginWindowComponent), typeof(AccountBgComponent));
                 window.SetActive(false);
                 // what the scene file holds besides references (art is blank): the server-state icons, the language
@@ -105,6 +103,11 @@ namespace GameHost
                 PlaceQuestions(indexUI);
                 PlaceService(index);
                 PlaceSystemSetting(indexUI);
+                // the announcement board, shown on entry until its close hides it; on its first enable it lists the
+                // announcements the login fetched, from its row template (kept under a hidden holder)
+                AnnounceDialog board = Child(index, "AnnounceDialog", typeof(AnnounceDialog)).GetComponent<AnnounceDialog>();
+                board.prefab = Child(Prefabs(board.gameObject), "AnnounceItem", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement), typeof(AnnounceItem)).GetComponent<AnnounceItem>();
+                board.prefab.backgroundImage = board.prefab.GetComponent<UnityEngine.UI.Image>();
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

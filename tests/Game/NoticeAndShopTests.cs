@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Game.Menus2
 {
-    /// <summary>J5 notices (the login window's announcement panel, its keyboard shortcuts, CSMessageMan's parsing)
+    /// <summary>J5 notices (the login window's announcement panel, its keyboard shortcuts, the home's board, CSMessageMan's parsing)
     /// and J15 redeem codes and experience-shop mode (ExchangeUI, the home's shop buttons).</summary>
     [Collection("Unity")]
     public class NoticeAndShopTests
@@ -21,7 +21,7 @@ namespace Tests.Game.Menus2
             + "\"content\":\"Ride the coast\",\"publish_at\":\"2026-12-02\"}]";
 
         [Fact]
-        public void LoginAnnouncements_ShowOneAfterAnother_ByKeyAndButton_ThenClose()
+        public void Announcements_ShowOneAfterAnotherAtTheLogin_ThenOnTheHomesBoard_AndClose()
         {
             using (GameRun game = new GameRun())
             {
@@ -44,6 +44,14 @@ namespace Tests.Game.Menus2
                 game.Until(() => !window.announcementPanel.gameObject.activeSelf, "the panel to close");
                 Assert.Same(window, ShortcutKeyCenter.center.currentInterface);
                 Assert.All(GameController.manager.csMsgMan.annos, a => Assert.True(a.consumed));
+
+                // The home's board lists them on entry, the first one open; a row opens its notice; close hides the board.
+                game.Login();
+                game.Until(() => game.Shows("AnnounceItem(Clone)", "New route") && game.Shows("ContentT", "Servers down at 2am"), "the home's board");
+                game.Do("click AnnounceItem(Clone) 2");
+                game.Until(() => game.Shows("ContentT", "Ride the coast"), "the second notice on the board");
+                game.Do("click close");
+                game.Until(() => !game.Screen().Contains("AnnounceItem"), "the board to close");
             }
         }
 
