@@ -57,11 +57,15 @@ namespace GameHost
                 prefabs.SetActive(false);
                 login.lngPrefab = Child(prefabs, "LngItem", typeof(UnityEngine.UI.Image), typeof(LngItem)).GetComponent<LngItem>();
                 login.lngPrefab.spArr = new Sprite[3];
+                // the account list's row template
+                login.accountItemPrefab = Child(prefabs, "AccountItem", typeof(AccountItem)).GetComponent<AccountItem>();
                 PlaceLoginSettingsMenu(window, prefabs);
                 login.accountPanel = Child(window, "accountPanel").transform;
                 Child(Child(login.accountPanel.gameObject, "Viewport"), "Content");
                 login.announcementPanel = Child(window, "announcementPanel", typeof(AnnouncementShortcut)).transform;
                 PlaceLoginPages(window);
+                // the account box's look and the window share one show-accounts button
+                window.GetComponent<AccountBgComponent>().showAccountBtn = login.showAccountBtn;
                 Child(canvas, "VersionText", typeof(UnityEngine.UI.Text), typeof(VersionText));
                 PlaceErrorHandler(canvas);
                 BeforeLoginCheck check = canvas.GetComponent<BeforeLoginCheck>();

@@ -31,6 +31,15 @@ namespace Tests.Game
                 // the account is remembered: its name and as many stars as its password had
                 game.Until(() => game.Screen().Contains("[input] emailInputField: \"rider@example.com\""), "the remembered account");
                 Assert.Contains("[input] passwordInputField: \"*******\"", game.Screen());
+                // its row in the account list (no template shows; the list's button hides while it is open) picks it again
+                game.Do("type emailInputField other@example.com");
+                game.Do("click showAccountBtn");
+                game.Until(() => game.Shows("AccountItem(Clone)", "rider@example.com"), "the account list");
+                Assert.Single(game.Screen().Split('\n'), l => l.StartsWith("[click] "));
+                Assert.DoesNotContain("showAccountBtn", game.Screen());
+                game.Do("click AccountItem(Clone)");
+                game.Until(() => game.Screen().Contains("[input] emailInputField: \"rider@example.com\"") && game.Screen().Contains("[button] showAccountBtn"), "the picked account");
+                Assert.DoesNotContain("IndexOutOfRange", game.Log.ToString());
                 game.Do("click loginBtn");
                 game.Until(() => SceneManager.GetActiveScene().name == "Index", "the home");
                 string[] logins = game.ServerLog.ToString().Split('\n').Where(l => l.StartsWith("POST http://") && l.Contains("/api/v2/match/login 200")).ToArray();

@@ -1412,7 +1412,7 @@ namespace SYVOVIO
 
             Transform lst =  accountPanel.GetChild(0).GetChild(0);
             int child = lst.childCount;
-            AccountItem[] items = lst.GetComponentsInChildren<AccountItem>();
+            AccountItem[] items = lst.GetComponentsInChildren<AccountItem>(true);
             for(int i = 0; i < status.accountList.Count; ++ i) {
                 if (i < child) {
                     items[i].setAccountInfo(status.accountList[i]);
