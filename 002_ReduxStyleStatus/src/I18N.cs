@@ -48,6 +48,8 @@ public class I18N
         currentLang = lang;
         LoadTable(lang);
         loadSuccess = true;
+        if (GameController.manager != null)
+            GameController.manager.envData.langIdx = System.Array.IndexOf(supportedLangOpt, lang);
         if (GameController.manager != null && GameController.manager.settingInfo.language != lang)
         {
             GameController.manager.settingInfo.language = lang;

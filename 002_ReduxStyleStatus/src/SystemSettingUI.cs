@@ -174,6 +174,7 @@ public class SystemSettingUI : MonoBehaviour
             backToLoginBtn.onClick.AddListener(() =>
             {
                 NetworkController.manager.DisConnect(true);
+                GameStatusManager.Inst().GetReducer<LoginReducer>().Logout();
                 GameStatusManager.Inst().GetReducer<IndexReducer>().SetShowPage(PageType.Index);
                 GameStatusManager.Inst().GetReducer<IndexReducer>().SetSettingStatus(false, false);
 

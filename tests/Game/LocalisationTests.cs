@@ -63,6 +63,32 @@ namespace Tests.Game.Menus2
             }
         }
 
+        [Fact]
+        public void LanguageSavedInTheHomesSettings_IsTheLoginsOnTheWayBack_WhichShowsTheLoginPage()
+        {
+            string savedLang = I18N.manager.currentLang;
+            try
+            {
+                using (GameRun game = GameRun.AtHome())
+                {
+                    game.Do("click settingBtn");
+                    game.Until(() => game.Screen().Contains("[dropdown] languageDropDown"), "the settings");
+                    GameRun.Frames(2);
+                    game.Do("type languageDropDown 繁體中文");
+                    GameRun.Frames(2);
+                    game.Do("click saveBtn 1");
+                    game.Do("click backToLoginBtn");
+                    game.Until(() => game.Shows("loginLngText", "繁體中文"), "the login window in the saved language");
+                    Assert.Equal("zh-tw", SystemSettingInfo.ParseSystemInfo().language);
+                    Assert.DoesNotContain("registerMode_", game.Screen());
+                }
+            }
+            finally
+            {
+                I18N.manager.ChangeLang(savedLang);
+            }
+        }
+
         static Text Label(string name, string key)
         {
             GameObject go = new GameObject(name);
