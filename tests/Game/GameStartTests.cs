@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests.Game
 {
     /// <summary>The game's start: the host's scenes against the server stand-in, through the HTTP proxy setting;
-    /// typing an account and password and clicking login reaches the home scene, whose requests are answered.</summary>
+    /// typing an account and password and clicking login reaches the home scene, whose requests are answered (the intro's
+    /// poster among them).</summary>
     [Collection("Unity")]
     public class GameStartTests
     {
@@ -24,6 +25,8 @@ namespace Tests.Game
 
                 game.Until(() => SceneManager.GetActiveScene().name == "Index" && game.Server.Requests.Contains("GET /api/v2/boot/config 200")
                     && game.Server.Requests.Contains("GET /api/v2/match/events 200"), "the home scene and its requests");
+                // the intro shows the boot config's poster
+                game.Until(() => game.Server.Requests.Contains("GET /posters/boot.png 200") && Object.FindObjectOfType<IntroUI>().adImage.sprite != null, "the boot poster");
                 // the home's reply is applied: a new account (its free distance counts) without a subscription
                 game.Until(() => GameController.manager.subscribeMan.isNewUser, "the home's reply");
                 string[] asked = game.Server.Requests;
