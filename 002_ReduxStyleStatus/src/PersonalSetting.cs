@@ -361,10 +361,14 @@ public class PersonalSetting : MonoBehaviour
     #region button click
     /// <summary>
     /// Checks the weight before saving: over 200.5 kg is refused, and so is a drop below the
-    /// minimum from Util.CheckWeightAvailable.
+    /// minimum from Util.CheckWeightAvailable. A page never set up (the menu at login) has nothing to save.
     /// </summary>
     public void saveConfig()
     {
+        if (!isInit)
+        {
+            return;
+        }
         if (float.Parse(weightBox.text.Trim()) > 200.5f)
         {
             GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("ModifyWeightLowerHight") + "200.5kg" + I18N.manager.GetText("CheckAndModefy"), null, null, string.Empty, string.Empty, -1, false, string.Empty, true);

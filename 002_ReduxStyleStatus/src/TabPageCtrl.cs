@@ -367,11 +367,11 @@ public class TabPageCtrl : MonoBehaviour, IShortcutHandler
         foreach (var btn in btns)
         {
             btn.GetComponent<Image>().color = normalColor;
-			btn.GetComponentInChildren<Text>().color = normalTextColor;
+			btn.GetComponentInChildren<Text>(true).color = normalTextColor;
         }
         tabContent[i].SetActiveFast(true);
         btns[i].GetComponent<Image>().color = selectColor;
-        btns[i].GetComponentInChildren<Text>().color = selectTextColor;
+        btns[i].GetComponentInChildren<Text>(true).color = selectTextColor;
 
 
         // The save button shows only on tabs where one of the two settings pages is active.

@@ -1,7 +1,7 @@
 // Scene 0's old settings menu and tutorial overlay: the objects and the scene data (blank art) that the code shows live
 // there. Built once TabPageCtrl, its pages and TutorialControl are (they reach the old ride HUD's types), with
 // LoginWindowComponent.loginSetting back to its type TabPageCtrl.
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,26 +10,32 @@ namespace GameHost
     public static partial class Program
     {
         // the settings menu that the login's settings button shows (LoginWindowComponent.loginSetting). Its tab buttons
-        // pair with its pages: 0 the environment, 1 the LoginSetting panel (the page the menu opens on outside a ride),
-        // 2 the personal data; the device panel opens over them
+        // pair with its pages: 0 the personal data, 1 the environment (LoginSetting, whose back buttons lead to the old
+        // home, is the old home's page). Only a ride's ShowMenu shows the tab buttons, so they start hidden and the menu
+        // opens on page 1 outside a ride: at login the environment page, with its save button. The rider's buttons (back
+        // to login, the rider's ride folder) are held hidden there; the device panel opens over the pages
         static partial void PlaceLoginSettingsMenu(GameObject window, GameObject prefabs)
         {
             GameObject menu = Child(window, "loginSetting", typeof(TabPageCtrl));
             menu.SetActive(false);
             TabPageCtrl tabs = menu.GetComponent<TabPageCtrl>();
             window.GetComponent<SYVOVIO.LoginWindowComponent>().loginSetting = tabs;
-            string[] names = { "environmentTab", "settingTab", "personalTab" };
+            string[] names = { "personalTab", "environmentTab" };
             tabs.btns = new Button[names.Length];
             for (int i = 0; i < names.Length; i++)
             {
                 tabs.btns[i] = Child(menu, names[i], typeof(Image), typeof(Button)).GetComponent<Button>();
                 Child(tabs.btns[i].gameObject, "Text", typeof(Text));
+                tabs.btns[i].gameObject.SetActive(false);
             }
-            tabs.enConfig = PlaceEnvironmentConfig(menu, prefabs);
-            GameObject setting = PlaceLoginSetting(menu, prefabs);
             tabs.personalSetting = PlacePersonalSetting(menu);
-            tabs.tabContent = new[] { tabs.enConfig.gameObject, setting, tabs.personalSetting.gameObject };
+            tabs.enConfig = PlaceEnvironmentConfig(menu, prefabs);
+            tabs.tabContent = new[] { tabs.personalSetting.gameObject, tabs.enConfig.gameObject };
             foreach (GameObject page in tabs.tabContent) page.SetActive(false);
+            tabs.backLoginBtn = Child(menu, "backLoginBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+            tabs.openFit = Child(menu, "openFit", typeof(Image), typeof(Button)).GetComponent<Button>();
+            tabs.backLoginBtn.gameObject.SetActive(false);
+            tabs.openFit.gameObject.SetActive(false);
             PlaceDevicePanel(menu, tabs, prefabs);
         }
 
@@ -59,43 +65,6 @@ namespace GameHost
             env.qualityBox = go.transform.Find("qualityBox").GetComponent<SelectBox>();
             env.powerSwitchBox = go.transform.Find("powerSwitchBox").GetComponent<SelectBox>();
             return env;
-        }
-
-        static GameObject PlaceLoginSetting(GameObject menu, GameObject prefabs)
-        {
-            GameObject go = Child(menu, "LoginSetting", typeof(LoginSetting));
-            LoginSetting setting = go.GetComponent<LoginSetting>();
-            setting.itemPrefab = Item(prefabs, "LoginSettingItem");
-            // current values: resolution, window mode, quality, language, power display, sound, difficulty
-            setting.curStateText = Children<Text>(go, "curState", 7);
-            setting.audioBgArr = Children<Image>(go, "audioBg", 2);
-            setting.winModeArr = new[] { Item(go, "Window"), Item(go, "Fullscreen") };
-            setting.qualityOpts = new[] { "Low", "Medium", "High" };
-            setting.qualityArr = Array.ConvertAll(setting.qualityOpts, n => Item(go, n));
-            setting.powerOpts = new[] { "Power", "Power3s" };
-            setting.powerShowArr = Array.ConvertAll(setting.powerOpts, n => Item(go, n));
-            setting.diffOpts = new[] { "Easy", "Normal", "Hard" };
-            setting.diffArr = Array.ConvertAll(setting.diffOpts, n => Item(go, n));
-            setting.winModeArr[0].index = 1;
-            setting.winModeArr[1].index = 1;
-            foreach (LoginSettingItem item in setting.qualityArr) item.index = 2;
-            foreach (LoginSettingItem item in setting.powerShowArr) item.index = 4;
-            foreach (LoginSettingItem item in setting.diffArr) item.index = 6;
-            foreach (LoginSettingItem item in setting.winModeArr) item.loginSetting = setting;
-            foreach (LoginSettingItem[] items in new[] { setting.qualityArr, setting.powerShowArr, setting.diffArr })
-                foreach (LoginSettingItem item in items) item.loginSetting = setting;
-            return go;
-        }
-
-        // a list entry: its label and background (a click selects it)
-        static LoginSettingItem Item(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name, typeof(Image), typeof(LoginSettingItem));
-            LoginSettingItem item = go.GetComponent<LoginSettingItem>();
-            item.bgImg = go.GetComponent<Image>();
-            item.contentText = Child(go, "Text", typeof(Text)).GetComponent<Text>();
-            item.contentText.text = name;
-            return item;
         }
 
         static PersonalSetting PlacePersonalSetting(GameObject menu)
@@ -179,6 +148,13 @@ namespace GameHost
             tutorial.FTPCloseBtn = Child(links, "FTPCloseBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
             tutorial.FreeRidingBtn = Child(links, "FreeRidingBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
             tutorial.FTPButton = Child(links, "FTPButton", typeof(Image), typeof(Button)).GetComponent<Button>();
+            // where the steps point: the highlights at those buttons (the receiver, device back, the fitness test, its
+            // close, free riding), the dialog's four anchors and the intro pages' 25 pictures (blank art)
+            tutorial.flagGoList = new List<GameObject> { tutorial.deviceBtn.gameObject, tutorial.deviceBackBtn.gameObject,
+                tutorial.FTPButton.gameObject, tutorial.FTPCloseBtn.gameObject, tutorial.FreeRidingBtn.gameObject };
+            tutorial.dialogFlagList = new List<GameObject>();
+            for (int i = 0; i < 4; i++) tutorial.dialogFlagList.Add(Child(go, "dialogFlag" + i));
+            tutorial.introSps = new Sprite[25];
         }
 
         static T[] Children<T>(GameObject parent, string name, int count) where T : Component

@@ -18,7 +18,7 @@ namespace Tests.Game.OldVersion
     public class OldLobbyTests
     {
         /// <summary>A ride server on 127.0.0.1: takes the login and answers time sync, records the other frames.</summary>
-        sealed class ContestServer : IDisposable
+        internal sealed class ContestServer : IDisposable
         {
             public readonly List<KeyValuePair<int, string>> Frames = new List<KeyValuePair<int, string>>();
             readonly LiteNetLib.NetManager manager;
