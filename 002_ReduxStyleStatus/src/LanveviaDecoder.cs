@@ -35,7 +35,7 @@ public class LanveviaDecoder : MonoBehaviour {
 			// place. Neither stream is closed here.
 			FileStream logStream = new FileStream (Path.Combine(stPath, Path.GetFileNameWithoutExtension(path) + ".log"), FileMode.OpenOrCreate);
 
-			LanveviaSTDecoder decoder = new LanveviaSTDecoder (stream, h => false, s => false, e => false, r => false, d => false);
+			LanveviaSTDecoder decoder = new LanveviaSTDecoder (stream, logStream);
 			decoder.Decode ();
 
 		}

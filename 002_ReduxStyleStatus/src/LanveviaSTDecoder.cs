@@ -48,6 +48,31 @@ public class LanveviaSTDecoder {
 		this.start = start;
 		this.end = end;
 	}
+
+	/// <summary>
+	/// Writes each packet it decodes to the log stream, one line a packet: its type and its fields as JSON.
+	/// </summary>
+	public LanveviaSTDecoder(FileStream fs, FileStream logStream) {
+		StreamWriter log = new StreamWriter(logStream);
+		file = fs;
+		hFunc = h => Log(log, h);
+		sFunc = s => Log(log, s);
+		eFunc = e => Log(log, e);
+		rFunc = r => Log(log, r);
+		dFunc = d => Log(log, d);
+		tFunc = t => Log(log, t);
+		csFunc = cs => Log(log, cs);
+		ceFunc = ce => Log(log, ce);
+		iFunc = i => Log(log, i);
+		start = ls => Log(log, ls);
+		end = le => Log(log, le);
+	}
+
+	static bool Log(StreamWriter log, object packet) {
+		log.WriteLine(packet.GetType().Name + " " + Newtonsoft.Json.JsonConvert.SerializeObject(packet));
+		log.Flush();
+		return false;
+	}
 	
 	/// <summary>
 	/// 解码一个记录文件

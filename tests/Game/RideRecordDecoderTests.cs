@@ -62,7 +62,7 @@ namespace Tests.Game
                         i => { m_Seen.Add("instant " + i.mSecOffset + " " + i.Positiondistance); return false; },
                         ls => { m_Seen.Add("lap " + ls.Timestampoffset); return false; },
                         le => { m_Seen.Add("lap end " + le.Totaldistance); return false; })
-                    // As LanveviaDecoder builds it: only the five handlers that must be given.
+                    // Only the five handlers that must be given.
                     : new LanveviaSTDecoder(fs,
                         h => { m_Seen.Add("header " + h.Timestamp); return false; },
                         s => false,
@@ -101,6 +101,24 @@ namespace Tests.Game
             long expected = 0;
             for (int i = 0; i < 8; i++) expected += ride[i].Length;
             Assert.Equal(expected, decoded);
+        }
+
+        // LanveviaDecoder's key A: each packet of the file a line of its .log, to the file's end
+        [Fact]
+        public void LogDecoder_WritesALineAPacket()
+        {
+            string path = Write(Packet(1, new Header { Version = 2, Timestamp = 1700000000 }), Packet(3, new ActEnd { Recordid = "r-9" }), Packet(4, Sample(1000, 210, 30500, 0)));
+            string log = Path.Combine(m_Dir, "ride.log");
+            using (FileStream fs = new FileStream(path, FileMode.Open))
+            using (FileStream ls = new FileStream(log, FileMode.OpenOrCreate))
+                new LanveviaSTDecoder(fs, ls).Decode();
+
+            string[] lines = File.ReadAllLines(log);
+            Assert.Equal(3, lines.Length);
+            Assert.StartsWith("Header {", lines[0]);
+            Assert.StartsWith("ActEnd {", lines[1]);
+            Assert.Contains("\"Recordid\":\"r-9\"", lines[1]);
+            Assert.Contains("\"Power\":210", lines[2]);
         }
 
         [Theory]
