@@ -321,23 +321,6 @@ public class IndexUI : UIComponent
                     GameController.manager.memberShipInfo.vip_levels.Add((int)gtData[i]["vid"], new KeyValuePair<string, string>((string)gtData[i]["name"], (string)gtData[i]["icon"]));
                 }
 
-                // The league's top three and the circle races' daily window, which the old screens
-                // read; a config without them keeps no winners and the 19:00-23:00 window.
-                try
-                {
-                    for (int i = 0; i < 3; i++)
-                    {
-                        GameController.manager.leagueWinners[i] = (uint)(long)data["league"]["rank"][i];
-                    }
-                    GameController.manager.circleTimeLimit[0] = (string)data["track"]["start_at"];
-                    GameController.manager.circleTimeLimit[1] = (string)data["track"]["end_at"];
-                }
-                catch (Exception)
-                {
-                    GameController.manager.circleTimeLimit[0] = "19:00";
-                    GameController.manager.circleTimeLimit[1] = "23:00";
-                }
-
                 //team_workout_quota
                 gtData = data["team_workout_quota"];
                 GameController.manager.trainingMan.ParseTeamWorkoutParams(gtData);
