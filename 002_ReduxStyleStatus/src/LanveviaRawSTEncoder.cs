@@ -49,7 +49,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	/// </summary>
 	public bool isDeviceAllIdle(){
 		bool rt = true;
-		foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
+		foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
 			if (w == null){
 				continue;
 			}
@@ -69,7 +69,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	public IEnumerator recordST(){
 		Debug.Log (Path.Combine (Application.persistentDataPath, "ST"));
 		this.lanveviaStMan = new LanveviaSTManager (Path.Combine (Application.persistentDataPath, "ST"));
-		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userInfo.id);
+		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userinfo.id);
 	
 		while (lanveviaStMan.duringRecording) {
 
@@ -79,9 +79,9 @@ public class LanveviaRecorder : MonoBehaviour {
 				Record newstRecord = new Record ();
 				List<string> writed = new List<string> ();
 				// The offset is the current time minus the session start, in the units
-				// NetManager.GetTime returns, truncated to int.
-				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
-				foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
+				// NetManager.getTime returns, truncated to int.
+				newstRecord.Timestampoffset = (int)(NetManager.getTime () - lanveviaStMan.startStamp);
+				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
 					if (w == null) {
 						continue;
 					}
@@ -138,10 +138,10 @@ public class LanveviaRecorder : MonoBehaviour {
 
 				MBike player = BikeManager.manager.GetPlayer();
 
-				newstRecord.Power = (int)BLEBridge.manager.GetPower();
-				newstRecord.Speed = (int)BLEBridge.manager.GetSpeed();
-				newstRecord.Cadence = (int)BLEBridge.manager.GetCadence();
-				newstRecord.Heart = (int)BLEBridge.manager.GetHeartRate();
+				newstRecord.Power = (int)GameController.manager.GetPower();
+				newstRecord.Speed = (int)GameController.manager.GetSpeed();
+				newstRecord.Cadence = (int)GameController.manager.GetCandence();
+				newstRecord.Heart = (int)GameController.manager.GetHeartRate();
 				newstRecord.Accumudistance = (int)(player.AccumulateDistance);
 				// Slope is stored ×100, so 0.035 becomes 3. Position distance is stored ×10 and
 				// truncated.
@@ -168,10 +168,10 @@ public class LanveviaRecorder : MonoBehaviour {
 				lanveviaStEncoder.WriteData (newstRecord.Timestampoffset, newstRecord);
 			} else if (!isDeviceAllIdle ()) {
 				Record newstRecord = new Record ();
-				newstRecord.Timestampoffset = (int)(NetManager.GetTime () - lanveviaStMan.startStamp);
+				newstRecord.Timestampoffset = (int)(NetManager.getTime () - lanveviaStMan.startStamp);
 				List<string> writed = new List<string> ();
 
-				foreach (DeviceWrapper w in BLEBridge.deviceMan.devices.Values) {
+				foreach (DeviceWrapper w in GameController.manager.deviceMan.channels) {
 					if (w == null) {
 						continue;
 					}
@@ -244,7 +244,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	/// Writes the ride-end marker before the encoder is handed back to be finished.
 	/// </summary>
 	void OnDestroy(){
-		var now = NetManager.GetTime ();
+		var now = NetManager.getTime ();
 		int offset = (int)(now - lanveviaStMan.startStamp);
 		lanveviaStEncoder.WriteRidingEnd (offset);
 		lanveviaStMan.EndEncoding (this.lanveviaStEncoder);

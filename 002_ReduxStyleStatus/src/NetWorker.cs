@@ -311,7 +311,7 @@ internal class TCPRecvWorker : Worker
                     string sync_time_str = Encoding.UTF8.GetString(stream.ToArray());
 
                     var sync_time = JsonUtility.FromJson<sync_messages.SyncTimeMsg>(sync_time_str);
-                    var receive_time = NetManager.GetTime();
+                    var receive_time = NetManager.getTime();
                     float del = receive_time - sync_time.localTime;
 
 
@@ -402,13 +402,13 @@ internal class SenderWorker : Worker
 				while (channel.TryDequeue(out fail)){
 					if (fail.msgno == 2) {
 						keepAliveResetEvent.Reset ();
-						lastSendTime = NetManager.GetTime ();
+						lastSendTime = NetManager.getTime ();
 					}
                     // A 4098 is built on send, stamped with the current local time. A null stream
                     // marks it as a calibration sample.
                     if (fail.msgno == 4098){
                         sync_messages.SyncTimeMsg syncMsg = new sync_messages.SyncTimeMsg();
-                        syncMsg.localTime = NetManager.GetTime();
+                        syncMsg.localTime = NetManager.getTime();
                         syncMsg.serverTime = -1;
                         if (fail.stream == null)
                         {
@@ -431,7 +431,7 @@ internal class SenderWorker : Worker
 							// No reply within 5 s counts as a lost connection. delayMs is pinned
 							// at 5000 and the worker ends by throwing.
 							bool left = keepAliveResetEvent.WaitOne (5000);
-                        NetworkInfo.delayMs = NetManager.GetTime() - lastSendTime;
+                        NetworkInfo.delayMs = NetManager.getTime() - lastSendTime;
                       
                         if (!left) {
                             NetworkInfo.delayMs = 5000;

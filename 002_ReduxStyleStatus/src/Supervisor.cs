@@ -172,7 +172,7 @@ class Supervisor
     void TimeSyncHandShakeOneTime()
     {
         sync_messages.SyncTimeMsg syncMsg = new sync_messages.SyncTimeMsg();
-        syncMsg.localTime = NetManager.GetTime();
+        syncMsg.localTime = NetManager.getTime();
         syncMsg.serverTime = -1;
         var json_string = JsonUtility.ToJson(syncMsg);
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(json_string);
@@ -188,7 +188,7 @@ class Supervisor
             protoMsg = RecvHelper();
         }
         syncMsg = JsonUtility.FromJson<sync_messages.SyncTimeMsg>(System.Text.Encoding.UTF8.GetString(protoMsg.stream.ToArray()));
-        long tmpLocal = NetManager.GetTime();
+        long tmpLocal = NetManager.getTime();
         float delay = (tmpLocal - syncMsg.localTime);
         if (delay < NetworkInfo.delay)
         {
