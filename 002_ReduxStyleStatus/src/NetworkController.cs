@@ -604,13 +604,8 @@ public class NetworkController : MonoBehaviour
 		});
 	}
 
-	// a room of the old lobby (CreateRoomDialog); no reply handler is in the tree, so the dialog that would take
-	// the reply (OnSuccessed/OnCreateFailed) is kept here
-	[NonSerialized] public CreateRoomDialog createRoomDialog;
-
 	public void SendCreateRoomReq(CreateRoomMsg msg, CreateRoomDialog dialog)
 	{
-		createRoomDialog = dialog;
 		SendJsonMessage (Message.MSG_SEND_CREATE_ROOM_REQ, w => {
 			w.WritePropertyName ("match"); w.Write (msg.match);
 			w.WritePropertyName ("isPub"); w.Write (msg.isPub);
@@ -1057,14 +1052,7 @@ public class NetworkController : MonoBehaviour
 		}));
 	}
 
-	// The old lobby's requests on the ride link (circle rooms, rank matches, team starts). The
-	// callbacks of those that expect a reply wait here for it.
-	public Action<JsonData> createTeamMatchOk;
-	public Util.NoneParamFunction createTeamMatchFail;
-	public Util.NoneParamFunction listRoomOk;
-	public Util.NoneParamFunction observeRoomOk;
-	public Action<string> observeRoomFail;
-	public Util.NoneParamFunction teamStartFail;
+	// The old lobby's requests on the ride link (circle rooms, rank matches, team starts).
 
 	public void SendCircleRoomJoin(uint tid, int usergroup)
 	{
@@ -1120,21 +1108,16 @@ public class NetworkController : MonoBehaviour
 
 	public void SendCreateTeamMatch(int distance, int map, Action<JsonData> ok, Util.NoneParamFunction fail)
 	{
-		createTeamMatchOk = ok;
-		createTeamMatchFail = fail;
 		SendJsonMessage(Message.MSG_SEND_CREATE_TEAM_MATCH, w => { w.WritePropertyName("distance"); w.Write(distance); w.WritePropertyName("map"); w.Write(map); });
 	}
 
 	public void SendListRoomReq(Util.NoneParamFunction ok)
 	{
-		listRoomOk = ok;
 		SendJsonMessage(Message.MSG_SEND_LIST_ROOM_REQ, w => { });
 	}
 
 	public void SendObserveRoomReq(int rid, int map, Util.NoneParamFunction ok, Action<string> fail)
 	{
-		observeRoomOk = ok;
-		observeRoomFail = fail;
 		SendJsonMessage(Message.MSG_SEND_OBSERVE_ROOM_REQ, w => { w.WritePropertyName("rid"); w.Write(rid); w.WritePropertyName("map"); w.Write(map); });
 	}
 
@@ -1150,13 +1133,11 @@ public class NetworkController : MonoBehaviour
 
 	public void SendTeamStartFreeRiding(uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
 	{
-		teamStartFail = fail;
 		SendJsonMessage(Message.MSG_SEND_TEAM_START_FREE_RIDING, w => WriteTeamStart(w, teamId, uid, rid, map));
 	}
 
 	public void SendTeamStartRacing(int distance, int duration, long rstart, uint teamId, uint uid, int rid, int map, Util.NoneParamFunction fail)
 	{
-		teamStartFail = fail;
 		SendJsonMessage(Message.MSG_SEND_TEAM_START_RACING, w =>
 		{
 			WriteTeamStart(w, teamId, uid, rid, map);
@@ -1168,7 +1149,6 @@ public class NetworkController : MonoBehaviour
 
 	public void SendTeamStartWorkout(long wid, uint teamId, uint uid, int rid, int map, bool startNow, Util.NoneParamFunction fail)
 	{
-		teamStartFail = fail;
 		SendJsonMessage(Message.MSG_SEND_TEAM_START_WORKOUT, w =>
 		{
 			WriteTeamStart(w, teamId, uid, rid, map);
