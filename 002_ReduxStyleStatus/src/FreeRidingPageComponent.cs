@@ -61,6 +61,8 @@ public class FreeRidingPageComponent : UIComponent, IShortcutHandler {
                     GameController.manager.inFTPTestMode = false;
                     GameController.manager.trainingClsId = 0;
                     SceneManager.LoadScene((int)Utils.Scenes.ROAD);
+                }, delegate () {
+                    GameController.manager.ShowWarningAlert(I18N.manager.GetText("EnterRoomFailed"));
                 });
             }
         });

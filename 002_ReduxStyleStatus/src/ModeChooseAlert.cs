@@ -79,6 +79,7 @@ public class ModeChooseAlert : MonoBehaviour
             },
               delegate ()
               {
+                  GameController.manager.ShowWarningAlert(I18N.manager.GetText("EnterRoomFailed"));
                   if (GameController.manager.isInOtherServer)
                   {
                       NetworkController.manager.WalkToIp(GameController.manager.originalIp, string.Empty, () => { GameController.manager.isInOtherServer = false; });

@@ -149,6 +149,9 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
             GameController.manager.inRealMapTrainingMode = true;
             GameController.manager.realMapStore.SetSelectRoute(this.targetId);
             UnityEngine.SceneManagement.SceneManager.LoadScene(4);
+        }, () =>
+        {
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("EnterRoomFailed"));
         });
     }
 
