@@ -3,16 +3,15 @@ using UnityEngine;
 /// <summary>
 /// One equipment slot of a bike model (type: "bicycle", "helmet", "glasses", "jerseys" ...).
 /// SetGear puts the item's model (its EquipResource prefab, found by resource id) under this
-/// object in place of the previous one.
+/// object in place of the previous one; with no resource id only the item worn changes.
 /// </summary>
 public class AccessoryChanger : MonoBehaviour
 {
     public string type;
     public MBike selfBike;
 
-    // the item worn (eid), and its resource id
+    // the item worn
     public string eid;
-    public string rid;
 
     private GameObject model;
 
@@ -24,9 +23,8 @@ public class AccessoryChanger : MonoBehaviour
     public void SetGear(string eid, string rid = "")
     {
         this.eid = eid;
-        if (string.IsNullOrEmpty(rid) || rid == this.rid)
+        if (string.IsNullOrEmpty(rid))
             return;
-        this.rid = rid;
         EquipResource res = GameController.manager.equipMan.GetResource(rid);
         if (res == null)
             return;

@@ -20,7 +20,7 @@ public class BoardItem : MonoBehaviour
     {
         if (bike == null)
             return;
-        nameText.text = bike.userInfo != null ? bike.userInfo.nickname : "";
+        nameText.text = bike.userInfo.nickname;
         if (focus == null || bike == focus)
         {
             gapText.text = "";
@@ -34,10 +34,9 @@ public class BoardItem : MonoBehaviour
     {
         selfBg.SetActive(isSelf);
         bool[] winners = { winner0, winner1, winner2 };
-        for (int i = 0; i < winnerIcons.Length && i < winners.Length; i++)
+        for (int i = 0; i < winnerIcons.Length; i++)
         {
-            if (winnerIcons[i] != null)
-                winnerIcons[i].SetActive(winners[i]);
+            winnerIcons[i].SetActive(winners[i]);
         }
     }
 }

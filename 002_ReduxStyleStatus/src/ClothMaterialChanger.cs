@@ -12,18 +12,13 @@ public class ClothMaterialChanger : MonoBehaviour
     public void SetCloth(string clothId)
     {
         this.clothId = clothId;
-        if (string.IsNullOrEmpty(clothId))
-            return;
         EquipResource res = GameController.manager.equipMan.GetResource(clothId);
         if (res == null)
             return;
-        Renderer source = res.GetComponentInChildren<Renderer>();
-        if (source == null)
-            return;
+        Material material = res.GetComponentInChildren<Renderer>().sharedMaterial;
         foreach (Renderer r in clothRenderers)
         {
-            if (r != null)
-                r.sharedMaterial = source.sharedMaterial;
+            r.sharedMaterial = material;
         }
     }
 }

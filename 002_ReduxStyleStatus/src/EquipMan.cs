@@ -282,27 +282,7 @@ public class EquipMan
     /// </summary>
     EquipmentItem ReadEquipmentItem(JsonData d)
     {
-        EquipmentItem item = new EquipmentItem();
-        ICollection<string> keys = d.Keys;
-        if (keys.Contains("eid")) item.eid = (string)d["eid"];
-        if (keys.Contains("rid")) item.rid = (string)d["rid"];
-        if (keys.Contains("tid")) item.tid = (string)d["tid"];
-        if (keys.Contains("name")) item.name = (string)d["name"];
-        if (keys.Contains("exclusive")) item.exclusive = (bool)d["exclusive"];
-        if (keys.Contains("level")) item.level = (int)d["level"];
-        if (keys.Contains("state")) item.state = (int)d["state"];
-        if (keys.Contains("expire")) item.expire = (float)d["expire"];
-        if (keys.Contains("gold")) item.gold = (int)d["gold"];
-        if (keys.Contains("intro")) item.intro = (string)d["intro"];
-        if (keys.Contains("rules"))
-        {
-            JsonData rules = d["rules"];
-            for (int i = 0; i < rules.Count; i++)
-            {
-                item.rules.Add(JsonUtility.FromJson<EquipmentRule>(rules[i].ToJson()));
-            }
-        }
-        return item;
+        return JsonUtility.FromJson<EquipmentItem>(d.ToJson());
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ public class FTPPanel : MonoBehaviour {
 	void Start () {
 		// FTP
 		foreach (Text btnText in ftpButtonTexts) {
-			// Button labels show the training manager's FTP rounded to a whole number, e.g. 212.6
+			// Button labels show the user info's FTP rounded to a whole number, e.g. 212.6
 			// shows as "FTP  213".
 			btnText.text = "FTP  " + GameController.manager.userInfo.FTP.ToString("0");
 		}
@@ -39,8 +39,7 @@ public class FTPPanel : MonoBehaviour {
 			ftpButton.onClick.AddListener(delegate() {Util.SetCanvasGroupState(true, cg);});
 		}
 		foreach (Image dot in dots) {
-			// The dots appear only while the user info FTP is below 0.01, so they key off userinfo
-			// rather than the training manager value being shown.
+			// The dots appear only while the user info FTP, the value shown, is below 0.01.
 			if (GameController.manager.userInfo.FTP < 0.01f) {
 				dot.gameObject.SetActiveFast(true);
 			} else {

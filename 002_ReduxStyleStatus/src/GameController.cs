@@ -480,7 +480,8 @@ public class GameController : MonoBehaviour
     public BikeStationMan bikeStationMan = new BikeStationMan();
     // the form for a speed sensor that no station lists, on the alert canvas
     public SpeedDivecePop speedDevicePop;
-    // set from the server's home data: JHRiver rides take devices of the allowed makes only
+    // JHRiver rides take devices of the allowed makes only; set from /api/v2/home's JHRiverLimit by the old home
+    // (HomePageComponent), which no scene hosts
     public bool limitDevice;
     // the tutorials seen (free ride, workout, route choice, circle race), packed into tutorialValue
     public int[] tutorialList = new int[4];
@@ -509,18 +510,16 @@ public class GameController : MonoBehaviour
         return DeviceManager.deviceManuNameDict.TryGetValue(manufacturerID, out name) ? name : string.Empty;
     }
 
+    // the bridge's common name, but SpeedSensor for speed sensors (BLS_738/BLS_739 there) and any other type
     public string GetTypeName(SearchType type)
     {
         switch (type)
         {
             case SearchType.FECEquipment:
-                return I18N.manager.GetText("FECEquipment");
             case SearchType.Power:
-                return I18N.manager.GetText("PowerDevice");
             case SearchType.HeartRate:
-                return I18N.manager.GetText("HeartRateDevice");
             case SearchType.Cadence:
-                return I18N.manager.GetText("CadenceDevice");
+                return BLEBridge.manager.GetCommonName((int)type, string.Empty);
             default:
                 return I18N.manager.GetText("SpeedSensor");
         }

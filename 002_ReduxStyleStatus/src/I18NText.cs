@@ -9,7 +9,6 @@ public class I18NText : MonoBehaviour
 {
     public string key;
 
-    private Text text;
     private string shownLang;
 
     void OnEnable()
@@ -30,14 +29,9 @@ public class I18NText : MonoBehaviour
 
     public void Reset(I18N i18n)
     {
-        if (i18n == null)
-            return;
         shownLang = i18n.currentLang;
         if (string.IsNullOrEmpty(key))
             return;
-        if (text == null)
-            text = GetComponent<Text>();
-        if (text != null)
-            text.text = i18n.GetText(key);
+        GetComponent<Text>().text = i18n.GetText(key);
     }
 }

@@ -9,6 +9,7 @@ using LitJson;
 /// for LockAfterSeconds locks the rider (LockSelf) for a time that grows with each lock, up to
 /// MaxLockSeconds. LockTimes counts the locks of the ride and is reported with the result.
 /// The limits per level come from the server's boot config ("wkgLimit", see setWKGLimit).
+/// The tree gives none of the numbers (3 s warning, 15 s lock, 60 s more a lock up to 600 s): they were chosen here.
 /// </summary>
 public class LimitChecker
 {
@@ -17,7 +18,7 @@ public class LimitChecker
     const int LockSecondsPerTime = 60;
     const int MaxLockSeconds = 600;
 
-    // W/kg limit per ability level ("junior", "normal", ...); "default" applies to any other level
+    // W/kg limit per ability level ("junior", "normal", ...)
     private static Dictionary<string, float> wkgLimits = new Dictionary<string, float>();
 
     // state handed to a checker that is recreated (a resumed ride, or an ability change)
@@ -35,8 +36,8 @@ public class LimitChecker
 
     public LimitChecker(string ability, bool recreate)
     {
-        this.ability = ability ?? "";
-        LimitWKG = GetLimit(this.ability);
+        this.ability = ability;
+        wkgLimits.TryGetValue(ability, out LimitWKG);
         if (recreate)
         {
             LockTimes = lastLockTimes;
@@ -50,27 +51,14 @@ public class LimitChecker
     }
 
     /// <summary>
-    /// Reads the config: either one number for all levels, or an object of level name to W/kg.
+    /// Reads the config: an object of level name to W/kg.
     /// </summary>
     public static void setWKGLimit(JsonData data)
     {
         wkgLimits.Clear();
-        if (data == null)
-            return;
-        if (data.IsObject)
+        foreach (string key in data.Keys)
         {
-            foreach (string key in data.Keys)
-            {
-                float v;
-                if (TryNumber(data[key], out v))
-                    wkgLimits[key] = v;
-            }
-        }
-        else
-        {
-            float v;
-            if (TryNumber(data, out v))
-                wkgLimits["default"] = v;
+            wkgLimits[key] = data[key].IsDouble ? (float)(double)data[key] : (int)data[key];
         }
     }
 
@@ -90,8 +78,7 @@ public class LimitChecker
     {
         get
         {
-            string current = GameController.manager.userInfo.ability ?? "";
-            return current != ability;
+            return GameController.manager.userInfo.ability != ability;
         }
     }
 
@@ -126,27 +113,5 @@ public class LimitChecker
             lastLockTimes = LockTimes;
             lastLockEnd = lockEnd;
         }
-    }
-
-    private static float GetLimit(string ability)
-    {
-        float v;
-        if (wkgLimits.TryGetValue(ability, out v))
-            return v;
-        if (wkgLimits.TryGetValue("default", out v))
-            return v;
-        return 0f;
-    }
-
-    private static bool TryNumber(JsonData d, out float v)
-    {
-        v = 0f;
-        if (d == null)
-            return false;
-        if (d.IsDouble) { v = (float)(double)d; return true; }
-        if (d.IsInt) { v = (int)d; return true; }
-        if (d.IsLong) { v = (long)d; return true; }
-        if (d.IsString) return float.TryParse((string)d, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v);
-        return false;
     }
 }

@@ -9,16 +9,12 @@ public class ScrollCtrl : MonoBehaviour
 {
     public void ResetScrollView()
     {
-        ScrollRect scroll = GetComponent<ScrollRect>();
-        if (scroll != null)
-            scroll.verticalNormalizedPosition = 1f;
+        GetComponent<ScrollRect>().verticalNormalizedPosition = 1f;
     }
 
     public void SetIndexAndChildCount(int index)
     {
         ScrollRect scroll = GetComponent<ScrollRect>();
-        if (scroll == null || scroll.content == null)
-            return;
         int count = scroll.content.childCount;
         scroll.verticalNormalizedPosition = count <= 1 ? 1f : 1f - Mathf.Clamp01((float)index / (count - 1));
     }

@@ -53,17 +53,24 @@ namespace GameHost
             online.unitMatchUI.SetActive(false);
 
             RouteMinMap map = Child(index, "routeMinMap", typeof(RouteMinMap)).GetComponent<RouteMinMap>();
-            // a trace for each road of the ride's network (RideScene.cs), connecting roads too: a route names them
-            map.traces = new RouteMinTrace[RideMainRoutes + s_RideLinks.GetLength(0)];
-            for (int i = 0; i < map.traces.Length; i++)
+            map.traces = Traces(map.gameObject);
+        }
+
+        // a mini-map's traces (the home's and the ride's): one for each road of the ride's network (RideScene.cs),
+        // connecting roads too, as a route names them; below the map until shown
+        static RouteMinTrace[] Traces(GameObject map)
+        {
+            RouteMinTrace[] traces = new RouteMinTrace[RideMainRoutes + s_RideLinks.GetLength(0)];
+            for (int i = 0; i < traces.Length; i++)
             {
-                RouteMinTrace trace = map.traces[i] = Child(map.gameObject, "trace" + (i + 1), typeof(LineRenderer), typeof(RouteMinTrace)).GetComponent<RouteMinTrace>();
+                RouteMinTrace trace = traces[i] = Child(map, "trace" + (i + 1), typeof(LineRenderer), typeof(RouteMinTrace)).GetComponent<RouteMinTrace>();
                 trace.render = trace.GetComponent<LineRenderer>();
                 trace.roadId = i + 1;
                 trace.totalDistance = 6200;
                 trace.render.positionCount = 5;
                 for (int j = 0; j < 5; j++) trace.render.SetPosition(j, new Vector3(i * 100 + j * 20, -20, j * 10));
             }
+            return traces;
         }
 
         // the home's event cards (their template with its eight pictures: four for races, four for workouts) and the

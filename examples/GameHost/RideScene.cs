@@ -144,18 +144,7 @@ namespace GameHost
             ui.ridingMapUI.compSps = new Sprite[2];
             GameObject minMap = Child(Child(map, "MiniMapHolder"), "RouteMinMap", typeof(RouteMinMap));
             minMap.tag = "Map";
-            // one trace a route, start to end, below the map until shown
-            RouteMinTrace[] traces = new RouteMinTrace[RideMainRoutes + s_RideLinks.GetLength(0)];
-            for (int i = 0; i < traces.Length; i++)
-            {
-                traces[i] = Child(minMap, "trace" + (i + 1), typeof(LineRenderer), typeof(RouteMinTrace)).GetComponent<RouteMinTrace>();
-                traces[i].roadId = i + 1;
-                traces[i].render = traces[i].GetComponent<LineRenderer>();
-                traces[i].render.positionCount = 2;
-                traces[i].render.SetPosition(0, new Vector3(0, -20, i * 5));
-                traces[i].render.SetPosition(1, new Vector3(100, -20, i * 5));
-            }
-            minMap.GetComponent<RouteMinMap>().traces = traces;
+            minMap.GetComponent<RouteMinMap>().traces = Traces(minMap);
 
             GameObject road = Child(hud, "roadChallengeUI", typeof(RoadChallengeUI));
             ui.roadChallengeUI = road.GetComponent<RoadChallengeUI>();
