@@ -6,6 +6,10 @@
 //   data/<dir>/_.json  stands for any last path segment (an id) under <dir> that has no file of its own
 // A request body naming an "account" (the login) for which data/accounts/<account>/ exists makes that folder's
 // <path>.json replies stand before the common ones until the next such body (an account whose answers differ).
+// Some answers are computed from the request, its data and the clock: an item equipped (POST .../equipment/use) gets
+// its eid, rid, attribute and addition from equipment/catalog.json; a join of a full event (POST .../event/enroll) is
+// refused with 406; the daily reward's refreshTime (.../award/gold) is the next UTC midnight; a redeem code
+// (GET .../exchange?code=CODE) is answered from exchange/CODE.json.
 // Anything else is answered 404 with {"code":404,...}, which the client treats as a failure. Each request line is logged,
 // with its body when that is JSON.
 // What it receives is kept under the received folder (when one is given): each request body on a line of
@@ -21,6 +25,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 
 namespace GameServer
 {
@@ -51,10 +56,49 @@ namespace GameServer
         // list and an event's detail answer with it: enrolled, and the count one more (or one less).
         private readonly Dictionary<long, bool> m_Enrolled = new Dictionary<long, bool>();
 
-        private void Enrol(byte[] sent)
+        // A join of a full event (its detail's enroll_num at its userLimit) is refused with 406 and not remembered.
+        private void Enrol(byte[] sent, out int status, out byte[] body, out string type)
         {
             JsonNode request = JsonNode.Parse(sent);
-            lock (m_Enrolled) m_Enrolled[(long)request["eid"]] = (string)request["action"] == "join";
+            long eid = (long)request["eid"];
+            bool join = (string)request["action"] == "join";
+            Answer("/api/v2/match/event/" + eid, out status, out body, out type);
+            JsonNode e = status == 200 ? JsonNode.Parse(body)["data"] : null;
+            if (join && e != null && !(bool)e["enrolled"] && (int)e["enroll_num"] >= (int)e["userLimit"])
+            {
+                status = 406;
+                body = Encoding.UTF8.GetBytes("{\"code\":406,\"msg\":\"the event is full\"}");
+                return;
+            }
+            lock (m_Enrolled) m_Enrolled[eid] = join;
+            Answer("/api/v2/match/event/enroll", out status, out body, out type);
+        }
+
+        // An item equipped ({"type":..,"eid":..}) is answered with its eid, rid, attribute and addition from the catalogue.
+        private void UseEquipment(byte[] sent, out int status, out byte[] body, out string type)
+        {
+            string eid = (string)JsonNode.Parse(sent)["eid"];
+            Answer("/api/v2/match/equipment/catalog", out status, out body, out type);
+            foreach (JsonNode kind in JsonNode.Parse(body)["data"].AsArray())
+                foreach (JsonNode item in kind["items"].AsArray())
+                {
+                    if ((string)item["eid"] != eid) continue;
+                    JsonObject used = new JsonObject();
+                    foreach (string key in new[] { "eid", "rid", "attribute", "addition" })
+                        if (item[key] != null) used[key] = item[key].DeepClone();
+                    body = Encoding.UTF8.GetBytes(new JsonObject { ["code"] = 200, ["data"] = used }.ToJsonString());
+                    return;
+                }
+            status = 404;
+            body = Encoding.UTF8.GetBytes("{\"code\":404,\"msg\":\"no equipment " + eid.Replace("\"", "") + " in the catalogue\"}");
+        }
+
+        // The daily reward's refreshTime is the next UTC midnight (UTC seconds), read from the clock when asked.
+        private static byte[] WithRefreshTime(byte[] body)
+        {
+            JsonNode reply = JsonNode.Parse(body);
+            reply["data"]["refreshTime"] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400 + 1) * 86400;
+            return Encoding.UTF8.GetBytes(reply.ToJsonString());
         }
 
         private byte[] WithEnrolments(byte[] body)
@@ -141,12 +185,12 @@ namespace GameServer
             }
 
             string path = target;
+            string query = target.IndexOf('?') >= 0 ? target.Substring(target.IndexOf('?') + 1) : "";
             Uri uri;
             if (Uri.TryCreate(target, UriKind.Absolute, out uri)) path = uri.AbsolutePath;
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
             path = Uri.UnescapeDataString(path);
-            if (method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent);
 
             int status;
             byte[] body;
@@ -159,6 +203,10 @@ namespace GameServer
             }
             else if (method == "POST" && headers.TryGetValue("Content-Type", out form) && form.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase))
                 Upload(form, sent, out status, out body, out type);
+            else if (method == "POST" && path == "/api/v2/match/event/enroll") Enrol(sent, out status, out body, out type);
+            else if (method == "POST" && path == "/api/v2/match/equipment/use") UseEquipment(sent, out status, out body, out type);
+            // a redeem code is answered from the file named after it (exchange/<code>.json)
+            else if (path == "/api/v2/match/exchange") Answer(path + "/" + HttpUtility.ParseQueryString(query)["code"], out status, out body, out type);
             else Answer(path, out status, out body, out type);
             Keep(method, path, headers, sent);
 
@@ -198,6 +246,7 @@ namespace GameServer
                     status = 200;
                     body = File.ReadAllBytes(candidate);
                     if (path == "/api/v2/match/events" || path.StartsWith("/api/v2/match/event/")) body = WithEnrolments(body);
+                    if (path == "/api/v2/match/award/gold") body = WithRefreshTime(body);
                     type = candidate.EndsWith(".json") ? "application/json" : "application/octet-stream";
                     return;
                 }

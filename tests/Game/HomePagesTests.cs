@@ -48,9 +48,12 @@ namespace Tests.Game.HomePages
             GameRun.Frames(10);
             m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText 3: OrderSucceed(13/50)"), "the enrolled card");
 
-            // the group ride is full: its tip says so
+            // the group ride is full: a join is refused, and its tip says so
             Do("click eventItem(Clone) 4");
             m_Game.Until(() => ConsoleInput.Screen().Contains("orderNumText: OrderFull(20/20)"), "the group ride's detail");
+            Do("click joinBtn");
+            m_Game.Until(() => m_Game.Shows("warningText", "OrderFullTip"), "the refusal");
+            Assert.Contains("POST /api/v2/match/event/enroll 406", m_Game.Server.Requests);
             Do("click orderTipBtn");
             m_Game.Until(() => ConsoleInput.Screen().Contains("showText: OrderFullTip"), "the full-house tip");
             NoExceptionIn("IndexUI", "PlayerControl", "SceneUI", "EventItem", "MatchDetailUI", "IndexWorkoutStepItem");

@@ -18,16 +18,20 @@ namespace Tests.Game
         {
             using (GameRun home = GameRun.AtHome())
             {
-                // a new account has no bike: the home asks for the first one
-                home.Do("click bike1Btn");
+                // a new account has no bike: the home asks for the first one, and the rider gets the one chosen
+                home.Do("click bike2Btn");
                 GameRun.Frames(2);
                 home.Do("click confirmBt");
                 home.Until(() => GameController.manager.userInfo.equipmentDict.ContainsKey("bicycle"), "the first bike");
+                Assert.Equal("E10003", GameController.manager.userInfo.equipmentDict["bicycle"].eid);
                 home.Do("click equipBtn");
                 home.Until(() => home.Screen().Contains("[click] EquipItem(Clone) 3"), "the bikes");
+                // another bike owned is equipped
                 home.Do("click EquipItem(Clone) 1");
                 GameRun.Frames(2);
-                Assert.True(home.Shows("equipBtnText", "Equiped"));
+                home.Do("click equipBtn");
+                home.Until(() => home.Shows("equipBtnText", "Equiped"), "the bike equipped");
+                Assert.Equal("R10001", GameController.manager.userInfo.equipmentDict["bicycle"].rid);
                 home.Do("click EquipItem(Clone) 3");
                 GameRun.Frames(2);
                 Assert.True(home.Shows("equipBtnText", "BLS_979"));
@@ -72,7 +76,11 @@ namespace Tests.Game
                 home.Until(() => home.Shows("getRewardBtn", "BLS_317 (disabled)"), "the claim");
                 Assert.Contains("POST /api/v2/match/award/gold 200", home.Server.Requests);
                 Assert.Equal("getRewardBtn is not interactable\n", ConsoleInput.Execute("click getRewardBtn"));
-                // the countdown runs to the next refresh, so the page asks once
+                // the countdown runs to the next refresh, the next UTC midnight, so the page asks once
+                RewardUI reward = UnityEngine.Object.FindObjectOfType<RewardUI>();
+                string left = reward.timeText.text;
+                Assert.InRange(int.Parse(left.Split(':')[0]), 0, 24);
+                home.Until(() => reward.timeText.text != left, "the countdown");
                 GameRun.Frames(30);
                 Assert.Single(home.Server.Requests, r => r == "GET /api/v2/match/award/gold 200");
                 home.Do("click backBtn");
@@ -80,6 +88,22 @@ namespace Tests.Game
                 home.Do("click activeBtn");
                 home.Until(() => home.Shows("describeText", "Ride 100 km this month."), "the activities");
                 Assert.Contains("[click] ActiveItem(Clone) 2: Club Night", home.Screen());
+            }
+        }
+
+        [Fact]
+        public void RedeemCode_AKnownOneIsAccepted_AWrongOneRefused()
+        {
+            using (GameRun home = GameRun.AtHome())
+            {
+                home.Do("click exchanegBtn");
+                home.Until(() => home.Screen().Contains("[input] exchangeInput"), "the code's form");
+                home.Do("type exchangeInput WRONGCODE1");
+                home.Do("click confirmBtn");
+                home.Until(() => home.Shows("warningText", "ExchangeNullOrOverdue"), "the refusal");
+                home.Do("type exchangeInput WELCOME100");
+                home.Do("click confirmBtn");
+                home.Until(() => home.Shows("warningText", "WELCOME100 redeemed: a welcome gift"), "the code accepted");
             }
         }
 
