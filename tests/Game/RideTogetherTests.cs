@@ -125,6 +125,21 @@ namespace Tests.Game.RideLink
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(m_Game.Screen(), "CombatModeResult1Bob"));
         }
 
+        [Fact]
+        public void Job_ATeamWorkoutFromItsCard_JoinsTheVoiceRoom_AndTheVoiceLineRejoinsItAsASpeaker()
+        {
+            m_Game.Until(() => new[] { ": Team Spin", "[click] eventItem(Clone) 6" }.All(m_Game.Screen().Contains), "the team workout's card");
+            m_Game.Do("click eventItem(Clone) 6");
+            m_Game.Until(() => m_Game.Screen().Contains("[button] joinBtn"), "the event's detail");
+            m_Game.Do("click joinBtn");
+            m_Game.Until(() => GameController.manager.CurMatchType == MatchType.TeamWorkout && m_Game.Log.ToString().Contains("OnJoinRoomComplete"), "the voice room");
+            // the room answer's room 1: the rider may speak; the game quits the voice room and joins it again, its mic open
+            m_Game.Until(() => m_Ride.Command("voice 1 20001 10001").EndsWith(" 1 rider(s) of room 1"), "the rider in room 1", 0.1f);
+            m_Game.Until(() => GameController.manager.voiceMan.micOpen, "the mic");
+            string log = m_Game.Log.ToString();
+            Assert.True(log.IndexOf("OnJoinRoomComplete", log.IndexOf("OnQuitRoomComplete")) > 0, log);
+        }
+
         static void UserInfoOf(uint id, string nickname)
         {
             sync_messages.UserInfo user;
