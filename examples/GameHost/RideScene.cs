@@ -167,6 +167,13 @@ namespace GameHost
             GameObject training = Child(hud, "trainingUI", typeof(TrainingUI));
             ui.trainingUI = training.GetComponent<TrainingUI>();
             ui.trainingUI.realTimeChartParent = Child(training, "realTimeChartParent", typeof(Image)).transform;
+            // the team voice-link panel with its parts, shown by ShowMicroUI only
+            GameObject mic = ui.trainingUI.micingUI = Child(training, "micingUI");
+            ui.trainingUI.micnameText = Child(mic, "micnameText", typeof(Text)).GetComponent<Text>();
+            ui.trainingUI.micstatusText = Child(mic, "micstatusText", typeof(Text)).GetComponent<Text>();
+            ui.trainingUI.miccloseBtn = Child(mic, "miccloseBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+            ui.trainingUI.micfillImg = Child(mic, "micfillImg", typeof(Image)).GetComponent<Image>();
+            mic.SetActive(false);
             training.SetActive(false);
 
             GameObject result = Child(hud, "playerResultUI", typeof(CanvasGroup), typeof(PlayerResultUI));

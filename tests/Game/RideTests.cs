@@ -168,6 +168,24 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void Workout_Solo_ShowsNoVoicePanel_UntilAVoiceLinkShowsIt()
+        {
+            // a trainer is linked (a workout's start asks for one)
+            BLEBridge.manager.bleDevs[(int)DeviceType.Fec] = new DeviceStatus { UUID = TrainerId, Name = "trainer", DeviceMode = DeviceMode.BLE, connectStatus = 1 };
+            BLEBridge.manager.defaulPowerDeviceUUID = TrainerId;
+            m_Game.Do("click workOutBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] workoutCatItem(Clone) 1"), "the workouts");
+            m_Game.Do("click workoutCatItem(Clone) 1");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[button] startBtn 1"), "the category's workouts");
+            m_Game.Do("click startBtn 1");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[text] workoutNameText: Tempo Intervals"), "the workout's ride");
+            Assert.DoesNotContain("micstatusText", ConsoleInput.Screen());
+            GameUIControl.instance.trainingUI.ShowMicroUI(10003, true);
+            GameRun.Frames(2);
+            Assert.Contains("[button] miccloseBtn", ConsoleInput.Screen());
+        }
+
+        [Fact]
         public void RideEnd_UnderHalfAKilometreIsTooShort_PastTheFinishTheRecordIsUploadedAndTheResultsShow()
         {
             EnterRoute(600f, 1);
