@@ -201,6 +201,17 @@ namespace GameHost
             ui.matchRemindUI = Child(hud, "matchRemindUI", typeof(MatchRemindUI)).GetComponent<MatchRemindUI>();
             ui.matchRemindUI.gameObject.SetActive(false);
             ui.competitionUI = Child(hud, "competitionUI", typeof(CompetitionUI)).GetComponent<CompetitionUI>();
+            // the stage's elevation chart, which moves the stage's road data along the ride: a scroll view holding the
+            // chart and the checkpoints' icons (cloned from a prefab), and the checkpoint's time panel, shown on reaching one
+            CompChart chart = Child(ui.competitionUI.gameObject, "compChart", typeof(CompChart)).GetComponent<CompChart>();
+            chart.chartSc = Child(chart.gameObject, "chartSc", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            chart.content = chart.chartSc.content = (RectTransform)Child(chart.chartSc.gameObject, "content").transform;
+            chart.chartItem = Child(chart.content.gameObject, "chartItem", typeof(Image), typeof(LayoutElement), typeof(CompChartItem)).GetComponent<CompChartItem>();
+            chart.chartItem.image = chart.chartItem.GetComponent<Image>();
+            chart.chartItem.layoutElement = chart.chartItem.GetComponent<LayoutElement>();
+            chart.checkPointIconPrefab = Child(prefabs, "CheckPointIcon", typeof(Image)).GetComponent<Image>();
+            chart.checkPoint = Child(chart.gameObject, "checkPoint", typeof(CheckPointItem)).GetComponent<CheckPointItem>();
+            chart.checkPoint.gameObject.SetActive(false);
             ui.eventMatchUI = Child(hud, "eventMatchUI");
             ui.allButtonUI = Child(hud, "allButtonUI", typeof(AllButtonUI)).GetComponent<AllButtonUI>();
             ui.allButtonUI.aiRidingSprite = new Sprite[2];
