@@ -156,15 +156,42 @@ namespace Tests.Game.Ride
             Assert.Contains("[text] powerText: 250", screen);
             Assert.DoesNotContain("[text] speedText: 0\n", screen);
             Assert.False(Shows("SubscribeTimeWarning"), screen);
-            // route 1 climbs at 2%, of which the trainer gets 70% (MBike.CurrentSlopeForCal): its wind resistance, then
-            // the slope as FE-C page 0x33 (grade in 0.01 % steps from -200 %, little-endian, bytes 9-10)
+            // route 1 climbs at 2%, of which the trainer gets 70% (MBike.CurrentSlopeForCal)
+            Assert.Equal(1.4, Grade(mark), 1);
+        }
+
+        /// <summary>The trainer's first slope write after the mark: its wind resistance, then the slope as FE-C page 0x33
+        /// (grade in 0.01 % steps from -200 %, little-endian, bytes 9-10).</summary>
+        double Grade(int mark)
+        {
             JObject slope = m_Bridge.WaitFor("WriteCharaterictis", mark, 5000);
             if (!((string)slope["SendMessage"]).StartsWith("A4094F0533")) slope = m_Bridge.WaitFor("WriteCharaterictis", m_Bridge.Mark(), 5000);
             string frame = (string)slope["SendMessage"];
             Assert.Equal(TrainerId, (string)slope["DeviceId"]);
             Assert.StartsWith("A4094F0533FFFFFFFF", frame);
-            int grade = Convert.ToInt32(frame.Substring(20, 2) + frame.Substring(18, 2), 16);
-            Assert.Equal(1.4, grade * 0.01 - 200, 1);
+            return Convert.ToInt32(frame.Substring(20, 2) + frame.Substring(18, 2), 16) * 0.01 - 200;
+        }
+
+        [Fact]
+        public void CompetitionStage_ClimbsAsItsRoadData_AndTheTrainerGetsItsGrade()
+        {
+            // the running competition's first stage (4.1 km at 5.1 %), started from its page
+            m_Game.Do("click competitionBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] compItem(Clone) 2"), "the competitions");
+            m_Game.Do("click compItem(Clone) 2");
+            m_Game.Until(() => CompetitionBasicUI.Instance.detailPanel.ChoisedLegItem != null, "the first stage's detail");
+            m_Game.Do("click startBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the stage's ride");
+            SubscribeAndPedal();
+            // on its first road and past it (1 km), the trainer gets 70 % of the stage's grade; the climb follows the
+            // stage's road data (its third point: 1025.5 m, 52.3 m up)
+            foreach (float km in new[] { 0.5f, 1.1f })
+            {
+                m_Game.Until(() => BikeManager.manager.GetPlayer().AccumulateDistance > km * 1000, km + " km", 0.1f);
+                Assert.Equal(3.57, Grade(m_Bridge.Mark()), 2);
+            }
+            GameRun.Frames(3, 0.1f);
+            Assert.Contains("[text] compEleText: 52.3", ConsoleInput.Screen());
         }
 
         [Fact]
