@@ -156,6 +156,13 @@ namespace GameHost
             GameObject training = Child(hud, "trainingUI", typeof(TrainingUI));
             ui.trainingUI = training.GetComponent<TrainingUI>();
             ui.trainingUI.realTimeChartParent = Child(training, "realTimeChartParent", typeof(Image)).transform;
+            // the team voice-link panel with its parts, shown by ShowMicroUI only
+            GameObject mic = ui.trainingUI.micingUI = Child(training, "micingUI");
+            ui.trainingUI.micnameText = Child(mic, "micnameText", typeof(Text)).GetComponent<Text>();
+            ui.trainingUI.micstatusText = Child(mic, "micstatusText", typeof(Text)).GetComponent<Text>();
+            ui.trainingUI.miccloseBtn = Child(mic, "miccloseBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+            ui.trainingUI.micfillImg = Child(mic, "micfillImg", typeof(Image)).GetComponent<Image>();
+            mic.SetActive(false);
             training.SetActive(false);
 
             GameObject result = Child(hud, "playerResultUI", typeof(CanvasGroup), typeof(PlayerResultUI));
@@ -183,6 +190,17 @@ namespace GameHost
             ui.matchRemindUI = Child(hud, "matchRemindUI", typeof(MatchRemindUI)).GetComponent<MatchRemindUI>();
             ui.matchRemindUI.gameObject.SetActive(false);
             ui.competitionUI = Child(hud, "competitionUI", typeof(CompetitionUI)).GetComponent<CompetitionUI>();
+            // the stage's elevation chart, which moves the stage's road data along the ride: a scroll view holding the
+            // chart and the checkpoints' icons (cloned from a prefab), and the checkpoint's time panel, shown on reaching one
+            CompChart chart = Child(ui.competitionUI.gameObject, "compChart", typeof(CompChart)).GetComponent<CompChart>();
+            chart.chartSc = Child(chart.gameObject, "chartSc", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            chart.content = chart.chartSc.content = (RectTransform)Child(chart.chartSc.gameObject, "content").transform;
+            chart.chartItem = Child(chart.content.gameObject, "chartItem", typeof(Image), typeof(LayoutElement), typeof(CompChartItem)).GetComponent<CompChartItem>();
+            chart.chartItem.image = chart.chartItem.GetComponent<Image>();
+            chart.chartItem.layoutElement = chart.chartItem.GetComponent<LayoutElement>();
+            chart.checkPointIconPrefab = Child(prefabs, "CheckPointIcon", typeof(Image)).GetComponent<Image>();
+            chart.checkPoint = Child(chart.gameObject, "checkPoint", typeof(CheckPointItem)).GetComponent<CheckPointItem>();
+            chart.checkPoint.gameObject.SetActive(false);
             ui.eventMatchUI = Child(hud, "eventMatchUI");
             ui.allButtonUI = Child(hud, "allButtonUI", typeof(AllButtonUI)).GetComponent<AllButtonUI>();
             ui.allButtonUI.aiRidingSprite = new Sprite[2];
