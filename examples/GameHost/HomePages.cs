@@ -2,6 +2,7 @@
 // wiring supplies (art is blank): the rider models, the preview camera, the pages' components, sprite lists and
 // templates, and the panels that start hidden.
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
 
@@ -24,6 +25,20 @@ namespace GameHost
             EquipmentUI equip = Child(index, "equipUI", typeof(EquipmentUI)).GetComponent<EquipmentUI>();
             equip.equipBuyFinishUi = Child(equip.gameObject, "equipBuyFinishUi", typeof(EquipBuyFinishUI)).GetComponent<EquipBuyFinishUI>();
             equip.equipBuyFinishUi.gameObject.SetActive(false);
+        }
+
+        // the home's menu: IndexUI's buttons lie in its background, which the code hides while the sport-type choice or
+        // the first-bike choice shows
+        static void PlaceHomeMenu(IndexUI indexUI)
+        {
+            indexUI.background = Child(indexUI.gameObject, "background");
+            foreach (FieldInfo f in typeof(IndexUI).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (f.FieldType != typeof(UnityEngine.UI.Button)) continue;
+                GameObject button = Child(indexUI.background, f.Name, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+                Child(button, "Text", typeof(UnityEngine.UI.Text));
+                f.SetValue(indexUI, button.GetComponent<UnityEngine.UI.Button>());
+            }
         }
 
         // the online page: the solo-route list with its item template (row backgrounds, the elevation chart's image

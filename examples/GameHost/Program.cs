@@ -112,6 +112,7 @@ namespace GameHost
                 AnnounceDialog board = Child(index, "AnnounceDialog", typeof(AnnounceDialog)).GetComponent<AnnounceDialog>();
                 board.prefab = Child(Prefabs(board.gameObject), "AnnounceItem", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.LayoutElement), typeof(AnnounceItem)).GetComponent<AnnounceItem>();
                 board.prefab.backgroundImage = board.prefab.GetComponent<UnityEngine.UI.Image>();
+                PlaceHomeMenu(indexUI);
             });
             // 2: the ride (Utils.Scenes.ROAD, GameScene.Match)
             Player.RegisterScene(2, "RidingScene", () =>

@@ -36,7 +36,7 @@ namespace Tests.Game
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
         }
 
-        /// <summary>The game started, logged in, on the home's menu (device pairing left first).</summary>
+        /// <summary>The game started, logged in, on the home's menu (device pairing left, the first bike chosen).</summary>
         public static GameRun AtHome()
         {
             GameRun run = new GameRun();
@@ -65,10 +65,20 @@ namespace Tests.Game
 
         public void ToHomeMenu()
         {
+            LeavePairing();
+            Until(() => Screen().Contains("[button] bike0Btn"), "the first-bike choice");
+            Do("click bike0Btn");
+            Frames(2);
+            Do("click confirmBt");
+            Until(() => Screen().Contains("[button] workOutBtn"), "the home's menu");
+        }
+
+        /// <summary>Logged in, device pairing left: the home, where the new account is to choose its first bike.</summary>
+        public void LeavePairing()
+        {
             Login();
             Until(() => SceneManager.GetActiveScene().name == "Index" && Screen().Contains("[button] nextBtn"), "device pairing");
             Do("click nextBtn");
-            Until(() => Screen().Contains("[button] workOutBtn"), "the home's menu");
         }
 
         public string Screen() { return ConsoleInput.Screen(); }

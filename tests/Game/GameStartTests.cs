@@ -40,9 +40,11 @@ namespace Tests.Game
                 string screen = game.Screen();
                 Assert.Contains("[button] nextBtn", screen);
                 Assert.DoesNotContain("loginBtn", screen);
-                // leaving pairing without devices shows the home page's menu
+                // leaving pairing without devices: the new account chooses its first bike, the menu hidden until then
+                // (GameRun.ToHomeMenu chooses it)
                 game.Do("click nextBtn");
-                game.Until(() => game.Screen().Contains("[button] workOutBtn"), "the home page's menu");
+                game.Until(() => game.Screen().Contains("[button] bike0Btn"), "the first-bike choice");
+                Assert.DoesNotContain("equipBtn", game.Screen());
             }
         }
     }

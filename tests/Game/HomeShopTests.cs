@@ -16,9 +16,12 @@ namespace Tests.Game
         [Fact]
         public void Equipment_FirstBikeIsChosen_OneIsTriedOn_AndBuyingItAnswersUnpaid()
         {
-            using (GameRun home = GameRun.AtHome())
+            using (GameRun home = new GameRun())
             {
                 // a new account has no bike: the home asks for the first one, and the rider gets the one chosen
+                home.Start();
+                home.LeavePairing();
+                home.Until(() => home.Screen().Contains("[button] bike2Btn"), "the first-bike choice");
                 home.Do("click bike2Btn");
                 GameRun.Frames(2);
                 home.Do("click confirmBt");
