@@ -124,6 +124,29 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void OwnRecord_OnRouteTwo_IsAskedFor_DownloadedAndRacedAgainst()
+        {
+            m_Game.Do("click onLineMatchBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
+            m_Game.Do("click selfExerItem(Clone) 2");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the route's detail");
+            m_Game.Do("click routeListNextBtn");
+            // the leaderboard holds the rider's record, picked first: its start asks to race it
+            m_Game.Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
+            GameRun.Frames(5);
+            Assert.Contains("[button] flagStartBtn: BLS_311", ConsoleInput.Screen());
+            m_Game.Do("click flagStartBtn");
+            m_Game.Do("click challengeAlertConfirmBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the race");
+            Assert.Contains("GET /fit/102-10001.fit 200", m_Game.Server.Requests);
+            Assert.True(GameController.manager.onlineMatchMan.isChallengeMirror);
+            // the record's ride, read from its file: 8.2 km in its time
+            Assert.Equal(1835500, GameController.manager.fitDataList.Last().timestamp);
+            SubscribeAndPedal();
+            m_Game.Until(() => BikeManager.manager.GetPlayerById(8888) != null, "the record's rider", 0.1f);
+        }
+
+        [Fact]
         public void Event_UnderWay_IsEnteredFromItsCard_AndItsRanksShow()
         {
             // the stand-in's third event started before today and runs on: its entry is open
