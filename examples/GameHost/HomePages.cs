@@ -140,6 +140,11 @@ namespace GameHost
             detail.SelfLegRankItem.medalSprites = new Sprite[3];
             detail.medalRuleObj = Hidden(Child(detail.gameObject, "medalRuleObj"));
             detail.compRwardPanel = Hidden(Child(detail.gameObject, "compRwardPanel", typeof(CompRwardPanel))).GetComponent<CompRwardPanel>();
+            // the rank tab, hidden until its tab button opens it (and fills the rider's own row): it holds the button that
+            // fetches the ranks about that row
+            detail.rankObj = Hidden(Child(detail.gameObject, "rankObj"));
+            detail.rankBtn = Child(detail.rankObj, "rankBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+            Child(detail.rankBtn.gameObject, "Text", typeof(UnityEngine.UI.Text));
 
             if (!s_CompetitionArt)
             {

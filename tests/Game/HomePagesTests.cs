@@ -108,8 +108,13 @@ namespace Tests.Game.HomePages
             Assert.Contains("POST /api/v2/match/challenge/entry/information 200", m_Game.Server.Requests);
             Do("click legItem(Clone) 2");
             m_Game.Until(() => ConsoleInput.Screen().Contains("legNameText: Lake Loop"), "the second stage");
+            // the rank tab's own button (ranks about the rider's row) shows with that tab only
+            Assert.DoesNotContain("[button] rankBtn", ConsoleInput.Screen());
             Do("click compRankBtn");
             m_Game.Until(() => ConsoleInput.Screen().Contains("Sprinter"), "the stage's ranks");
+            int fetched = m_Game.Server.Requests.Count(r => r.StartsWith("GET /api/v2/match/leg/rank/"));
+            Do("click rankBtn");
+            m_Game.Until(() => m_Game.Server.Requests.Count(r => r.StartsWith("GET /api/v2/match/leg/rank/")) > fetched && !ConsoleInput.Screen().Contains("BLS_63"), "the ranks about the rider");
             NoExceptionIn("CompetitionBasicUI", "CompetitionItem", "IntroducePanel", "RegistPanel", "ComBasicDetail", "LegItem", "LegRankItem");
         }
 
