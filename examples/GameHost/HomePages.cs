@@ -64,8 +64,13 @@ namespace GameHost
             routeList.challengeAlert.SetActive(false);
             routeList.challengeAlertBackBtn = Child(routeList.challengeAlert, "challengeAlertBackBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
             routeList.challengeAlertConfirmBtn = Child(routeList.challengeAlert, "challengeAlertConfirmBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
-            online.unitMatchUI = Child(online.gameObject, "unitMatchUI");
+            online.unitMatchUI = Child(online.gameObject, "unitMatchUI", typeof(UnitMatchUI));
             online.unitMatchUI.SetActive(false);
+            // the group page's rules page opens from its rules button and closes from its own back button
+            UnitMatchUI unit = online.unitMatchUI.GetComponent<UnitMatchUI>();
+            unit.rulePage = Hidden(Child(online.unitMatchUI, "rulePage"));
+            unit.ruleBackBtn = Child(unit.rulePage, "ruleBackBtn", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+            Child(unit.ruleBackBtn.gameObject, "Text", typeof(UnityEngine.UI.Text));
 
             RouteMinMap map = Child(index, "routeMinMap", typeof(RouteMinMap)).GetComponent<RouteMinMap>();
             map.traces = Traces(map.gameObject);

@@ -81,9 +81,14 @@ namespace Tests.Game.HomePages
             m_Game.Until(() => ConsoleInput.Screen().Contains("showText: BLS_306"), "the failed download's message");
             Do("click confirmBt");
             Do("click routeListBackBtn");
+            // the group tab shows the rider: avatar, nickname, level
+            Do("click unitMatchBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[text] nickNameText: NewRider"), "the group tab");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<UnitMatchUI>().avatarImage.sprite);
+            Do("click selfExerBtn");
             Do("click exerciseBackBtn");
             m_Game.Until(() => ConsoleInput.Screen().Contains("[button] workOutBtn"), "the home");
-            NoExceptionIn("OnLineMatchUI", "SelfExerciseUI", "SelfExerItem", "RouteListUI", "RouteListItem", "RouteMinMap", "Utils.Util");
+            NoExceptionIn("OnLineMatchUI", "SelfExerciseUI", "SelfExerItem", "RouteListUI", "RouteListItem", "RouteMinMap", "Utils.Util", "UnitMatchUI");
         }
 
         [Fact]
