@@ -119,6 +119,7 @@ namespace Tests.Game
             ResourceLoader.bundle = ResourceLoader.equip = null;
             ResourceLoader.assetsLoaded = false;
             IntroUI.alreadyShowed = false;
+            RouteChanger.route = null;
             // GameController.Awake registers the resolvers, which MessagePack allows once a process, before first use
             typeof(MessagePack.Resolvers.CompositeResolver).GetField("isFreezed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }

@@ -46,12 +46,14 @@ namespace Tests.Game.Ride
             m_NoRideServer.Dispose();
         }
 
-        /// <summary>The game from its start to the home page's menu, as the README's lines do.</summary>
-        void StartGame()
+        /// <summary>The game from its start to the home page's menu, as the README's lines do; after a crash to the home,
+        /// where the offer of the ride back comes before the first-bike choice (both use the one confirmation dialog).</summary>
+        void StartGame(bool crashed = false)
         {
             m_Game.Start();
             int start = m_Game.Log.ToString().Length;
-            m_Game.ToHomeMenu();
+            if (crashed) m_Game.LeavePairing();
+            else m_Game.ToHomeMenu();
             // the home's check for an unfinished ride has run (it waits for the home's state)
             m_Game.Until(() => m_Game.Log.ToString().IndexOf("ShouldRestoreToLast()", start) >= 0, "the home's check for an unfinished ride");
             // the device manager restores the last devices one second into the game (BLEBridge.Start); a rider's
@@ -275,7 +277,7 @@ namespace Tests.Game.Ride
 
             // the game dies mid-ride; at the next start the home offers the ride back
             Crash();
-            StartGame();
+            StartGame(true);
             Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
             m_Game.Do("click confirmBt");
             m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the resumed ride");
@@ -286,7 +288,7 @@ namespace Tests.Game.Ride
 
             // it dies again; this time the rider declines, and the record is queued and uploaded from the home
             Crash();
-            StartGame();
+            StartGame(true);
             Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
             m_Game.Do("click cancelBt");
             m_Game.Until(() => File.Exists(Path.Combine(m_Received, "requests.log"))
