@@ -102,16 +102,22 @@ namespace Tests.Game.Ride
             m_Pedalling.Start();
         }
 
+        /// <summary>The home's route list, as the README's lines open it: the N-th route, its detail, then its ranks.</summary>
+        void OpenRouteRanks(int n, string detail)
+        {
+            m_Game.Do("click onLineMatchBtn");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
+            m_Game.Do("click selfExerItem(Clone) " + n);
+            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: " + detail), "the route's detail");
+            m_Game.Do("click routeListNextBtn");
+        }
+
         [Fact]
         public void Ride_ShowsTheHud_BehindTheSubscriptionWarning()
         {
             // the route list's first route (no own record to race), started as the README's lines start it: its lines
             // (a main route, a connecting road, another main route) pass the ride's route check
-            m_Game.Do("click onLineMatchBtn");
-            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
-            m_Game.Do("click selfExerItem(Clone) 1");
-            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: Two roads round the lake"), "the route's detail");
-            m_Game.Do("click routeListNextBtn");
+            OpenRouteRanks(1, "Two roads round the lake");
             m_Game.Until(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
             GameRun.Frames(10);
             m_Game.Do("click flagStartBtn");
@@ -128,11 +134,7 @@ namespace Tests.Game.Ride
         [Fact]
         public void OwnRecord_OnRouteTwo_IsAskedFor_DownloadedAndRacedAgainst()
         {
-            m_Game.Do("click onLineMatchBtn");
-            m_Game.Until(() => ConsoleInput.Screen().Contains("[click] selfExerItem(Clone) 2"), "the route list");
-            m_Game.Do("click selfExerItem(Clone) 2");
-            m_Game.Until(() => ConsoleInput.Screen().Contains("desText: One long road up the hill"), "the route's detail");
-            m_Game.Do("click routeListNextBtn");
+            OpenRouteRanks(2, "One long road up the hill");
             // the leaderboard holds the rider's record, picked first: its start asks to race it
             m_Game.Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
             GameRun.Frames(5);
