@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.Threading;
 using System.Threading.Tasks;
@@ -293,9 +294,9 @@ namespace DordeFen.Script
                     // of 0.01, sent as little-endian bytes F4 01.
                     if (sendMessage.StartsWith("11"))
                     {
-                        // float.Parse uses the current culture, so the decimal separator depends
-                        // on the machine's locale. A malformed value throws out of this Task.
-                        var sendValue = float.Parse(sendMessage.Substring(2));
+                        // float.Parse uses the invariant culture, so the decimal separator is
+                        // always a dot. A malformed value throws out of this Task.
+                        var sendValue = float.Parse(sendMessage.Substring(2), CultureInfo.InvariantCulture);
 
                         // The cast truncates toward zero, and a negative value keeps its
                         // two's-complement low 16 bits. For example, -1.5 gives -150, which is
@@ -492,15 +493,15 @@ namespace DordeFen.Script
             if (sender == _deviceWatcher)
             {
                 // Unnamed endpoints are skipped, and a device that was already recorded keeps its
-                // first values. The property casts assume both properties are present, and a
-                // missing one throws inside the event.
+                // first values. A signal strength reported without a value is recorded as
+                // zero.
                 if (args.Name != "" && !BleDeviceDic.ContainsKey(args.Id))
                 {
                     BleDeviceDic.Add(args.Id, new BLEDevice()
                     {
                         UUID = args.Id,
                         Name = args.Name,
-                        Rssi = (int)args.Properties["System.Devices.Aep.SignalStrength"],
+                        Rssi = Convert.ToInt32(args.Properties["System.Devices.Aep.SignalStrength"]),
                         DeviceAddress = (string)args.Properties["System.Devices.Aep.DeviceAddress"]
                     });
                 }
