@@ -455,8 +455,7 @@ public class ANTPlusChannel
     }
 
     /// <summary>
-    /// In the rollover branch _difference is still 0, so the result is always 0x1000000 whatever
-    /// the two values are.
+    /// Counter delta with rollover at ccMAXNum32 + 1, computed the same way as the 8-bit overload.
     /// </summary>
     protected UInt32 GetDifference(UInt32 _currentVal, UInt32 _previousVal)
     {
@@ -466,7 +465,7 @@ public class ANTPlusChannel
         // Check for rollovers
         if (_previousVal > _currentVal)
         {
-            _difference = (UInt32)(ccMAXNum32 + _difference + 1);
+            _difference = (UInt32)(ccMAXNum32 + _currentVal - _previousVal + 1);
         }
         else //No roll over get simple difference
         {
