@@ -102,7 +102,7 @@ public class ActivityScroll : UIComponent
 
         this.sc = GetComponent<ScrollRect>();
         // Counts only active buttons; the last index also divides the scroll target, so exactly
-        // one visible event makes it divide by zero.
+        // one visible event is handled apart in Scroll.
         this.maxIndex = this.GetComponentsInChildren<ActivityButton>().Length - 1;
         this.btns = GetComponentsInChildren<ActivitySelectButton>();
 
@@ -147,6 +147,12 @@ public class ActivityScroll : UIComponent
 
     private void Scroll()
     {
+        if (maxIndex == 0)
+        {
+            scrolling = false;
+            return;
+        }
+
         // Lerp never quite reaches the target, so it snaps once it is within 0.001.
         if (Mathf.Abs(sc.horizontalNormalizedPosition - (float)indexInTransform / (float)maxIndex) < 0.001f)
         {
