@@ -126,9 +126,12 @@ public class ActivityUI : MonoBehaviour
 				item.ClickSelf();
 		}
 
-		// Only one surplus item is removed from the list per call, and it is not destroyed.
-		if(itemList.Count > activityDict.Count)
+		// Every surplus item is removed from the list and destroyed.
+		while(itemList.Count > activityDict.Count)
+		{
+			Destroy(itemList[activityDict.Count].gameObject);
 			itemList.RemoveAt(activityDict.Count);
+		}
    	}
 
 	void ParseActivityInfo(JsonData data)
