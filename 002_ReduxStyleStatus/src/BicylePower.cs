@@ -123,7 +123,8 @@ internal class BicylePower : ANTPlusChannel
           this.ucPrevPowerEventCount = pp.ucPowEventCount;
           this.usPrevAcumPower = pp.usAcumPower;
 
-          this.cadence = (double)response.messageContents[4];
+          if (response.messageContents[4] != 0xFF)
+            this.cadence = (double)response.messageContents[4];
 
           // Average power per event = Δaccumulated W / Δevents. The <<8 and /256.0 only scale the
           // value. For example, Δ600 over 3 events gives 200 W. Values of 3000 W or more are
@@ -175,10 +176,11 @@ internal class BicylePower : ANTPlusChannel
           usPrevWheelPeriod = wt.usWheelPeriod;
           usPrevWheelAccTorque = wt.usWheelAccTorque;
 
-          this.cadence = (double)response.messageContents[4];
-          if(usWheelPeroidDiff == 0)
+          if (response.messageContents[4] != 0xFF)
+            this.cadence = (double)response.messageContents[4];
+          if(usWheelPeroidDiff == 0 && ulWheelEventDiff > 0)
           {
-                        return;
+                        break;
                     }
           if (ulWheelEventDiff > 0)
           {
