@@ -180,9 +180,8 @@ public class BikeManager : MonoBehaviour
     public void StopSimulate()
     {
         StopCoroutine("SimulateMirror");
-        // Removal with id 0 only goes ahead when forced. peers holds whatever bike was registered
-        // under id 0.
-        RemovePlayer(0,true);
+        // The mirror bike is registered in peers under id 8888 and is removed with force.
+        RemovePlayer(8888,true);
     }
 
     public void SetRacingModeStart(long timepassed = 0)
