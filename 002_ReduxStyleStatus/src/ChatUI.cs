@@ -280,7 +280,9 @@ public class ChatUI : ReduxStyleStatus.UIComponent
 		// Keeps at most 100 rows by destroying the oldest child.
 		if (curMsgNumber >= 100) 
 		{
-			GameObject g = chatMsgContent.transform.GetChild(0).gameObject;
+			int idx = 0;
+			while (hornItems.Contains(chatMsgContent.transform.GetChild(idx).GetComponent<ChatItem>())) idx++;
+			GameObject g = chatMsgContent.transform.GetChild(idx).gameObject;
 			// Detached first so the removal takes effect before the deferred Destroy.
 			g.transform.parent = null;
 			Destroy(g);
