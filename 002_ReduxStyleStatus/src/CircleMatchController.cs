@@ -303,12 +303,12 @@ public class CircleMatchController : MonoBehaviour {
             // Distance left in the current lap: with a 2000 m lap and 4500 m ridden, 4500 % 2000 =
             // 500, so 1500 shows.
             remainText.text = (bike.Tracker.route.totalDistance - bike.AccumulateDistance % bike.Tracker.route.totalDistance).ToString("0");
-            // Both branches format the time the same way, and the else branch still reads theCtrl
-            // when it is null.
+            // Both branches format the time the same way, and the else branch reads theCtrl only
+            // when it is set.
             if (GameController.manager.combatMan.theCtrl != null && GameController.manager.combatMan.theCtrl.ridingTime >= 3600) {
                 timeText.text = UISceneGameCtrl.SecondToMinTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
             }
-            else {
+            else if (GameController.manager.combatMan.theCtrl != null) {
                 timeText.text = UISceneGameCtrl.SecondToMinTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
             }
             // finished_lap counts completed laps, so the lap in progress is one more, e.g. 2 done
@@ -340,7 +340,7 @@ public class CircleMatchController : MonoBehaviour {
             }
             countDownPanel.GetComponent<CountDownCartoon>().Show((int)(deltaTime / 1000) + 1);
         }
-        else if(deltaTime < 0 && !GameController.manager.combatMan.theCtrl.raceFinished) {
+        else if(deltaTime < 0 && GameController.manager.combatMan.theCtrl != null && !GameController.manager.combatMan.theCtrl.raceFinished) {
             if(GameController.manager.combatMan.isCommentate) {
                 commentaryUI.ShowPanel(GameController.manager.combatMan.matchType);
                 if(GameController.manager.combatMan.matchType == CircleMatchType.Chase) {
