@@ -162,8 +162,8 @@ public class CircleMatchResultControl : MonoBehaviour {
     }
 
     /// <summary>
-    /// Builds the rows only on the first call. Later calls refill from index 1 using result i-1, so
-    /// they expect an extra entry at index 0 that the first build does not make.
+    /// Builds the rows only on the first call. Later calls refill the existing rows in the same
+    /// order, starting at index 0.
     /// </summary>
     private void __ShowResultList() {
         if (!hasInit) {
@@ -178,9 +178,9 @@ public class CircleMatchResultControl : MonoBehaviour {
             }
         }
         else {
-            for (int i = 1; i < itemList.Count; i++) {
+            for (int i = 0; i < itemList.Count; i++) {
                 var slot = itemList[i].GetComponent<MatchResultItem>();
-                slot.setContent(GameController.manager.combatMan.circleMatchResultList[i - 1]);
+                slot.setContent(GameController.manager.combatMan.circleMatchResultList[i]);
             }
         }
     }
@@ -204,9 +204,9 @@ public class CircleMatchResultControl : MonoBehaviour {
             }
         }
         else {
-            for (int i = 1; i < itemList.Count; i++) {
+            for (int i = 0; i < itemList.Count; i++) {
                 var slot = itemList[i].GetComponent<MatchResultItem>();
-                slot.setContent(GameController.manager.combatMan.circleMatchResultList[i - 1]);
+                slot.setContent(GameController.manager.combatMan.circleMatchResultList[i]);
             }
         }
     }
@@ -227,7 +227,7 @@ public class CircleMatchResultControl : MonoBehaviour {
                 }
             }
 
-            // Both loops use team1's player count, so team2 must have at least as many players. A
+            // Each loop uses its own team's player count. A
             // player with no result gets no row.
             int count = team1.players.Count;
             for (int i = 0; i < count; i++) {
@@ -248,7 +248,7 @@ public class CircleMatchResultControl : MonoBehaviour {
             var gap = Instantiate(gapPrefab);
             gap.transform.SetParent(content, false);
 
-            for (int i = 0; i < count; i++) {
+            for (int i = 0; i < team2.players.Count; i++) {
                 foreach (var r in GameController.manager.combatMan.circleMatchResultList) {
                     if (r.id == team2.players[i]) {
                         var slot = Instantiate(prefab);
@@ -275,7 +275,7 @@ public class CircleMatchResultControl : MonoBehaviour {
             }
 
             int count = team1.players.Count;
-            int idx = 1;    // itemList starts at index 1
+            int idx = 0;    // itemList starts at index 0
             for (int i = 0; i < count; i++) {
                 foreach (var r in GameController.manager.combatMan.circleMatchResultList) {
                     if (r.id == team1.players[i]) {
@@ -287,7 +287,7 @@ public class CircleMatchResultControl : MonoBehaviour {
                 }
             }
 
-            for (int i = 0; i < count; i++) {
+            for (int i = 0; i < team2.players.Count; i++) {
                 foreach (var r in GameController.manager.combatMan.circleMatchResultList) {
                     if (r.id == team2.players[i]) {
                         var slot = itemList[idx].GetComponent<MatchResultItem>();
