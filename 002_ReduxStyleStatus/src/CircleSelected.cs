@@ -46,6 +46,8 @@ public class CircleSelected : MonoBehaviour, IPointerEnterHandler {
     public void SelectThisItem ()
     {
         parent.selected = this;
+        if (!selected)
+            effect.PlayEffect();
         selected = true;
     }
 }
