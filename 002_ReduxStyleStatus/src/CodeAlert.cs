@@ -92,6 +92,8 @@ public class CodeAlert : UIComponent
                 codeContentText.text = String.Empty;
                 codeForeGo.SetActive(true);
                 codeBackGo.SetActive(false);
+                codeChargeBtn.gameObject.SetActive(true);
+                codeConfirmBtn.gameObject.SetActive(false);
                 homePageReducer.HideCodeAlert();
                 homePageReducer.ShowCodeMsg(I18N.manager.GetText("InputCode"), true);
             });
