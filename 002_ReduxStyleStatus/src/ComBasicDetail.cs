@@ -205,8 +205,8 @@ public class ComBasicDetail : MonoBehaviour
                         }
                     }, (long code) =>
                     {
-                        // On failure requestData is never cleared, so further paging drags are
-                        // ignored until requestData is reset.
+                        // On failure requestData is cleared, so a later paging drag can retry.
+                        requestData = false;
                         Debug.LogError(code);
                         GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"), 3);
                         GameController.manager.loadingUI.Hide();
@@ -249,6 +249,7 @@ public class ComBasicDetail : MonoBehaviour
 
                     }, (long code) =>
                     {
+                        requestData = false;
                         Debug.LogError(code);
                         GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"), 3);
                         GameController.manager.loadingUI.Hide();
