@@ -319,10 +319,11 @@ public class CreateRoomDialog : MonoBehaviour {
 			return false;
 		}
 
-		// The distance parse is outside the try, so text that is not a number throws out of this
-		// method.
-		int distance = int.Parse(totalDistance.text);
+		// The distance parse is inside the try, so text that is not a number shows an error
+		// dialog.
+		int distance;
 		try {
+			distance = int.Parse(totalDistance.text);
 			msg.match = isRacingMode.isOn;
 			if(msg.match) {
 				// A start time is only sent in racing mode; GetSelectedTimeStamp throws for times
