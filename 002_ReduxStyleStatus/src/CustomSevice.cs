@@ -141,12 +141,14 @@ public class CustomSevice : UIComponent,IShortcutHandler
         leaveMessagePage_2_BackBtn.onClick.AddListener(() =>
         {
             leaveMessagePage_2.SetActive(false);
+            isLeaveMessagePage_2Show = false;
             leaveMessagePage_messageInput.GetComponent<InputField>().enabled = true;
         });
 
         leaveMessagePage_2_CancelBtn.onClick.AddListener(() =>
         {
             leaveMessagePage_2.SetActive(false);
+            isLeaveMessagePage_2Show = false;
             leaveMessagePage_messageInput.GetComponent<InputField>().enabled = true;
         });
 
@@ -183,6 +185,9 @@ public class CustomSevice : UIComponent,IShortcutHandler
 										       	},
 										       	(code) => {
 										       		Debug.Log(code + "error");
+										       		GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
+										       		isLeaveMessagePage_2Show = false;
+										       		leaveMessagePage_messageInput.GetComponent<InputField>().enabled = true;
 												}));
             });
         #endregion
