@@ -46,8 +46,9 @@ public class DeviceButton : Button
         isHover = false;
     }
 
-    void OnDisable()
+    protected override void OnDisable()
     {
+        base.OnDisable();
         InstantClearState();
     }
 

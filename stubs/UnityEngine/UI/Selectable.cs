@@ -77,6 +77,12 @@ namespace UnityEngine.UI
 
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
+        // Unity leaves a disabled control in its normal state.
+        protected virtual void OnDisable()
+        {
+            InstantClearState();
+        }
+
         protected virtual void InstantClearState()
         {
             m_Hover = false;
