@@ -103,7 +103,7 @@ public class DeviceUpgradePropmt : MonoBehaviour {
 	void Start () {
 		StartCoroutine (CheckDevice ());
 		confirm.onClick.AddListener (delegate() {
-			this.gameObject.SetActive(false);
+			inner.SetActive(false);
 		});
 	}
 	
