@@ -973,7 +973,7 @@ public class DeviceManager
     public void ConnectOne(ushort deviceNum, byte transmitType, string uuid, byte deviceTypeID)
     {
         DeviceWrapper d = null;
-        // The channel is dequeued before the type is known; for an unlisted type it is not
+        // The channel is dequeued before the type is known; for an unlisted type it is
         // returned to the pool.
         byte b = GetChannelNumber();
         switch (deviceTypeID)
@@ -1000,13 +1000,18 @@ public class DeviceManager
         }
         if (d != null)
         {
-            // An existing entry with the same uuid is overwritten without being released or
-            // freeing its channel.
+            // An existing entry with the same uuid is released and its channel freed before
+            // being overwritten.
+            FreeOne(uuid);
             devices[uuid] = d;
             if (deviceTypeID == 17)
             {
                 fecDevice = (FECDevice)d;
             }
+        }
+        else
+        {
+            ReturnChannelNumber(b);
         }
     }
 
