@@ -34,11 +34,15 @@ public class EliminatePlayerInfo : MonoBehaviour {
     /// <summary>
     /// Builds one row per entrant for the current match type, then chains the animations. The top
     /// cartoon plays first, the whole-panel cartoon starts at topCartoon.nextCartoonStartAt, and
-    /// the rows slide in one after another. Rows are added on every call and are never cleared
-    /// here.
+    /// the rows slide in one after another. Rows from an earlier call are destroyed first.
     /// </summary>
     public void Show(string title)
     {
+        foreach (MatchPlayerInfoItem oldItem in itemList)
+        {
+            Destroy(oldItem.gameObject);
+        }
+        itemList.Clear();
         gameObject.SetActive(true);
         playerPanelNameText.text = GameController.manager.combatMan.matchName;
         switch (GameController.manager.combatMan.matchType)
