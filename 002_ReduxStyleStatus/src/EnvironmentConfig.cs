@@ -395,18 +395,19 @@ public class EnvironmentConfig : MonoBehaviour
             // This throws if the filtered list is empty, because the dropdown value then has no
             // entry in resos.
             Resolution newReso = resos[resoOption];
-            // The resolution is set with the old fullscreen flag, and the window mode is applied
-            // after it.
-            Screen.SetResolution(newReso.width, newReso.height, Screen.fullScreen);
+            // The resolution is set together with the selected window mode.
+            bool newFullScreen;
 
             if (winBox.GetSelected() == 1)
             {
-                Screen.fullScreen = true;
+                newFullScreen = true;
             }
             else
             {
-                Screen.fullScreen = false;
+                newFullScreen = false;
             }
+
+            Screen.SetResolution(newReso.width, newReso.height, newFullScreen);
 
             if (QualitySettings.GetQualityLevel() != qualityBox.GetSelected())
             {

@@ -381,20 +381,14 @@ public class LoginSetting:MonoBehaviour
 
 
 	/// <summary>
-	/// Choices are applied when the screen closes. Resolution is set with the current mode first,
-	/// then the chosen window or fullscreen mode is applied separately.
+	/// Choices are applied when the screen closes. Resolution is set together with the chosen
+	/// window or fullscreen mode.
 	/// </summary>
 	void OnDisable()
 	{
 		EnvironmentConfigData config=GameController.manager.envData;
 		Resolution rr = resos[selectList [0]];
-		Screen.SetResolution(rr.width, rr.height, Screen.fullScreen);
-
-		if (selectList [1] == 1) {
-			Screen.fullScreen = true;
-		} else {
-			Screen.fullScreen =false;
-		}
+		Screen.SetResolution(rr.width, rr.height, selectList [1] == 1);
 
 		// Quality is only set when it differs, and camera and terrain are refreshed only while a
 		// BikeManager exists, that is, during a ride.
