@@ -73,11 +73,13 @@ public class EquipmentUI : MonoBehaviour
         outBtn.onValueChanged.AddListener((value =>
         {
             outText.color = value ? Util.ColorFromString("#000000") : Util.ColorFromString("#ffffff", 0.7f);
+            firstComeIn = true;
         }));
 
         fieldBtn.onValueChanged.AddListener((value =>
         {
             fieldText.color = value ? Util.ColorFromString("#000000") : Util.ColorFromString("#ffffff", 0.7f);
+            firstComeIn = true;
         }));
 
         for (int i = 0; i < typeBtns.Length; i++)
@@ -126,19 +128,20 @@ public class EquipmentUI : MonoBehaviour
                 if (dressInfo == null || (selectedItem.equipInfo.eid != dressInfo.eid) ||
                     (selectedItem.equipInfo.eid == dressInfo.eid && dressInfo.visible == false))
                 {
+                    var dressEquip = selectedItem.equipInfo;
                     NetworkController.manager.UseEquip(selectedItem.equipInfo.type,
                         selectedItem.equipInfo.eid, true, () =>
                         {
                             // The local avatar and index info change only after the server
                             // confirms the request.
-                            PlayerControl.player.ChangeDress(selectedItem.equipInfo.eid,
-                                selectedItem.equipInfo.rid, true);
+                            PlayerControl.player.ChangeDress(dressEquip.eid,
+                                dressEquip.rid, true);
                             var dressI = GameStatusManager.Inst().GetReducer<IndexReducer>().GetCurrentStatus()
                                 .indexDressInfo;
                             if (dressI == null)
                                 dressI = new IndexDressInfo();
                             dressI.showType = IndexDressShowType.Mine;
-                            dressI.current = selectedItem.equipInfo.name;
+                            dressI.current = dressEquip.name;
                             GameStatusManager.Inst().GetReducer<IndexReducer>().ChangeIndexDressInfo(dressI);
                         });
                 }
@@ -174,14 +177,15 @@ public class EquipmentUI : MonoBehaviour
             writer.Write("gold");
             writer.WriteObjectEnd();
             byte[] data = System.Text.Encoding.UTF8.GetBytes(sb.ToString());
+            var buyEquip = selectedItem.equipInfo;
             // On success the item becomes owned (state 1) and gold is overwritten by the server's
             // "count". Server code 404 shows a different message from every other failure.
             StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/match/equipment/buy", GameController.manager.serverToken,
                 data, (dt) =>
                 {
                     Debug.Log(dt.ToJson());
-                    selectedItem.equipInfo.state = 1;
-                    equipBuyFinishUi.SetContent(selectedItem.equipInfo, (int) dt["number"]);
+                    buyEquip.state = 1;
+                    equipBuyFinishUi.SetContent(buyEquip, (int) dt["number"]);
                     equipBuyFinishUi.gameObject.SetActiveFast(true);
                     GameController.manager.userInfo.gold = (int) dt["count"];
                     moneyText.text = GameController.manager.userInfo.gold.ToString("0");
@@ -232,7 +236,9 @@ public class EquipmentUI : MonoBehaviour
     void ShowItems(string equipType)
     {
         selectedItem = null;
-        Dictionary<string, List<EquipInfo>> equipDic = GameController.manager.equipMan.outEquipDic;
+        Dictionary<string, List<EquipInfo>> equipDic = fieldBtn.isOn
+            ? GameController.manager.equipMan.fieldEquipDic
+            : GameController.manager.equipMan.outEquipDic;
         Util.DeleteChildren(itemParent, 0);
         // If the catalog has no entry for this type, the list stays empty.
         if (!equipDic.ContainsKey(equipType)) return;
