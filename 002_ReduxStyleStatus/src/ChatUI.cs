@@ -240,11 +240,11 @@ public class ChatUI : ReduxStyleStatus.UIComponent
 			var t = s.typhons[i];
 			if(i < oldSize) {
 				// Timestamp is seconds since the Unix epoch, converted to local time.
-				hornItems[i].SetContent("[" + new System.DateTime(1970, 1, 1).ToLocalTime().AddSeconds(t.timestamp).ToString("HH:mm") + "]        <color=#ffd843>" + t.name + ":</color><color=#fffcc6>" + t.content + "</color>", true);
+				hornItems[i].SetContent("[" + new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(t.timestamp).ToLocalTime().ToString("HH:mm") + "]        <color=#ffd843>" + t.name + ":</color><color=#fffcc6>" + t.content + "</color>", true);
 				hornItems[i].gameObject.SetActiveFast(true);
 			} else {
 				ChatItem prefab = Instantiate(chatPrefab);
-				prefab.SetContent("[" + new System.DateTime(1970, 1, 1).ToLocalTime().AddSeconds(t.timestamp).ToString("HH:mm") + "]        <color=#ffd843>" + t.name + ":</color><color=#fffcc6>" + t.content + "</color>", true);
+				prefab.SetContent("[" + new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(t.timestamp).ToLocalTime().ToString("HH:mm") + "]        <color=#ffd843>" + t.name + ":</color><color=#fffcc6>" + t.content + "</color>", true);
 				prefab.transform.SetParent(chatMsgContent, false);
 				hornItems.Add(prefab);
 			}

@@ -66,7 +66,7 @@ public class CircleMatchPageComponent : UIComponent, IShortcutHandler {
 	/// window that crosses midnight is never open.
 	/// </summary>
 	private bool isCircleEnable() {
-		System.DateTime now = new System.DateTime(1970, 1, 1).ToLocalTime().AddMilliseconds(NetworkController.manager.GetServerTime(Time.fixedTime));
+		System.DateTime now = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds(NetworkController.manager.GetServerTime(Time.fixedTime)).ToLocalTime();
 		string nowstring = now.Hour.ToString("00") + ":" + now.Minute.ToString("00");
 		if (nowstring.CompareTo(GameController.manager.circleTimeLimit[0]) > 0 && nowstring.CompareTo(GameController.manager.circleTimeLimit[1]) < 0) {
 			return true;

@@ -49,7 +49,7 @@ public class EventItem : MonoBehaviour, IPointerClickHandler {
 		timeText.gameObject.SetActiveFast(false);
 		nameText.text = info.name;
 		TimeSpan ts = new TimeSpan(0, 0, Convert.ToInt32(info.duration)); 
-		commonText.text = I18N.manager.GetText("TotalTime") + ":" + ts.Minutes + I18N.manager.GetText("BLS_377") + ts.Seconds + I18N.manager.GetText("BLS_378");
+		commonText.text = I18N.manager.GetText("TotalTime") + ":" + (int)ts.TotalMinutes + I18N.manager.GetText("BLS_377") + ts.Seconds + I18N.manager.GetText("BLS_378");
 		// Sprites 4 to 7 are for workouts, picked by name length, e.g. a 6-letter name gives index
 		// 6.
 		infoImg.sprite = sps[4 + info.name.Length % 4];
@@ -106,7 +106,7 @@ public class EventItem : MonoBehaviour, IPointerClickHandler {
 			nameText.text = eventInfo.name;
 
 			// Start time is converted from seconds to local clock time for the HH:mm label.
-			DateTime thisTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddMilliseconds(eventInfo.startTime * 1000);
+			DateTime thisTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(eventInfo.startTime * 1000));
 			timeText.text = (thisTime.Hour).ToString("00") + ":" + (thisTime.Minute).ToString("00");
 			StartCoroutine(Util.DownloadImage(eventInfo.thumb, infoImg, null));
 			

@@ -134,12 +134,12 @@ public class HornMsgControl : UIComponent
             {
                 // The timestamp is read as seconds since 1970 and shown as local HH:mm, e.g. 3600
                 // shows as one hour past midnight local time.
-                items[i].text = "<color=#ffffff>[" + new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(msg.timestamp).ToString("HH:mm") + "]</color><color=#ffd843>" + msg.name + ":</color><color=#fffcc6>" + msg.content + "</color>";
+                items[i].text = "<color=#ffffff>[" + new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(msg.timestamp).ToLocalTime().ToString("HH:mm") + "]</color><color=#ffd843>" + msg.name + ":</color><color=#fffcc6>" + msg.content + "</color>";
             }
             else
             {
                 var inst = Instantiate(hornMsgPrefab);
-                inst.text = "<color=#ffffff>[" + new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(msg.timestamp).ToString("HH:mm") + "]</color><color=#ffd843>" + msg.name + ":</color><color=#fffcc6>" + msg.content + "</color>";
+                inst.text = "<color=#ffffff>[" + new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(msg.timestamp).ToLocalTime().ToString("HH:mm") + "]</color><color=#ffd843>" + msg.name + ":</color><color=#fffcc6>" + msg.content + "</color>";
                 inst.transform.SetParent(hornMsgParent, false);
             }
         }

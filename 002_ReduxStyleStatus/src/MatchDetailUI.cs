@@ -270,8 +270,8 @@ public class MatchDetailUI : MonoBehaviour
         IFBtn.enabled = false;
         orderImage.gameObject.SetActiveFast(true);
 
-        // startTime is Unix seconds; it is converted to milliseconds from a local-time 1970 base.
-        DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddMilliseconds(eventInfo.startTime * 1000);
+        // startTime is Unix seconds; the UTC instant is converted to local time.
+        DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(eventInfo.startTime * 1000));
         yearMonthText.text = dt.Year + "/" + dt.Month;
         dayText.text = dt.Day.ToString();
         timeText.text = dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00");

@@ -1196,8 +1196,8 @@ namespace Utils
         public static string TimeStampToTimeStr(this long ts, string format)
         {
             DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(
-                new DateTime(1970, 1, 1));
-            return time.AddMilliseconds(ts * 1000).ToString(format);
+                new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(ts * 1000));
+            return time.ToString(format);
         }
 
         public static string SecondToStirngWithFormat(this float sec, string format = "h:m:s:c")
