@@ -19,6 +19,7 @@ public class EventRankItem : MonoBehaviour {
 	public Text deviceText;
 	public Text  exceptionText;
 	MatchRankInfo info;
+	Coroutine userInfoRoutine;
 
 	public void SetContent(MatchRankInfo _info, int rank) {
 		info = _info;
@@ -54,8 +55,12 @@ public class EventRankItem : MonoBehaviour {
 		sync_messages.UserInfo userInfo;
         // An unknown rider shows the ranking name at first, and the coroutine swaps in the profile
         // nickname once it arrives.
+        if (userInfoRoutine != null) {
+            StopCoroutine(userInfoRoutine);
+            userInfoRoutine = null;
+        }
         if (!GameController.manager.TryGetUser(info.id, out userInfo)) {
-            StartCoroutine(GetUserInfo(info.id));
+            userInfoRoutine = StartCoroutine(GetUserInfo(info.id));
         }
 		// A non-positive time means no result, so every stat shows "--" and the rank badge is
 		// hidden.
