@@ -84,6 +84,8 @@ public class GameAlertUI : MonoBehaviour {
                 selfAnim.SetBool("exit", true);
                 othersAnim.SetBool("exit", true);
                 yield return new WaitForSecondsRealtime(0.5f);
+                if (msgQueue.Count != 0)
+                    continue;
                 gameObject.SetActiveFast(false);
                 selfGo.SetActiveFast(false);
                 othersGo.SetActiveFast(false);
