@@ -185,14 +185,17 @@ public class GameUIControl : MonoBehaviour
         DeviceStatus tempDeviceStatus = BLEBridge.manager.GetDeviceStatusByUUID(BLEBridge.manager.defaulPowerDeviceUUID);
         if (BLEBridge.manager.defaulPowerDeviceUUID == "" || BLEBridge.manager.GetDeviceStatusByUUID(BLEBridge.manager.defaulPowerDeviceUUID) == null || tempDeviceStatus.connectStatus != 1)
         {
-            // An id of zero or less means no prompt is open, so it is not shown again each frame.
-            if (deviceDialogId <= 0)
+            // An id of -1 means no prompt is open and 0 means it was dismissed, so it is not shown
+            // again each frame.
+            if (deviceDialogId == -1)
                 deviceDialogId = GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("BLS_194"),
                      () =>
                    {
+                       deviceDialogId = 0;
                        ridingSettingUI.deviceBtn.onClick.Invoke();
                    }, () =>
                    {
+                       deviceDialogId = 0;
                        // A non-coach team rider who declines connecting watches the coach instead,
                        // if the coach is found.
                        if (GameController.manager.CurMatchType == MatchType.TeamWorkout && !GameController.manager.eventManager.IsCoach)
