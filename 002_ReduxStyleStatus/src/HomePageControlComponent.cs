@@ -21,6 +21,8 @@ public class HomePageControlComponent : UIComponent
     public SelectDevicePanel devicePanel;
 	public TeamContainer teamContainer;
 	float timer = 0;
+	float configRetryTimer = 0;
+	bool configRetryPending = false;
     public GameObject activityPanel;
 	// Use this for initialization
 	void Start ()
@@ -143,6 +145,14 @@ public class HomePageControlComponent : UIComponent
 				timer = 0;
 			}
 		}
+		// A failed config load is requested again after the same 5 second interval.
+		if (configRetryPending) {
+			configRetryTimer += Time.deltaTime;
+			if (configRetryTimer > 5f) {
+				configRetryPending = false;
+				SendGetConfigRequest ();
+			}
+		}
 		if (!isDirty) {
 			return;
 		} 
@@ -157,7 +167,8 @@ public class HomePageControlComponent : UIComponent
 
 		if (currentStatus.fetchingConfigError) {
 			homePageReducer.SetLoadedConfigStatus (false, false);
-			SendGetConfigRequest ();
+			configRetryTimer = 0;
+			configRetryPending = true;
 		}
 
 		for (int i = 0; i < pages.Length; i++) {

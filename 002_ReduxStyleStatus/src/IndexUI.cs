@@ -51,6 +51,8 @@ public class IndexUI : UIComponent
     bool firstIn = true;
 
     public float timer;
+    float configRetryTimer = 0;
+    bool configRetryPending = false;
     // Use this for initialization
     void Start()
     {
@@ -492,8 +494,8 @@ public class IndexUI : UIComponent
             catch (Exception ex)
             {
                 Debug.LogError(ex);
-                // Setting the error flag makes Update send the config request again on the next
-                // frame. That repeats for as long as the request keeps failing.
+                // Setting the error flag makes Update send the config request again after 5
+                // seconds, for as long as the request keeps failing.
                 reducer.SetLoadedConfigStatus(false, true);
             }
         }, (long code) => {
@@ -520,6 +522,17 @@ public class IndexUI : UIComponent
     void Update()
     {
         bikeDeviceBtn.gameObject.SetActiveFast(true);
+
+        // A failed config load is requested again after 5 seconds.
+        if (configRetryPending)
+        {
+            configRetryTimer += Time.deltaTime;
+            if (configRetryTimer > 5f)
+            {
+                configRetryPending = false;
+                SendGetConfigRequest();
+            }
+        }
 
         if (!isDirty) { return; }
         long sNow = NetworkController.manager.GetServerTime(Time.fixedTime);
@@ -590,7 +603,8 @@ public class IndexUI : UIComponent
         {
             // Clears the flag before resending, so only one request is started per error.
             reducer.SetLoadedConfigStatus(false, false);
-            SendGetConfigRequest();
+            configRetryTimer = 0;
+            configRetryPending = true;
         }
 
         if (curStatus.freshCard)
