@@ -38,7 +38,7 @@ public class InCartoon : MonoBehaviour
                        .Join(DOTween.To(() => { return rectTransfrom.offsetMax; },
                                        x => { rectTransfrom.offsetMax = x; }, new Vector2(rectTransfrom.offsetMax.x, 0), scaleTime).SetEase<Tween>(Ease.Linear))
                        .Join(DOTween.To(() => { return rectTransfrom.offsetMin; },
-                                       x => { rectTransfrom.offsetMin = x; }, new Vector2(rectTransfrom.offsetMax.x, 0), scaleTime).SetEase<Tween>(Ease.Linear));
+                                       x => { rectTransfrom.offsetMin = x; }, new Vector2(rectTransfrom.offsetMin.x, 0), scaleTime).SetEase<Tween>(Ease.Linear));
 
         return seq;
     }
