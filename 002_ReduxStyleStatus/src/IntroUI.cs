@@ -45,7 +45,7 @@ public class IntroUI : MonoBehaviour
     void CheckPlaying()
     {
         //if does not play, close the video
-        if (!videoStarted && videoPlayer.isPlaying)
+        if (!videoStarted && (videoPlayer.isPlaying || skiped))
         {
             videoStarted = true;
         }
