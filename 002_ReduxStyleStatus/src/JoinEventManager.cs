@@ -185,6 +185,7 @@ public class JoinEventManager
             }, () =>
             {
                 GameController.manager.infoConfirmAlert.ShowWithText("音乐加载失败，请重试");
+                GameController.manager.loadingUI.Hide();
             });
         }
         else
@@ -204,6 +205,7 @@ public class JoinEventManager
                    }, () =>
                    {
                        GameController.manager.infoConfirmAlert.ShowWithText("音乐加载失败，请重试");
+                       GameController.manager.loadingUI.Hide();
                    });
                }, (code) =>
                    {
