@@ -67,8 +67,9 @@ public class LandMaster : MonoBehaviour
                     int index =y*xCount+ x;
                     if(!landDict.ContainsKey(index))
                     {
-                        // The key is only added when loading completes, so a cell left before then
-                        // may still be instantiated later.
+                        // The key is reserved while loading, so a cell left before then is skipped
+                        // when loading completes.
+                        landDict[index] = null;
                         StartCoroutine(CreateItem(index));
                     }
                     
@@ -102,6 +103,11 @@ public class LandMaster : MonoBehaviour
     {
         var request = Resources.LoadAsync("SceneBlocks/DX_" + (index + 1).ToString("0000"), typeof(GameObject));
         yield return request;
+        GameObject existing;
+        if (!landDict.TryGetValue(index, out existing) || existing != null)
+        {
+            yield break;
+        }
         landDict[index] = GameObject.Instantiate(request.asset as GameObject, landParent, false);
     }
 }
