@@ -168,8 +168,8 @@ namespace Lanvevia
       }
 
       /// <summary>
-      /// Sets or clears bit 0 and leaves the other status bits as they are. The result is stored
-      /// only when it is nonzero.
+      /// Sets or clears bit 0 and leaves the other status bits as they are. A zero result is stored
+      /// only when status is already set.
       /// </summary>
       public void SetLimitStatus(bool isLimit)
       {
@@ -179,9 +179,9 @@ namespace Lanvevia
         else
           s &= ~1u;
 
-        // A zero result is not written back. Status then keeps its previous value, or stays unset
-        // and is omitted from the message.
-        if (s > 0)
+        // A zero result is written back only when status is already set. An unset status stays
+        // unset and is omitted from the message.
+        if (s > 0 || ShouldSerializestatus())
         {
           status = s;
         }
@@ -194,7 +194,7 @@ namespace Lanvevia
       }
 
       /// <summary>
-      /// Works like SetLimitStatus but on bit 1. A zero result is not written back.
+      /// Works like SetLimitStatus but on bit 1. A zero result is written back only when status is set.
       /// </summary>
       public void SetLockingSpeed(bool lockSpeed)
       {
@@ -204,7 +204,7 @@ namespace Lanvevia
         else
           s &= ~2u;
 
-        if (s > 0)
+        if (s > 0 || ShouldSerializestatus())
         {
           status = s;
         }
