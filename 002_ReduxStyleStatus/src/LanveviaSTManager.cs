@@ -389,6 +389,11 @@ public class LanveviaSTManager
                 // the one recorded.
                 ifRestore = (eventInfo.startTime + eventInfo.time) * 1000 > NetworkController.manager.GetServerTime(Time.fixedTime) && curConnectMode == BLEBridge.manager.ConnectMode;
             }
+            else if (_mt == MatchType.RoadChallenge && roadInfo == null)
+            {
+                // A plain free ride has no road to resume on, so it is only uploaded.
+                ifRestore = false;
+            }
             if (ifRestore)
             {
                 string matchStr = I18N.manager.GetText("BLS_76");
@@ -1082,7 +1087,8 @@ public class LanveviaSTManager
             curConnectMode = ConnectMode.Bicycle;
         }
 
-        if (matchType == MatchType.FreeRiding || matchType == MatchType.RoadChallenge)
+        // A plain free ride stores no road info, so it is parsed only when present.
+        if (matchType == MatchType.FreeRiding && jobj.Keys.Contains("SelfExerInfo") || matchType == MatchType.RoadChallenge)
         {
             roadInfo = new SelfExerInfo();
             roadInfo.lid = (string)jobj["SelfExerInfo"]["lid"];
@@ -1235,7 +1241,7 @@ public class LanveviaSTManager
                 GameController.manager.compMan.routeDataMan.checkPointDatas.Add(checkdatas);
             }
         }
-        else if (matchType == MatchType.Workout || matchType == MatchType.TeamWorkout && curConnectMode == ConnectMode.Bicycle)
+        else if (matchType == MatchType.Workout || matchType == MatchType.TeamWorkout)
         {
             workout = new Workout();
             workout.originIdx = new WorkoutOriginIdx();
