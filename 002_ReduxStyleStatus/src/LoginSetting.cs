@@ -227,6 +227,15 @@ public class LoginSetting:MonoBehaviour
 			}
 		}
 
+		for (int i=0;i<diffArr.Length;i++) {
+			if (i == config.currentLevel) {
+				diffArr [i].setStatus (true);
+				curStateText [6].text = I18N.manager.GetText (diffOpts [i]);
+			} else {
+				diffArr [i].setStatus (false);
+			}
+		}
+
 
 		//audio setting
 		audioBgArr [0].enabled = true;
