@@ -71,6 +71,7 @@ public class MBikeStyle : MonoBehaviour
     public void RemoveDress(UserInfo userinfo){
         var dressInfo = userinfo.dressInfo;
         if(dressInfo == null){
+            this.ChangeDress(null, null, false);
             return;
         }
         this.ChangeDress(dressInfo.eid, dressInfo.rid, false);

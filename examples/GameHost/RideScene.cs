@@ -103,6 +103,8 @@ namespace GameHost
             // where the cameras look from
             Child(bike, "EyePosition");
             Child(bike, "EyeCameraPos");
+            // the normal bike model carries the rider's animator, which the bike takes back when no dress is worn
+            bike.GetComponent<MBikeStyle>().normalBikeModel = Child(bike, "normalBikeModel", typeof(Animator));
             // the dress model slot holds its resource settings; the normal bike shows until a dress is worn
             GameObject dress = Child(bike, "dressBikeModel", typeof(EquipResource));
             dress.SetActive(false);
