@@ -465,7 +465,7 @@ public class BikeManager : MonoBehaviour
         {
             SetAllConnectedRoad();
 
-            SetRouteHelper(2, false, 3, true);
+            SetRouteHelper(2, true, 3, true);
             SetRouteHelper(3, true, 4, false);
             SetRouteHelper(4, false, 5, true);
             SetRouteHelper(5, true, 6, true);

@@ -90,7 +90,7 @@ public class MapDataManager {
             forbidenDataList.Add(GetMapForbidenData(13, false));
             forbidenDataList.Add(GetMapForbidenData(8, false));
         } else {
-            routeDataList.Add(GetMapRouteData(2,false,3,true));
+            routeDataList.Add(GetMapRouteData(2,true,3,true));
             routeDataList.Add(GetMapRouteData(3,true,4,false));
             routeDataList.Add(GetMapRouteData(4,false,5,true));
             routeDataList.Add(GetMapRouteData(5,true,6,true));
