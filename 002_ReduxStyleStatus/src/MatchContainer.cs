@@ -90,6 +90,7 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 				// With no rooms, the method returns here, before selecting an item, since there is
 				// no element at matchList[0].
 				this.content.transform.DeleteChildren(0);
+				this.matchList.Clear();
 				this.noMatch.gameObject.SetActive(true);
 				return;
 			}
