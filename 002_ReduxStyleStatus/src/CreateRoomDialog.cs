@@ -204,13 +204,11 @@ public class CreateRoomDialog : MonoBehaviour {
 		});
 
 		// Default start time is 30 minutes after the current server time, shifted by the local
-		// whole-hour UTC offset.
+		// UTC offset (hours and minutes, as in GetSelectedTimeStamp).
 		long timestamp = NetworkController.manager.GetServerTime(Time.fixedTime);
 		var serverTime = JanFirst1970.AddSeconds((long)(timestamp / 1000));
-		// Only whole hours are taken, so offsets such as +5:30 lose their minutes here and in
-		// GetSelectedTimeStamp.
-		var curTimezone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).Hours;
-		var serverTimePlus8 = serverTime.AddHours(curTimezone).AddMinutes(30);
+		var curTimezone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now);
+		var serverTimePlus8 = serverTime.Add(curTimezone).AddMinutes(30);
 
 		var hour = serverTimePlus8.Hour;
 		var min = serverTimePlus8.Minute;
@@ -424,8 +422,8 @@ public class CreateRoomDialog : MonoBehaviour {
 
 		long timestamp = NetworkController.manager.GetServerTime(Time.fixedTime);
 		var serverTime = JanFirst1970.AddSeconds((long)(timestamp / 1000));
-		var curTimezone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now).Hours;
-		var serverTimePlus = serverTime.AddHours(curTimezone);
+		var curTimezone = System.TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now);
+		var serverTimePlus = serverTime.Add(curTimezone);
 
 		var sth = serverTimePlus.Hour;
 		var stm = serverTimePlus.Minute;
@@ -445,7 +443,7 @@ public class CreateRoomDialog : MonoBehaviour {
 		}
 
 		// Removing the offset again puts the time back on the UTC basis that JanFirst1970 uses.
-		var selectTime = serverTimePlus.AddMinutes(opt).AddHours(-curTimezone);
+		var selectTime = serverTimePlus.AddMinutes(opt).Subtract(curTimezone);
 
 		var dt = (long)((selectTime - JanFirst1970).TotalMilliseconds + 0.5);//精确到毫秒
 		return dt;

@@ -144,12 +144,10 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 			{
 				ActivityRoom activityRoom = GameController.manager.roomMan.actRooms[0];
 				long rstart = activityRoom.rstart;
-				// rstart is in milliseconds. Integer division drops the sub-second part, and only
-				// the whole-hour part of the local UTC offset is added. For example, an offset of
-				// +5:30 shifts the time by 5 hours.
+				// rstart is in milliseconds. Integer division drops the sub-second part, and the
+				// UTC time is converted to local time using the offset in effect at that instant.
 				DateTime dateTime = CreateRoomDialog.JanFirst1970.AddSeconds((double)(rstart / 1000L));
-				int hours = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
-				dateTime = dateTime.AddHours((double)hours);
+				dateTime = dateTime.ToLocalTime();
 				return dateTime.ToString("HH:mm");
 			}
 			return string.Empty;

@@ -29,8 +29,22 @@ public class MatchDetail : MonoBehaviour {
 
 	bool act_applied = false;
 
+	Coroutine checkRoutine;
+
+    void OnEnable()
+    {
+        commonButton.interactable = true;
+        if (room != null && !canStart)
+        {
+            if (checkRoutine != null) StopCoroutine(checkRoutine);
+            checkRoutine = StartCoroutine(CheckStatus());
+        }
+    }
+
     public void ShowInfo(ActivityRoom r , Sprite sp)
     {
+        if (checkRoutine != null) StopCoroutine(checkRoutine);
+        canStart = false;
         room = r;
         nameText.text = r.name;
         long ticks = room.rstart;        
@@ -38,10 +52,8 @@ public class MatchDetail : MonoBehaviour {
         // rstart is in milliseconds since the Unix epoch, and the division drops the remainder:
         // 1,500,000,000,500 ms becomes 1,500,000,000 s.
         DateTime dt = dt1970.AddSeconds(ticks/1000);
-        // Only the whole-hour part of the local UTC offset is added, so an offset of +5:30 adds 5
-        // hours.
-        int timeOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
-        dt = dt.AddHours(timeOffset);
+        // The UTC time is converted to local time using the offset in effect at that instant.
+        dt = dt.ToLocalTime();
         timeText.text = dt.ToString("yyyy/M/d HH:mm");
         distanceText.text = r.distance.ToString() + "km";
         personText.text = r.enrolled+"/"+r.userLimit;
@@ -65,6 +77,10 @@ public class MatchDetail : MonoBehaviour {
         {
 
             SetStatusCanEnter();
+        }
+        else
+        {
+            checkRoutine = StartCoroutine(CheckStatus());
         }
 
 
@@ -134,7 +150,6 @@ public class MatchDetail : MonoBehaviour {
     /// </summary>
     IEnumerator SendSignUpReq()
     {
-        commonButton.interactable = true;
         string url = NetworkController.manager.HttpReqUrl  + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
@@ -159,13 +174,12 @@ public class MatchDetail : MonoBehaviour {
         },
         (long code) =>
         {
-
+            commonButton.interactable = true;
         }, null));
     }
 
     IEnumerator SendUnSignUpReq()
     {
-        commonButton.interactable = true;
         // Uses the same endpoint as sign-up; "join": false withdraws instead.
         string url = NetworkController.manager.HttpReqUrl + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
@@ -194,7 +208,7 @@ public class MatchDetail : MonoBehaviour {
         },
         (long code) =>
         {
-
+            commonButton.interactable = true;
         }, null)); 
 	}
 

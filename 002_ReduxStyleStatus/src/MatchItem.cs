@@ -22,11 +22,10 @@ public class MatchItem : MonoBehaviour {
 		nameText.text = room.name + room.distance.ToString()+"km";
 		long ticks = room.rstart;        
 		DateTime dt1970 = new DateTime(1970,1,1,0,0,0,0);
-		// Milliseconds are converted to whole seconds and whole-hour offsets, the same way as in
-		// MatchDetail.
+		// Milliseconds are converted to whole seconds and to local time at that instant, the same
+		// way as in MatchDetail.
 		DateTime dt = dt1970.AddSeconds(ticks/1000);
-		int timeOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
-		dt = dt.AddHours(timeOffset);
+		dt = dt.ToLocalTime();
 		timeText.text = dt.ToString("yyyy/M/d HH:mm");
 	}
 
