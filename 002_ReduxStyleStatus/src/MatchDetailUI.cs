@@ -415,14 +415,16 @@ public class MatchDetailUI : MonoBehaviour
         }
 		PlanWorkoutInfo planInfo = null;
 		for (int i = 0; i < GameController.manager.trainingMan.planWorkoutInfos.Count; i++) {
-			// The last matching plan entry wins; with no match planInfo stays null and the thumb
-			// line throws.
+			// The last matching plan entry wins; with no match planInfo stays null and no chart
+			// image is loaded.
 			if (GameController.manager.trainingMan.planWorkoutInfos [i].wid == (int)workout.id) {
 				planInfo = GameController.manager.trainingMan.planWorkoutInfos [i];
 			}
 		}
 
-		StartCoroutine (Util.DownloadImage (planInfo.thumb, workoutStepChartImg));
+		if (planInfo != null) {
+			StartCoroutine (Util.DownloadImage (planInfo.thumb, workoutStepChartImg));
+		}
 
     }
 
