@@ -60,7 +60,8 @@ public class MatchPlayerInfoItem : MonoBehaviour {
         }
         if (GameController.manager.combatMan.currentRoom != null)
             createrFlag.gameObject.SetActive(GameController.manager.combatMan.currentRoom.createrId == cmi.id);
-        // currentRoom is read here even when the null check above skips the flag.
+        // The avatar background is only set when a current room exists.
+        if (GameController.manager.combatMan.currentRoom != null)
         switch (GameController.manager.combatMan.currentRoom.type)
         {
             case 1:
