@@ -103,7 +103,7 @@ public class MatchResultItem : MonoBehaviour
         if(GameController.manager.combatMan.currentRoom != null)
             createrFlag.gameObject.SetActive(GameController.manager.combatMan.currentRoom.createrId == cmr.id);
 
-        switch (GameController.manager.combatMan.currentRoom.type)
+        switch (GameController.manager.combatMan.currentRoom?.type)
         {
             case 1:
                 avatarBg.color = whiteAvatartBgColor;
