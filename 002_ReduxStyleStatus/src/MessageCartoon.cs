@@ -129,14 +129,14 @@ public class MessageCartoon: MonoBehaviour {
     }
 
 	/// <summary>
-	/// After an end-of-race message no countdown starts, so that banner stays centred until Hide is
-	/// called.
+	/// After an end-of-race message no countdown starts unless messages are queued (they replace it
+	/// in turn), so the last banner stays centred until Hide is called.
 	/// </summary>
 	void InFinish()
 	{
 		isShowing = false;
 		isCenter = true;
-		if (! isEndRacing)
+		if (! isEndRacing || messageQueue.Count > 0)
 			StartCoroutine(StartCountDown ());
 	}
 
@@ -150,7 +150,9 @@ public class MessageCartoon: MonoBehaviour {
 
 		if (messageQueue.Count > 0) {
 			string text = (string)messageQueue.Dequeue ();
-			Show (text,isEndRacing);
+			bool endRacing = isEndRacing;
+			isEndRacing = false;
+			Show (text,endRacing);
 		}
 	}
 
@@ -168,7 +170,7 @@ public class MessageCartoon: MonoBehaviour {
             yield return StartCoroutine(StartCountDown());
 
         }
-		else
+		else if (!isEndRacing)
 			Hide();
 	}
 
