@@ -38,10 +38,10 @@ public class MusicManager {
     public void EnterNextTipMusic() {
         currentTipAudio = nextTipAudio;
 
-        if(currentTipIndex + 1 <= maxTipIndex) {
+        if(currentTipIndex + 1 <= maxTipIndex && currentTipIndex + 1 < GameController.manager.trainingMan.selectedWorkout.tipList.Count) {
             currentTipIndex ++;
-            // Indexes tipList with a bound taken from musicFileList.Count - 1 in DownloadMusic, so
-            // both lists must be at least that long.
+            // Indexes tipList with a bound taken from musicFileList.Count - 1 in DownloadMusic,
+            // limited also by tipList.Count.
             string name = GameController.manager.trainingMan.selectedWorkout.tipList[currentTipIndex].key;
             GameController.manager.StartCoroutine(LoadMusicWithName(name));
         } else {
@@ -157,7 +157,7 @@ public class MusicManager {
 
         using (UnityWebRequest req = UnityWebRequest.Get(path)){
             yield return req.SendWebRequest();
-            if (req.isNetworkError)
+            if (req.isNetworkError || req.isHttpError)
             {
                 Debug.Log(req.error);
                 failCallback();
