@@ -232,10 +232,9 @@ public class NearByUI : MonoBehaviour
             //Certain时，只显示同赛事的骑手
             else if (type == NearByType.Certain)
             {
-                // Reading selfSymbol first would trigger lazy initialisation. Because
-                // selfSymbolInited is tested first, the getter only runs once it is already
-                // initialised.
-                if (selfSymbolInited && BikeManager.manager.nearByDatas.positions[i].symbol == selfSymbol)
+                // Reading selfSymbol first triggers lazy initialisation, so
+                // selfSymbolInited is tested after the getter has run.
+                if (BikeManager.manager.nearByDatas.positions[i].symbol == selfSymbol && selfSymbolInited)
                 {
                     if (childrenIndex < items.Length)
                     {
@@ -254,7 +253,7 @@ public class NearByUI : MonoBehaviour
 
             // curPlayerCount counts riders with the same symbol in both modes, not just in
             // Certain.
-            if (selfSymbolInited && BikeManager.manager.nearByDatas.positions[i].symbol == selfSymbol)
+            if (BikeManager.manager.nearByDatas.positions[i].symbol == selfSymbol && selfSymbolInited)
             {
                 curPlayerCount++;
             }
