@@ -390,16 +390,16 @@ public class NetworkController : MonoBehaviour
         yield return new WaitForEndOfFrame();
         GameController.manager.voiceMan.MicOperation(false);
         bool quitSuc = GameController.manager.voiceMan.QuitRoom(GameController.manager.eventManager.selectedInfo.eid.ToString());
-        yield return new WaitUntil(() => 
+        if (!quitSuc)
         {
-            return quitSuc;
-        });
+            Debug.LogWarning("QuitRoom returned false");
+        }
         yield return new WaitForSecondsRealtime(1f);
 		bool joinSuc = GameController.manager.voiceMan.JoinRoom (GameController.manager.eventManager.selectedInfo.eid.ToString (), isAuthor);
-        yield return new WaitUntil(() => 
+        if (!joinSuc)
         {
-            return joinSuc;
-        });
+            yield break;
+        }
         yield return new WaitForSecondsRealtime(1f);
         GameController.manager.voiceMan.MicOperation(isAuthor);
 		GameController.manager.voiceMan.SpeakerOperation (true);		
