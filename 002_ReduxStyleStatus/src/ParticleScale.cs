@@ -40,14 +40,14 @@ public class ParticleScale : MonoBehaviour
             // this.
             foreach (ParticleSystem ps in gameObject.GetComponentsInChildren<ParticleSystem>())
             {
-                // Uses the length of the scale vector: a scale of (1,1,1) gives about 1.73, so
-                // sizes become 1.73 times the authored value.
-                ps.startSize = initialSizes[i++] * gameObject.transform.localScale.magnitude;
+                // Uses the length of the scale vector relative to that of (1,1,1), so a scale of
+                // (1,1,1) gives the authored value.
+                ps.startSize = initialSizes[i++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
                 ParticleSystemRenderer psr = ps.GetComponent<ParticleSystemRenderer>();
                 if (psr)
                 {
-                    psr.lengthScale = initialSizes[i++] * gameObject.transform.localScale.magnitude;
-                    psr.velocityScale = initialSizes[i++] * gameObject.transform.localScale.magnitude;
+                    psr.lengthScale = initialSizes[i++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
+                    psr.velocityScale = initialSizes[i++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
                 }
 
             }
