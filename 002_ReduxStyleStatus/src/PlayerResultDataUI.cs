@@ -287,8 +287,8 @@ public class PlayerResultDataUI : MonoBehaviour
         for (int i = 0; i < dots.Count; i++)
         {
             dots[i].color = normalDotColor;
-            dots[i].GetComponent<Animator>().SetBool("Scale", false);
-            powerTexts[i].GetComponent<Animator>().SetBool("Scale", false);
+            dots[i].GetComponent<Animator>().SetBool("scale", false);
+            powerTexts[i].GetComponent<Animator>().SetBool("scale", false);
         }
       
     }
@@ -389,7 +389,7 @@ public class PlayerResultDataUI : MonoBehaviour
        if (dots[dotIndex].color == highLightDotColor)
            return;
         dots[dotIndex].color = highLightDotColor;
-        // The trigger here uses "scale", while ResetUI clears "Scale". Animator parameter names
+        // The trigger here uses "scale", the same name ResetUI clears. Animator parameter names
         // are case-sensitive.
         dots[dotIndex].GetComponent<Animator>().SetBool("scale", true);
         powerTexts[dotIndex].GetComponent<Animator>().SetBool("scale", true);
