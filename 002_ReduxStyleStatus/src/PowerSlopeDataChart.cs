@@ -56,7 +56,10 @@ public class PowerSlopeDataChart : MonoBehaviour {
 
 					// After 600 s the window scrolls. Every point except the first moves 5 s left,
 					// and the new sample takes the old last x, so the span stays at 600.
-					if (accumDuration > graph.xAxis.AxisMaxValue) {
+					if (result.Count == 0) {
+						result.Add (new Vector2 (0, GameController.manager.TrainTargetPower));
+					}
+					if (accumDuration > graph.xAxis.AxisMaxValue && result.Count >= 2) {
 						float num = result [result.Count - 1].x;
 						for (int i = result.Count - 1; i > 0; i--) {
 							result [i] = new Vector2 (result [i].x - duration, result [i].y);
@@ -70,7 +73,7 @@ public class PowerSlopeDataChart : MonoBehaviour {
 						}
 						result.Add (new Vector2 (num, GameController.manager.TrainTargetPower));
 					} else {
-						result.Add (new Vector2 (accumDuration, GameController.manager.TrainTargetPower));
+						result.Add (new Vector2 (Mathf.Min (accumDuration, graph.xAxis.AxisMaxValue), GameController.manager.TrainTargetPower));
 					}
 
 					// A flat target keeps only its two end points. For targets 200, 200, 200, the
