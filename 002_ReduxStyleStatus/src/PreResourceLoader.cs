@@ -174,6 +174,10 @@ class PreResourceLoader
                     , I18N.manager.GetText("OK"), I18N.manager.GetText("Quit")
                 );
             }
+            else
+            {
+                dialogEnd = true;
+            }
 
             yield return new WaitUntil(() => { return dialogEnd; });
         }
@@ -184,8 +188,18 @@ class PreResourceLoader
             yield break;
         }
 
-        yield return GameController.manager.StartCoroutine(LoadResource(0, urlRes, hashRes, CRCRes, SizeRes, fail));
-        yield return GameController.manager.StartCoroutine(LoadResource(1, urlEquip, hashEquip, CRCEquip, SizeEquip, fail));
+        bool loadFailed = false;
+        Util.NoneParamFunction onFail = delegate
+        {
+            loadFailed = true;
+            fail();
+        };
+        yield return GameController.manager.StartCoroutine(LoadResource(0, urlRes, hashRes, CRCRes, SizeRes, onFail));
+        if (loadFailed)
+            yield break;
+        yield return GameController.manager.StartCoroutine(LoadResource(1, urlEquip, hashEquip, CRCEquip, SizeEquip, onFail));
+        if (loadFailed)
+            yield break;
 
         Debug.Log(ResourceLoader.bundle);
 
