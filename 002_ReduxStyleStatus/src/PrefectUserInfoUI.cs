@@ -203,9 +203,9 @@ public class PrefectUserInfoUI : MonoBehaviour
                 }
             }
 
-            // Here a result of correct on the untrimmed text triggers a warning; the tooShort
+            // Here a result of tooLong on the untrimmed text triggers a warning; the tooShort
             // check uses the trimmed text.
-            if(Utils.Util.JudgeString(nickNameInput_PerfectUserInfo.text, Utils.Util.minNameLength, Utils.Util.maxNameLength) == Utils.LengthState.correct)
+            if(Utils.Util.JudgeString(nickNameInput_PerfectUserInfo.text, Utils.Util.minNameLength, Utils.Util.maxNameLength) == Utils.LengthState.tooLong)
             {
                 GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_235"));
                 return;
