@@ -76,6 +76,8 @@ public class RankMatchComponent : UIComponent, IShortcutHandler
         });
         escBtn.onClick.AddListener(() => 
         {
+            ShortcutKeyCenter.center.currentInterface = parent.GetComponent<IShortcutHandler>();
+
             GameStatusManager.Inst().GetReducer<CircleReducer>().HideRankMatchPanel();
         });
         matchBtn.onClick.AddListener(() =>
@@ -170,7 +172,7 @@ public class RankMatchComponent : UIComponent, IShortcutHandler
 
     void IShortcutHandler.EscKeyOnClick()
     {
-        backBtn.onClick.Invoke();
+        if (backBtn.interactable) backBtn.onClick.Invoke();
     }
 
     void IShortcutHandler.TabKeyOnClick()
