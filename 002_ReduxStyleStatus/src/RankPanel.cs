@@ -36,8 +36,8 @@ public class RankPanel : MonoBehaviour
 
 
     /// <summary>
-    /// Guards against overlapping requests; reset one second after a successful reply, but not on
-    /// failure, which locks further loads until it is cleared.
+    /// Guards against overlapping requests; reset one second after a successful reply, or at once
+    /// on failure.
     /// </summary>
     private bool fetchData = false;
     private CompetionInfo compInfo;
@@ -146,6 +146,7 @@ public class RankPanel : MonoBehaviour
        
             },(code)=>
             {
+                fetchData = false;
                 Debug.LogError(code);
                 GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
                 GameController.manager.loadingUI.Hide();
@@ -192,6 +193,7 @@ public class RankPanel : MonoBehaviour
                     Debug.LogError(code);
                     GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
                     GameController.manager.loadingUI.Hide();
+                    fetchData = false;
                 }));
 
                 return;
@@ -231,6 +233,7 @@ public class RankPanel : MonoBehaviour
                     Debug.LogError(code);
                     GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
                     GameController.manager.loadingUI.Hide();
+                    fetchData = false;
                 }));
 
                 return;
