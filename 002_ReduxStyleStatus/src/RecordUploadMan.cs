@@ -269,8 +269,8 @@ public class RecordUploadMan
 
                     GameController.manager.loadingUI.Hide();
 
-                    // A failed ranking call retries the whole method. Since the fit upload has no
-                    // guard of its own, a retry uploads the ride file and summary again before
+                    // A failed ranking call retries the whole method. Once the fit upload has
+                    // succeeded, a retry skips the ride file and summary and goes straight to
                     // ranking.
                     GameController.manager.infoConfirmAlert.ShowWithText(I18N.manager.GetText("BLS_74"), () => {
                         UploadRoadChallenge(func);
@@ -392,6 +392,14 @@ public class RecordUploadMan
     public void SaveRidingRecord(Util.NoneParamFunction func = null, Util.NoneParamFunction failed = null)
     {
         BikeManager.manager.FinishFitWritting();
+        if (fitUploadSuc)
+        {
+            if (func != null)
+            {
+                func();
+            }
+            return;
+        }
         SaveRidingInfoToServer(() => {
             // The fit flag is set only on full success: file in storage and summary accepted.
             fitUploadSuc = true;
