@@ -46,6 +46,9 @@ public class RewardCurrency : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 }
