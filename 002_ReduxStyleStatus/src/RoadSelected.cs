@@ -43,6 +43,8 @@ public class RoadSelected : MonoBehaviour, IPointerEnterHandler {
     public void SelectThisItem()
     {
         parent.selected = this;
+        if (!selected)
+            effect.PlayEffect();
         selected = true;
     }
 }
