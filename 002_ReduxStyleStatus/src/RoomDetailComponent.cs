@@ -42,17 +42,18 @@ public class RoomDetailComponent : UIComponent
     public CircleMatchPageComponent parent;
 
     /// <summary>
-    /// OnEnable adds another onValueChanged listener each time the panel is enabled, and Start adds
-    /// one as well. After one enable plus Start, a single dropdown change sends the change request
-    /// twice.
+    /// OnEnable replaces any earlier onValueChanged listener each time the panel is enabled, and
+    /// Start does the same. A single dropdown change sends the change request once.
     /// </summary>
     void OnEnable()
     {
         ruleDropDown.ClearOptions();
         ruleDropDown.AddOptions(GameController.manager.combatMan.rules);
+        ruleDropDown.onValueChanged.RemoveAllListeners();
         ruleDropDown.value = 0;
         ruleDropDown.onValueChanged.AddListener((int index) =>
         {
+            if (index + 1 == GameController.manager.combatMan.currentRoom.elap) return;
             // Rule ids sent to the server are 1-based and dropdown indices are 0-based, so index 0
             // is sent as rule 1. Update reverses this with elap - 1.
             NetworkController.manager.SendCircleRoomChangeInfo(
@@ -69,9 +70,11 @@ public class RoomDetailComponent : UIComponent
         WatchForStatus(reducer.GetCurrentStatus());
         ruleDropDown.ClearOptions();
         ruleDropDown.AddOptions(GameController.manager.combatMan.rules);
+        ruleDropDown.onValueChanged.RemoveAllListeners();
         ruleDropDown.value = 0;
         ruleDropDown.onValueChanged.AddListener((int index) =>
         {
+            if (index + 1 == GameController.manager.combatMan.currentRoom.elap) return;
             NetworkController.manager.SendCircleRoomChangeInfo(
                 GameController.manager.combatMan.currentRoom.tid,
                 nameInput.text.Trim(),
@@ -105,7 +108,8 @@ public class RoomDetailComponent : UIComponent
             NetworkController.manager.SendCircleRoomDisolve(GameController.manager.combatMan.currentRoom.tid);
         });
 
-        // This adds a second listener to startBtn, so one click sends SendCircleRoomStart twice.
+        // This replaces the earlier listener on startBtn, so one click sends SendCircleRoomStart once.
+        startBtn.onClick.RemoveAllListeners();
         startBtn.onClick.AddListener(() =>
         {
             NetworkController.manager.SendCircleRoomStart(GameController.manager.combatMan.currentRoom.tid);
@@ -267,7 +271,7 @@ public class RoomDetailComponent : UIComponent
 
         nameInput.text = GameController.manager.combatMan.currentRoom.name;
         // Converts the 1-based rule id back to a dropdown index. Setting the value raises
-        // onValueChanged, which sends a change request.
+        // onValueChanged, which sends nothing when the index matches the room's rule.
         ruleDropDown.value = GameController.manager.combatMan.currentRoom.elap - 1;
 
         // Type 2 keeps only the first slot in each team column, one player per side. Other types
