@@ -122,8 +122,9 @@ public class RouteListUI : UIComponent
             {
                 Debug.Log(">>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>>");
                 // A selected row with info means racing a recorded ride and asks for confirmation
-                // first. Otherwise the ride starts at once with no opponent.
-                if (selectedItem.info != null)
+                // first. Otherwise, or with no row selected yet, the ride starts at once with no
+                // opponent.
+                if (selectedItem != null && selectedItem.info != null)
                 {
                     challengeAlert.SetActive(true);
                 }
