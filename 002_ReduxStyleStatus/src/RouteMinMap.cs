@@ -93,7 +93,7 @@ public class RouteMinMap : MonoBehaviour
     }
 
     /// <summary>
-    /// Both branches hide the icon and this object; only the camera size differs.
+    /// The big view hides the icon and this object; the mini view shows them again.
     /// </summary>
     public void ChangeCameraView(bool bigCamera){
         if(bigCamera){
@@ -102,8 +102,8 @@ public class RouteMinMap : MonoBehaviour
             gameObject.SetActive(false);
         } else {
             miniMapCamera.orthographicSize = 550;
-            playerIcon.SetActive(false);
-            gameObject.SetActive(false);
+            playerIcon.SetActive(true);
+            gameObject.SetActive(true);
         }
     }
     
