@@ -193,6 +193,10 @@ public class SelectRoadDetailPanel : MonoBehaviour, IShortcutHandler
         // visits.
         if (line.isInit && !JHRiverManage.Instance.isSpecial(line.id))
         {
+            if (line.isHas)
+            {
+                StartCoroutine(__Acquire__File());
+            }
             RenderPage();
             return;
         }
