@@ -90,7 +90,10 @@ public class SelfExerciseUI : UIComponent
                         StopCoroutine(paintCoroutine);
                     }
                     SceneManager.LoadScene(2);
-                }, null);
+                }, delegate
+                {
+                    startBtn.interactable = true;
+                });
                 // Disabled right away so repeated taps don't send more enter-room requests while
                 // one is pending.
                 startBtn.interactable = false;
@@ -110,6 +113,8 @@ public class SelfExerciseUI : UIComponent
             }
 
             GameController.manager.loadingUI.ShowWithText(I18N.manager.GetText("BLS_63"));
+            SelfExerItem requestedItem = selectedExerItem;
+            SelfExerInfo requestedInfo = selectedExerItem.info;
 
             StartCoroutine(
             SmartHTTP.SmartHTTP.GET(
@@ -118,6 +123,10 @@ public class SelfExerciseUI : UIComponent
                 (data) =>
                 {
                     Debug.Log(data.ToJson());
+                    if (selectedExerItem != requestedItem || (object)requestedInfo != prevInfo)
+                    {
+                        return;
+                    }
                     GameController.manager.loadingUI.Hide();
 
                     string intro = (string)data["intro"];
