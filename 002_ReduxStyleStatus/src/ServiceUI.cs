@@ -28,7 +28,7 @@ public class ServiceUI : ReduxStyleStatus.UIComponent
     private string content = "";
     /// <summary>
     /// Guards against overlapping requests; set before each send or page request and cleared 1.5 s
-    /// later by resetDataFlag.
+    /// after a reply by resetDataFlag, or at once when the request fails.
     /// </summary>
     private bool requestData = false;
     public ScrollRect scroView;
@@ -102,6 +102,7 @@ public class ServiceUI : ReduxStyleStatus.UIComponent
             }, code =>
             {
                 Debug.LogError(code);
+                requestData = false;
             }));
         });
 
@@ -170,6 +171,7 @@ public class ServiceUI : ReduxStyleStatus.UIComponent
                 }, code =>
                 {
                     Debug.LogError(code);
+                    requestData = false;
                 }));
             }
         });
