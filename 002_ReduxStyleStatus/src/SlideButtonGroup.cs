@@ -100,7 +100,8 @@ public class SlideButtonGroup : MonoBehaviour {
 						buttonPosList [i] = new Vector3 (buttonPosList [i].x - offset, buttonPosList [i].y, buttonPosList [i].z);
 					}
 					status = SlideStatus.None;
-					// RemoveAt only drops the list entry; the GameObject stays in the scene.
+					// RemoveAt only drops the list entry, so the GameObject is destroyed first.
+					Destroy (buttonList [0].gameObject);
 					buttonList.RemoveAt (0);
 				}
 			} else if (status == SlideStatus.Right) {
@@ -116,6 +117,7 @@ public class SlideButtonGroup : MonoBehaviour {
 						buttonPosList [i] = new Vector3 (buttonPosList [i].x - offset, buttonPosList [i].y, buttonPosList [i].z);
 					}
 					status = SlideStatus.None;
+					Destroy (buttonList [buttonList.Count - 1].gameObject);
 					buttonList.RemoveAt (buttonList.Count - 1);
 				}
 			}
