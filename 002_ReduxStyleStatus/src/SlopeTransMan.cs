@@ -230,6 +230,8 @@ public class SlopeTransMan
                     }
                     else if (info != null && info.DeviceMode == DeviceMode.BLE)
                     {
+                        try
+                        {
                         if (info.supportWahoo)
                         {
                             if (!info.wahooSimModeSended)
@@ -276,6 +278,16 @@ public class SlopeTransMan
                                 System.Threading.Thread.Sleep(200);
                                 BLEBridge.manager.SendSlope(info.UUID, BikeManager.manager.GetPlayer().CurrentSlopeForCal);
                             }
+                        }
+                        }
+                        // An abort's interrupt still ends the thread.
+                        catch (System.Exception ex) when (!(ex is System.Threading.ThreadInterruptedException))
+                        {
+                            lastUploadPeriod = 800;
+                            UnityThreadHelper.Dispatcher.Dispatch(() =>
+                            {
+                                Debug.LogError(ex.ToString());
+                            });
                         }
                     }
 
