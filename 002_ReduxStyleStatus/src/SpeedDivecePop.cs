@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Brand and model form; submit is allowed only when both fields contain non-blank text, and either
-/// the reply or a 30 second timeout closes it.
+/// a successful reply or a 30 second timeout closes it; a failed reply leaves it open.
 /// </summary>
 public class SpeedDivecePop : MonoBehaviour {
 
@@ -26,7 +26,7 @@ public class SpeedDivecePop : MonoBehaviour {
     bool isActiveUp = true;
 	// Update is called once per frame
 	void Update () {
-		// Timeout fallback when no reply arrives. The timer is not cleared when a reply comes.
+		// Timeout fallback when no reply arrives. The timer is not cleared when a successful reply comes.
 		if (timer > 0)
 		{
 			timer -= Time.deltaTime;
@@ -98,7 +98,8 @@ public class SpeedDivecePop : MonoBehaviour {
 			NextStep();
 		}, (long code) => {
 			//  更新失败. 
-			NextStep();
+			timer = 0;
+			wait.gameObject.SetActive(false);
 		}));
 	}
 
