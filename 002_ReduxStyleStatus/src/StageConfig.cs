@@ -97,7 +97,7 @@ public class StageConfig : MonoBehaviour
             this.distanceSoFar = 0;
             this.loopNote.sConfig = this;
         }
-        else if (isStarting && direction == this.primaryBike.Direction)
+        else if (isStarting && direction == this.primaryBike.Direction && primaryBike.Tracker.route.id == this.predefinedRouteId)
         {
             distanceSoFar = this.primaryBike.AccumulateDistance - this.start;
             // This is the last 500 m before the finish. With totalDistance 2000 it covers
