@@ -346,6 +346,26 @@ public class StageRankMan
 
     }
 
+    /// <summary>
+    /// Moves the filled slots to the front in rank order and returns how many there are.
+    /// </summary>
+    private static int CompactRanks(StageRankItem[] items)
+    {
+        int n = 0;
+        for (int r = 0; r < items.Length; r++)
+        {
+            if (items[r] != null)
+            {
+                items[n++] = items[r];
+            }
+        }
+        for (int r = n; r < items.Length; r++)
+        {
+            items[r] = null;
+        }
+        return n;
+    }
+
 
     /// <summary>
     /// Replaces all boards and leaders from a server snapshot. Key "1" is direction true and "0" is
@@ -418,7 +438,7 @@ public class StageRankMan
                     int device = (int)ItemData["device"];
                     wrapper[k - 1].device = (uint)device;
                     // count is the number of entries received, not the highest rank. A missing
-                    // rank leaves a null slot inside 0..count-1.
+                    // rank leaves a null slot here, which is closed up after the loop.
                     count++;
 
                 }
@@ -435,6 +455,7 @@ public class StageRankMan
 
 
 
+            count = CompactRanks(wrapper);
             if (count > 0)
             {
                 winner[key] = wrapper[0].id;
@@ -519,6 +540,7 @@ public class StageRankMan
                 }
             }
 
+            count = CompactRanks(wrapper);
             if (count > 0)
             {
                 winner_rev[key] = wrapper[0].id;
