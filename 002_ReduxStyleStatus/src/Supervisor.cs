@@ -288,10 +288,11 @@ class Supervisor
         HandShakeMethod handshakeMethod = delegate 
         {
             var val = LoginHandShake(loginStream);
-            if (val == true)
+            if (val != true)
             {
-                TimeSyncHandShake();
+                throw new System.Exception("Login rejected by server");
             }
+            TimeSyncHandShake();
         };
         return Init(1, handshakeMethod);
     }
@@ -368,6 +369,7 @@ class Supervisor
         }
         finally
         {
+            timer.Dispose();
             finishedEvent.Close();
             timerEvent.Close();
             if (t != null)
@@ -479,10 +481,11 @@ class Supervisor
         t = new Thread(() =>
         {
             AutoResetEvent timerEvent = null;
+            Timer timer = null;
             try
             {
                 timerEvent = new AutoResetEvent(false);
-                Timer timer = new Timer((o) => { timerEvent.Set();});
+                timer = new Timer((o) => { timerEvent.Set();});
                 WaitHandle[] waitHandle = new WaitHandle[5]
                                       {
                                           udper.errorEvent,
@@ -554,6 +557,10 @@ class Supervisor
             }
             finally
             {
+                if (timer != null)
+                {
+                    timer.Dispose();
+                }
                 if (timerEvent != null)
                 {
                     timerEvent.Close();
