@@ -88,16 +88,20 @@ public class TaskComponent : UIComponent,IShortcutHandler
 
     private void SelectOneCat(string type)
     {
-        // currentType is read again inside the callback. If the tab changes before the response
-        // arrives, the data is parsed under the newer type.
+        // The callback parses under the requested type, and only selects it if that tab is still
+        // current when the response arrives.
         currentType = type;
         StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + currentType, GameController.manager.serverToken,
                 delegate (JsonData data)
                 {
                     Debug.Log(data.ToJson());
-                    GameController.manager.taskMan.ParseTaskCat(data,currentType);
-                    reducer.SelectType(currentType);
-                    SelectOneTask(currentType);
+                    GameController.manager.taskMan.ParseTaskCat(data,type);
+                    if (type != currentType)
+                    {
+                        return;
+                    }
+                    reducer.SelectType(type);
+                    SelectOneTask(type);
 
                 },
                 delegate (long code)
@@ -178,13 +182,17 @@ public class TaskComponent : UIComponent,IShortcutHandler
                 if (!xd.fetchDetail)
                 {
                     Debug.Log("GetData");
+                    var requestedTid = reducer.GetCurrentStatus().selected_tid;
                     StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + reducer.GetCurrentStatus().selected_tid, GameController.manager.serverToken,
                             delegate (JsonData data)
                             {
                                 GameController.manager.taskMan.ParseOneItem(data);
-                                // Looks up the selection again when the response arrives, so
-                                // details render for whatever task is selected at that moment.
-                                detail.RenderWithTaskItem(GameController.manager.taskMan.itemDict[reducer.GetCurrentStatus().selected_tid]);
+                                // Details render only if the requested task is still selected
+                                // when the response arrives.
+                                if (requestedTid == reducer.GetCurrentStatus().selected_tid)
+                                {
+                                    detail.RenderWithTaskItem(GameController.manager.taskMan.itemDict[requestedTid]);
+                                }
                             },
                             delegate (long code)
                             {
