@@ -55,7 +55,11 @@ public class TaskMan
 		{
 			for (int i = 0; i < dict[type].Count; i++)
 			{
-				itemDict.Remove(dict[type][i].tid);
+				TaskItemDetail found;
+				if (itemDict.TryGetValue(dict[type][i].tid, out found) && found == dict[type][i])
+				{
+					itemDict.Remove(dict[type][i].tid);
+				}
 			}
 			dict.Remove(type);
 		}
