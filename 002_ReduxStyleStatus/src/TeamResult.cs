@@ -149,13 +149,12 @@ public class TeamResult : MonoBehaviour
             }
         }
         else {
-            // The refresh starts at row 1 and fills it from result i-1, so each result moves down
-            // one row and row 0 is left unchanged.
-            for(int i=1; i < resultItems.Count; i++)
+            // The refresh fills every row from the result at the same index.
+            for(int i=0; i < resultItems.Count; i++)
             {
                 TeamResultItem item = resultItems[i].GetComponent<TeamResultItem>();
 
-                item.setContent(GameController.manager.combatMan.circleMatchResultList[i-1], i);
+                item.setContent(GameController.manager.combatMan.circleMatchResultList[i], i);
             }
         }
     }
