@@ -12,11 +12,11 @@ public class TipWindowCtrl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// This turns off only the component, not its GameObject.
+	/// This turns off the window's GameObject.
 	/// </summary>
 	void close ()
 	{
-		this.enabled = false;
+		gameObject.SetActive (false);
 	}
 
 	public void setText (string msg)
