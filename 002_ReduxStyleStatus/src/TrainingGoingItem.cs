@@ -35,7 +35,6 @@ public class TrainingGoingItem : MonoBehaviour {
     public void SetFinished()
     {
         progressRect.localScale = new Vector3(1, 1, 1);
-        progressRect.localScale = new Vector3(0, 1, 1);
         ongoingIcon.gameObject.SetActive(false);
     }
 
