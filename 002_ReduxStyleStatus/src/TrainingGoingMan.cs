@@ -92,6 +92,7 @@ public class TrainingGoingMan : MonoBehaviour
         // previous one.
         pausedTime = 0;
         lastchecktime = 0;
+        start_time = -1;
         begin_stamp = NetManager.GetTime();
         workoutName.text = w.name;
         workoutTotalDuration.text = ((int)(w.duration / 60)).ToString("0");
