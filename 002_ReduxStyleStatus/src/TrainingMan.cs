@@ -369,8 +369,8 @@ public void ConfigStep(float time)
         {
             preWorkout = new PreWorkout();
             preWorkout.classid = classid;
-            // In this branch endCount is not set, and the existing-class branch's fields are
-            // duplicated here with classname and difficulty added.
+            // In this branch the existing-class branch's fields are duplicated here with classname
+            // and difficulty added.
             preWorkout.classname = (string)data["classname"];
             preWorkout.difficulty = (int)data["difficulty"];
             preWorkout.workoutLists.Clear();
@@ -398,12 +398,15 @@ public void ConfigStep(float time)
             }
             JsonData content = data["content"];
 
+            int num = 0;
             for (int i = 0; i < content.Count; i++)
             {
                 JsonData second = content[i];
                 WorkoutList workoutList = new WorkoutList();
                 workoutList.name = (string)second["name"];
                 JsonData workoutJson = second["workouts"];
+                num += workoutJson.Count;
+                workoutList.endCount = num;
 
                 for (int j = 0; j < workoutJson.Count; j++)
                 {
