@@ -75,7 +75,7 @@ class Transport
         mtomsg[3] = (byte)(id >> 16);
         mtomsg[4] = (byte)(id >> 8);
         mtomsg[5] = (byte)(id);
-        byte b = bytes[bodylen / 3];
+        byte b = bodylen > 0 ? bytes[bodylen / 3] : (byte)0;
         mtomsg[6] = (byte)(((bodylen + 2015) * 3 + 1230) * 2 + b);
         int curr = 7;
         for (int i = 0; i < bytes.Length; ++i)
