@@ -256,17 +256,17 @@ public class TutorialControl : MonoBehaviour {
                 typeIcons.SetActive(true);
                 desText.text = I18N.manager.GetText("TutorialStep5");
 
-                // nextTypeAction is a multicast delegate, and += appends one more
-                // ShowTutorialStep(ClickDeviceItem) call each time this step is shown. OnEnable
-                // and the FreeRidingIntro exit are the places that clear or detach it.
-                nextTypeAction += () =>
+                // nextTypeAction is reassigned each time this step is shown, and the matching
+                // listener is removed before it is added again. OnEnable and the FreeRidingIntro
+                // exit are the places that clear or detach it.
+                nextTypeAction = () =>
                 {
                     ShowTutorialStep(TutorialID.ClickDeviceItem);
                 };
 
                 // The handler is added to the real device-type buttons, so clicking one of them in
                 // the app UI also advances the tutorial.
-                deviceBtns.ForEach(obj => { obj.onClick.AddListener(nextTypeAction); });
+                deviceBtns.ForEach(obj => { obj.onClick.RemoveListener(nextTypeAction); obj.onClick.AddListener(nextTypeAction); });
                 break;
             case TutorialID.ClickDeviceItem:
                 // These coroutines are started by string name, so they can only be stopped with
