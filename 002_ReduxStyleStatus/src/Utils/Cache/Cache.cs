@@ -117,9 +117,9 @@ namespace Utils.Cache{
                     // length must equal the hash, otherwise the read is a miss.
                     byte[] bufferhash = Encoding.UTF8.GetBytes(hash);
                     using(FileStream fileStream = fileInfo.OpenRead()){
-                        fileStream.Read(bufferhash, 0, bufferhash.Length);
+                        int readCount = fileStream.Read(bufferhash, 0, bufferhash.Length);
                         string readedHash = Encoding.UTF8.GetString(bufferhash);
-                        if(readedHash == hash){
+                        if(readCount == bufferhash.Length && readedHash == hash){
                             // Without a validator the body is not read. A matching hash alone
                             // counts as a hit, and content stays null.
                             if(afterReadingCache == null){
