@@ -488,6 +488,7 @@ namespace Utils
             mapController.Reset();
             float total = totalDitance;
             bool shouldCalDis = total > 0;
+            int endIdx = lines.Count - 1;
             for (int i = 0; i < lines.Count; i++)
             {
 
@@ -517,6 +518,7 @@ namespace Utils
                     {
                         posCount =
                             (int)((route.positionCount * (total / curTotalDis)));
+                        endIdx = i;
                     }
                     else
                     {
@@ -548,15 +550,19 @@ namespace Utils
                     }
 
                 }
+                if (endIdx == i)
+                {
+                    break;
+                }
             }
 
-            int lastIdx = lines.Count - 1;
+            int lastIdx = endIdx;
             LineRenderer lastRoute
                 = mapController.GetRoadById(lines[lastIdx]);
             bool lastDirection = directions[lastIdx];
             // −1 tells SetEnd there is no partial end. Otherwise total now holds the distance
-            // reached into the last route, because it was not reduced for the route it fell short
-            // of.
+            // reached into the route it ends on, because it was not reduced for the route it fell
+            // short of.
             float endRatio = -1;
             if (shouldCalDis)
             {
