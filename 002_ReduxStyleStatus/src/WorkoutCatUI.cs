@@ -56,13 +56,18 @@ public class WorkoutCatUI : ReduxStyleStatus.UIComponent
                 ct.transform.SetParent(toggleParent, false);
                 toggleGroup.Add(ct);
             }
-            // The saved category index is reused as a toggle index; it must be below the number of
-            // categories just returned, or the lookup throws.
+            // The saved category index is reused as a toggle index; an index outside the
+            // categories just returned falls back to the first category.
             int selectCatId = reducer.GetCurrentStatus().selectCatId;
+            if (selectCatId < 0 || selectCatId >= toggleGroup.Count)
+                selectCatId = 0;
             // The change handler is invoked by hand as well as setting isOn, because assigning
             // isOn to a toggle that is already on raises no change event.
-            toggleGroup[selectCatId].selfToggle.onValueChanged.Invoke(true);
-            toggleGroup[selectCatId].selfToggle.isOn = true;
+            if (selectCatId < toggleGroup.Count)
+            {
+                toggleGroup[selectCatId].selfToggle.onValueChanged.Invoke(true);
+                toggleGroup[selectCatId].selfToggle.isOn = true;
+            }
             reducer.SetCatId(selectCatId);
             // Points are fetched before refreshing so paid and owned tags reflect the current
             // balance.
