@@ -761,8 +761,8 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
     }
 
     /// <summary>
-    /// Keyboard handler for the workout grid. The page edges here use 6 per page, while the grid
-    /// itself pages as 6 and then 9.
+    /// Keyboard handler for the workout grid. The page edges here follow the grid, which pages as 6
+    /// and then 9.
     /// </summary>
     public void ClassItemBtnOnClick(KeyCode key)
     {
@@ -796,7 +796,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
 
             // Left on the first card of a page goes to the page before; on page 1 it gives focus
             // back to the category column.
-            if (idx == ((currentPage - 1) * 6))
+            if (idx == (currentPage == 1 ? 0 : (currentPage * 9) - 12))
             {
                 if (currentPage != 1)
                 {
@@ -830,7 +830,7 @@ public class WorkoutContainer : MonoBehaviour, IShortcutHandler
                 details[idx + 1].GetComponent<ClassDetailShortcut>().SelectThisItem();
             }
 
-            if (idx == ((currentPage * 6) - 1))
+            if (idx == ((currentPage * 9) - 4))
             {
                 Debug.Log(currentPage);
                 Debug.Log(Mathf.CeilToInt((selected.curCat.workouts.Count - 6) / 9f) + 1);
