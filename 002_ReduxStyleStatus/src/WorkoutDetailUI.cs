@@ -288,6 +288,7 @@ public class WorkoutDetailUI : ReduxStyleStatus.UIComponent
         ctArray[0].selfToggle.onValueChanged.Invoke(true);
         ctArray[0].selfToggle.isOn = true;
         RefreshDetailItem(0);
+        selectStepId = 0;
     }
 
     public void RefreshDetailUI(Util.NoneParamFunction succeed = null)
