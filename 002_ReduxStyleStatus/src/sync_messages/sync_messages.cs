@@ -86,6 +86,7 @@ namespace sync_messages
             try
             {
                 userInfo.heartRateType = (HeartRateType)((int)data["mhr_mode"]);
+                userInfo.mhrMode = (uint)(int)data["mhr_mode"];
                 userInfo.MHR = (uint)(long)data["MHR"];
                 userInfo.LTHR = (uint)(long)data["LTHR"];
             }
