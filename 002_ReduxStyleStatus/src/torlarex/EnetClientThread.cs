@@ -453,6 +453,10 @@ namespace torlarex
             {
                 this.disableDisconnectNotify = true;
                 this.thread.AbortWaitForSeconds(0.05f);
+                while (this.thread.IsAlive)
+                {
+                    System.Threading.Thread.Sleep(1);
+                }
                 this.thread = null;
             }
             this.disableDisconnectNotify = false;
