@@ -151,6 +151,24 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void OwnRecord_TurningAround_TakesTheRecordsRiderOffTheRoad()
+        {
+            OpenRouteRanks(2, "One long road up the hill");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
+            GameRun.Frames(5);
+            m_Game.Do("click flagStartBtn");
+            m_Game.Do("click challengeAlertConfirmBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the race");
+            SubscribeAndPedal();
+            m_Game.Until(() => BikeManager.manager.GetPlayerById(8888) != null && BikeManager.manager.GetPlayer().Speed > 0, "the record's rider", 0.1f);
+            // the turn the HUD's turn button makes once confirmed: the record's rider leaves the road
+            BikeManager.manager.TurnAround();
+            m_Game.Until(() => GameController.manager.CurMatchType == MatchType.FreeRiding, "the turn");
+            GameRun.Frames(10);
+            Assert.Null(BikeManager.manager.GetPlayerById(8888));
+        }
+
+        [Fact]
         public void Event_UnderWay_IsEnteredFromItsCard_AndItsRanksShow()
         {
             // the stand-in's third event started before today and runs on: its entry is open
