@@ -54,6 +54,10 @@ namespace Tests.Game.Device
             }
             ch.ANTPlueChannelResponse(Ext(4321, 120, 0x04, 0, 0, 0, 0, 0, 0, 185));
             Assert.Equal(185f, hr.GetHeart());
+
+            // Connecting the same sensor again frees its old channel, so the seven channels do not run out.
+            for (int i = 0; i < 7; i++) Connect(dm, 4321, 120);
+            Assert.NotNull(Connect(dm, 7777, 17));
         }
 
         [Fact]
