@@ -98,6 +98,25 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void CrashedFreeRideManifestIsRead()
+        {
+            GameController gc = RideSetup.Game();
+            gc.CurMatchType = MatchType.FreeRiding;   // a plain free ride: no road chosen
+            LanveviaSTManager.ClearManiFile();
+            LanveviaSTManager st = new LanveviaSTManager();
+            Assert.True(st.Init(Uid));
+            m_File = st.fullName;
+            Tick(st, new RidingStatsData(), st.encoder.startStamp + 1000, 200, 8f, 8f, 10f);
+            st.EnSureFileClosed();
+
+            LanveviaSTManager.lastFilePath = "";
+            LanveviaSTManager home = new LanveviaSTManager();
+            home.ParseManiFest();
+            Assert.Equal(st.fullName, LanveviaSTManager.lastFilePath);
+            Assert.True(home.ShouldRestoreToLast());
+        }
+
+        [Fact]
         public void FinishedRideEndsFileAndIsNotOfferedAgain()
         {
             GameController gc = RoadChallenge();
