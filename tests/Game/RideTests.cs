@@ -132,6 +132,19 @@ namespace Tests.Game.Ride
         }
 
         [Fact]
+        public void RouteStart_RightAfterARefresh_RidesWithNoOpponent()
+        {
+            // the refresh clears the picked row until its ranks come back; a start before then rides the route alone
+            OpenRouteRanks(1, "Two roads round the lake");
+            m_Game.Until(() => ConsoleInput.Screen().Contains("[button] flagStartBtn"), "the route's start");
+            GameRun.Frames(10);
+            m_Game.Do("click refreshBtn");
+            m_Game.Do("click flagStartBtn");
+            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && GameUIControl.instance != null && BikeManager.manager != null, "the ride scene");
+            Assert.False(GameController.manager.onlineMatchMan.isChallengeMirror);
+        }
+
+        [Fact]
         public void OwnRecord_OnRouteTwo_IsAskedFor_DownloadedAndRacedAgainst()
         {
             OpenRouteRanks(2, "One long road up the hill");
