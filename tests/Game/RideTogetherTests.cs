@@ -138,6 +138,13 @@ namespace Tests.Game.RideLink
             m_Game.Until(() => GameController.manager.voiceMan.micOpen, "the mic");
             string log = m_Game.Log.ToString();
             Assert.True(log.IndexOf("OnJoinRoomComplete", log.IndexOf("OnQuitRoomComplete")) > 0, log);
+            // two voice lines within a second: the second's quit finds the room already left by the first's; both
+            // still join again, and the last line leaves the rider a listener
+            int joins = System.Text.RegularExpressions.Regex.Matches(log, "OnJoinRoomComplete").Count;
+            m_Ride.Command("voice 1 20001 10001");
+            m_Ride.Command("voice 1 20001");
+            m_Game.Until(() => System.Text.RegularExpressions.Regex.Matches(m_Game.Log.ToString(), "OnJoinRoomComplete").Count == joins + 2, "both lines' joins", 0.1f);
+            m_Game.Until(() => !GameController.manager.voiceMan.micOpen, "the mic closed");
         }
 
         static void UserInfoOf(uint id, string nickname)
