@@ -1633,7 +1633,7 @@ public sealed class BLEBridge : MonoBehaviour {
                             List<ScanDeviceBean> scanDeviceBeanList = new List<ScanDeviceBean>();
                             foreach (string str in foundDevices)
                             {
-                                bool flag = false;
+                                bool wanted = false;
                                 if (!BLEBridge.deviceMan.devices.ContainsKey(str))
                                 {
                                     var deviceTypeID = searcher1.devices[str].deviceTypeID;
@@ -1643,23 +1643,23 @@ public sealed class BLEBridge : MonoBehaviour {
                                     switch (type)
                                     {
                                         case 0:
-                                            flag = deviceTypeID == 17;
+                                            wanted = deviceTypeID == 17;
                                             break;
                                         case 1:
-                                            flag = deviceTypeID == 11;
+                                            wanted = deviceTypeID == 11;
                                             break;
                                         case 2:
-                                            flag = deviceTypeID == 123 || deviceTypeID == 121;
+                                            wanted = deviceTypeID == 123 || deviceTypeID == 121;
                                             break;
                                         case 3:
-                                            flag = deviceTypeID == 122 || deviceTypeID == 121 || deviceTypeID == 11;
+                                            wanted = deviceTypeID == 122 || deviceTypeID == 121 || deviceTypeID == 11;
                                             break;
                                         case 4:
-                                            flag = deviceTypeID == 120;
+                                            wanted = deviceTypeID == 120;
                                             break;
                                     }
                                 }
-                                if (flag)
+                                if (wanted)
                                 {
                                     ScanDeviceBean scanDeviceBean = new ScanDeviceBean()
                                     {
