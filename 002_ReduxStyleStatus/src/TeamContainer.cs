@@ -172,14 +172,14 @@ public class TeamContainer : MonoBehaviour, IShortcutHandler
 					indexTeamItem.teamContainer = this;
 				}
 			}
-			List<GameObject> list2 = new List<GameObject>();
+			List<GameObject> surplus = new List<GameObject>();
 			// i now equals the team count, the first index that has no team.
 			int keptCount = i;
 			for (; i < count; i++)
 			{
-				list2.Add(teamList[i].gameObject);
+				surplus.Add(teamList[i].gameObject);
 			}
-			list2.ForEach(delegate(GameObject child)
+			surplus.ForEach(delegate(GameObject child)
 			{
 				UnityEngine.Object.Destroy(child);
 			});
