@@ -394,15 +394,15 @@ public class CombatMan
 		foreach (KeyValuePair<int, CircleMatchTeamInfo> teamInfo in teamInfos)
 		{
 			int key = teamInfo.Key;
-			int num = 0;
+			int teamScore = 0;
 			for (int i = 0; i < circleMatchRankList.Count; i++)
 			{
 				if (members[circleMatchRankList[i].id].teamId == key)
 				{
-					num += circleMatchRankList[i].score;
+					teamScore += circleMatchRankList[i].score;
 				}
 			}
-			teamInfos[key].score = num;
+			teamInfos[key].score = teamScore;
 		}
 	}
 
@@ -414,15 +414,15 @@ public class CombatMan
 		foreach (KeyValuePair<int, CircleMatchTeamInfo> teamInfo in teamInfos)
 		{
 			int key = teamInfo.Key;
-			int num = 0;
+			int teamScore = 0;
 			for (int i = 0; i < circleMatchResultList.Count; i++)
 			{
 				if (members[circleMatchResultList[i].id].teamId == key)
 				{
-					num += circleMatchResultList[i].score;
+					teamScore += circleMatchResultList[i].score;
 				}
 			}
-			teamInfos[key].score = num;
+			teamInfos[key].score = teamScore;
 		}
 	}
 
