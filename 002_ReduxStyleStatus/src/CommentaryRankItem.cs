@@ -123,14 +123,14 @@ public class CommentaryRankItem : MonoBehaviour
 			else
 			{
 				// Example: lapTime 65.2 with the leader on 63.0 gives a gap of +2.2 s.
-				float num = cmr.lapTime - firstPlaceTime;
-				if (num > 0f)
+				float gap = cmr.lapTime - firstPlaceTime;
+				if (gap > 0f)
 				{
-					timeText.text = "+" + UISceneGameCtrl.SecondToMin00TimeString(num);
+					timeText.text = "+" + UISceneGameCtrl.SecondToMin00TimeString(gap);
 				}
 				else
 				{
-					timeText.text = "-" + UISceneGameCtrl.SecondToMin00TimeString(0f - num);
+					timeText.text = "-" + UISceneGameCtrl.SecondToMin00TimeString(0f - gap);
 				}
 				timeText.color = otherColor;
 			}
