@@ -112,14 +112,14 @@ public class CommentaryUI : MonoBehaviour
 		{
 			return;
 		}
-		Text text;
-		Text text2;
-		Text text3;
+		Text lapText;
+		Text timeText;
+		Text addLapText;
 		if (GameController.manager.combatMan.matchType == CircleMatchType.Elimanate)
 		{
-			text = _eliminateLapText;
-			text2 = _eliminateLapTimeText;
-			text3 = _isAddLap;
+			lapText = _eliminateLapText;
+			timeText = _eliminateLapTimeText;
+			addLapText = _isAddLap;
 		}
 		else
 		{
@@ -128,35 +128,35 @@ public class CommentaryUI : MonoBehaviour
 			{
 				return;
 			}
-			text = _teamLapText;
-			text2 = _teamTimeText;
-			text3 = _teamIsAddLap;
+			lapText = _teamLapText;
+			timeText = _teamTimeText;
+			addLapText = _teamIsAddLap;
 		}
 		if (focusPlayer.recentRidingInfo == null)
 		{
-			text.text = "--";
-			text2.text = "--";
-			text3.gameObject.SetActive(value: false);
+			lapText.text = "--";
+			timeText.text = "--";
+			addLapText.gameObject.SetActive(value: false);
 			eliminateBg1.gameObject.SetActive(value: true);
 			eliminateBg2.gameObject.SetActive(value: false);
 			return;
 		}
 		uint totalLap = GameController.manager.combatMan.totalLap;
 		// Laps started, rounded up. 2500 m on a 1000 m route shows lap 3.
-		float num = Mathf.Ceil((float)focusPlayer.recentRidingInfo.totalDistance / focusPlayer.Tracker.route.totalDistance);
-		text.text = num + "/" + totalLap;
-		text2.text = UISceneGameCtrl.SecondToTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
+		float lap = Mathf.Ceil((float)focusPlayer.recentRidingInfo.totalDistance / focusPlayer.Tracker.route.totalDistance);
+		lapText.text = lap + "/" + totalLap;
+		timeText.text = UISceneGameCtrl.SecondToTimeString(GameController.manager.combatMan.theCtrl.ridingTime);
 		if (GameController.manager.combatMan.isFinalAddLap)
 		{
 			eliminateBg1.gameObject.SetActive(value: false);
 			eliminateBg2.gameObject.SetActive(value: true);
-			text3.gameObject.SetActive(value: true);
+			addLapText.gameObject.SetActive(value: true);
 		}
 		else
 		{
 			eliminateBg1.gameObject.SetActive(value: true);
 			eliminateBg2.gameObject.SetActive(value: false);
-			text3.gameObject.SetActive(value: false);
+			addLapText.gameObject.SetActive(value: false);
 		}
 	}
 
@@ -215,9 +215,9 @@ public class CommentaryUI : MonoBehaviour
 	private void PlayFirstSlideHide()
 	{
 		Sequence sequence = DOTween.Sequence();
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			sequence.Append(list[num].GetComponent<SlideCartoon>().CreateEndTween());
+			sequence.Append(list[i].GetComponent<SlideCartoon>().CreateEndTween());
 		}
 	}
 
