@@ -148,12 +148,12 @@ public class RegistPanel : MonoBehaviour
 
         });
 
-        maleToggle.onValueChanged.AddListener((flag) =>
+        maleToggle.onValueChanged.AddListener((isOn) =>
         {
             // The two toggles are expected to be in one group, so each handler also repaints the
             // other option's colours.
-            sexFlag = flag == true ? 1 : 0;
-            if (flag)
+            sexFlag = isOn == true ? 1 : 0;
+            if (isOn)
             {
                 maleToggleBg.color = Util.ColorFromString("#FFD836FF");
                 maleCheckBg.color = Util.ColorFromString("#FFD836FF");
@@ -171,10 +171,10 @@ public class RegistPanel : MonoBehaviour
                 famleCheckBg.color = Util.ColorFromString("#FFD836FF");
             }
         });
-        famleToggle.onValueChanged.AddListener((flag) =>
+        famleToggle.onValueChanged.AddListener((isOn) =>
         {
-            sexFlag = flag == true ? 0 : 1;
-            if (flag)
+            sexFlag = isOn == true ? 0 : 1;
+            if (isOn)
             {
                 maleToggleBg.color = Util.ColorFromString("#7C97C7FF");
                 maleCheckBg.color = Util.ColorFromString("#7C97C7FF");
@@ -194,14 +194,14 @@ public class RegistPanel : MonoBehaviour
             }
         });
 
-        stateMentToggle.onValueChanged.AddListener((flag) =>
+        stateMentToggle.onValueChanged.AddListener((isOn) =>
         {
-            stateMentFlag = flag;
+            stateMentFlag = isOn;
         });
 
-        noticeToggle.onValueChanged.AddListener((flag) =>
+        noticeToggle.onValueChanged.AddListener((isOn) =>
         {
-            noticeFlag = flag;
+            noticeFlag = isOn;
         });
 
         nameText.onValueChanged.AddListener(name =>
