@@ -70,11 +70,11 @@ public class RacingRankUI : MonoBehaviour
 
             shouldShowRealRank = true;
             int count = 0;
-            int num = Mathf.Min(rankContent.count,10);
+            int shownCount = Mathf.Min(rankContent.count,10);
             RankListItem[] rankList = listParent.GetComponentsInChildren<RankListItem>(true);
             foreach (RankListItem item in rankList)
             {
-                if (count < num)
+                if (count < shownCount)
                 {
                     StageRankItem temp = rankContent.items[count];
                     // Entries with no time hide their row but keep their place number.
@@ -118,11 +118,11 @@ public class RacingRankUI : MonoBehaviour
             return;
         }
         int count = 0;
-        int num = msg.ranks.Count;
+        int rankCount = msg.ranks.Count;
         RankListItem[] rankList = listParent.GetComponentsInChildren<RankListItem>(true);
         foreach (RankListItem item in rankList)
         {
-            if (count < num)
+            if (count < rankCount)
             {
                 MsgMatchDistanceMessage rangItem = msg.ranks[count];
                 item.gameObject.SetActive(true);
