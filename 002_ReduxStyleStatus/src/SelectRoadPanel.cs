@@ -152,7 +152,7 @@ public class SelectRoadPanel : MonoBehaviour, IShortcutHandler
     /// </summary>
     void RenderGroup(Transform parent, List<string> lines, bool isSeason = false, bool isRecom = false, int start_count = 0 , int end_count = -1)
     {
-        int num = parent.childCount;
+        int childCount = parent.childCount;
         int group_num = lines.Count;
 
         if (end_count < 0)
@@ -163,7 +163,7 @@ public class SelectRoadPanel : MonoBehaviour, IShortcutHandler
         for (int i = start_count; i < end_count; i++)
         {
             int index = i - start_count;
-            if (index < num)
+            if (index < childCount)
             {
                 RoadSelectItem rs = parent.GetChild(index).GetComponent<RoadSelectItem>();
                 rs.gameObject.SetActiveFast(true);
@@ -187,7 +187,7 @@ public class SelectRoadPanel : MonoBehaviour, IShortcutHandler
             }
         }
 
-        for (int i = end_count - start_count; i < num; i++)
+        for (int i = end_count - start_count; i < childCount; i++)
         {
             parent.GetChild(i).gameObject.SetActiveFast(false);
         }
