@@ -151,13 +151,13 @@ public class BikeCollisionStatus : MonoBehaviour
 		var calciIdx = GetTrackFromOffset(currentOffset);
 
 		int jump = 0;
-		int flag = 1;
+		int sign = 1;
 		// With center 4, tracks are tried as 4, 3, 5, 2, 6, 1, 7, and only a track next to the
 		// current one is accepted.
 		int target = centerTrackIdx;
 		while (target > 0)
 		{
-			flag *= -1;
+			sign *= -1;
 			jump++;
 			var idx = target;
 			if (!dir)
@@ -168,7 +168,7 @@ public class BikeCollisionStatus : MonoBehaviour
 			{
 				return GetOffsetFromTrackId(idx);
 			}
-			target = target + jump * flag;
+			target = target + jump * sign;
 		}
 		// With no free track, the offset is kept but moved to the direction's side.
 		if (currentOffset < 0 && dir)
