@@ -20,7 +20,7 @@ public class ANTPlusDevice
     /// and cleared the flag.
     /// </summary>
     private bool[] connectionLost = { true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true };
-    private byte[] networkksy = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+    private byte[] networkKey = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
     private ANTPlusDevice()
     {
         // The normal singleton path opens only stick 0; other indices open only when initDevice is
@@ -71,7 +71,7 @@ public class ANTPlusDevice
                             });
                     // Network 0 gets the key before the flag is cleared. A channel opened through
                     // transfer() therefore never runs on a device that has no key.
-                    antDevices[idx].setNetworkKey(0, networkksy);
+                    antDevices[idx].setNetworkKey(0, networkKey);
                     connectionLost[idx] = false;
                 }
                 catch {
