@@ -78,7 +78,7 @@ namespace DordeFen.Script
         /// <returns></returns>
         public static int GetHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             // No validation: 0-9 subtract 48, A-F 55, a-f 87, so 'B' = 66-55 = 11 and 'b' = 98-87
             // = 11. Other characters give out-of-range values silently.
             return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
@@ -92,8 +92,7 @@ namespace DordeFen.Script
         public static string HexString2BinString(string hexString)
         {
             string result = string.Empty;
-            string hex = hexString;
-            foreach (char c in hex)
+            foreach (char c in hexString)
             {
                 int v = Convert.ToInt32(c.ToString(), 16);
                 // The binary digits are read back as a decimal int so that {0:d4} pads them: 5
