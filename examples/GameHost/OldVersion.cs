@@ -1,4 +1,4 @@
-// The old version's classes in the places that built scenes have for them (issue 11). The old home ("GameIndex"),
+// The old version's classes in the places that built scenes have for them. The old home ("GameIndex"),
 // the old race scene and the old map scenes have no place in this program, so their screens are hosted nowhere.
 using UnityEngine;
 using UnityEngine.UI;
