@@ -1,4 +1,4 @@
-// The game's start, from the boot to the home (issue 12): scene data the login window and the home's settings read.
+// The game's start, from the boot to the home: scene data the login window and the home's settings read.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
