@@ -96,7 +96,7 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 			}
 			this.matchDes.gameObject.SetActive(true);
 			int count = this.matchList.Count;
-			int num = 0;
+			int shown = 0;
 			for (int i = 0; i < GameController.manager.roomMan.actRooms.Count; i++)
 			{
 				ActivityRoom activityRoom = GameController.manager.roomMan.actRooms[i];
@@ -113,24 +113,24 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 					indexMatchItem.matchDes = this.matchDes;
 					indexMatchItem.matchContainer = this;
 				}
-				num++;
+				shown++;
 			}
 			this.noMatch.gameObject.SetActive(false);
-			int num2 = num;
+			int keptCount = shown;
 			List<GameObject> list = new List<GameObject>();
-			while (num < count)
+			while (shown < count)
 			{
-				list.Add(this.matchList[num].gameObject);
-				num++;
+				list.Add(this.matchList[shown].gameObject);
+				shown++;
 			}
 			list.ForEach(delegate(GameObject c)
 			{
 				UnityEngine.Object.Destroy(c);
 			});
-			// Removes from the end so indices below num2 stay valid while removing.
+			// Removes from the end so indices below keptCount stay valid while removing.
 			for (int j = this.matchList.Count - 1; j >= 0; j--)
 			{
-				if (j >= num2)
+				if (j >= keptCount)
 				{
 					this.matchList.RemoveAt(j);
 				}
@@ -193,8 +193,8 @@ public class MatchContainer : MonoBehaviour, IShortcutHandler
 			// within 30 minutes, or already started (negative remaining time), returns true here,
 			// so the later checks never return true.
 			long serverTime = NetworkController.manager.GetServerTime(Time.fixedTime);
-			long num = this.currentRoom.rstart - serverTime;
-			if (num < 1800000L)
+			long msToStart = this.currentRoom.rstart - serverTime;
+			if (msToStart < 1800000L)
 			{
 				return true;
 			}
