@@ -97,14 +97,14 @@ public class TaskMan
 			IDictionary dict = rule;
             foreach (var key in dict.Keys)
             {
-                JsonData jdjd = dict[key] as JsonData;
+                JsonData ruleJson = dict[key] as JsonData;
                 TaskRule ruleItem = new TaskRule();
-                ruleItem.arg1 = (string)jdjd["arg1"];
-                ruleItem.arg2 = (string)jdjd["arg2"];
-                ruleItem.desc = (string)jdjd["desc"];
-                ruleItem.start_at = (int)jdjd["start_at"];
-                ruleItem.end_at = (int)jdjd["end_at"];
-                ruleItem.current = (int)jdjd["current"];
+                ruleItem.arg1 = (string)ruleJson["arg1"];
+                ruleItem.arg2 = (string)ruleJson["arg2"];
+                ruleItem.desc = (string)ruleJson["desc"];
+                ruleItem.start_at = (int)ruleJson["start_at"];
+                ruleItem.end_at = (int)ruleJson["end_at"];
+                ruleItem.current = (int)ruleJson["current"];
                 item.ruleList.Add(ruleItem);
             }
 			JsonData award = data["award"];
