@@ -218,13 +218,13 @@ public class CreateRoomDialog : MonoBehaviour {
 		minT.text = min.ToString();
 
 		playerNumT.onEndEdit.AddListener((string s) => {
-			int num;
-			if (!int.TryParse(playerNumT.text, out num)) {
-				num = 0;
+			int players;
+			if (!int.TryParse(playerNumT.text, out players)) {
+				players = 0;
 			}
 			// Empty or invalid input becomes 0, then clamps to the minimum of 50.
-			num = Mathf.Clamp(num, 50, 500);
-			playerNumT.text = num.ToString();
+			players = Mathf.Clamp(players, 50, 500);
+			playerNumT.text = players.ToString();
 		});
 
 		// Turning both toggles on here and off at the end of Start makes each listener run at
