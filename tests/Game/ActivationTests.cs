@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LitJson;
-using Tests.Game.Menus2;
+using Tests.Game.Menus;
 using Tests.Game.Ride;
 using UnityEngine;
 using UnityEngine.UI;

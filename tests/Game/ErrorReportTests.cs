@@ -1,6 +1,6 @@
 using System.Text;
 using LitJson;
-using Tests.Game.Menus2;
+using Tests.Game.Menus;
 using Xunit;
 
 namespace Tests.Game.Ride

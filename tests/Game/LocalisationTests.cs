@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-namespace Tests.Game.Menus2
+namespace Tests.Game.Menus
 {
     /// <summary>J22 localisation and keyboard shortcuts: I18N's tables from Resources "I18N/&lt;lang&gt;" shown through
     /// I18NText on a scene's text, and ShortcutKeyCenter's rules for passing keys on.</summary>

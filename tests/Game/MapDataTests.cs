@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
-namespace Tests.Game.Menus2
+namespace Tests.Game.Menus
 {
     /// <summary>J33: MapDataManager's choice of map scene (match type, leg symbol, graphics quality) and the route links
     /// it builds for the scene that is open.</summary>

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityStandIn;
 
-namespace Tests.Game.Menus2
+namespace Tests.Game.Menus
 {
     /// <summary>One menu screen in a scene of its own, with the persistent controllers it finds alive (GameController
     /// and its alert canvas, as the scene file wires them; NetworkController kept inactive, so no ENet starts), run by

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
-namespace Tests.Game.Menus2
+namespace Tests.Game.Menus
 {
     /// <summary>J5 notices (the login window's announcement panel, its keyboard shortcuts, the home's board, CSMessageMan's parsing)
     /// and J15 redeem codes and experience-shop mode (ExchangeUI, the home's shop buttons).</summary>

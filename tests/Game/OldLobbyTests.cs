@@ -6,7 +6,7 @@ using LiteNetLib;
 using LitJson;
 using Newtonsoft.Json.Linq;
 using ReduxStyleStatus;
-using Tests.Game.Menus2;
+using Tests.Game.Menus;
 using UnityEngine;
 using Xunit;
 

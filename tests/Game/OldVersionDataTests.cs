@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using LitJson;
-using Tests.Game.Menus2;
+using Tests.Game.Menus;
 using UnityEngine;
 using Xunit;
 

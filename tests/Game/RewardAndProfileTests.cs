@@ -7,7 +7,7 @@ using UnityStandIn;
 using Utils;
 using Xunit;
 
-namespace Tests.Game.Menus2
+namespace Tests.Game.Menus
 {
     /// <summary>J16 daily distance reward (RewardUI against /api/v2/match/award/gold) and J17 profile: the nickname
     /// form (ChangeNamePanel) and the weight-change floor the profile screens ask Util for.</summary>
@@ -62,11 +62,11 @@ namespace Tests.Game.Menus2
             using (LocalServer server = new LocalServer())
             {
                 MenuScreen.Load<ChangeNamePanel>((p, gc) => gc.nameLimitList = new List<char> { '#' });
-                GameController gc2 = GameController.manager;
-                gc2.changeNameFlag = true;
+                GameController game = GameController.manager;
+                game.changeNameFlag = true;
                 IndexReducer index = GameStatusManager.Inst().GetReducer<IndexReducer>();
                 index.SetShowPage(PageType.Equip);
-                Text warning = gc2.warningAlert.warningText;
+                Text warning = game.warningAlert.warningText;
 
                 MenuScreen.Do("type nameText a#b");
                 MenuScreen.Do("click confirmBtn");
@@ -84,19 +84,19 @@ namespace Tests.Game.Menus2
 
                 MenuScreen.Do("type nameText  Rider Two");
                 MenuScreen.Do("click confirmBtn");
-                Assert.True(MenuScreen.RunUntil(() => gc2.userInfo.nickname == "Rider Two"));
+                Assert.True(MenuScreen.RunUntil(() => game.userInfo.nickname == "Rider Two"));
                 Assert.Contains("POST /api/v2/match/user/nickname {\"name\":\"Rider Two\"}", server.Seen);
                 Assert.Equal("Rider Two", PlayerPrefs.GetString("nickname"));
-                Assert.False(gc2.changeNameFlag);
+                Assert.False(game.changeNameFlag);
                 Assert.Equal(PageType.Index, index.GetCurrentStatus().pageType);
-                Assert.False(gc2.loadingUI.gameObject.activeSelf);
+                Assert.False(game.loadingUI.gameObject.activeSelf);
 
                 server.Reply("/api/v2/match/user/nickname", 409, "{}");
                 MenuScreen.Do("type nameText Taken");
                 MenuScreen.Do("click confirmBtn");
-                Assert.True(MenuScreen.RunUntil(() => gc2.infoConfirmAlert.gameObject.activeSelf));
-                Assert.Equal("BLS_236", gc2.infoConfirmAlert.showText.text);
-                Assert.Equal("Rider Two", gc2.userInfo.nickname);
+                Assert.True(MenuScreen.RunUntil(() => game.infoConfirmAlert.gameObject.activeSelf));
+                Assert.Equal("BLS_236", game.infoConfirmAlert.showText.text);
+                Assert.Equal("Rider Two", game.userInfo.nickname);
                 PlayerPrefs.DeleteKey("nickname");
                 index.Reset();
             }
