@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads 002_ReduxStyleStatus/Resources/
+// Stand-in for UnityEngine.Resources and TextAsset (Unity engine runtime): reads ReduxStyleStatus/Resources/
 // (found from UNITY_RESOURCES_DIR, or by searching up from the working folder and the program's folder).
 // Text files load as TextAsset, other types from loaders the other engine stand-ins register; anything else
 // is null. Prefabs come from the host (Player.RegisterResource), as scenes do.
@@ -70,9 +70,9 @@ namespace UnityEngine
                 foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                     for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
                     {
-                        string p = Path.Combine(d.FullName, "002_ReduxStyleStatus", "Resources");
+                        string p = Path.Combine(d.FullName, "ReduxStyleStatus", "Resources");
                         if (Directory.Exists(p)) return s_Dir = p;
-                        if (d.Name == "002_ReduxStyleStatus" && Directory.Exists(Path.Combine(d.FullName, "Resources")))
+                        if (d.Name == "ReduxStyleStatus" && Directory.Exists(Path.Combine(d.FullName, "Resources")))
                             return s_Dir = Path.Combine(d.FullName, "Resources");
                     }
                 return s_Dir = Path.Combine(Directory.GetCurrentDirectory(), "Resources");
