@@ -115,18 +115,18 @@ namespace torlarex
                 long now = NetManager.GetTime();
                 // Round-trip time in the units of NetManager.GetTime. Only a sample faster than
                 // every earlier one is kept, so the estimate keeps the least-delayed exchange.
-                float value = (float)(now - syncTimeMsg.localTime);
+                float delay = (float)(now - syncTimeMsg.localTime);
                 UnityEngine.Debug.Log("[ENET]: Receive Time Sync Msg");
-                if (value < NetworkInfo.delay)
+                if (delay < NetworkInfo.delay)
                 {
                     // Assumes the trip is symmetric, so the server stamp is moved forward by half
                     // the round trip. Example: sent at 1000, received at 1040, server stamp 5000
                     // gives a server time of 5020 at local time 1040.
                     syncTimeMsg.__serverTime = syncTimeMsg.serverTime + (now - syncTimeMsg.localTime) / 2L;
                     syncTimeMsg.__localTime = now;
-                    syncTimeMsg.__delay = value;
-                    NetworkInfo.delay = value;
-                    UnityEngine.Debug.Log("[ENET]: Delay Of Server Time is " + value);
+                    syncTimeMsg.__delay = delay;
+                    NetworkInfo.delay = delay;
+                    UnityEngine.Debug.Log("[ENET]: Delay Of Server Time is " + delay);
                     p.stream = new MemoryStream(Encoding.UTF8.GetBytes(JsonUtility.ToJson(syncTimeMsg)));
                     this.timeSyncProtocol = p;
                 }
@@ -195,9 +195,9 @@ namespace torlarex
                 }
                 try
                 {
-                    string @string = Encoding.UTF8.GetString(p.stream.ToArray());
-                    UnityEngine.Debug.Log(@string);
-                    JsonData jsonData = LitJson.JsonMapper.ToObject(@string);
+                    string json = Encoding.UTF8.GetString(p.stream.ToArray());
+                    UnityEngine.Debug.Log(json);
+                    JsonData jsonData = LitJson.JsonMapper.ToObject(json);
                     p.stream.Seek(0L, SeekOrigin.Begin);
                     this.responseProtocol = p;
                     if ((int)jsonData["statusCode"] != 200)
@@ -274,19 +274,19 @@ namespace torlarex
                 }
                 else
                 {
-                    short num = (short)(((int)data[0] << 8) + (int)data[1]);
+                    short size = (short)(((int)data[0] << 8) + (int)data[1]);
                     // Frames whose length does not match the packet size are dropped rather than
                     // cut short or padded.
-                    if (data.Length != num + 2)
+                    if (data.Length != size + 2)
                     {
                         result = null;
                     }
                     else
                     {
-                        int num2 = (int)data[2] << 8 | (int)data[3];
+                        int msgno = (int)data[2] << 8 | (int)data[3];
                         // Message 1 is a heartbeat. It is answered at once with an empty JSON body
                         // and never passed up.
-                        if (num2 == 1)
+                        if (msgno == 1)
                         {
                             peer.Send(0, this.CreateEnetMessage(1, this.heart_beats), PacketFlags.Reliable);
                             result = null;
@@ -295,10 +295,10 @@ namespace torlarex
                         {
                             // The stream wraps the packet buffer without copying it, starting
                             // after the 4-byte header.
-                            MemoryStream stream = new MemoryStream(data, 4, (int)(num - 2));
+                            MemoryStream stream = new MemoryStream(data, 4, (int)(size - 2));
                             result = new Protocol
                             {
-                                msgno = num2,
+                                msgno = msgno,
                                 stream = stream
                             };
                         }
@@ -329,28 +329,28 @@ namespace torlarex
                 return null;
             }
             List<Protocol> list = new List<Protocol>();
-            int num = 2;
-            while (num < data.Length)
+            int idx = 2;
+            while (idx < data.Length)
             {
-                short num2 = (short)data[num];
+                short size = (short)data[idx];
                 // A size below 3 would leave the body empty or negative. The bound check keeps the
                 // msgno and body inside the buffer.
-                if (num + (int)num2 >= data.Length || num2 < 3)
+                if (idx + (int)size >= data.Length || size < 3)
                 {
                     UnityEngine.Debug.Log("idx + size >= data.Length || size < 3");
                     return null;
                 }
-                int msgno = (int)data[num + 1] << 8 | (int)data[num + 2];
+                int msgno = (int)data[idx + 1] << 8 | (int)data[idx + 2];
                 // The body length is size minus 2. Example: size 5 at idx 2 gives msgno at offsets
                 // 3–4, a body at 5–7, and the next entry at idx 8.
-                MemoryStream stream = new MemoryStream(data, num + 3, (int)(num2 - 2));
+                MemoryStream stream = new MemoryStream(data, idx + 3, (int)(size - 2));
                 Protocol item = new Protocol
                 {
                     msgno = msgno,
                     stream = stream
                 };
                 list.Add(item);
-                num = num + 1 + (int)num2;
+                idx = idx + 1 + (int)size;
             }
             return list;
         }
@@ -366,15 +366,15 @@ namespace torlarex
             if (p.msgno == 1001)
             {
                 SyncTimeMsg syncTimeMsg = JsonUtility.FromJson<SyncTimeMsg>(Encoding.UTF8.GetString(p.stream.ToArray()));
-                long num = NetManager.GetTime();
-                float num2 = (float)(num - syncTimeMsg.localTime);
-                if (num2 < NetworkInfo.delay)
+                long now = NetManager.GetTime();
+                float delay = (float)(now - syncTimeMsg.localTime);
+                if (delay < NetworkInfo.delay)
                 {
-                    syncTimeMsg.__delay = num2;
-                    NetworkInfo.delay = num2;
-                    NetworkInfo.server_time_cache = syncTimeMsg.serverTime + (num - syncTimeMsg.localTime) / 2L;
-                    NetworkInfo.local_time_cache = num;
-                    UnityEngine.Debug.LogWarning("TIME SYNCED RUNING: " + num2);
+                    syncTimeMsg.__delay = delay;
+                    NetworkInfo.delay = delay;
+                    NetworkInfo.server_time_cache = syncTimeMsg.serverTime + (now - syncTimeMsg.localTime) / 2L;
+                    NetworkInfo.local_time_cache = now;
+                    UnityEngine.Debug.LogWarning("TIME SYNCED RUNING: " + delay);
                 }
                 if (!syncTimeMsg.duringCab)
                 {
@@ -401,23 +401,23 @@ namespace torlarex
         /// </summary>
         private byte[] CreateEnetMessage(int msgno, MemoryStream stream)
         {
-            byte[] array = stream.ToArray();
-            short num = Convert.ToInt16(array.Length);
-            int num2 = 4 + (int)num;
-            byte[] array2 = new byte[num2];
+            byte[] body = stream.ToArray();
+            short bodyLength = Convert.ToInt16(body.Length);
+            int length = 4 + (int)bodyLength;
+            byte[] message = new byte[length];
             // The length field leaves out its own 2 bytes, so it equals the body length plus 2.
-            int num3 = num2 - 2;
-            array2[0] = (byte)(num3 >> 8);
-            array2[1] = (byte)num3;
-            array2[2] = (byte)(msgno >> 8);
-            array2[3] = (byte)msgno;
-            int num4 = 4;
-            for (int i = 0; i < array.Length; i++)
+            int lengthField = length - 2;
+            message[0] = (byte)(lengthField >> 8);
+            message[1] = (byte)lengthField;
+            message[2] = (byte)(msgno >> 8);
+            message[3] = (byte)msgno;
+            int pos = 4;
+            for (int i = 0; i < body.Length; i++)
             {
-                array2[num4] = array[i];
-                num4++;
+                message[pos] = body[i];
+                pos++;
             }
-            return array2;
+            return message;
         }
 
         /// <summary>
@@ -489,7 +489,7 @@ namespace torlarex
                     // as a Disconnect event.
                     this.server.SetTimeouts(5, 15000u, 30000u);
                     this.handShaker.peer = this.server;
-                    bool flag = false;
+                    bool disconnected = false;
                     UnityThreading.Task<KeyValuePair<byte[][], byte[][]>> task = null;
                     while (true)
                     {
@@ -505,7 +505,7 @@ namespace torlarex
                                     if (type == ENet.EventType.Disconnect)
                                     {
                                         UnityEngine.Debug.Log("Recv Disconnect from ENET");
-                                        flag = true;
+                                        disconnected = true;
                                     }
                                 }
                                 else
@@ -574,7 +574,7 @@ namespace torlarex
                             this.server.DisconnectNow(0u);
                             break;
                         }
-                        if (flag)
+                        if (disconnected)
                         {
                             break;
                         }
@@ -598,11 +598,11 @@ namespace torlarex
                                 // messages.
                                 task = UnityThreadHelper.Dispatcher.Dispatch<KeyValuePair<byte[][], byte[][]>>(delegate
                                 {
-                                    byte[][] key = this.sendQueue.ToArray();
+                                    byte[][] reliable = this.sendQueue.ToArray();
                                     this.sendQueue.Clear();
-                                    byte[][] value = this.sendQueueUnReliable.ToArray();
+                                    byte[][] unreliable = this.sendQueueUnReliable.ToArray();
                                     this.sendQueueUnReliable.Clear();
-                                    return new KeyValuePair<byte[][], byte[][]>(key, value);
+                                    return new KeyValuePair<byte[][], byte[][]>(reliable, unreliable);
                                 });
                             }
                             task.WaitForSeconds(0.05f);
@@ -610,9 +610,9 @@ namespace torlarex
                             {
                                 KeyValuePair<byte[][], byte[][]> result = task.Result;
                                 task = null;
-                                byte[][] key = result.Key;
-                                byte[][] value = result.Value;
-                                byte[][] array = key;
+                                byte[][] reliable = result.Key;
+                                byte[][] unreliable = result.Value;
+                                byte[][] array = reliable;
                                 for (int i = 0; i < array.Length; i++)
                                 {
                                     byte[] data = array[i];
@@ -620,11 +620,11 @@ namespace torlarex
                                     // batch.
                                     this.server.Send(0, data, PacketFlags.Reliable);
                                 }
-                                array = value;
+                                array = unreliable;
                                 for (int i = 0; i < array.Length; i++)
                                 {
-                                    byte[] data2 = array[i];
-                                    this.server.Send(0, data2, PacketFlags.Unsequenced);
+                                    byte[] data = array[i];
+                                    this.server.Send(0, data, PacketFlags.Unsequenced);
                                 }
                             }
                         }
