@@ -102,12 +102,12 @@ namespace torlarex
                 syncTimeMsg.localTime = NetManager.GetTime();
                 syncTimeMsg.serverTime = -1L;
                 MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(JsonUtility.ToJson(syncTimeMsg)));
-                this.peer.Send(0, this.client.CreateEnetMessage(1001, stream), PacketFlags.Reliable);
+                this.peer.Send(0, this.client.CreateEnetMessage(Message.MSG_SYNC_TIME, stream), PacketFlags.Reliable);
             }
 
             private void HandleTimeSyncResponse(Protocol p)
             {
-                if (p.msgno != 1001)
+                if (p.msgno != Message.MSG_SYNC_TIME)
                 {
                     return;
                 }
@@ -144,7 +144,7 @@ namespace torlarex
 
             private void HandleLoginResponse(Protocol p)
             {
-                if (p.msgno != 4097)
+                if (p.msgno != Message.MSG_LOGIN)
                 {
                     return;
                 }
@@ -177,7 +177,7 @@ namespace torlarex
                     // and a localized message, so the main thread still gets a failed-login result
                     // it can show.
                     this.responseProtocol = new Protocol();
-                    this.responseProtocol.msgno = 4097;
+                    this.responseProtocol.msgno = Message.MSG_LOGIN;
                     LoginMessageRes loginMessageRes = new LoginMessageRes();
                     loginMessageRes.statusCode = 0;
                     loginMessageRes.message = I18N.manager.GetText("BLS_65", null);
@@ -189,7 +189,7 @@ namespace torlarex
 
             private void HandleReConnectRespnose(Protocol p)
             {
-                if (p.msgno != 4103)
+                if (p.msgno != Message.MSG_CONNECT_ENET)
                 {
                     return;
                 }
@@ -215,7 +215,7 @@ namespace torlarex
                 {
                     // This fallback carries no stream, unlike the login fallback above.
                     this.responseProtocol = new Protocol();
-                    this.responseProtocol.msgno = 4103;
+                    this.responseProtocol.msgno = Message.MSG_CONNECT_ENET;
                     this.status = EnetClientThread.HandShaker.Status.Failed;
                 }
             }
@@ -286,9 +286,9 @@ namespace torlarex
                         int msgno = (int)data[2] << 8 | (int)data[3];
                         // Message 1 is a heartbeat. It is answered at once with an empty JSON body
                         // and never passed up.
-                        if (msgno == 1)
+                        if (msgno == Message.MSG_HEARTBEAT)
                         {
-                            peer.Send(0, this.CreateEnetMessage(1, this.heart_beats), PacketFlags.Reliable);
+                            peer.Send(0, this.CreateEnetMessage(Message.MSG_HEARTBEAT, this.heart_beats), PacketFlags.Reliable);
                             result = null;
                         }
                         else
@@ -363,7 +363,7 @@ namespace torlarex
         private Protocol PreprocessTimeMsg(Protocol p)
         {
             Protocol result;
-            if (p.msgno == 1001)
+            if (p.msgno == Message.MSG_SYNC_TIME)
             {
                 SyncTimeMsg syncTimeMsg = JsonUtility.FromJson<SyncTimeMsg>(Encoding.UTF8.GetString(p.stream.ToArray()));
                 long now = NetManager.GetTime();
@@ -641,7 +641,7 @@ namespace torlarex
                         UnityThreadHelper.Dispatcher.Dispatch(delegate
                         {
                             Protocol protocol = new Protocol();
-                            protocol.msgno = 0;
+                            protocol.msgno = Message.MSG_CONNECTION_CLOSED;
                             protocol.stream = null;
                             MessageDispatcher.Instance.DispatchOneMessage(protocol);
                         });
@@ -658,7 +658,7 @@ namespace torlarex
                         UnityThreadHelper.Dispatcher.Dispatch(delegate
                         {
                             Protocol protocol = new Protocol();
-                            protocol.msgno = 0;
+                            protocol.msgno = Message.MSG_CONNECTION_CLOSED;
                             protocol.stream = null;
                             MessageDispatcher.Instance.DispatchOneMessage(protocol);
                         });
