@@ -274,7 +274,7 @@ namespace torlarex
                 }
                 else
                 {
-                    short size = (short)(((int)data[0] << 8) + (int)data[1]);
+                    short size = (short)((data[0] << 8) + data[1]);
                     // Frames whose length does not match the packet size are dropped rather than
                     // cut short or padded.
                     if (data.Length != size + 2)
@@ -283,7 +283,7 @@ namespace torlarex
                     }
                     else
                     {
-                        int msgno = (int)data[2] << 8 | (int)data[3];
+                        int msgno = data[2] << 8 | data[3];
                         // Message 1 is a heartbeat. It is answered at once with an empty JSON body
                         // and never passed up.
                         if (msgno == Message.MSG_HEARTBEAT)
@@ -295,7 +295,7 @@ namespace torlarex
                         {
                             // The stream wraps the packet buffer without copying it, starting
                             // after the 4-byte header.
-                            MemoryStream stream = new MemoryStream(data, 4, (int)(size - 2));
+                            MemoryStream stream = new MemoryStream(data, 4, size - 2);
                             result = new Protocol
                             {
                                 msgno = msgno,
@@ -332,25 +332,25 @@ namespace torlarex
             int idx = 2;
             while (idx < data.Length)
             {
-                short size = (short)data[idx];
+                short size = data[idx];
                 // A size below 3 would leave the body empty or negative. The bound check keeps the
                 // msgno and body inside the buffer.
-                if (idx + (int)size >= data.Length || size < 3)
+                if (idx + size >= data.Length || size < 3)
                 {
                     UnityEngine.Debug.Log("idx + size >= data.Length || size < 3");
                     return null;
                 }
-                int msgno = (int)data[idx + 1] << 8 | (int)data[idx + 2];
+                int msgno = data[idx + 1] << 8 | data[idx + 2];
                 // The body length is size minus 2. Example: size 5 at idx 2 gives msgno at offsets
                 // 3–4, a body at 5–7, and the next entry at idx 8.
-                MemoryStream stream = new MemoryStream(data, idx + 3, (int)(size - 2));
+                MemoryStream stream = new MemoryStream(data, idx + 3, size - 2);
                 Protocol item = new Protocol
                 {
                     msgno = msgno,
                     stream = stream
                 };
                 list.Add(item);
-                idx = idx + 1 + (int)size;
+                idx = idx + 1 + size;
             }
             return list;
         }
@@ -403,7 +403,7 @@ namespace torlarex
         {
             byte[] body = stream.ToArray();
             short bodyLength = Convert.ToInt16(body.Length);
-            int length = 4 + (int)bodyLength;
+            int length = 4 + bodyLength;
             byte[] message = new byte[length];
             // The length field leaves out its own 2 bytes, so it equals the body length plus 2.
             int lengthField = length - 2;
@@ -612,18 +612,16 @@ namespace torlarex
                                 task = null;
                                 byte[][] reliable = result.Key;
                                 byte[][] unreliable = result.Value;
-                                byte[][] array = reliable;
-                                for (int i = 0; i < array.Length; i++)
+                                for (int i = 0; i < reliable.Length; i++)
                                 {
-                                    byte[] data = array[i];
+                                    byte[] data = reliable[i];
                                     // Reliable frames all go out before unreliable ones in each
                                     // batch.
                                     this.server.Send(0, data, PacketFlags.Reliable);
                                 }
-                                array = unreliable;
-                                for (int i = 0; i < array.Length; i++)
+                                for (int i = 0; i < unreliable.Length; i++)
                                 {
-                                    byte[] data = array[i];
+                                    byte[] data = unreliable[i];
                                     this.server.Send(0, data, PacketFlags.Unsequenced);
                                 }
                             }
