@@ -367,8 +367,8 @@ public class LanveviaSTManager
             Debug.Log("Last ... Record ... is ... Not ... Completed");
             MatchType _mt;
             bool ifRestore = true;
-            // Free riding is resumed as a road challenge, since both store the same road info in
-            // the manifest.
+            // Free riding is resumed as a road challenge, on the road info the manifest holds for
+            // it; a plain free ride holds none.
             if(matchType == MatchType.FreeRiding)
             {
                 _mt = MatchType.RoadChallenge;
