@@ -160,19 +160,6 @@ namespace Tests.Game.Ride
             // the record's ride, read from its file: 8.2 km in its time
             Assert.Equal(1835500, GameController.manager.fitDataList.Last().timestamp);
             SubscribeAndPedal();
-            m_Game.Until(() => BikeManager.manager.GetPlayerById(8888) != null, "the record's rider", 0.1f);
-        }
-
-        [Fact]
-        public void OwnRecord_TurningAround_TakesTheRecordsRiderOffTheRoad()
-        {
-            OpenRouteRanks(2, "One long road up the hill");
-            m_Game.Until(() => ConsoleInput.Screen().Contains("nickname 1: Climber"), "the route's ranks");
-            GameRun.Frames(5);
-            m_Game.Do("click flagStartBtn");
-            m_Game.Do("click challengeAlertConfirmBtn");
-            m_Game.Until(() => SceneManager.GetActiveScene().buildIndex == 2 && BikeManager.manager != null && BikeManager.manager.GetPlayer() != null, "the race");
-            SubscribeAndPedal();
             m_Game.Until(() => BikeManager.manager.GetPlayerById(8888) != null && BikeManager.manager.GetPlayer().Speed > 0, "the record's rider", 0.1f);
             // the turn the HUD's turn button makes once confirmed: the record's rider leaves the road
             BikeManager.manager.TurnAround();
