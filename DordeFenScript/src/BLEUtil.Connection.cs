@@ -45,7 +45,7 @@ namespace DordeFen.Script
             try
             {
                 var bleDevice = BleDeviceDic[deviceId];
-                BleDeviceDic.Remove(deviceId);
+                BleDeviceDic.TryRemove(deviceId, out _);
                 bleDevice.IsDisConnected = true;
                 bleDevice.ConnectedDevice = false;
 

@@ -44,9 +44,9 @@ namespace DordeFen.Script
         private Thread _bleStatusThread;
         /// <summary>
         /// Keyed by the device id from the device watcher. Watcher, advertisement and GATT
-        /// callbacks all read and write it on their own threads without a lock.
+        /// callbacks all read and write it on their own threads, so it is a concurrent dictionary.
         /// </summary>
-        private Dictionary<string, BLEDevice> BleDeviceDic { get; set; } = new Dictionary<string, BLEDevice>();
+        private ConcurrentDictionary<string, BLEDevice> BleDeviceDic { get; set; } = new ConcurrentDictionary<string, BLEDevice>();
 
         private bool SupportBle { get; set; }
         private bool OpenBle { get; set; }
@@ -138,14 +138,13 @@ namespace DordeFen.Script
             if (!UsedBle)
                 return;
 
-            // The keys are copied with ToList because removing entries while enumerating the
-            // dictionary itself would throw. Connected devices are kept, so a rescan does not drop
-            // them.
+            // The keys are copied with ToList before entries are removed. Connected devices are
+            // kept, so a rescan does not drop them.
             BleDeviceDic.Keys.ToList().ForEach(key =>
             {
                 if (!BleDeviceDic[key].ConnectedDevice)
                 {
-                    BleDeviceDic.Remove(key);
+                    BleDeviceDic.TryRemove(key, out _);
                 }
             });
 
@@ -497,7 +496,7 @@ namespace DordeFen.Script
                 // zero.
                 if (args.Name != "" && !BleDeviceDic.ContainsKey(args.Id))
                 {
-                    BleDeviceDic.Add(args.Id, new BLEDevice()
+                    BleDeviceDic.TryAdd(args.Id, new BLEDevice()
                     {
                         UUID = args.Id,
                         Name = args.Name,
