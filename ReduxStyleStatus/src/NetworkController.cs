@@ -495,7 +495,7 @@ public class NetworkController : MonoBehaviour
             GameController.manager.firstComeIn = true;
 			PlayerPrefs.SetString("nickname",GameController.manager.userInfo.nickname);
             PlayerPrefs.SetString("username", reducer.GetCurrentStatus().username.Trim());
-			PlayerPrefs.SetString("password", reducer.GetCurrentStatus().password.Trim());
+			PlayerPrefs.DeleteKey("password");
             reducer.LoginSuccessful();
 			GameController.manager.firstShowInfoDress = true;	
 			GameController.manager.subscribeMan = new SubscribeManager ();

@@ -26,6 +26,8 @@ namespace Tests.Game
             {
                 game.Login();
                 game.Until(() => SceneManager.GetActiveScene().name == "Index", "the home");
+                // the typed password is not kept in the preferences
+                Assert.False(UnityEngine.PlayerPrefs.HasKey("password"));
             }, game =>
             {
                 // the account is remembered: its name and as many stars as its password had
