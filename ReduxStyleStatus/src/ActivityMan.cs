@@ -142,16 +142,14 @@ public class ActivityMan
                 var dic = (System.Collections.IDictionary)options;
                 int count = dic.Keys.Count;
 
-                // All keys are appended again on each pass, so optionKeys holds count × count
-                // entries; index j still hits the j-th key because the first count entries follow
-                // dictionary order.
+                // The keys are taken once, in dictionary order, so index j is the j-th key.
+                foreach (string key in dic.Keys)
+                {
+                    option.optionKeys.Add(key);
+                }
+
                 for (var j = 0; j < count; j++)
                 {
-                    foreach (string key in dic.Keys)
-                    {
-                        option.optionKeys.Add(key);
-                    }
-
                     var strArr = (JsonData)dic[option.optionKeys[j]];
                     var detaiItem = new JHInfoDetailItem();
 
