@@ -135,11 +135,11 @@ public class BikeCollisionStatus : MonoBehaviour
 			}
 			if (dir)
 			{
-				backTrack = backTrack.Previous;
+				backTrack = backTrack.Next;
 			}
 			else
 			{
-				backTrack = backTrack.Next;
+				backTrack = backTrack.Previous;
 			}
 		}
 		targetOffset = GetAvailiableTargetOffset(targetOffset, dir, trackHash, isTargetTaken);
