@@ -42,15 +42,15 @@ public class ChaseDataInfo : MonoBehaviour {
             MBike switchToPlayer=null;
             clickLeft = true;
             // clickLeft is set before the lookup, so the gap flips sides even when the rider is
-            // not in peers and the camera stays put.
-            if (!BikeManager.manager.peers.TryGetValue(GameController.manager.combatMan.firstMemberId, out switchToPlayer)) return;
+            // not found and the camera stays put. The lookup finds the local rider too.
+            if ((switchToPlayer = BikeManager.manager.GetPlayerById(GameController.manager.combatMan.firstMemberId)) == null) return;
             if (BikeManager.manager.GetFocusPlayer() != switchToPlayer) BikeManager.manager.SwitchPlayerView(switchToPlayer);
         });
         rightPlayerBtn.onClick.AddListener(() =>
         {
             MBike switchToPlayer = null;
             clickLeft = false;
-            if (!BikeManager.manager.peers.TryGetValue(GameController.manager.combatMan.secondMemberId, out switchToPlayer)) return;
+            if ((switchToPlayer = BikeManager.manager.GetPlayerById(GameController.manager.combatMan.secondMemberId)) == null) return;
             if (BikeManager.manager.GetFocusPlayer() != switchToPlayer) BikeManager.manager.SwitchPlayerView(switchToPlayer);
         });
     }
@@ -63,7 +63,7 @@ public class ChaseDataInfo : MonoBehaviour {
         while (true) {
             MBike firstBike = BikeManager.manager.GetPlayerById(GameController.manager.combatMan.firstMemberId);
             MBike secondBike = BikeManager.manager.GetPlayerById(GameController.manager.combatMan.secondMemberId);
-            if (firstBike!=null)
+            if (firstBike!=null && firstBike.recentRidingInfo != null)
             {
                 leftWeightText.text = firstBike.userInfo.weight.ToString("0.0");
                 try
@@ -97,7 +97,7 @@ public class ChaseDataInfo : MonoBehaviour {
                 leftNameText.text = "--";
             }
 
-            if(secondBike!=null)
+            if(secondBike!=null && secondBike.recentRidingInfo != null)
             {
                 rightWeightText.text = secondBike.userInfo.weight.ToString("0.0");
                 try
@@ -127,7 +127,7 @@ public class ChaseDataInfo : MonoBehaviour {
                 rightNameText.text = "--";
             }
 
-            if (firstBike!=null&&secondBike!=null&& firstBike.recentRidingInfo != null && secondBike != null)
+            if (firstBike!=null&&secondBike!=null&& firstBike.recentRidingInfo != null && secondBike.recentRidingInfo != null)
             {
                 float deltaDis = 0f;
                 if (clickLeft)
