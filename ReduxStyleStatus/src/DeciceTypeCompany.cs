@@ -49,9 +49,10 @@ public class DeciceTypeCompany : MonoBehaviour
             {
                 if (companyName.Equals(key))
                 {
-                    // The row is parented under electiveItemParent but SetContent is not called on
-                    // it here.
+                    // The row is parented under electiveItemParent, whose toggle group (if any) its
+                    // toggle joins.
                     DeviceTypeItem electiveItem = Instantiate(electiveItemPrefab, electiveItemParent, false) as DeviceTypeItem;
+                    electiveItem.SetContent(device, electiveItemParent.GetComponent<ToggleGroup>());
                 }
             }
         }
