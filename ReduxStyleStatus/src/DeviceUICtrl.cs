@@ -275,20 +275,20 @@ public class DeviceUICtrl : MonoBehaviour
             // meaningful when that count is 1.
             var typeAndCount = BLEBridge.manager.GetDefaultDeviceCountAndType(out var defaultType);
             // During a ride with 2 or more sources the choice is forced; with 0 or 1 the screen
-            // closes straight away.
+            // closes straight away, a single source saved as the default.
             if (null != BikeManager.manager)//比赛场景
             {
                 if (typeAndCount == 0)
                 {
                     onClose.Invoke();
+                    return;
                 }
                 else if (typeAndCount == 1)
                 {
-                    BLEBridge.manager.defaultPowerDevice = (int)defaultType;
-                    BLEBridge.manager.defaulPowerDeviceUUID =
-                        BLEBridge.manager.GetDeviceInfoByType(defaultType).UUID;
+                    setDefaultDevice((int)defaultType);
 
                     onClose.Invoke();
+                    return;
                 }
                 else
                 {
@@ -299,15 +299,15 @@ public class DeviceUICtrl : MonoBehaviour
             {
                 if (typeAndCount == 1)
                 {
-                    BLEBridge.manager.defaultPowerDevice = (int)defaultType;
-                    BLEBridge.manager.defaulPowerDeviceUUID =
-                        BLEBridge.manager.GetDeviceInfoByType(defaultType).UUID;
+                    setDefaultDevice((int)defaultType);
                     
                     onClose.Invoke();
+                    return;
                 }
                 else if (typeAndCount == 0)
                 {
                     onClose.Invoke();
+                    return;
                 }
             }
             // The first Next without a forced choice tries to restore the saved default. If the

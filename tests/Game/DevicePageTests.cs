@@ -51,6 +51,15 @@ namespace Tests.Game
                     bridge.Send(new { MessageType = "Charaterictis", DeviceId = TrainerId, CharaterictisType = "FecNotifyUUID", CharaterictisTypeData = "A4094E051900000000FA000000" });
                     game.Until(() => Regex.IsMatch(game.Screen(), @"searchButtonText( \d+)?: Connected")
                         && Regex.IsMatch(game.Screen(), @"dataShowText( \d+)?: 250"), "the connected trainer's power");
+
+                    // Next, as after an earlier Next of this process (the flag is static): the one power source is
+                    // saved as the default with the devices, and the page is left without the source choice
+                    DeviceUICtrl.forceShowPowerSelect = true;
+                    game.Do("click nextBtn");
+                    game.Until(() => !game.Screen().Contains("[button] toggleBleBtn"), "the device page left");
+                    Assert.Contains(TrainerId, System.IO.File.ReadAllText(System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "device2.dog")));
+                    Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("DefaultPowerDevice", -1));
+                    Assert.False(DeviceUICtrl.instance.defaultPanel.activeSelf);
                 }
             }
         }
