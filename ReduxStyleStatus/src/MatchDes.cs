@@ -184,10 +184,12 @@ public class MatchDes : MonoBehaviour
 
     /// <summary>
     /// Only the local room list is updated on success, with enrolled increased by one and the panel
-    /// redrawn. The failure callback is empty, so the button stays disabled after an error.
+    /// redrawn. The room is the one signed up for, even if another is shown by then. A failure is
+    /// said and the button enabled again.
     /// </summary>
     IEnumerator SendSignUpReq()
     {
+        int rid = room.rid;
         string url = NetworkController.manager.HttpReqUrl+"/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
@@ -199,7 +201,7 @@ public class MatchDes : MonoBehaviour
         {
             for (int i = 0; i < GameController.manager.roomMan.actRooms.Count; i++)
             {
-                if (room.rid == GameController.manager.roomMan.actRooms[i].rid)
+                if (rid == GameController.manager.roomMan.actRooms[i].rid)
                 {
                     GameController.manager.roomMan.actRooms[i].applied = true;
                     GameController.manager.roomMan.actRooms[i].enrolled = GameController.manager.roomMan.actRooms[i].enrolled + 1;
@@ -211,6 +213,8 @@ public class MatchDes : MonoBehaviour
             GameController.manager.ShowWarningAlert(I18N.manager.GetText("SignUpSuccess"));
         }, delegate (long code)
         {
+            commonButton.interactable = true;
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
         }));
     }
 
@@ -220,6 +224,7 @@ public class MatchDes : MonoBehaviour
     /// </summary>
     IEnumerator SendUnSignUpReq()
     {
+        int rid = room.rid;
         string url = NetworkController.manager.HttpReqUrl + "/api/v1/room/activity/join";
         StringBuilder sb = new StringBuilder();
         JsonWriter w = new JsonWriter(sb);
@@ -233,7 +238,7 @@ public class MatchDes : MonoBehaviour
         {
             for (int i = 0; i < GameController.manager.roomMan.actRooms.Count; i++)
             {
-                if (room.rid == GameController.manager.roomMan.actRooms[i].rid)
+                if (rid == GameController.manager.roomMan.actRooms[i].rid)
                 {
                     GameController.manager.roomMan.actRooms[i].applied = false;
                     GameController.manager.roomMan.actRooms[i].enrolled = GameController.manager.roomMan.actRooms[i].enrolled - 1;
@@ -244,6 +249,8 @@ public class MatchDes : MonoBehaviour
             GameController.manager.ShowWarningAlert(I18N.manager.GetText("CancelSignUpSuccess"));
         }, delegate (long code)
         {
+            commonButton.interactable = true;
+            GameController.manager.ShowWarningAlert(I18N.manager.GetText("BLS_90"));
         }));
     }
 }
