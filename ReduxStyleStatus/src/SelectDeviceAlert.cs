@@ -145,7 +145,8 @@ public class SelectDeviceAlert : MonoBehaviour
                 dispatcherTask.Wait();
                 BLEBridge.deviceMan.ReleaseAll();
                 // The scan runs until the thread is told to stop. Every exit path calls
-                // ReleaseDevice, which reconnects either the chosen device or everything.
+                // ReleaseDevice, which reconnects either the chosen device or everything; an error
+                // does too.
                 while (true)
                 {
                     if (ThreadBase.CurrentThread.ShouldStop)
@@ -191,6 +192,7 @@ public class SelectDeviceAlert : MonoBehaviour
             {
                 Debug.LogError("ACQ ERROR");
                 Debug.LogError(e);
+                ReleaseDevice();
             }
             finally
             {
