@@ -406,7 +406,14 @@ public class UISceneGameCtrl : MonoBehaviour
                         BackToUserCenter();
                     }
                 },
-               () => { },
+               () =>
+               {
+                   // Cancelling ends a quit in progress, so the next application quit asks again.
+                   if (duringKilling)
+                   {
+                       BackFromDead();
+                   }
+               },
                string.Empty, string.Empty, -1, false, string.Empty, true);
             return;
         }
@@ -439,7 +446,13 @@ public class UISceneGameCtrl : MonoBehaviour
                 BikeManager.manager.FinishFitWritting();
                 BikeManager.manager.SaveRidingInfoToServer(BackToUserCenter, failedUploading);
             },
-                () => { },
+                () =>
+                {
+                    if (duringKilling)
+                    {
+                        BackFromDead();
+                    }
+                },
                 string.Empty, string.Empty, -1, false, string.Empty, true);
         return;
     }
@@ -1066,10 +1079,11 @@ public class UISceneGameCtrl : MonoBehaviour
         #region 新设备指示相关UI的更新
         // Power is taken as a fraction of FTP, where 1.0 means riding at FTP. An FTP of 0 would
         // give infinity or NaN here.
-        float powerRate = BikeManager.manager.GetFocusPlayer().Power / BikeManager.manager.GetFocusPlayer().userInfo.FTP;
+        // With no rider in focus the rate is 0.
+        float powerRate = bike == null ? 0 : BikeManager.manager.GetFocusPlayer().Power / BikeManager.manager.GetFocusPlayer().userInfo.FTP;
 
         float heartRateRate = 0;
-        if (bike.recentRidingInfo != null)
+        if (bike != null && bike.recentRidingInfo != null)
         {
             // Heart rate is taken as a fraction of 220 minus age. At age 40, 162 bpm gives 162/180
             // = 0.9.
