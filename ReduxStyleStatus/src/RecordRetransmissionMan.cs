@@ -457,8 +457,9 @@ public class RecordRetransmissionMan : MonoBehaviour {
 
             foreach (string fileName in fs) {
 
-                JsonData currentFile = JsonMapper.ToObject(File.ReadAllText(fileName));
+                // A record that cannot be read is skipped, so the records after it are still sent.
                 try {
+                    JsonData currentFile = JsonMapper.ToObject(File.ReadAllText(fileName));
                     string recordFileName = Path.GetFileName(fileName);
                     string recordString = (string)currentFile["mani"];
                     string stFilePath = (string)currentFile["stFilePath"];

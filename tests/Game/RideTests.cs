@@ -306,8 +306,12 @@ namespace Tests.Game.Ride
             Assert.Equal(new[] { 1 }, GameController.manager.predefined_lines);
             Assert.InRange(BikeManager.manager.GetPlayer().AccumulateDistance, ridden - 60, ridden + 60);
 
-            // it dies again; this time the rider declines, and the record is queued and uploaded from the home
+            // it dies again; this time the rider declines, and the record is queued and uploaded from the home, past a
+            // queued record cut short by an earlier crash
             Crash();
+            string queue = Path.Combine(Application.persistentDataPath, "10001", "record_mani");
+            Directory.CreateDirectory(queue);
+            File.WriteAllText(Path.Combine(queue, "cut"), "{\"mani\":\"{");
             StartGame(true);
             Assert.True(Shows("BLS_839"), ConsoleInput.Screen());
             m_Game.Do("click cancelBt");
@@ -316,6 +320,10 @@ namespace Tests.Game.Ride
             string record = File.ReadAllLines(Path.Combine(m_Received, "requests.log")).Last(l => l.StartsWith("POST /api/v2/riding/record {"));
             JObject sent = JObject.Parse(record.Substring(record.IndexOf('{')));
             Assert.True(File.Exists(Path.Combine(m_Received, "uploads", (string)sent["fitUrl"])), "the uploaded record file " + sent["fitUrl"]);
+            // the sent record leaves the queue and the pass goes on to the cut one, which it skips
+            m_Game.Until(() => Directory.GetFiles(queue).All(f => Path.GetFileName(f) == "cut"), "the sent record's removal", 0.1f);
+            GameRun.Frames(10, 0.1f);
+            Assert.DoesNotContain("JsonReaderException", m_Game.Log.ToString());
             Assert.InRange((float)sent["totalDistance"], ridden - 60, ridden + 400);
             // the ride's start time is read from the record in milliseconds: this year, not 1970 (the offline clock runs
             // on the frame time, ahead of the wall clock here)
