@@ -35,10 +35,11 @@ public class TaskDetail : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
-        // Claiming sends an empty JSON object as the body; on success the reward is added locally,
-        // then the task's category is reloaded and the first remaining task (or 0 when none
-        // remain) is selected.
+        // Claiming sends an empty JSON object as the body; on success the claimed task's reward is
+        // added locally, even if another task is shown by then, then the task's category is
+        // reloaded and the first remaining task (or 0 when none remain) is selected.
         finishBtn.onClick.AddListener(() =>{
+			TaskItemDetail claimed = current;
 			StringBuilder sb = new StringBuilder();
 			JsonWriter jw = new JsonWriter(sb);
 			jw.WriteObjectStart();
@@ -47,10 +48,10 @@ public class TaskDetail : MonoBehaviour
 
 			StartCoroutine(SmartHTTP.SmartHTTP.POST(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + current.tid, GameController.manager.serverToken, b, (data) =>
 				{
-					ReduxStyleStatus.GameStatusManager.Inst().GetReducer<ReduxStyleStatus.HomePageReducer>().AddAward(current.award.experice,current.award.gold);
+					ReduxStyleStatus.GameStatusManager.Inst().GetReducer<ReduxStyleStatus.HomePageReducer>().AddAward(claimed.award.experice,claimed.award.gold);
 					// Removing the claimed task here keeps it out of itemDict even if the category
 					// reload below fails.
-					GameController.manager.taskMan.itemDict.Remove(current.tid);
+					GameController.manager.taskMan.itemDict.Remove(claimed.tid);
 					StartCoroutine(SmartHTTP.SmartHTTP.GET(NetworkController.manager.HttpReqUrl + "/api/v2/task/" + TaskComponent.currentType, GameController.manager.serverToken, (data2) =>
 						{
 							Debug.Log(data2.ToJson());
