@@ -120,6 +120,17 @@ namespace Tests.Game.RideLink
         }
 
         [Fact]
+        public void RidingState_RoadInfoSetAgain_ReplacesTheOld()
+        {
+            // as a rider's post-turn state is set at the turn's start and again at its end
+            Lanvevia.proto.MsgRidingState state = new Lanvevia.proto.MsgRidingState();
+            state.SetRoadInfo(3, false, 2, true);
+            state.SetRoadInfo(5, true, 4, false);
+            Assert.Equal(new KeyValuePair<uint, bool>(5, true), state.GetCurRoadInfo());
+            Assert.Equal(new KeyValuePair<uint, bool>(4, false), state.GetNextRoadInfo());
+        }
+
+        [Fact]
         public void GetServerTime_WithoutASyncRunsADummyClockOnTheFrameTime()
         {
             NetworkController nc = StartController();

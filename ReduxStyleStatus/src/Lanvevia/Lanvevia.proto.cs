@@ -431,13 +431,13 @@ namespace Lanvevia
       }
 
       /// <summary>
-      /// Writes the four road fields into the layout read by GetNextRoadInfo and GetCurRoadInfo. It
-      /// only ORs bits in. For example, curId 3, curDir false, nextId 2, nextDir true on a zero
-      /// roadNo gives 0x0C05.
+      /// Writes the four road fields into the layout read by GetNextRoadInfo and GetCurRoadInfo,
+      /// replacing any road info set before. For example, curId 3, curDir false, nextId 2, nextDir
+      /// true gives 0x0C05.
       /// </summary>
       public void SetRoadInfo(uint curId, bool curDir, uint nextId, bool nextDir)
       {
-        roadNo |= (uint) (nextDir ? 1 : 0);
+        roadNo = (uint) (nextDir ? 1 : 0);
         roadNo |= (uint) (nextId << 1);
         roadNo |= (uint) ((curDir ? 1 : 0) << 9);
         roadNo |= (uint) (curId << 10);
