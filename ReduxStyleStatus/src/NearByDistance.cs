@@ -19,8 +19,8 @@ public class NearByDistance : MonoBehaviour
         if (info != null)
         {
             nickname.text = info.userInfo.nickname;
-            // The value is a time formatted as h:m:s:c, even though the suffix reads KM.
-            distanceText.text = Utils.Util.SecondToStirngWithFormat(info.time, "h:m:s:c") + "<size=20>KM</size>";
+            // The value is the rider's time on the route, formatted as h:m:s:c.
+            distanceText.text = Utils.Util.SecondToStirngWithFormat(info.time, "h:m:s:c");
             if (_info.userInfo.uid == GameController.manager.userInfo.id)
             {
                 gameObject.GetComponent<Image>().color = yellowColor;
