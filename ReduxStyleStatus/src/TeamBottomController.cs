@@ -74,9 +74,6 @@ public class TeamBottomController : MonoBehaviour {
                 }
 
                 rightScoreText.text = cmrTemp.score.ToString();
-                // Leaving the loop here skips the remaining teams once the right-hand team is set,
-                // even when the left team comes later in the dictionary.
-                break;
             }
         }
         
