@@ -69,7 +69,7 @@ public class LanveviaRecorder : MonoBehaviour {
 	public IEnumerator recordST(){
 		Debug.Log (Path.Combine (Application.persistentDataPath, "ST"));
 		this.lanveviaStMan = new LanveviaSTManager (Path.Combine (Application.persistentDataPath, "ST"));
-		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userinfo.id);
+		this.lanveviaStEncoder = lanveviaStMan.CreateEncoder(GameController.manager.userInfo.id);
 	
 		while (lanveviaStMan.duringRecording) {
 
