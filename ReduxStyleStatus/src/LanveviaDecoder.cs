@@ -32,11 +32,13 @@ public class LanveviaDecoder : MonoBehaviour {
 			}
 			FileStream stream = new FileStream (path, FileMode.Open);
 			// OpenOrCreate does not truncate. A shorter new log leaves the tail of an older one in
-			// place. Neither stream is closed here.
+			// place.
 			FileStream logStream = new FileStream (Path.Combine(stPath, Path.GetFileNameWithoutExtension(path) + ".log"), FileMode.OpenOrCreate);
 
 			LanveviaSTDecoder decoder = new LanveviaSTDecoder (stream, logStream);
 			decoder.Decode ();
+			stream.Close ();
+			logStream.Close ();
 
 		}
 
